@@ -17,9 +17,10 @@ public class UICanvasGroupStack : MonoBehaviour {
 	UIRoot.Layer layer;
 	bool startFlag = false;
 	/// <summary>
-	/// Static and shared by all instances; entries are created lazily in Awake.
+	/// Static and shared by all instances; every layer's entry exists from the start, so DisableAll
+	/// and UpdateTree also work before any panel has woken.
 	/// </summary>
-	static Stack[] sStacks = new Stack[Enum.GetValues(typeof(UIRoot.Layer)).Length];
+	static Stack[] sStacks = Array.ConvertAll(new Stack[Enum.GetValues(typeof(UIRoot.Layer)).Length], s => new Stack());
 	public bool alwaysDisable { get; set; }
 
 	/// <summary>

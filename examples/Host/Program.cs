@@ -1,0 +1,225 @@
+// The host: the engine's part for the game. It creates the object that holds the start class
+// (MenuTop), runs frames, and reads a person's commands from standard input, one a line:
+//   show                  the active objects a person would see, numbered, with their texts and
+//                         what can be pressed (the renderer's stand-in)
+//   tap N Method [args]   calls the public method Method on object N, as a button wired to it would
+//   click N               a pointer click on object N, delivered to its click handlers
+//   wait N                runs N frames
+//   quit                  ends the program
+// Every command but show and wait is followed by frames until the screen settles.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+static class Program
+{
+	static readonly string[] messages = { "Awake", "Start", "Update", "LateUpdate", "OnEnable", "OnDisable", "OnDestroy", "OnGUI", "OnApplicationQuit", "OnUpdate" };
+	static List<GameObject> shown = new List<GameObject>();
+
+	static int Main()
+	{
+		new GameObject("MenuTop").AddComponent<MenuTop>();
+		Settle();
+		string line;
+		while ((line = Console.ReadLine()) != null)
+		{
+			var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) continue;
+			try
+			{
+				switch (words[0])
+				{
+					case "quit":
+						FrameLoop.Quit();
+						return 0;
+					case "show":
+						Console.Write(Screen(true));
+						continue;
+					case "wait":
+						FrameLoop.RunFrames(int.Parse(words[1]));
+						continue;
+					case "tap":
+						Tap(Target(words), words.Length > 2 ? words[2] : "", words.Skip(3).ToArray());
+						break;
+					case "click":
+						Click(Target(words));
+						break;
+					default:
+						Console.WriteLine("unknown command: " + words[0] + " (show, tap N Method [args], click N, wait N, quit)");
+						continue;
+				}
+			}
+			catch (HostError e)
+			{
+				Console.WriteLine(e.Message);
+				continue;
+			}
+			catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+			{
+				Console.WriteLine("bad command: " + line);
+				continue;
+			}
+			Settle();
+		}
+		FrameLoop.Quit();
+		return 0;
+	}
+
+	class HostError : Exception
+	{
+		public HostError(string message) : base(message) { }
+	}
+
+	/// <summary>Runs frames until the screen has not changed for half a second, or ten seconds passed.</summary>
+	static void Settle()
+	{
+		string last = null;
+		for (int frame = 0, still = 0; frame < 300 && still < 15; frame++)
+		{
+			FrameLoop.RunFrame();
+			var now = Screen(false);
+			still = now == last ? still + 1 : 0;
+			last = now;
+		}
+	}
+
+	static GameObject Target(string[] words)
+	{
+		if (words.Length < 2 || !int.TryParse(words[1], out var n)) throw new HostError("which object? give its number from show");
+		if (n < 1 || n > shown.Count) throw new HostError("no object " + n + " (show lists 1 to " + shown.Count + ")");
+		var go = shown[n - 1];
+		if (go == null || !go.activeInHierarchy) throw new HostError("object " + n + " is gone; show again");
+		return go;
+	}
+
+	/// <summary>The objects under the UI canvas and the stage: their texts and what can be pressed.</summary>
+	static string Screen(bool number)
+	{
+		var list = new List<GameObject>();
+		var text = new StringBuilder();
+		foreach (var root in new Component[] { UIRoot.Instance, StageRoot.Instance })
+		{
+			if (root == null) continue;
+			foreach (var t in root.GetComponentsInChildren<Transform>())
+			{
+				var go = t.gameObject;
+				var texts = go.GetComponents<Text>().Select(x => x.shownText).Where(s => !string.IsNullOrEmpty(s)).ToArray();
+				var taps = go.GetComponents<MonoBehaviour>().SelectMany(Pressable).Distinct().ToArray();
+				bool clickable = go.GetComponents<IPointerClickHandler>().Any();
+				if (texts.Length == 0 && taps.Length == 0 && !clickable) continue;
+				list.Add(go);
+				text.Append(list.Count).Append(' ').Append(Path(go, root.transform));
+				var kinds = go.GetComponents<MonoBehaviour>().Select(c => c.GetType()).Where(c => c.Assembly != typeof(GameObject).Assembly).Select(c => c.Name).ToArray();
+				if (kinds.Length > 0) text.Append(" [").Append(string.Join(", ", kinds)).Append(']');
+				if (!Interactable(go)) text.Append(" (not interactable)");
+				text.AppendLine();
+				foreach (var s in texts) text.Append("    \"").Append(s.Replace("\n", "\\n")).AppendLine("\"");
+				if (taps.Length > 0) text.Append("    tap: ").AppendLine(string.Join(", ", taps));
+				if (clickable) text.AppendLine("    click");
+			}
+		}
+		if (number) shown = list;
+		return text.ToString();
+	}
+
+	static string Path(GameObject go, Transform root)
+	{
+		var names = new List<string>();
+		for (var t = go.transform; t != null && t != root; t = t.parent) names.Insert(0, t.gameObject.name);
+		return string.Join("/", names);
+	}
+
+	/// <summary>The methods a button could be wired to: public, returning nothing, with at most one plain argument.</summary>
+	static IEnumerable<string> Pressable(MonoBehaviour c)
+	{
+		var type = c.GetType();
+		if (type.Assembly == typeof(GameObject).Assembly) yield break;
+		foreach (var m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+		{
+			if (m.IsSpecialName || m.IsGenericMethod || m.ReturnType != typeof(void) || messages.Contains(m.Name)) continue;
+			if (!m.Name.StartsWith("On") && m.Name != "Close") continue;
+			if (type.GetInterfaces().Any(i => typeof(IEventSystemHandler).IsAssignableFrom(i) && i.GetMethod(m.Name) != null)) continue;
+			var ps = m.GetParameters();
+			if (ps.Length > 1 || ps.Length == 1 && !Plain(ps[0].ParameterType)) continue;
+			yield return ps.Length == 0 ? m.Name : m.Name + "(" + ps[0].ParameterType.Name + ")";
+		}
+	}
+
+	static bool Plain(Type t)
+	{
+		return t == typeof(int) || t == typeof(float) || t == typeof(bool) || t == typeof(string) || t.IsEnum;
+	}
+
+	/// <summary>False when a canvas group above the object blocks its buttons.</summary>
+	static bool Interactable(GameObject go)
+	{
+		for (var t = go.transform; t != null; t = t.parent)
+		{
+			var g = t.GetComponent<CanvasGroup>();
+			if (g == null) continue;
+			if (!g.interactable) return false;
+			if (g.ignoreParentGroups) break;
+		}
+		return true;
+	}
+
+	static void Tap(GameObject go, string method, string[] args)
+	{
+		if (method == "") throw new HostError("which method? tap N Method [args]");
+		if (!Interactable(go)) throw new HostError(go.name + " is not interactable now");
+		foreach (var c in go.GetComponents<MonoBehaviour>())
+		{
+			var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+				.FirstOrDefault(x => x.Name == method && !x.IsGenericMethod && x.GetParameters().Length == args.Length && x.GetParameters().All(p => Plain(p.ParameterType)));
+			if (m == null) continue;
+			var values = m.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
+			Console.WriteLine("> " + c.GetType().Name + "." + method + "(" + string.Join(", ", args) + ")");
+			Invoke(() => m.Invoke(c, values));
+			return;
+		}
+		throw new HostError(go.name + " has no public method " + method + " taking " + args.Length + " argument(s)");
+	}
+
+	static object Convert(string arg, Type type)
+	{
+		if (type.IsEnum) return Enum.Parse(type, arg, true);
+		if (type == typeof(string)) return arg;
+		return System.Convert.ChangeType(arg, type, CultureInfo.InvariantCulture);
+	}
+
+	/// <summary>The event system's click: the nearest object upward that has click handlers gets it.</summary>
+	static void Click(GameObject go)
+	{
+		var data = new PointerEventData { position = go.transform.position };
+		data.pointerCurrentRaycast.gameObject = go;
+		for (var t = go.transform; t != null; t = t.parent)
+		{
+			var handlers = t.GetComponents<IPointerClickHandler>();
+			if (handlers.Length == 0) continue;
+			if (!Interactable(t.gameObject)) throw new HostError(go.name + " is not interactable now");
+			data.pointerPress = t.gameObject;
+			Console.WriteLine("> click " + go.name);
+			foreach (var h in handlers) Invoke(() => h.OnPointerClick(data));
+			return;
+		}
+		throw new HostError("nothing takes a click on " + go.name);
+	}
+
+	static void Invoke(Action action)
+	{
+		try
+		{
+			action();
+		}
+		catch (Exception e)
+		{
+			Debug.LogException(e is TargetInvocationException t ? t.InnerException : e);
+		}
+	}
+}

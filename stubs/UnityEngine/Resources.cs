@@ -1,0 +1,150 @@
+// Stand-in for the Unity engine: Resources and the asset types. No art ships: a prefab is a blank
+// object named after its path that carries the game's component of that name, with each serialized
+// component or GameObject field filled by a blank child; sprites, textures, sounds, materials and
+// animator controllers are blank placeholders. Text and ScriptableObject assets are read from files
+// under the Resources folder beside the program.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		public TextAsset(string text) { this.text = text; }
+		public string text { get; private set; }
+	}
+
+	public class Texture : Object { }
+	public class Texture2D : Texture { }
+
+	public class Sprite : Object
+	{
+		public Rect rect { get { return new Rect(0, 0, 100, 100); } }
+	}
+
+	public class AudioClip : Object { }
+	public class RuntimeAnimatorController : Object { }
+	public class Mesh : Object
+	{
+		public Bounds bounds { get { return new Bounds { size = Vector3.one }; } }
+	}
+
+	public class Shader : Object
+	{
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+
+	public class Material : Object
+	{
+		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+		public Texture mainTexture { get; set; }
+		public int renderQueue { get; set; } = 2000;
+		public Shader shader { get; set; }
+		public bool HasProperty(string property) { return true; }
+		public Color GetColor(string property) { return colors.TryGetValue(property, out var c) ? c : Color.white; }
+		public void SetColor(string property, Color c) { colors[property] = c; }
+		public void SetFloat(string property, float value) { }
+	}
+
+	public class ScriptableObject : Object
+	{
+		public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
+	}
+
+	public static class Resources
+	{
+		static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
+		/// <summary>The Resources folder beside the program.</summary>
+		public static string Folder { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
+
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+		public static Object Load(string path, Type type)
+		{
+			string name = path.Substring(path.LastIndexOf('/') + 1);
+			if (type == typeof(GameObject))
+			{
+				if (!prefabs.TryGetValue(path, out var prefab)) prefabs[path] = prefab = BlankPrefab(name);
+				return prefab;
+			}
+			if (type == typeof(TextAsset))
+			{
+				var file = FindFile(path);
+				return file == null ? null : new TextAsset(File.ReadAllText(file)) { name = name };
+			}
+			if (typeof(ScriptableObject).IsAssignableFrom(type))
+			{
+				var file = FindFile(path);
+				if (file == null) return null;
+				var asset = (ScriptableObject)JsonSerializer.Deserialize(File.ReadAllText(file), type, new JsonSerializerOptions { IncludeFields = true });
+				asset.name = name;
+				return asset;
+			}
+			var placeholder = (Object)Activator.CreateInstance(type == typeof(Texture) ? typeof(Texture2D) : type, true);
+			placeholder.name = name;
+			return placeholder;
+		}
+
+		public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+
+		static string FindFile(string path)
+		{
+			var dir = Path.GetDirectoryName(Path.Combine(Folder, path));
+			if (!Directory.Exists(dir)) return null;
+			return Directory.GetFiles(dir, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault();
+		}
+
+		static GameObject BlankPrefab(string name)
+		{
+			var go = new GameObject(name, false);
+			var type = GameComponentType(name);
+			if (type != null) Fill(go, AddBlank(go, type), new HashSet<Type> { type });
+			return go;
+		}
+
+		static Component AddBlank(GameObject go, Type type)
+		{
+			if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
+			var c = (Component)Activator.CreateInstance(type, true);
+			go.AddInternal(c);
+			return c;
+		}
+
+		/// <summary>Fills each empty serialized field of a component or GameObject type with a blank child.</summary>
+		static void Fill(GameObject go, Component c, HashSet<Type> path)
+		{
+			foreach (var f in Object.SerializedFields(c.GetType()))
+			{
+				var t = f.FieldType;
+				bool isObject = t == typeof(GameObject);
+				if (!isObject && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) continue;
+				if (f.GetValue(c) != null || path.Contains(t)) continue;
+				var child = new GameObject(f.Name, false);
+				child.transform.SetParentInternal(go.transform);
+				if (isObject) { f.SetValue(c, child); continue; }
+				var part = AddBlank(child, t);
+				f.SetValue(c, part);
+				path.Add(t);
+				Fill(child, part, path);
+				path.Remove(t);
+			}
+		}
+
+		static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
+
+		static Type GameComponentType(string name)
+		{
+			if (componentTypes.TryGetValue(name, out var found)) return found;
+			found = AppDomain.CurrentDomain.GetAssemblies()
+				.Where(a => !a.IsDynamic)
+				.SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+				.FirstOrDefault(t => t.Name == name && !t.IsAbstract && !t.IsGenericTypeDefinition && typeof(Component).IsAssignableFrom(t));
+			return componentTypes[name] = found;
+		}
+	}
+}

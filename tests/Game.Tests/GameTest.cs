@@ -1,0 +1,38 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+// The game keeps its managers in static singletons, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	/// <summary>Each test starts from an empty scene and sees a script's exception as a failure.</summary>
+	public abstract class GameTest : IDisposable
+	{
+		protected GameTest()
+		{
+			FrameLoop.Reset();
+			FrameLoop.throwExceptions = true;
+		}
+
+		public void Dispose()
+		{
+			FrameLoop.throwExceptions = false;
+			FrameLoop.Reset();
+		}
+
+		/// <summary>Starts the game as the host does.</summary>
+		protected static MenuTop StartGame()
+		{
+			var top = new GameObject("MenuTop").AddComponent<MenuTop>();
+			FrameLoop.RunFrames(3);
+			return top;
+		}
+
+		protected static T Open<T>(UIRoot.Layer layer = UIRoot.Layer.Normal) where T : Component
+		{
+			return UIRoot.Instance.GetLayerRoot(layer).GetComponentInChildren<T>();
+		}
+	}
+}
