@@ -1215,7 +1215,7 @@ namespace BF
             }
             if(card.fighter != fighter || card.state.position != Stage.Position.Hand)
             {
-                return CardSelectNG.Create(ng, card, CardSelectNG.Type.Cast, CardSelectNG.Result.NotInHand);
+                return CardSelectNG.Create(ng, card, CardSelectNG.Type.Call, CardSelectNG.Result.NotInHand);
             }
             // This is the single-card size limit. The total size is checked by the other overload.
             if(card.param.size > fighter.monsterSizeLimit)
@@ -2993,7 +2993,7 @@ namespace BF
             }
             if(card.fighter != fighter || card.state.position != Stage.Position.Hand)
             {
-                return CardSelectNG.Create(ng, card, CardSelectNG.Type.Cast, CardSelectNG.Result.NotInHand);
+                return CardSelectNG.Create(ng, card, CardSelectNG.Type.Equip, CardSelectNG.Result.NotInHand);
             }
             ng = this.CanPayCost(fighter, card, Data.Card.Cost.Type.Equip, CardSelectNG.Type.Equip, ng);
             if(ng != null && ng.IsFatal())
@@ -3044,9 +3044,7 @@ namespace BF
             Engine.DebugLog("Equip uniqueID:" + card.uniqueID);
             if(this.GetCurrentPlayTimingFighter() != fighter)
             {
-                // This line reads GetCurrentPlayTimingFighter().fighterID, which is null outside a
-                // PlayTiming.
-                Engine.DebugError("equip sequence error:" + this.GetCurrentPlayTimingFighter().fighterID + " vs " + fighter.fighterID);
+                Engine.DebugError("equip sequence error:" + this.GetCurrentPlayTimingFighter()?.fighterID + " vs " + fighter.fighterID);
                 this.state = Engine.State.Error;
                 return;
             }
@@ -3155,9 +3153,8 @@ namespace BF
                     continue;
                 if(data.evokeEvents == null) // イベントに起因するスキルでなければ
                 {
-                    // Skills with no trigger only match the None event. A skill with triggers
-                    // never matches None.
-                    if(ev.ev != Data.Skill.EvokeEvent.None)
+                    // Skills with no trigger match the Always event of each PlayTiming step.
+                    if(ev.ev != Data.Skill.EvokeEvent.Always)
                         continue;
                 }
                 else
@@ -4098,7 +4095,7 @@ namespace BF
                             log.dropReason = this.dropReason;
                         }
                     }
-                    else if(this.position == Stage.Position.Hand && position != Stage.Position.Deck)
+                    else if(this.position == Stage.Position.Hand && position != Stage.Position.Deck && position != Stage.Position.Free)
                     {
                         if(log2 != null && log2.type == Log.Type.BackToHand)
                         {
@@ -4109,7 +4106,7 @@ namespace BF
                             log = engine.PushLog(this.commandLog, Log.Type.BackToHand);
                         }
                     }
-                    else if(this.position == Stage.Position.Hand && position == Stage.Position.Free)
+                    else if(this.position == Stage.Position.Hand && (position == Stage.Position.Free || position == Stage.Position.Deck))
                     {
                         if(log2 != null && log2.type == Log.Type.DrawFromDeck)
                         {
