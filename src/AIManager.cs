@@ -38,6 +38,9 @@ public class AIManager : MonoBehaviour {
 
         this.player = FlowNodePlayer.CreateABAsset("AI/" + fileName + ".prefab",
                     fight, fight.gameObject, null, OnFinishFlowNode);
+        if (this.player == null) {
+            return;
+        }
         this.player.fighter = this.me;
         this.player.comLevel = level;
         this.flowAIs = this.player.gameObject.GetComponentsInChildren<FlowNode_FightAI>(true);
@@ -633,7 +636,7 @@ public class AIManager : MonoBehaviour {
                 Engine.SelectTargetAction.Selected item = new Engine.SelectTargetAction.Selected();
                 // This uses UnityEngine.Random rather than engine.rnd, so this choice does not
                 // come from the engine's random stream.
-                int index = Random.Range(0, list.Count);
+                int index = UnityEngine.Random.Range(0, list.Count);
                 item.card = list[index];
                 item.position = position;
                 // The buddy flag is set only if no buddy call has been made yet and the card is my

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Extensions;
 
 /// <summary>
 /// 戦闘シーン：出撃確認ウインドウ

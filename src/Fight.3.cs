@@ -1,7 +1,7 @@
 using UnityEngine;
 using BF;
 
-public partial class Fight : BF.StateMachineBehaviour<Fight> , UnityEngine.EventSystems.IPointerClickHandler, UnityEngine.EventSystems.IBeginDragHandler, UnityEngine.EventSystems.IDragHandler, UnityEngine.EventSystems.IEndDragHandler
+public partial class Fight : StateMachineBehaviour<Fight> , UnityEngine.EventSystems.IPointerClickHandler, UnityEngine.EventSystems.IBeginDragHandler, UnityEngine.EventSystems.IDragHandler, UnityEngine.EventSystems.IEndDragHandler
 {
     //===========================================================================
     // バトル開始時のパラメータ

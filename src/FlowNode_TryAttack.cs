@@ -109,8 +109,8 @@ public class FlowNode_TryAttack : FlowNode
 							continue;
 						}
 						
-						Engine.EffectWork	ew_ = engine.CheckEffect(null, null, attacker.fighter, attacker, skill, skill.data.evokeEffects, BF.Data.Effect.Type.NOP, CardSelectNG.Type.Evoke, null);
-						// A non-null work from CheckEffect means the evoke effect cannot apply
+						CardSelectNG	ew_ = engine.CheckEffect(null, null, attacker.fighter, attacker, skill, skill.data.evokeEffects, BF.Data.Effect.Type.NOP, CardSelectNG.Type.Evoke, null);
+						// A non-null result from CheckEffect means the evoke effect cannot apply
 						// now, so this tag is skipped.
 						if (ew_ != null)
 						{
