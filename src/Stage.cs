@@ -34,8 +34,6 @@ public class Stage : BF.Stage {
 
 		public Card(BF.Card card) : base(null, card.uniqueID, card.dataID) {
 			this.card = card;
-			this.fighter = card.fighter;
-			this.state = card.state;
 		}
 	}
 }

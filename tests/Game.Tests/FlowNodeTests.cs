@@ -1,0 +1,43 @@
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class FlowNodeTests : GameTest
+	{
+		static T Node<T>(GameObject graph) where T : FlowNode
+		{
+			var go = new GameObject(typeof(T).Name);
+			go.transform.SetParent(graph.transform, false);
+			return go.AddComponent<T>();
+		}
+
+		static void Link(FlowNode from, int outPin, FlowNode to, int inPin)
+		{
+			from.links.Add(new FlowNode.Link { outPin = outPin, target = to, inPin = inPin });
+		}
+
+		[Fact]
+		public void AGraphRunsItsLinkedNodesFromStartupAndFinishesItsPlayer()
+		{
+			var graph = new GameObject("Graph");
+			graph.SetActive(false);
+			var player = graph.AddComponent<FlowNodePlayer>();
+			var startup = Node<FlowNode_Startup>(graph);
+			var set = Node<FlowNode_SetVariable>(graph);
+			var check = Node<FlowNode_CheckIntVariable>(graph);
+			var finish = Node<FlowNode_FinishPlayer>(graph);
+			set.variableNameB = check.variableNameA = "n";
+			set.valueA = check.valueB = 7;
+			Link(startup, 1, set, 1);
+			Link(set, 10, check, 1);
+			Link(check, 100, finish, FlowNode_FinishPlayer.PIN_INPUT);
+			graph.SetActive(true);
+			Assert.False(set.enabled);
+			Assert.False(player.isFinish);
+
+			FrameLoop.RunFrame();
+			Assert.True(player.isFinish, "n was set to 7 before it was compared, so the Yes link finished the player");
+		}
+	}
+}
