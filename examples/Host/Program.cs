@@ -109,7 +109,8 @@ static class Program
 			foreach (var t in root.GetComponentsInChildren<Transform>())
 			{
 				var go = t.gameObject;
-				var texts = go.GetComponents<Text>().Select(x => x.shownText).Where(s => !string.IsNullOrEmpty(s)).ToArray();
+				var texts = go.GetComponents<Text>().Select(x => "\"" + (x.shownText ?? "").Replace("\n", "\\n") + "\"").Where(s => s != "\"\"")
+					.Concat(go.GetComponents<Image>().Where(x => x.sprite != null).Select(x => "image " + x.sprite.name)).ToArray();
 				var taps = go.GetComponents<MonoBehaviour>().SelectMany(Pressable).Distinct().ToArray();
 				bool clickable = go.GetComponents<IPointerClickHandler>().Any();
 				if (texts.Length == 0 && taps.Length == 0 && !clickable) continue;
@@ -119,7 +120,7 @@ static class Program
 				if (kinds.Length > 0) text.Append(" [").Append(string.Join(", ", kinds)).Append(']');
 				if (!Interactable(go)) text.Append(" (not interactable)");
 				text.AppendLine();
-				foreach (var s in texts) text.Append("    \"").Append(s.Replace("\n", "\\n")).AppendLine("\"");
+				foreach (var s in texts) text.Append("    ").AppendLine(s);
 				if (taps.Length > 0) text.Append("    tap: ").AppendLine(string.Join(", ", taps));
 				if (clickable) text.AppendLine("    click");
 			}

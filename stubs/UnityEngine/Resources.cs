@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine: Resources and the asset types. No art ships: a prefab is a blank
-// object named after its path that carries the game's component of that name, with each serialized
-// component or GameObject field filled by a blank child; sprites, textures, sounds, materials and
-// animator controllers are blank placeholders. Text and ScriptableObject assets are read from files
-// under the Resources folder beside the program.
+// object named after its path that carries the game's component of that name (or the objects and
+// components its ".prefab" text file lists), with each serialized component or GameObject field
+// filled by a blank child; sprites, textures, sounds, materials and animator controllers are blank
+// placeholders. Text and ScriptableObject assets are read from files under the Resources folder
+// beside the program.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,7 +70,7 @@ namespace UnityEngine
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			if (type == typeof(GameObject))
 			{
-				if (!prefabs.TryGetValue(path, out var prefab)) prefabs[path] = prefab = BlankPrefab(name);
+				if (!prefabs.TryGetValue(path, out var prefab)) prefabs[path] = prefab = BlankPrefab(path, name);
 				return prefab;
 			}
 			if (type == typeof(TextAsset))
@@ -99,33 +100,75 @@ namespace UnityEngine
 			return Directory.GetFiles(dir, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault();
 		}
 
-		static GameObject BlankPrefab(string name)
+		/// <summary>
+		/// A prefab: the file "(path).prefab" under Resources, where one is written, lists its objects
+		/// as lines "child/path: Component, Component" ("." is the root); otherwise the root carries the
+		/// game's component of the prefab's name. Then every empty serialized component or GameObject
+		/// field is filled with the child of the field's name, made blank where there is none.
+		/// </summary>
+		static GameObject BlankPrefab(string path, string name)
 		{
 			var go = new GameObject(name, false);
-			var type = GameComponentType(name);
-			if (type != null) Fill(go, AddBlank(go, type), new HashSet<Type> { type });
+			var file = Path.Combine(Folder, path + ".prefab");
+			if (File.Exists(file))
+			{
+				foreach (var line in File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l != "" && !l.StartsWith("#")))
+				{
+					int colon = line.IndexOf(':');
+					var target = Child(go, colon < 0 ? line : line.Substring(0, colon).Trim());
+					if (colon < 0) continue;
+					foreach (var typeName in line.Substring(colon + 1).Split(',').Select(t => t.Trim()).Where(t => t != ""))
+					{
+						var type = GameComponentType(typeName) ?? throw new ArgumentException(file + ": no component " + typeName);
+						AddBlank(target, type);
+					}
+				}
+			}
+			else
+			{
+				var type = GameComponentType(name);
+				if (type != null) AddBlank(go, type);
+			}
+			foreach (var c in go.GetComponentsInChildren<Component>(true).ToArray()) Fill(c.gameObject, c, new HashSet<Type> { c.GetType() });
+			return go;
+		}
+
+		static GameObject Child(GameObject go, string path)
+		{
+			if (path == ".") return go;
+			foreach (var part in path.Split('/'))
+			{
+				var next = go.transform.Find(part);
+				if (next == null)
+				{
+					next = new GameObject(part, false).transform;
+					next.SetParentInternal(go.transform);
+				}
+				go = next.gameObject;
+			}
 			return go;
 		}
 
 		static Component AddBlank(GameObject go, Type type)
 		{
 			if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
-			var c = (Component)Activator.CreateInstance(type, true);
+			var c = go.GetComponent(type);
+			if (c != null) return c;
+			c = (Component)Activator.CreateInstance(type, true);
 			go.AddInternal(c);
 			return c;
 		}
 
-		/// <summary>Fills each empty serialized field of a component or GameObject type with a blank child.</summary>
 		static void Fill(GameObject go, Component c, HashSet<Type> path)
 		{
+			if (c.GetType().Assembly == typeof(Object).Assembly) return;
 			foreach (var f in Object.SerializedFields(c.GetType()))
 			{
 				var t = f.FieldType;
 				bool isObject = t == typeof(GameObject);
 				if (!isObject && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) continue;
 				if (f.GetValue(c) != null || path.Contains(t)) continue;
-				var child = new GameObject(f.Name, false);
-				child.transform.SetParentInternal(go.transform);
+				var child = Child(go, f.Name);
 				if (isObject) { f.SetValue(c, child); continue; }
 				var part = AddBlank(child, t);
 				f.SetValue(c, part);

@@ -100,11 +100,16 @@ namespace UnityEngine.UI
 		public bool interactable { get { return interactableField; } set { interactableField = value; } }
 	}
 
-	public class Button : Selectable
+	public class Button : Selectable, IPointerClickHandler
 	{
 		public class ButtonClickedEvent : UnityEvent { }
 		public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 		public Image image { get { return GetComponent<Image>(); } }
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (interactable && isActiveAndEnabled) onClick.Invoke();
+		}
 	}
 
 	public class Slider : Selectable
