@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
 
-public class FriendListItem : MonoBehaviour
+public partial class FriendListItem : MonoBehaviour
 {
 	[SerializeField]
 	public UIText userName;

@@ -2,9 +2,10 @@ using UnityEngine;
 
 /// <summary>
 /// The start of the game and the owner of the menus. On start it creates the managers that the
-/// screens use, loads the messages and opens the battle menu. The screens ask for the next menu
-/// through next; each request closes the open menu and opens the one asked for, even when it is
-/// the same.
+/// screens use, loads the master data, the messages and the save, and opens the battle menu. The
+/// screens ask for the next menu through next; each request closes the open menu and opens the one
+/// asked for, even when it is the same. MenuTop sits on the navigation layer as the tab bar that
+/// leads to the battle menu and the options.
 /// </summary>
 public class MenuTop : MonoBehaviour
 {
@@ -18,7 +19,6 @@ public class MenuTop : MonoBehaviour
 		FriendList,
 		FriendInfo,
 		RewardCard,
-		Campaign,
 	}
 
 	public static MenuTop Instance
@@ -26,6 +26,11 @@ public class MenuTop : MonoBehaviour
 		get;
 		private set;
 	}
+
+	/// <summary>
+	/// The friend whose information FriendInfo shows.
+	/// </summary>
+	public SaveManager.User friend;
 
 	Menu? request;
 	Menu current;
@@ -54,6 +59,7 @@ public class MenuTop : MonoBehaviour
 		Create<FPSManager>();
 		Create<StageRoot>();
 		Create<UIRoot>();
+		Create<SaveManager>();
 	}
 
 	static T Create<T>() where T : Component
@@ -63,10 +69,47 @@ public class MenuTop : MonoBehaviour
 
 	void Start()
 	{
+		transform.SetParent(UIRoot.Instance.GetLayerRoot(UIRoot.Layer.Navigation).transform, false);
+		AssetBundleManager.Instance.Load("Master");
+		BF.Data.Load(ResourceManager.Instance.LoadABAsset<TextAsset>("Master/master.json").text);
+		AssetBundleManager.Instance.Unload("Master");
 		AssetBundleManager.Instance.Load("Localize");
 		MessageManager.Instance.Load();
 		AssetBundleManager.Instance.Unload("Localize");
+		ApplySoundOptions();
+		UIRoot.Instance.Load(UIRoot.Layer.Navigation, "Menu/MasterVersion");
 		next = Menu.Battle;
+	}
+
+	/// <summary>
+	/// The saved volumes, or silence for a muted channel.
+	/// </summary>
+	static void ApplySoundOptions()
+	{
+		SaveManager.OptionData data = SaveManager.Instance.GetCurrentOptionData();
+		if (data == null)
+		{
+			return;
+		}
+		BGMManager.Instance.volume = data.BGMisMute ? 0f : data.BGMVolume;
+		SEManager.Instance.volume = data.SEisMute ? 0f : data.SEVolume;
+		VoiceManager.Instance.volume = data.VoiceIsMute ? 0f : data.VoiceVolume;
+	}
+
+	/// <summary>
+	/// The tab to the battle menu.
+	/// </summary>
+	public void OnClickBattle()
+	{
+		next = Menu.Battle;
+	}
+
+	/// <summary>
+	/// The tab to the options.
+	/// </summary>
+	public void OnClickOption()
+	{
+		next = Menu.Option;
 	}
 
 	void Update()
@@ -100,6 +143,21 @@ public class MenuTop : MonoBehaviour
 		{
 			case Menu.Battle:
 				child = MenuBattle.Open(root);
+				break;
+			case Menu.Option:
+				child = MenuOption.Open(root);
+				break;
+			case Menu.PlayerInfo:
+				child = PlayerInfo.Open(root);
+				break;
+			case Menu.FriendList:
+				child = FriendList.Open(root);
+				break;
+			case Menu.FriendInfo:
+				child = FriendUserInfo.Open(root, friend);
+				break;
+			case Menu.RewardCard:
+				child = RewardCard.Open(root);
 				break;
 			default:
 				Dbg.Log("MenuTop: " + menu + " is not joined yet");

@@ -26,12 +26,12 @@ public class OKDialog : MonoBehaviour
         WindowAnimation.Close(this.gameObject, null);
     }
 
-    public static OKDialog Open(GameObject parent, string message, OnClickCallbackFunc ok)
+    public static OKDialog Open(GameObject parent, string message, OnClickCallbackFunc ok = null)
     {
         return (OpenCore(UIRoot.Instance.Load(parent, "Common/OKDialog"), message, ok));
     }
 
-    public static OKDialog Open(UIRoot.Layer layer, string message, OnClickCallbackFunc ok)
+    public static OKDialog Open(UIRoot.Layer layer, string message, OnClickCallbackFunc ok = null)
     {
         return (OpenCore(UIRoot.Instance.Load(layer, "Common/OKDialog"), message, ok));
     }

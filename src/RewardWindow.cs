@@ -67,7 +67,7 @@ public class RewardWindow : MonoBehaviour
 
         // エフェクトを削除
         var kf = RewardCardParam.Instance;
-        if (kf.effectTable.GetTable().ContainsKey(data.dataName))
+        if (data.dataName != null && kf.effectTable.GetTable().ContainsKey(data.dataName))
         {
             var value = kf.effectTable.GetTable()[data.dataName];
             
@@ -151,7 +151,7 @@ public class RewardWindow : MonoBehaviour
                     state = EffectState.Playing;
 
                     var i = RewardCardParam.Instance;
-                    if (i.effectTable.GetTable().ContainsKey(data.dataName))
+                    if (data.dataName != null && i.effectTable.GetTable().ContainsKey(data.dataName))
                     {
                         var value = i.effectTable.GetTable()[data.dataName];
                         
@@ -174,7 +174,7 @@ public class RewardWindow : MonoBehaviour
                     rate = Mathf.Max(rate, 0f);
                     // イメージのアルファだめだったので…
                     var i = RewardCardParam.Instance;
-                    if (i.effectTable.GetTable().ContainsKey(data.dataName))
+                    if (data.dataName != null && i.effectTable.GetTable().ContainsKey(data.dataName))
                     {
                         var value = i.effectTable.GetTable()[data.dataName];
                         
@@ -221,7 +221,7 @@ public class RewardWindow : MonoBehaviour
                         state = EffectState.Closing;
                         
                         // エフェクトを削除
-                        if (i.effectTable.GetTable().ContainsKey(data.dataName))
+                        if (data.dataName != null && i.effectTable.GetTable().ContainsKey(data.dataName))
                         {
                             var value = i.effectTable.GetTable()[data.dataName];
                             

@@ -92,6 +92,7 @@ static class Program
 	static GameObject Target(string[] words)
 	{
 		if (words.Length < 2 || !int.TryParse(words[1], out var n)) throw new HostError("which object? give its number from show");
+		if (shown.Count == 0) Screen(true);
 		if (n < 1 || n > shown.Count) throw new HostError("no object " + n + " (show lists 1 to " + shown.Count + ")");
 		var go = shown[n - 1];
 		if (go == null || !go.activeInHierarchy) throw new HostError("object " + n + " is gone; show again");
@@ -110,10 +111,13 @@ static class Program
 			{
 				var go = t.gameObject;
 				var texts = go.GetComponents<Text>().Select(x => "\"" + (x.shownText ?? "").Replace("\n", "\\n") + "\"").Where(s => s != "\"\"")
-					.Concat(go.GetComponents<Image>().Where(x => x.sprite != null).Select(x => "image " + x.sprite.name)).ToArray();
+					.Concat(go.GetComponents<Image>().Where(x => x.sprite != null).Select(x => "image " + x.sprite.name))
+					.Concat(go.GetComponents<Slider>().Select(x => "slider " + x.value.ToString("0.00", CultureInfo.InvariantCulture))).ToArray();
 				var taps = go.GetComponents<MonoBehaviour>().SelectMany(Pressable).Distinct().ToArray();
 				bool clickable = go.GetComponents<IPointerClickHandler>().Any();
-				if (texts.Length == 0 && taps.Length == 0 && !clickable) continue;
+				// A blank object with nothing in it stands for a picture (a mark or an icon) that is on screen.
+				bool mark = go.GetComponents<Component>().Length == 1 && go.transform.childCount == 0 && t.parent != root.transform;
+				if (texts.Length == 0 && taps.Length == 0 && !clickable && !mark) continue;
 				list.Add(go);
 				text.Append(list.Count).Append(' ').Append(Path(go, root.transform));
 				var kinds = go.GetComponents<MonoBehaviour>().Select(c => c.GetType()).Where(c => c.Assembly != typeof(GameObject).Assembly).Select(c => c.Name).ToArray();
@@ -123,6 +127,7 @@ static class Program
 				foreach (var s in texts) text.Append("    ").AppendLine(s);
 				if (taps.Length > 0) text.Append("    tap: ").AppendLine(string.Join(", ", taps));
 				if (clickable) text.AppendLine("    click");
+				if (mark) text.AppendLine("    (a picture)");
 			}
 		}
 		if (number) shown = list;

@@ -133,6 +133,17 @@ namespace UnityEngine
 			return go;
 		}
 
+		/// <summary>What the engine's serializer gives a field with no value: an empty string, array or list, or a new serializable object.</summary>
+		static object Empty(Type t)
+		{
+			if (t == typeof(string)) return "";
+			if (t.IsArray) return Array.CreateInstance(t.GetElementType(), 0);
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
+			if (!t.IsValueType && !typeof(Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && t.GetConstructor(Type.EmptyTypes) != null)
+				return Activator.CreateInstance(t);
+			return null;
+		}
+
 		static GameObject Child(GameObject go, string path)
 		{
 			if (path == ".") return go;
@@ -165,6 +176,11 @@ namespace UnityEngine
 			foreach (var f in Object.SerializedFields(c.GetType()))
 			{
 				var t = f.FieldType;
+				if (f.GetValue(c) == null && Empty(t) is object empty)
+				{
+					f.SetValue(c, empty);
+					continue;
+				}
 				bool isObject = t == typeof(GameObject);
 				if (!isObject && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) continue;
 				if (f.GetValue(c) != null || path.Contains(t)) continue;

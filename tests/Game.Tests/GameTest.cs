@@ -10,8 +10,12 @@ namespace Game.Tests
 	/// <summary>Each test starts from an empty scene and sees a script's exception as a failure.</summary>
 	public abstract class GameTest : IDisposable
 	{
+		/// <summary>The save's folder, new for each test.</summary>
+		protected readonly string dataDir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
 		protected GameTest()
 		{
+			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 			FrameLoop.Reset();
 			FrameLoop.throwExceptions = true;
 		}
@@ -33,6 +37,18 @@ namespace Game.Tests
 		protected static T Open<T>(UIRoot.Layer layer = UIRoot.Layer.Normal) where T : Component
 		{
 			return UIRoot.Instance.GetLayerRoot(layer).GetComponentInChildren<T>();
+		}
+
+		/// <summary>The open window of that type on any layer.</summary>
+		protected static T Find<T>() where T : Component
+		{
+			return UIRoot.Instance.GetComponentInChildren<T>();
+		}
+
+		/// <summary>Runs frames until the screens settle.</summary>
+		protected static void Run(int frames = 15)
+		{
+			FrameLoop.RunFrames(frames);
 		}
 	}
 }

@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class MenuTests : GameTest
+	{
+		static MenuOptionTop OpenOptions(MenuTop top)
+		{
+			top.OnClickOption();
+			Run();
+			return Find<MenuOptionTop>();
+		}
+
+		[Fact]
+		public void OptionsAreSavedAndStillThereAfterARestart()
+		{
+			OpenOptions(StartGame()).OnClickGameSettings();
+			Run();
+			var option = Find<Option>();
+			option.button1.GetComponent<Button>().OnPointerClick(null);
+			option.OnClickBGMMute();
+			option.OnClickBack();
+			Run();
+			Assert.NotNull(Find<MenuOptionTop>());
+
+			FrameLoop.Reset();
+			StartGame();
+			var data = SaveManager.Instance.GetCurrentOptionData();
+			Assert.False(data.renderCardDraw);
+			Assert.True(data.BGMisMute);
+			Assert.Equal(0f, BGMManager.Instance.volume);
+			Assert.Equal(1f, SEManager.Instance.volume);
+		}
+
+		[Fact]
+		public void PlayerInfoLeadsToTheFriendsAndTheirResults()
+		{
+			var top = StartGame();
+			Assert.Empty(SaveManager.Instance.GetFriendsInfo());
+			SaveManager.Instance.AddFightResult("a", "Ann", "Ann", Fight.Result.Win);
+			SaveManager.Instance.AddFightResult("b", "Bob", "Bob", Fight.Result.Lose);
+			SaveManager.Instance.AddFightResult("a", "Ann", "Ann", Fight.Result.Lose);
+			SaveManager.Instance.AddFightResult("a", "Ann", "Ann", Fight.Result.Draw);
+
+			OpenOptions(top).OnClickPlayerInfo();
+			Run();
+			var info = Find<PlayerInfo>();
+			Assert.Equal("Friends: 2", info.friendNum.text);
+			info.OnClickFriendList();
+			Run();
+			var items = Find<FriendList>().GetComponentsInChildren<FriendListItem>();
+			Assert.Equal(new[] { "Ann", "Bob" }, items.Select(i => i.userName.text));
+			items[0].OnClick();
+			Run();
+			var friend = Find<FriendUserInfo>();
+			Assert.Equal("Ann", friend.playerName.text);
+			Assert.Equal("Wins 1 / Losses 1", friend.fightResult.text);
+			friend.OnClickBack();
+			Run();
+			Assert.NotNull(Find<FriendList>());
+		}
+
+		[Fact]
+		public void ARewardIsReceivedOnceWhenItsFriendCountIsReached()
+		{
+			var top = StartGame();
+			top.next = MenuTop.Menu.RewardCard;
+			Run();
+			var item = Find<RewardCardItem>();
+			Assert.False(item.receiveOK.activeSelf);
+			item.OnClick();
+			Run();
+			Assert.Equal("You need more friends for this reward.", Find<OKDialog>().messageText.text);
+			Find<OKDialog>().OnClickOK();
+
+			SaveManager.Instance.AddFightResult("a", "Ann", "Ann", Fight.Result.Win);
+			top.next = MenuTop.Menu.RewardCard;
+			Run();
+			item = Find<RewardCardItem>();
+			Assert.True(item.receiveOK.activeSelf);
+			item.OnClick();
+			Run();
+			Find<RewardWindow>().OnClick(true);
+			for (int i = 0; i < 3; i++)
+			{
+				Run();
+				Find<RewardCardDialog>().OnClick(true);
+			}
+			Run(40);
+			Assert.True(item.received.activeSelf);
+			Assert.Equal(new[] { 1 }, SaveManager.Instance.GetSaveData().GetReceivedRewardIDs());
+			Assert.Contains("\"receivedRewardIDs\":[1]", File.ReadAllText(Path.Combine(dataDir, "save.json")));
+
+			item.OnClick();
+			Run();
+			Assert.Equal("You have received this reward.", Find<OKDialog>().messageText.text);
+			Assert.False(SaveManager.Instance.ReceiveReward(1));
+		}
+
+		[Fact]
+		public void TheOptionPagesShowTheirTextAndOpenTheirAddresses()
+		{
+			var top = StartGame();
+			var log = new StringWriter();
+			var console = Console.Out;
+			Console.SetOut(log);
+			try
+			{
+				OpenOptions(top).OnClickCopyRight();
+				Run();
+				Assert.StartsWith("Copyright", Find<MenuCopyRight>().textUI.shownText);
+				Find<MenuCopyRight>().OnClickClose();
+				foreach (var open in new Action<MenuOptionTop>[] { m => m.OnClickTerms(), m => m.OnClickPrivacyPolicy(), m => m.OnClickLaw() })
+				{
+					Run();
+					open(Find<MenuOptionTop>());
+					Run();
+					Find<MenuWebView>().OnClickClose();
+				}
+				Run();
+				Find<MenuOptionTop>().OnClickCampaign();
+				Run();
+				Find<YesNoDialog>().OnClick(true);
+				Run();
+				Find<MenuOptionTop>().OnClickContact();
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			var data = BF.Data.Instance;
+			var opened = log.ToString().Split('\n').Where(l => l.StartsWith("OpenURL: ")).Select(l => l.Substring(9).Trim()).ToArray();
+			Assert.Equal(new[] { data.termsURL, data.privacyPolicyURL, data.lawURL, data.campainURL }, opened.Take(4));
+			Assert.StartsWith("mailto:" + data.mailAddress + "?subject=", opened[4]);
+			Assert.Contains(Uri.EscapeDataString("User ID: " + SaveManager.Instance.userGuid), opened[4]);
+		}
+	}
+}
