@@ -1,6 +1,9 @@
 using UnityEngine;
 
 public class StateMachineBehaviour<T> : MonoBehaviour {
+	/// <summary>The base of the states a subclass nests.</summary>
+	public class State : StateMachine<T>.State {}
+
 	private StateMachine<T> mStateMachine = new StateMachine<T>();
 
     //アプリ終了フラグ

@@ -89,4 +89,12 @@ public class UIRoot : MonoBehaviour
 		go.transform.SetParent(parent == null ? GetLayerRoot(Layer.Normal).transform : parent.transform, false);
 		return go;
 	}
+
+	/// <summary>
+	/// Opens the game's page in the store, where a newer version can be had.
+	/// </summary>
+	public void OpenStore()
+	{
+		Application.OpenURL(BF.Data.Instance.storeURL);
+	}
 }

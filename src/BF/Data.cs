@@ -20,6 +20,10 @@ namespace BF
         public string termsURL;
         public string privacyPolicyURL;
         public string lawURL;
+        /// <summary>
+        /// The game's page in the store, opened when the other versus player has a newer version.
+        /// </summary>
+        public string storeURL;
         public string mailAddress;
         public string mailSubject;
         /// <summary>

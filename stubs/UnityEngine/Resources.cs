@@ -104,7 +104,8 @@ namespace UnityEngine
 		/// A prefab: the file "(path).prefab" under Resources, where one is written, lists its objects
 		/// as lines "child/path: Component, Component" ("." is the root); otherwise the root carries the
 		/// game's component of the prefab's name. Then every empty serialized component or GameObject
-		/// field is filled with the child of the field's name, made blank where there is none.
+		/// field is filled with the child of the field's name, made blank where there is none, and a
+		/// component array with the children of the child of its name.
 		/// </summary>
 		static GameObject BlankPrefab(string path, string name)
 		{
@@ -144,6 +145,17 @@ namespace UnityEngine
 			return null;
 		}
 
+		/// <summary>A component array: the components of its type on the children of the child of its name, in order.</summary>
+		static Array Elements(GameObject go, string name, Type t)
+		{
+			var parent = go.transform.Find(name);
+			if (!t.IsArray || !typeof(Component).IsAssignableFrom(t.GetElementType()) || parent == null) return null;
+			var parts = Enumerable.Range(0, parent.childCount).Select(i => parent.GetChild(i).GetComponent(t.GetElementType())).Where(p => p != null).ToArray();
+			var array = Array.CreateInstance(t.GetElementType(), parts.Length);
+			Array.Copy(parts, array, parts.Length);
+			return array;
+		}
+
 		static GameObject Child(GameObject go, string path)
 		{
 			if (path == ".") return go;
@@ -178,7 +190,7 @@ namespace UnityEngine
 				var t = f.FieldType;
 				if (f.GetValue(c) == null && Empty(t) is object empty)
 				{
-					f.SetValue(c, empty);
+					f.SetValue(c, Elements(go, f.Name, t) ?? empty);
 					continue;
 				}
 				bool isObject = t == typeof(GameObject);
