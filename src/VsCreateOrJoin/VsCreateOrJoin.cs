@@ -291,8 +291,8 @@ namespace VsCreateOrJoin
 					self.RequestState<StateAnotherExit>();
 					return;
 				}
-				// Drains the queue in order. A version mismatch or a parse failure stops the drain
-				// for this frame and leaves later messages queued.
+				// Reads the queue in order up to the version message. Going to deck select, a
+				// version mismatch or a parse failure stops the read and leaves later messages queued.
 				while( PhotonManager.Instance.messages.Count > 0 )
 				{
 					PhotonManager.Message message = PhotonManager.Instance.messages[0];
@@ -324,6 +324,7 @@ namespace VsCreateOrJoin
 							break;
 						}
 						self.GotoDeckSelect();
+						break;
 					}
 				}
 			}
