@@ -32,6 +32,11 @@ public class MenuTop : MonoBehaviour
 	/// </summary>
 	public SaveManager.User friend;
 
+	/// <summary>
+	/// The versus battle being set up: this side's mode and the enemy, from VsTop.
+	/// </summary>
+	public Fight.SInitParam versus;
+
 	Menu? request;
 	Menu current;
 	MenuChild.IMenuChild child;
@@ -60,6 +65,7 @@ public class MenuTop : MonoBehaviour
 		Create<StageRoot>();
 		Create<UIRoot>();
 		Create<SaveManager>();
+		Create<PhotonManager>();
 	}
 
 	static T Create<T>() where T : Component
@@ -144,6 +150,10 @@ public class MenuTop : MonoBehaviour
 			case Menu.Battle:
 				child = MenuBattle.Open(root);
 				break;
+			case Menu.Vs:
+				// VsTop closes itself; its callback asks for the next menu.
+				VsTop.Open(root, OnVsCallback);
+				break;
 			case Menu.Option:
 				child = MenuOption.Open(root);
 				break;
@@ -166,5 +176,20 @@ public class MenuTop : MonoBehaviour
 				break;
 		}
 		UICanvasGroupStack.UpdateTree();
+	}
+
+	void OnVsCallback(VsTop.Callback type, string enemyName, string enemyNameOriginal, string enemyGuid)
+	{
+		if (type != VsTop.Callback.EXIT_VS)
+		{
+			bool f1 = type == VsTop.Callback.GOTO_DECK_SELECT_F1;
+			versus = new Fight.SInitParam();
+			versus.mode = f1 ? Fight.Mode.NETWORK_F1 : Fight.Mode.NETWORK_F2;
+			versus.enemyName = enemyName;
+			versus.enemyNameOriginal = enemyNameOriginal;
+			versus.enemyGUID = enemyGuid;
+			Dbg.Log("MenuTop: versus as " + (f1 ? "F1" : "F2") + " against " + enemyName);
+		}
+		next = Menu.Battle;
 	}
 }
