@@ -263,5 +263,6 @@ public class DisplayAct : MonoBehaviour
         Attack,
         WaitAnotherFighter,
         BuddyCall,
+        SynchroCast,
     }
 }

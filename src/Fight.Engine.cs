@@ -5,14 +5,6 @@ using BF;
 /// </summary>
 public partial class Fight : StateMachineBehaviour<Fight>
 {
-    // The same enum is in Fight.3.cs, which is not yet built; this copy goes when it is.
-    public enum COMLevel
-    {
-        EASY,
-        NORMAL,
-        HARD,
-    }
-
     public Engine engine { get; private set; }
     public Stage stage { get; private set; }
 

@@ -28,7 +28,7 @@ public class PhaseTelop : MonoBehaviour
     /// <summary>
     /// The callback runs once the Cutin clip ends, right before the object destroys itself.
     /// </summary>
-    public static PhaseTelop Open(UIRoot.Layer layer, PhaseType type, bool isEnemy, FinishCallbackFunc finishCallback)
+    public static PhaseTelop Open(UIRoot.Layer layer, PhaseType type, bool isEnemy, FinishCallbackFunc finishCallback = null)
     {
         GameObject parent = UIRoot.Instance.Load(layer, "Common/PhaseTelop");
         if (parent == null)

@@ -92,7 +92,7 @@ public class RenderImageNum : MonoBehaviour
 
     private void Load()
     {
-        // Sprites load once. Later calls keep the sprites they already have.
+        // Sprites load once here; SetFileName loads those of a new file.
         if (sprites == null)
         {
             createList.Clear();
@@ -195,6 +195,7 @@ public class RenderImageNum : MonoBehaviour
     public void SetFileName(string fileName)
     {
         data.ChangeFileName(fileName);
+        sprites = Resources.LoadAll<Sprite>(path + data.filename);
     }
 
 

@@ -106,7 +106,7 @@ public class SelectGaugeItem : MonoBehaviour
     /// </summary>
     private void LateUpdate()
     {
-        if (selectedEffect.GetActive())
+        if (selectedEffect.activeSelf)
         {
             // The highlight is reparented to the grandparent, so this item's own offset plus its
             // parent's offset gives its position there; recomputed every frame so it follows a

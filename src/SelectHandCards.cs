@@ -263,7 +263,7 @@ public class SelectHandCards : MonoBehaviour {
 		List<BF.Card> cards,
 		OnCallback callback,
 		ButtonType cancelButtonType,
-		string cancelText)
+		string cancelText = null)
 	{
 		// Effects are ended before the items that carry them are destroyed in ResetCards.
 		FinishAllSelectEffect();

@@ -9,7 +9,7 @@ public class Telop : MonoBehaviour
 {
     public UIText messageText;
 
-    public static Telop Open(UIRoot.Layer layer, string message, TelopAnimation.FinishCallbackFunc finishCallback)
+    public static Telop Open(UIRoot.Layer layer, string message, TelopAnimation.FinishCallbackFunc finishCallback = null)
     {
         GameObject parent = UIRoot.Instance.Load(layer, "Common/Telop");
         if (parent == null)

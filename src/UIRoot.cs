@@ -76,6 +76,21 @@ public class UIRoot : MonoBehaviour
 	}
 
 	/// <summary>
+	/// The point of the canvas over a world position as the main camera sees it. With
+	/// checkOnScreen, false when the position is off the screen.
+	/// </summary>
+	public bool CalcCanvasPosition(Vector3 worldPosition, bool checkOnScreen, out Vector2 canvasPosition)
+	{
+		Vector2 screen = RectTransformUtility.WorldToScreenPoint(Camera.main, worldPosition);
+		canvasPosition = Vector2.zero;
+		if (checkOnScreen && (screen.x < 0 || screen.x > Screen.width || screen.y < 0 || screen.y > Screen.height))
+		{
+			return false;
+		}
+		return RectTransformUtility.ScreenPointToLocalPointInRectangle((RectTransform)transform, screen, GetComponent<Canvas>().worldCamera, out canvasPosition);
+	}
+
+	/// <summary>
 	/// Makes a copy of the prefab under the parent, or under the Normal layer when there is none.
 	/// </summary>
 	public GameObject Instantiate(GameObject parent, GameObject prefab)

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,6 +11,18 @@ public class UIText : Text
 {
 	[SerializeField]
 	string mText = "";
+
+	/// <summary>
+	/// An icon named in the text as "[@path:]": its help text, and what a tap on it calls.
+	/// </summary>
+	public class IconData
+	{
+		public string path;
+		public string detail;
+		public Action<string> callback;
+	}
+
+	List<IconData> iconDatas = new List<IconData>();
 
 	/// <summary>
 	/// True from setting text until the label is laid out at the end of the frame.
@@ -33,6 +47,29 @@ public class UIText : Text
 	public void SetDirectText(string s, bool append = true)
 	{
 		base.text = append ? mText + s : s;
+	}
+
+	/// <summary>
+	/// The icons a tap in the text can open; each is called back with its detail.
+	/// </summary>
+	public void SetIconData(List<IconData> datas)
+	{
+		iconDatas = datas;
+	}
+
+	/// <summary>
+	/// A tap on the icon of the path calls its callback with its detail; false when the text has
+	/// no such icon.
+	/// </summary>
+	public bool TapIcon(string path)
+	{
+		IconData icon = iconDatas.Find(i => i.path == path);
+		if (icon == null || icon.callback == null)
+		{
+			return false;
+		}
+		icon.callback(icon.detail);
+		return true;
 	}
 
 	void LateUpdate()

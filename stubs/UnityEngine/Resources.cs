@@ -1,9 +1,11 @@
 // Stand-in for the Unity engine: Resources and the asset types. No art ships: a prefab is a blank
-// object named after its path that carries the game's component of that name (or the objects and
-// components its ".prefab" text file lists), with each serialized component or GameObject field
-// filled by a blank child; sprites, textures, sounds, materials and animator controllers are blank
-// placeholders. Text and ScriptableObject assets are read from files under the Resources folder
-// beside the program.
+// object named after its path that carries the game's component of that name (or the objects,
+// components and field values its ".prefab" text file lists), with each serialized component or
+// GameObject field filled by a blank child, or by the component of a parent object when the field's
+// type is one the prefab is filling further up; sprites, textures, sounds, materials and animator
+// controllers are blank placeholders, and a sprite sheet holds the ten digits (the game's sheets
+// are number fonts). Text and ScriptableObject assets are read from files under the Resources
+// folder beside the program.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,7 +93,11 @@ namespace UnityEngine
 			return placeholder;
 		}
 
-		public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+		public static T[] LoadAll<T>(string path) where T : Object
+		{
+			if (typeof(T) != typeof(Sprite)) return new T[0];
+			return Enumerable.Range(0, 10).Select(i => (T)(Object)new Sprite { name = i.ToString() }).ToArray();
+		}
 
 		static string FindFile(string path)
 		{
@@ -102,9 +108,12 @@ namespace UnityEngine
 
 		/// <summary>
 		/// A prefab: the file "(path).prefab" under Resources, where one is written, lists its objects
-		/// as lines "child/path: Component, Component" ("." is the root); otherwise the root carries the
-		/// game's component of the prefab's name. Then every empty serialized component or GameObject
-		/// field is filled with the child of the field's name, made blank where there is none.
+		/// as lines "child/path: Component, Component(field=value, field=value)" ("." is the root);
+		/// otherwise the root carries the game's component of the prefab's name. A value is an enum
+		/// name, a number, a string, a child path (for a component or GameObject field), a count of
+		/// blank elements or a list "[a, b]" of placeholder names (for a list or array field). Then
+		/// every empty serialized component or GameObject field is filled with the child of the
+		/// field's name, made blank where there is none.
 		/// </summary>
 		static GameObject BlankPrefab(string path, string name)
 		{
@@ -117,10 +126,20 @@ namespace UnityEngine
 					int colon = line.IndexOf(':');
 					var target = Child(go, colon < 0 ? line : line.Substring(0, colon).Trim());
 					if (colon < 0) continue;
-					foreach (var typeName in line.Substring(colon + 1).Split(',').Select(t => t.Trim()).Where(t => t != ""))
+					foreach (var entry in SplitTop(line.Substring(colon + 1)))
 					{
+						int open = entry.IndexOf('(');
+						var typeName = open < 0 ? entry : entry.Substring(0, open).Trim();
 						var type = GameComponentType(typeName) ?? throw new ArgumentException(file + ": no component " + typeName);
-						AddBlank(target, type);
+						var c = AddBlank(target, type);
+						if (open < 0) continue;
+						foreach (var assignment in SplitTop(entry.Substring(open + 1, entry.LastIndexOf(')') - open - 1)))
+						{
+							int eq = assignment.IndexOf('=');
+							var field = Object.SerializedFields(type).FirstOrDefault(f => f.Name == assignment.Substring(0, eq).Trim())
+								?? throw new ArgumentException(file + ": no field " + assignment + " in " + typeName);
+							field.SetValue(c, Value(target, field.FieldType, assignment.Substring(eq + 1).Trim()));
+						}
 					}
 				}
 			}
@@ -131,6 +150,56 @@ namespace UnityEngine
 			}
 			foreach (var c in go.GetComponentsInChildren<Component>(true).ToArray()) Fill(c.gameObject, c, new HashSet<Type> { c.GetType() });
 			return go;
+		}
+
+		/// <summary>Splits at the commas outside brackets.</summary>
+		static List<string> SplitTop(string s)
+		{
+			var parts = new List<string>();
+			int depth = 0, start = 0;
+			for (int i = 0; i <= s.Length; i++)
+			{
+				if (i < s.Length && (s[i] == '(' || s[i] == '[')) depth++;
+				else if (i < s.Length && (s[i] == ')' || s[i] == ']')) depth--;
+				else if (i == s.Length || s[i] == ',' && depth == 0)
+				{
+					var part = s.Substring(start, i - start).Trim();
+					if (part != "") parts.Add(part);
+					start = i + 1;
+				}
+			}
+			return parts;
+		}
+
+		static object Value(GameObject go, Type type, string text)
+		{
+			if (type.IsEnum) return Enum.Parse(type, text);
+			if (type == typeof(GameObject)) return Child(go, text);
+			if (typeof(Component).IsAssignableFrom(type)) return AddBlank(Child(go, text), type);
+			var element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
+			if (element == null) return Convert.ChangeType(text.Trim('"'), type, System.Globalization.CultureInfo.InvariantCulture);
+			var items = text.StartsWith("[")
+				? SplitTop(text.Substring(1, text.Length - 2)).Select(n => { var o = Blank(element); ((Object)o).name = n; return o; }).ToList()
+				: Enumerable.Range(0, int.Parse(text)).Select(i => Blank(element)).ToList();
+			var list = (System.Collections.IList)Activator.CreateInstance(type.IsArray ? typeof(List<>).MakeGenericType(element) : type);
+			foreach (var item in items) list.Add(item);
+			if (!type.IsArray) return list;
+			var array = Array.CreateInstance(element, list.Count);
+			list.CopyTo(array, 0);
+			return array;
+		}
+
+		/// <summary>A list element: a placeholder asset, or a value whose asset fields hold placeholders.</summary>
+		static object Blank(Type type)
+		{
+			var o = Activator.CreateInstance(type, true);
+			if (o is Object) return o;
+			foreach (var f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (typeof(Object).IsAssignableFrom(f.FieldType) && !typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(GameObject))
+					f.SetValue(o, Activator.CreateInstance(f.FieldType, true));
+			}
+			return o;
 		}
 
 		static GameObject Child(GameObject go, string path)
@@ -167,7 +236,12 @@ namespace UnityEngine
 				var t = f.FieldType;
 				bool isObject = t == typeof(GameObject);
 				if (!isObject && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) continue;
-				if (f.GetValue(c) != null || path.Contains(t)) continue;
+				if (f.GetValue(c) != null) continue;
+				if (path.Contains(t))
+				{
+					for (var p = go.transform.parent; p != null && f.GetValue(c) == null; p = p.parent) f.SetValue(c, p.gameObject.GetComponent(t));
+					continue;
+				}
 				var child = Child(go, f.Name);
 				if (isObject) { f.SetValue(c, child); continue; }
 				var part = AddBlank(child, t);

@@ -6,7 +6,10 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.EventSystems
 {
-	public class UIBehaviour : MonoBehaviour { }
+	public class UIBehaviour : MonoBehaviour
+	{
+		public virtual bool IsActive() { return isActiveAndEnabled; }
+	}
 
 	public class BaseEventData { }
 
