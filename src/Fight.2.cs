@@ -102,7 +102,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
             {
                 if (self.displayAct == null)
                 {
-                    self.displayAct = DisplayAct.Create(UIRoot.Layer.Normal, DisplayAct.TextType.WaitAnotherFighter, isBlockInput: true);
+                    self.displayAct = DisplayAct.Create(UIRoot.Layer.Normal, DisplayAct.TextType.WaitAnotherFighter, true, 0.0f, true);
                 }
                 return;
             } else {
@@ -622,7 +622,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
             {
                 if (self.displayAct == null)
                 {
-                    self.displayAct = DisplayAct.Create(UIRoot.Layer.Normal, DisplayAct.TextType.WaitAnotherFighter, isBlockInput: true);
+                    self.displayAct = DisplayAct.Create(UIRoot.Layer.Normal, DisplayAct.TextType.WaitAnotherFighter, true, 0.0f, true);
                 }
                 return;
             } else {

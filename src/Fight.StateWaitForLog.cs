@@ -197,11 +197,11 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						foreach (Log.FighterLog fighter in log.fighters)
 						{
 							idList.AddRange(this.self.CreateUniqueIDs(fighter.cards));
-							// Once a local fighter is seen, me stays true. Any fighters that come
-							// after it in the list get no hand-to-gauge animation here, because
-							// the local charge is animated by the charge-selection state instead.
+							// The local fighter's charge is animated by the charge-selection state
+							// instead, so only the other fighters get the hand-to-gauge animation
+							// here.
 							me |= fighter.fighterID == this.self.myFighterID;
-							if (false == me)
+							if (fighter.fighterID != this.self.myFighterID)
 							{
 								StageFighterField field = this.self.stage.GetFighterField(fighter.fighterID);
 								field.StartChargeFromHandAnim(this.self.CreateUniqueIDs(fighter.cards));
@@ -287,18 +287,18 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					this.self.PlayFighterVoice(log.fighters[0].fighterID, "ChargeAndDraw");
 					break;
 				case Log.Type.ChargeAndDraw:
-					// CheckError comes before the camera move. The callback returns the first
-					// child log, so that child becomes the next entry to be executed.
+					// CheckError comes before the camera move; the move then hands over to the
+					// charge-and-draw handler.
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						ChargeAndDraw(log);
 					});
 					break;
 				case Log.Type.EndTurn:
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						TurnEnd(log);
 					});
 					break;
 				case Log.Type.StartTurn:
@@ -311,19 +311,19 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					}
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						TurnStart(log);
 					});
 					break;
 				case Log.Type.StartPhase:
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						StartPhase(log);
 					});
 					break;
 				case Log.Type.MainPhase:
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						MainPhase(log);
 					});
 					break;
 				case Log.Type.UpdateBoost:
@@ -394,10 +394,10 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						}
 
 						// 両プレイヤーから見えるように
-						foreach (var card in boost.cards)
+						foreach (var card in new HashSet<Card>(boost.cards))
 						{
-							// The power-up effect is played on both fighter fields, so the change
-							// is visible from either side of the board.
+							// The power-up effect is played once per card on both fighter fields,
+							// so the change is visible from either side of the board.
 							foreach (Fighter.ID id in Fighter.IDs)
 							{
 								StageFighterField field = this.self.stage.GetFighterField(id);
@@ -415,9 +415,9 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 							var assetName = item.skill.data.asset.boostName;
 							foreach (var card in item.cards)
 							{
-								// Special boost effects are placed on the turn player's field,
-								// using each card's current position.
-								StageFighterField field = this.self.engine.turnFighterID == this.self.myFighterID ? myField : anotherField;
+								// Special boost effects are placed on the card owner's field, using
+								// the card's current position.
+								StageFighterField field = card.fighter.fighterID == this.self.myFighterID ? myField : anotherField;
 								var path = string.Format("Effect/Prefabs/{0}Node.prefab", assetName);
 								var manager = field.GetStageCardManager(card.state.position);
 								if (manager == null)
@@ -426,8 +426,11 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 								}
 								else
 								{
-									var node = FlowNodePlayer.CreateABAsset(path, this.self, this.self.stage.gameObject, manager.transform);
-									node.pos = card.state.position;
+									var node = FlowNodePlayer.CreateABAsset(path, this.self, this.self.stage.gameObject, manager.transform, null);
+									if (node != null)
+									{
+										node.pos = card.state.position;
+									}
 								}
 							}
 						}
@@ -459,8 +462,8 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 							}
 							var defenseF2 = defenseF2Cards.Count <= 0 ? 0 : this.self.engine.CalcDefense(defenseF2Cards[0]);
 							// The attacker always fills its own side's slot. A missing defender,
-							// or a defender that is a Monster, shows -1, which means no number is
-							// displayed.
+							// or a defender that is not a Monster, shows -1, which means no number
+							// is displayed.
 							if (BattleCompare.instance.attackerIsMe)
 							{
 								BattleCompare.instance.SetNumF1(attackF1, true, strikeF1);
@@ -468,7 +471,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 								{
 									BattleCompare.instance.SetNumF2(-1, false, -1);
 								}
-								else if (defenseF2Cards[0].type != Card.Type.Monster)
+								else if (defenseF2Cards[0].type == BF.Data.Card.Type.Monster)
 								{
 									BattleCompare.instance.SetNumF2(defenseF2, false, -1);
 								}
@@ -485,7 +488,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 								{
 									BattleCompare.instance.SetNumF1(-1, false, -1);
 								}
-								else if (defenseF2Cards[0].type != Card.Type.Monster)
+								else if (defenseF2Cards[0].type == BF.Data.Card.Type.Monster)
 								{
 									BattleCompare.instance.SetNumF1(defenseF2, false, -1);
 								}
@@ -501,27 +504,27 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						StartPlayTimingNew(log);
 					});
 					break;
 				case Log.Type.SelectAction:
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						StartPlayTiming(log);
 					});
 					break;
 				case Log.Type.SelectCounter:
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						WaitPlayTimingCounter(log);
 					});
 					break;
 				case Log.Type.DoCounter:
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						EndPlayTimingNew(log);
 					});
 					break;
 				// Call plays the declaration voice and caption. DoCall, which follows, does the
@@ -610,7 +613,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						SelectDropsByMonsterSizeOver(log);
 					});
 					break;
 				case Log.Type.SetCard:
@@ -618,7 +621,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					// カードのバックをランダムに選ぶときと
 					// 決まっているときがある
 					// インスタンスにはバックの情報が入っていないので
-					if (parent.type == Log.Type.DoCall)
+					if (null != parent && parent.type == Log.Type.DoCall)
 					{
 						this.self.RequestState<Fight.StateCall>().Start(parent);
 						return;
@@ -633,20 +636,20 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						}
 					}
 
-					// Status panels and the phase display are hidden while cards are set. The
-					// callback then continues with the first child log.
+					// Status panels and the phase display are hidden while cards are set, and shown
+					// again once they are set.
 					CardStatusInfo.SetVisibleAll(false);
 					this.self.displayPhase.SetVisible(false);
 
 					this.self.RequestState<Fight.StateWaitForAnim<Fight.StateWaitForLog>>().SetCallback(() =>
 					{
-						return log.children[0];
+						PinchNew(log);
 					});
 					break;
 				case Log.Type.AttackPhase:
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						AttackPhase(log);
 					});
 					break;
 				case Log.Type.AttackPhaseAttack:
@@ -750,7 +753,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 				case Log.Type.Attack:
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						StartAttackPhase(log);
 					});
 					break;
 				case Log.Type.DoAttack:
@@ -984,11 +987,10 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						missTelop = Telop.Open(UIRoot.Layer.Normal, MessageManager.Instance.GetMessage("MSG3081"));
 					}
 
-					// missTelop may be null when captions are skipped. StateWaitForTelop still
-					// continues with the first child log.
+					// missTelop may be null when captions are skipped. StateWaitForTelop then goes
+					// on with the next log at once.
 					this.self.RequestState<Fight.StateWaitForTelop>().Start(missTelop, () =>
 					{
-						return log.children[0];
 					});
 					break;
 
@@ -996,7 +998,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						CloseAttackPhase(log);
 					});
 					break;
 				case Log.Type.ConfirmEndFinalPhase:
@@ -1198,28 +1200,28 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator count) =>
 					{
-						return log.children[0];
+						StatsSelectMultiAttack(log);
 					});
 					break;
 				case Log.Type.SelectPenetrate:
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator count) =>
 					{
-						return log.children[0];
+						StatsSelectPenetrate(log);
 					});
 					break;
 				case Log.Type.SelectCounterAttack:
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator count) =>
 					{
-						return log.children[0];
+						StatsCounterAttack(log);
 					});
 					break;
 				case Log.Type.SelectMonsterMove:
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						StatsSelectMonsterMove(log);
 					});
 					break;
 					case Log.Type.DoMonsterMove:
@@ -1514,7 +1516,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						return log.children[0];
+						StateGameEnd(log);
 					});
 					break;
 				case Log.Type.SkipFirstTurnDraw:
@@ -1651,6 +1653,13 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					break;
 				case Log.Type.Setup:
 					this.self.RequestState<Fight.StateSetupStage>();
+					break;
+				case Log.Type.SelectChangeEquip:
+					this.self.CheckError();
+					this.self.SelectChangeEquip(log);
+					break;
+				case Log.Type.SelectDropsByAreaCapacityOver:
+					this.self.SelectDropsByAreaCapacityOver(log);
 					break;
 			}
 		}

@@ -270,8 +270,8 @@ public partial class Fight : StateMachineBehaviour<Fight>
 			manager.SelectAttackEffect(
 				manager.transform,
 				fieldTurn.GetStageCardManager(target.state.position).transform,
-				isCombo: false,
-				isPlayer: !field.IsEnemy);
+				isCollaborate: false,
+				isEnemy: !field.IsEnemy);
 
 			//------------------------------------------------------
 			// 簡易戦力比較の表示。
@@ -291,11 +291,11 @@ public partial class Fight : StateMachineBehaviour<Fight>
 				if(isBaseCardIsMyCard)
 				{
 					BattleCompare.instance.SetNumF1(baseCard.param.offense , true , baseCard.param.strike);
-					BattleCompare.instance.SetNumF2(target.param.defense , false , -1);
+					BattleCompare.instance.SetNumF2(self.engine.CalcDefense(target) , false , -1);
 				}
 				else
 				{
-					BattleCompare.instance.SetNumF1(target.param.defense , false , -1);
+					BattleCompare.instance.SetNumF1(self.engine.CalcDefense(target) , false , -1);
 					BattleCompare.instance.SetNumF2(baseCard.param.offense , true , baseCard.param.strike);
 				}
 			}
@@ -815,12 +815,12 @@ public partial class Fight : StateMachineBehaviour<Fight>
 			{
 				case SelectHandCards.CallbackType.Cancel:
 					// Cancel discards the picks; under LessEqual the action still goes back, with
-					// no picks, unless the hand UI is in DontCancel mode, and every other count
+					// no picks, unless the hand UI is in DontCall mode, and every other count
 					// type returns null.
 					action.selected	= null;
 					if (action.numType == BF.Engine.SelectTargetAction.NumType.LessEqual)
 					{
-						if (self.handUI.CurrentButtonType() != SelectHandCards.ButtonType.DontCancel)
+						if (self.handUI.CurrentButtonType() != SelectHandCards.ButtonType.DontCall)
 						{
 							callback(action);
 						}

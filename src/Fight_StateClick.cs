@@ -307,7 +307,7 @@ public partial class Fight
 
 			EnableClickBoard(true);
 
-			SelectFieldPosition.SelectType buttonType = final ? SelectFieldPosition.SelectType.FinalAttack : SelectFieldPosition.SelectType.Attacker;
+			SelectFieldPosition.SelectType buttonType = final ? SelectFieldPosition.SelectType.ToEnd : SelectFieldPosition.SelectType.Attacker;
 			ui = SelectFieldPosition.Open(buttonType, new SelectFieldPosition.OnCallback(this.OnCallback));
 			// The confirm dialog is hidden when confirmation is skipped or a tutorial is running.
 			if (self.navigation.SkipConfrimPhase || self.tutorial != null) ui.SetRenderDialog(false);
@@ -425,6 +425,7 @@ public partial class Fight
 			if (!BF.Stage.monsterPositions.Contains(pos)) return true;
 
 			string ng = null;
+			nextNG = null;
 			BF.ExecType exec = self.engine.GetCurrentExecType();
 			BF.CardSelectNG result = self.engine.CanCall(fighter, card, false, exec, pos);
 			if (result != null)
@@ -451,6 +452,8 @@ public partial class Fight
 							else
 								nextNG = MessageManager.Instance.GetMessage("MSG3119");
 							break;
+						default:
+							continue;
 					}
 					count++;
 				}
@@ -959,7 +962,7 @@ public partial class Fight
 			{
 				if (this.self.displayAct == null)
 				{
-					this.self.displayAct = DisplayAct.Create(UIRoot.Layer.Normal,DisplayAct.TextType.WaitAnotherFighter);
+					this.self.displayAct = DisplayAct.Create(UIRoot.Layer.Normal,DisplayAct.TextType.WaitAnotherFighter, true, 0.0f, true);
 				}
 				return;
 			}

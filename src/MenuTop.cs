@@ -154,6 +154,9 @@ public class MenuTop : MonoBehaviour
 				// VsTop closes itself; its callback asks for the next menu.
 				VsTop.Open(root, OnVsCallback);
 				break;
+			case Menu.SinglePlay:
+				OpenSinglePlay(root);
+				break;
 			case Menu.Option:
 				child = MenuOption.Open(root);
 				break;
@@ -176,6 +179,53 @@ public class MenuTop : MonoBehaviour
 				break;
 		}
 		UICanvasGroupStack.UpdateTree();
+	}
+
+	/// <summary>
+	/// Single play: the player's deck, then the COM, then the battle. A null from either screen
+	/// goes back one step.
+	/// </summary>
+	void OpenSinglePlay(GameObject root)
+	{
+		DeckSelect.Open(root, deck =>
+		{
+			if (deck == null)
+			{
+				next = Menu.Battle;
+				return;
+			}
+			COMSelect.Open(root, com =>
+			{
+				if (com == null)
+				{
+					next = Menu.SinglePlay;
+					return;
+				}
+				var param = new Fight.SInitParam();
+				param.mode = Fight.Mode.SINGLE;
+				param.deck1 = deck;
+				param.deck2 = com.deck;
+				param.com = com;
+				param.enemyName = com.displayName;
+				param.seed = Random.Range(int.MinValue, int.MaxValue);
+				StartFight(param);
+			});
+		});
+	}
+
+	/// <summary>
+	/// The menus make way for the battle, and come back at the battle menu when it ends.
+	/// </summary>
+	void StartFight(Fight.SInitParam param)
+	{
+		Dbg.Log(string.Format("MenuTop: battle start mode:{0} deck1:{1} deck2:{2} com:{3} level:{4} enemy:{5} seed:{6}",
+			param.mode, param.deck1.displayName, param.deck2.displayName, param.com == null ? "" : param.com.displayName, param.comLevel, param.enemyName, param.seed));
+		gameObject.SetActive(false);
+		Fight.Create(param, result =>
+		{
+			gameObject.SetActive(true);
+			next = Menu.Battle;
+		});
 	}
 
 	void OnVsCallback(VsTop.Callback type, string enemyName, string enemyNameOriginal, string enemyGuid)

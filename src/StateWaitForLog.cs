@@ -360,8 +360,8 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 		}
 
 		/// <summary>
-		/// This handler requests no next state, so the log stops advancing until some other state
-		/// moves it on.
+		/// Shows the status panels and the phase display again once cards are set. It requests no
+		/// next state: the wait that calls it goes on.
 		/// </summary>
 		void PinchNew (BF.Log log) {
 			CardStatusInfo.SetVisibleAll (true);
@@ -454,9 +454,9 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 							int strike = self.engine.CalcStrike (attackCards);
 							// Assumes at least one defender card; an empty list would throw here.
 							int defense = self.engine.CalcDefense (defCards[0]);
-							// A defender of type Nothing shows -1, meaning no defense value,
+							// A defender that is not a Monster shows -1, meaning no defense value,
 							// instead of a calculated number.
-							if (defCards[0].type != BF.Card.Type.Nothing) {
+							if (defCards[0].type == BF.Data.Card.Type.Monster) {
 								BattleCompare.instance.SetNumF1 (defense, false, -1);
 							} else {
 								BattleCompare.instance.SetNumF1 (-1, false, -1);
@@ -494,39 +494,6 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 			foreach (BF.Log.FighterLog fighter in log.fighters) {
 				StageFighterField field = self.stage.GetFighterField (fighter.fighterID);
 				field.StartDamageFighter (fighter.life);
-			}
-		}
-
-		/// <summary>
-		/// Places the shield effect on the first defending card that has a card manager on the
-		/// stage. If none is found, or the canvas conversion fails, the effect goes at the canvas
-		/// origin.
-		/// </summary>
-		void Barrier (BF.Log log) {
-			{
-				Vector3 worldPosition = new Vector3 ();
-				foreach (BF.Log.FighterLog fighter in log.fighters) {
-					if (fighter.type == BF.Log.FighterLog.Type.Defence) {
-						StageFighterField field = self.stage.GetFighterField (fighter.fighterID);
-						foreach (BF.Log.CardLog card in fighter.cards) {
-							if (field.GetStageCardManager (card.state.position) == null) {
-								continue;
-							}
-							worldPosition = field.GetStageCardManager (card.state.position).transform.position;
-							break;
-						}
-					}
-				}
-				Vector2 canvasPosition;
-				if (UIRoot.Instance.CalcCanvasPosition (worldPosition, true, out canvasPosition) == false) {
-					canvasPosition = new Vector2 (0f, 0f);
-				}
-				// Reading the log resumes from the particle's finish callback, so the next event
-				// waits until the shield effect has played.
-				self.ptcl = OneshotPtcl.Create ("Effect/Prefabs/Eff_attack_shield.prefab", UIRoot.Instance.layerRoot[(int)(UIRoot.Layer.Normal)], null, delegate(OneshotPtcl ptcl) {
-					self.RequestState<StateWaitForAnim<StateWaitForLog>> ();
-				}, false);
-				self.ptcl.transform.localPosition = canvasPosition;
 			}
 		}
 
@@ -739,29 +706,6 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 
 		void Check (BF.Log log) {
 			self.RequestState<StateWaitForLog> ();
-		}
-
-		/// <summary>
-		/// Resets the damage count on every fighter field before the local player picks a
-		/// soul-guard card, then sends the pick to the engine.
-		/// </summary>
-		void SelectSoulGuardSelf (BF.Log log) {
-			foreach (BF.Fighter fighter in log.fighters[0].fighters.Values) {
-				StageFighterField field = self.stage.GetFighterField (fighter.fighterID);
-				field.StartResetDamageCount ();
-			}
-			self.RequestState<StateAttachSupportSelectCard> ().Select (log.soulGuardEnables, StageCard.OneshotEffect.AttachSupportSelected,
-				delegate(BF.Card c) {
-					self.engine.SelectSoulGuard (c);
-					self.RequestState<StateWaitForLog> ();
-				});
-		}
-
-		void SelectSoulGuardAnother (BF.Log log) {
-			self.RequestState<StateSelectSoulGuard> ().Select (log.soulGuardEnables, delegate(BF.Card c) {
-				self.engine.SelectSoulGuard (c);
-				self.RequestState<StateWaitForLog> ();
-			});
 		}
 
 		/// <summary>

@@ -42,7 +42,7 @@ static class Program
 						Console.Write(Screen(true));
 						continue;
 					case "wait":
-						FrameLoop.RunFrames(int.Parse(words[1]));
+						for (int i = int.Parse(words[1]); i > 0; i--) Frame();
 						continue;
 					case "tap":
 						Tap(Target(words), words.Length > 2 ? words[2] : "", words.Skip(3).ToArray());
@@ -82,11 +82,18 @@ static class Program
 		string last = null;
 		for (int frame = 0, still = 0; frame < 300 && still < 15; frame++)
 		{
-			FrameLoop.RunFrame();
+			Frame();
 			var now = Screen(false);
 			still = now == last ? still + 1 : 0;
 			last = now;
 		}
+	}
+
+	/// <summary>One frame, with a little real time after it, so that what the network sends can arrive.</summary>
+	static void Frame()
+	{
+		FrameLoop.RunFrame();
+		System.Threading.Thread.Sleep(5);
 	}
 
 	static GameObject Target(string[] words)
@@ -146,9 +153,9 @@ static class Program
 	{
 		var type = c.GetType();
 		if (type.Assembly == typeof(GameObject).Assembly) yield break;
-		foreach (var m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+		foreach (var m in type.GetMethods(BindingFlags.Instance | BindingFlags.Public))
 		{
-			if (m.IsSpecialName || m.IsGenericMethod || m.ReturnType != typeof(void) || messages.Contains(m.Name)) continue;
+			if (m.DeclaringType.Assembly != type.Assembly || m.IsSpecialName || m.IsGenericMethod || m.ReturnType != typeof(void) || messages.Contains(m.Name)) continue;
 			if (!m.Name.StartsWith("On") && m.Name != "Close") continue;
 			if (type.GetInterfaces().Any(i => typeof(IEventSystemHandler).IsAssignableFrom(i) && i.GetMethod(m.Name) != null)) continue;
 			var ps = m.GetParameters();
