@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the built-in components. Nothing is drawn or heard: an Animator
 // has every state, and a state entered by Play, SetTrigger or SetBool lasts a short fixed time while
-// normalizedTime grows with the frames; particles and sounds play for a short fixed time.
+// normalizedTime grows with the frames (one entered by a trigger or bool is not the state it left);
+// particles and sounds play for a short fixed time.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,11 +9,21 @@ namespace UnityEngine
 	public struct AnimatorStateInfo
 	{
 		internal string state;
+		internal Animator animator;
 		public float length { get; internal set; }
 		public float normalizedTime { get; internal set; }
 
-		/// <summary>A state entered by a trigger or a bool, or the entry state, answers to any name.</summary>
-		public bool IsName(string name) { return state == null || state == name; }
+		/// <summary>
+		/// A state entered by a trigger or a bool, or the entry state, answers to any name but those
+		/// the state before it answered to (a transition leaves the state it was in).
+		/// </summary>
+		public bool IsName(string name)
+		{
+			if (state != null) return state == name;
+			if (animator.left.Contains(name)) return false;
+			animator.claimed.Add(name);
+			return true;
+		}
 	}
 
 	public class Animator : Behaviour
@@ -21,6 +32,7 @@ namespace UnityEngine
 		public const float StateLength = 0.25f;
 
 		readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
+		internal HashSet<string> claimed = new HashSet<string>(), left = new HashSet<string>();
 		string state;
 		float stateTime;
 
@@ -34,6 +46,7 @@ namespace UnityEngine
 		{
 			state = stateName;
 			stateTime = normalizedTime * StateLength;
+			claimed = new HashSet<string> { stateName };
 		}
 
 		public void SetTrigger(string name) { Enter(); }
@@ -48,13 +61,15 @@ namespace UnityEngine
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			return new AnimatorStateInfo { state = state, length = StateLength, normalizedTime = stateTime / StateLength };
+			return new AnimatorStateInfo { state = state, animator = this, length = StateLength, normalizedTime = stateTime / StateLength };
 		}
 
 		void Enter()
 		{
 			state = null;
 			stateTime = 0;
+			left = claimed;
+			claimed = new HashSet<string>();
 		}
 
 		void Update() { stateTime += Time.deltaTime * speed; }

@@ -80,7 +80,7 @@ namespace UnityEngine
 				any = false;
 				foreach (var b in LiveBehaviours())
 				{
-					if (b.started || !b.awoken) continue;
+					if (b.started || !b.awoken || DestroyRequested(b)) continue;
 					b.started = true;
 					any = true;
 					Send(b, "Start");
@@ -131,6 +131,12 @@ namespace UnityEngine
 		{
 			foreach (var b in go.components.OfType<Behaviour>().ToArray()) Disable(b);
 			foreach (var child in go.transform.children.ToArray()) Deactivated(child.gameObject);
+		}
+
+		/// <summary>A script destroyed in the frame it was made never starts.</summary>
+		static bool DestroyRequested(Behaviour b)
+		{
+			return destroyQueue.Any(p => p.Key == b || p.Key == b.gameObject);
 		}
 
 		internal static void RequestDestroy(Object obj, float delay)

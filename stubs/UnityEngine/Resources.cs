@@ -1,11 +1,11 @@
 // Stand-in for the Unity engine: Resources and the asset types. No art ships: a prefab is a blank
 // object named after its path that carries the game's component of that name (or the objects,
 // components and field values its ".prefab" text file lists), with each serialized component or
-// GameObject field filled by a blank child, or by the component of a parent object when the field's
-// type is one the prefab is filling further up; sprites, textures, sounds, materials and animator
-// controllers are blank placeholders, and a sprite sheet holds the ten digits (the game's sheets
-// are number fonts). Text and ScriptableObject assets are read from files under the Resources
-// folder beside the program.
+// GameObject field (also inside a serialized value) filled by a blank child, or by the component
+// of a parent object when the field's type is one the prefab is filling further up; sprites,
+// textures, sounds, materials and animator controllers are blank placeholders, and a sprite sheet
+// holds the ten digits (the game's sheets are number fonts). Text and ScriptableObject assets are
+// read from files under the Resources folder beside the program.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,23 +108,28 @@ namespace UnityEngine
 
 		/// <summary>
 		/// A prefab: the file "(path).prefab" under Resources, where one is written, lists its objects
-		/// as lines "child/path: Component, Component(field=value, field=value)" ("." is the root);
+		/// as lines "child/path: Component, Component(field=value, field=value)" ("." is the root, and
+		/// a path starting with "!" is inactive);
 		/// otherwise the root carries the game's component of the prefab's name. A value is an enum
 		/// name, a number, a string, a child path (for a component or GameObject field), a count of
-		/// blank elements or a list "[a, b]" of placeholder names (for a list or array field). Then
-		/// every empty serialized component or GameObject field is filled with the child of the
-		/// field's name, made blank where there is none.
+		/// blank elements (components on children named after the field and the index) or a list
+		/// "[a, b]" of placeholder names (for a list or array field), or
+		/// nothing (the field stays empty). Then every other empty serialized component or GameObject
+		/// field is filled with the child of the field's name, made blank where there is none.
 		/// </summary>
 		static GameObject BlankPrefab(string path, string name)
 		{
 			var go = new GameObject(name, false);
+			var given = new HashSet<(Component, string)>();
 			var file = Path.Combine(Folder, path + ".prefab");
 			if (File.Exists(file))
 			{
 				foreach (var line in File.ReadAllLines(file).Select(l => l.Trim()).Where(l => l != "" && !l.StartsWith("#")))
 				{
 					int colon = line.IndexOf(':');
-					var target = Child(go, colon < 0 ? line : line.Substring(0, colon).Trim());
+					var childPath = colon < 0 ? line : line.Substring(0, colon).Trim();
+					var target = Child(go, childPath.TrimStart('!'));
+					if (childPath.StartsWith("!")) target.SetActive(false);
 					if (colon < 0) continue;
 					foreach (var entry in SplitTop(line.Substring(colon + 1)))
 					{
@@ -138,7 +143,9 @@ namespace UnityEngine
 							int eq = assignment.IndexOf('=');
 							var field = Object.SerializedFields(type).FirstOrDefault(f => f.Name == assignment.Substring(0, eq).Trim())
 								?? throw new ArgumentException(file + ": no field " + assignment + " in " + typeName);
-							field.SetValue(c, Value(target, field.FieldType, assignment.Substring(eq + 1).Trim()));
+							var text = assignment.Substring(eq + 1).Trim();
+							field.SetValue(c, text == "" ? null : Value(target, field.FieldType, text, field.Name));
+							given.Add((c, field.Name));
 						}
 					}
 				}
@@ -148,7 +155,7 @@ namespace UnityEngine
 				var type = GameComponentType(name);
 				if (type != null) AddBlank(go, type);
 			}
-			foreach (var c in go.GetComponentsInChildren<Component>(true).ToArray()) Fill(c.gameObject, c, new HashSet<Type> { c.GetType() });
+			foreach (var c in go.GetComponentsInChildren<Component>(true).ToArray()) Fill(c.gameObject, c, new HashSet<Type> { c.GetType() }, given);
 			return go;
 		}
 
@@ -171,7 +178,7 @@ namespace UnityEngine
 			return parts;
 		}
 
-		static object Value(GameObject go, Type type, string text)
+		static object Value(GameObject go, Type type, string text, string name)
 		{
 			if (type.IsEnum) return Enum.Parse(type, text);
 			if (type == typeof(GameObject)) return Child(go, text);
@@ -179,7 +186,9 @@ namespace UnityEngine
 			var element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
 			if (element == null) return Convert.ChangeType(text.Trim('"'), type, System.Globalization.CultureInfo.InvariantCulture);
 			var items = text.StartsWith("[")
-				? SplitTop(text.Substring(1, text.Length - 2)).Select(n => { var o = Blank(element); ((Object)o).name = n; return o; }).ToList()
+				? SplitTop(text.Substring(1, text.Length - 2)).Select(n => Blank(element, n)).ToList()
+				: typeof(Component).IsAssignableFrom(element)
+				? Enumerable.Range(0, int.Parse(text)).Select(i => (object)AddBlank(Child(go, name + i), element)).ToList()
 				: Enumerable.Range(0, int.Parse(text)).Select(i => Blank(element)).ToList();
 			var list = (System.Collections.IList)Activator.CreateInstance(type.IsArray ? typeof(List<>).MakeGenericType(element) : type);
 			foreach (var item in items) list.Add(item);
@@ -189,15 +198,19 @@ namespace UnityEngine
 			return array;
 		}
 
-		/// <summary>A list element: a placeholder asset, or a value whose asset fields hold placeholders.</summary>
-		static object Blank(Type type)
+		/// <summary>A list element: a placeholder asset, or a value whose asset fields hold placeholders, named as given.</summary>
+		static object Blank(Type type, string name = null)
 		{
 			var o = Activator.CreateInstance(type, true);
-			if (o is Object) return o;
+			if (o is Object asset)
+			{
+				asset.name = name;
+				return o;
+			}
 			foreach (var f in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
 			{
 				if (typeof(Object).IsAssignableFrom(f.FieldType) && !typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(GameObject))
-					f.SetValue(o, Activator.CreateInstance(f.FieldType, true));
+					f.SetValue(o, Blank(f.FieldType, name));
 			}
 			return o;
 		}
@@ -228,15 +241,26 @@ namespace UnityEngine
 			return c;
 		}
 
-		static void Fill(GameObject go, Component c, HashSet<Type> path)
+		static void Fill(GameObject go, Component c, HashSet<Type> path, HashSet<(Component, string)> given)
 		{
 			if (c.GetType().Assembly == typeof(Object).Assembly) return;
 			foreach (var f in Object.SerializedFields(c.GetType()))
 			{
 				var t = f.FieldType;
 				bool isObject = t == typeof(GameObject);
+				if (IsNestedValue(t))
+				{
+					var value = f.GetValue(c) ?? Activator.CreateInstance(t, true);
+					foreach (var nf in NestedObjectFields(t).Where(nf => nf.GetValue(value) == null))
+					{
+						var nested = Child(go, nf.Name);
+						nf.SetValue(value, nf.FieldType == typeof(GameObject) ? nested : (object)AddBlank(nested, nf.FieldType));
+					}
+					f.SetValue(c, value);
+					continue;
+				}
 				if (!isObject && (!typeof(Component).IsAssignableFrom(t) || t.IsAbstract)) continue;
-				if (f.GetValue(c) != null) continue;
+				if (f.GetValue(c) != null || given.Contains((c, f.Name))) continue;
 				if (path.Contains(t))
 				{
 					for (var p = go.transform.parent; p != null && f.GetValue(c) == null; p = p.parent) f.SetValue(c, p.gameObject.GetComponent(t));
@@ -247,9 +271,21 @@ namespace UnityEngine
 				var part = AddBlank(child, t);
 				f.SetValue(c, part);
 				path.Add(t);
-				Fill(child, part, path);
+				Fill(child, part, path, given);
 				path.Remove(t);
 			}
+		}
+
+		/// <summary>A serialized value (not an asset) holding component or GameObject fields: those are filled too.</summary>
+		static bool IsNestedValue(Type t)
+		{
+			return !typeof(Object).IsAssignableFrom(t) && !t.IsPrimitive && !t.IsEnum && t.IsDefined(typeof(SerializableAttribute), false) && NestedObjectFields(t).Any();
+		}
+
+		static IEnumerable<System.Reflection.FieldInfo> NestedObjectFields(Type t)
+		{
+			return t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public)
+				.Where(nf => nf.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(nf.FieldType) && !nf.FieldType.IsAbstract);
 		}
 
 		static readonly Dictionary<string, Type> componentTypes = new Dictionary<string, Type>();
