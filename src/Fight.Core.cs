@@ -59,6 +59,8 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 		isNetworkVs = mode == Mode.NETWORK_F1 || mode == Mode.NETWORK_F2;
 		tutorial = initParam.tutorial;
 		navigation = FightNavigation.Open(this, UIRoot.Layer.Navigation);
+		VoiceManager.Instance.AddCueSheet("Voice_" + initParam.deck1.dataName);
+		VoiceManager.Instance.AddCueSheet("Voice_" + initParam.deck2.dataName);
 
 		engine = new Engine();
 		if (!engine.Setup(initParam.seed, DeckInfo.FromDeck(initParam.deck1), DeckInfo.FromDeck(initParam.deck2)))
@@ -485,8 +487,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 	}
 
 	/// <summary>
-	/// True when the board shows all its moves as done, or a few seconds passed, since a missing
-	/// model never calls back.
+	/// True when both fighters' fields have finished their moves.
 	/// </summary>
 	bool IsAnimEnd()
 	{
@@ -497,25 +498,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 		foreach (Fighter.ID id in Fighter.IDs)
 		{
 			StageFighterField field = stage.GetFighterField(id);
-			if (field == null)
-			{
-				continue;
-			}
-			foreach (StageCardManager manager in new[] { field.flagCards, field.buddyCards, field.magicCards, field.centerCards, field.leftCards, field.rightCards })
-			{
-				if (manager != null && !manager.isAnimEnd)
-				{
-					return false;
-				}
-			}
-			foreach (StageCardList list in new[] { field.handList, field.gaugeList })
-			{
-				if (list != null && !list.isAnimEnd)
-				{
-					return false;
-				}
-			}
-			if (field.deckCards != null && !field.deckCards.isAnimEnd)
+			if (field != null && !field.isAnimEnd)
 			{
 				return false;
 			}

@@ -458,6 +458,7 @@ public partial class Fight
 				{
 					Fighter fighter = self.engine.GetFighter(id);
 					StageFighterField field = self.stage.GetFighterField(id);
+					field.SetStartLife(fighter.life);
 					field.StartCreateFlagAnim(fighter.flag.cards[0].uniqueID);
 					field.StartCreateBuddyAnim(fighter.buddy.cards[0].uniqueID);
 					field.StartCreateDeckAnim(fighter.deck.cards.ConvertAll(c => c.uniqueID));
@@ -538,6 +539,13 @@ public partial class Fight
 						cutInDone = cutIn == null;
 					}
 					field.StartSetCardAnim(card.state.position, card.uniqueID, doCallLog.buddy ? StageCard.AppearType.BuddyCall : StageCard.AppearType.Normal, null, fighter.fighterID == self.engine.turnFighterID);
+					// What a card's call effect graph does when it has none: its monster appears.
+					StageCardManager manager = field.GetStageCardManager(card.state.position);
+					if (manager != null)
+					{
+						Data.AssetData asset = card.card.GetData().asset;
+						manager.CreateMonster(card.uniqueID, asset != null && asset.types != null && asset.types.Contains(Data.AssetData.Type.Monster3D));
+					}
 				}
 			}
 		}
@@ -593,12 +601,11 @@ public partial class Fight
 	}
 
 	/// <summary>
-	/// The destroyed cards of the current log break on the board.
+	/// The destroyed cards of the current log break on the board. The break effect calls nobody
+	/// back, so the log goes on once the board's moves are done.
 	/// </summary>
-	class StateDestroyFieldCard : StateWait
+	class StateDestroyFieldCard : State
 	{
-		int playing;
-
 		public override void Init()
 		{
 			foreach (Log.FighterLog fighter in self.currentLog.fighters)
@@ -607,57 +614,36 @@ public partial class Fight
 				foreach (Log.CardLog card in fighter.cards)
 				{
 					StageCardManager manager = field.GetStageCardManager(field.FindCardPosition(card.uniqueID));
-					if (manager == null)
+					if (manager != null)
 					{
-						continue;
+						manager.PlayOneshotEffect(StageCard.OneshotEffect.Destroy, card.uniqueID);
 					}
-					playing++;
-					manager.PlayOneshotEffect(StageCard.OneshotEffect.Destroy, card.uniqueID, () => playing--);
 				}
 			}
-		}
-
-		public override void Update()
-		{
-			if (playing <= 0 || TimedOut())
-			{
-				Next<StateWaitForAnim<StateWaitForLog>>();
-			}
+			self.RequestState<StateWaitForAnim<StateWaitForLog>>();
 		}
 	}
 
 	/// <summary>
-	/// The soul that guards shows its effect on the card it keeps.
+	/// The soul that guards shows its effect on the card it keeps; the effect calls nobody back.
 	/// </summary>
-	class StateDoSoulGuard : StateWait
+	class StateDoSoulGuard : State
 	{
-		int playing;
-
 		public override void Init()
 		{
-			Log log = self.currentLog;
-			foreach (Log.FighterLog fighter in log.fighters)
+			foreach (Log.FighterLog fighter in self.currentLog.fighters)
 			{
 				StageFighterField field = self.stage.GetFighterField(fighter.fighterID);
 				foreach (Log.CardLog card in fighter.cards)
 				{
 					StageCardManager manager = field.GetStageCardManager(card.state.position);
-					if (manager == null)
+					if (manager != null)
 					{
-						continue;
+						manager.PlayOneshotEffect(StageCard.OneshotEffect.SoulGuard, card.uniqueID);
 					}
-					playing++;
-					manager.PlayOneshotEffect(StageCard.OneshotEffect.SoulGuard, card.uniqueID, () => playing--);
 				}
 			}
-		}
-
-		public override void Update()
-		{
-			if (playing <= 0 || TimedOut())
-			{
-				Next<StateWaitForAnim<StateWaitForLog>>();
-			}
+			self.RequestState<StateWaitForAnim<StateWaitForLog>>();
 		}
 	}
 
@@ -780,6 +766,8 @@ public partial class Fight
 				BattleCompare.instance.Delete();
 			}
 			CardStatusInfo.SetVisibleAll(false);
+			VoiceManager.Instance.RemoveCueSheet("Voice_" + self.initParam.deck1.dataName);
+			VoiceManager.Instance.RemoveCueSheet("Voice_" + self.initParam.deck2.dataName);
 			Destroy(self.gameObject);
 			if (self.onExit != null)
 			{

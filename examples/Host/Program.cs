@@ -24,6 +24,8 @@ static class Program
 
 	static int Main()
 	{
+		log = new CountingWriter(Console.Out);
+		Console.SetOut(log);
 		new GameObject("MenuTop").AddComponent<MenuTop>();
 		Settle();
 		string line;
@@ -76,18 +78,34 @@ static class Program
 		public HostError(string message) : base(message) { }
 	}
 
-	/// <summary>Runs frames until the screen has not changed for half a second, or ten seconds passed.</summary>
+	/// <summary>Runs frames until neither the screen nor the log has changed for three seconds, or a minute passed.</summary>
 	static void Settle()
 	{
 		string last = null;
-		for (int frame = 0, still = 0; frame < 300 && still < 15; frame++)
+		for (int frame = 0, still = 0; frame < 1800 && still < 90; frame++)
 		{
+			long written = log.written;
 			Frame();
 			var now = Screen(false);
-			still = now == last ? still + 1 : 0;
+			still = now == last && written == log.written ? still + 1 : 0;
 			last = now;
 		}
 	}
+
+	/// <summary>Standard output, counting what the game writes.</summary>
+	class CountingWriter : System.IO.TextWriter
+	{
+		readonly System.IO.TextWriter inner;
+		public long written;
+		public CountingWriter(System.IO.TextWriter inner) { this.inner = inner; }
+		public override Encoding Encoding { get { return inner.Encoding; } }
+		public override void Write(char value) { written++; inner.Write(value); }
+		public override void Write(string value) { written += value == null ? 0 : value.Length; inner.Write(value); }
+		public override void WriteLine(string value) { written += (value == null ? 0 : value.Length) + 1; inner.WriteLine(value); }
+		public override void Flush() { inner.Flush(); }
+	}
+
+	static CountingWriter log;
 
 	/// <summary>One frame, with a little real time after it, so that what the network sends can arrive.</summary>
 	static void Frame()

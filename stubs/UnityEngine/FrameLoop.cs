@@ -67,10 +67,18 @@ namespace UnityEngine
 			return SceneObjects().SelectMany(g => g.components).OfType<Behaviour>().ToArray();
 		}
 
+		/// <summary>The behaviours that run this frame; what is destroyed in this frame runs no more.</summary>
 		static IEnumerable<Behaviour> LiveBehaviours()
 		{
 			foreach (var b in AllBehaviours())
-				if (!b.destroyed && b.enabledField && b.gameObject.activeInHierarchy) yield return b;
+				if (!b.destroyed && b.enabledField && b.gameObject.activeInHierarchy && !Dying(b)) yield return b;
+		}
+
+		static bool Dying(Component c)
+		{
+			if (c.dying) return true;
+			for (var t = c.transform; t != null; t = t.parent) if (t.gameObject.dying) return true;
+			return false;
 		}
 
 		static void RunStarts()
@@ -141,6 +149,7 @@ namespace UnityEngine
 
 		internal static void RequestDestroy(Object obj, float delay)
 		{
+			if (delay <= 0) obj.dying = true;
 			destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
 		}
 

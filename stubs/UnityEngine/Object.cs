@@ -12,6 +12,8 @@ namespace UnityEngine
 		static int sNextID = 1;
 		readonly int instanceID = sNextID++;
 		internal bool destroyed;
+		/// <summary>Destroy was asked for this frame.</summary>
+		internal bool dying;
 
 		public string name { get; set; }
 

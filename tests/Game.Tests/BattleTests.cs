@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BF;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Pos = BF.Stage.Position;
+
+namespace Game.Tests
+{
+	/// <summary>Single play against the COM, through the battle screen as the menus start it.</summary>
+	public class BattleTests : GameTest
+	{
+		static Fight StartSingle()
+		{
+			StartGame();
+			Open<MenuBattle>().OnClickSingle();
+			Run();
+			Find<DeckSelectItem>().OnClick();
+			Run();
+			Find<COMSelectItem>().OnClick();
+			Run(2);
+			return StageRoot.Instance.GetComponentInChildren<Fight>();
+		}
+
+		/// <summary>The name of the battle's current step.</summary>
+		static string Step(Fight fight)
+		{
+			object state = typeof(Fight).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fight);
+			return state == null ? "" : state.GetType().Name;
+		}
+
+		/// <summary>Presses the open card window's button of that kind.</summary>
+		static bool Press(ConfirmCardsButton.ButtonInfo.Type type)
+		{
+			var field = typeof(ConfirmCardsButton).GetField("info", BindingFlags.NonPublic | BindingFlags.Instance);
+			var button = UIRoot.Instance.GetComponentsInChildren<ConfirmCardsButton>().FirstOrDefault(b => ((ConfirmCardsButton.ButtonInfo)field.GetValue(b)).type == type);
+			button?.OnClick();
+			return button != null;
+		}
+
+		static StagePositionSelecter Slot(Fighter.ID id, Func<StagePositionSelecter, bool> which)
+		{
+			return StageRoot.Instance.GetComponentsInChildren<StagePositionSelecter>().FirstOrDefault(s => s.fighterID == id && which(s));
+		}
+
+		/// <summary>A click on a board slot, as the event system delivers it.</summary>
+		static void Click(Fight fight, StagePositionSelecter slot)
+		{
+			var data = new PointerEventData();
+			data.pointerCurrentRaycast.gameObject = slot.gameObject;
+			fight.OnPointerClick(data);
+		}
+
+		static string Log(Action act)
+		{
+			var log = new StringWriter();
+			var console = Console.Out;
+			Console.SetOut(log);
+			try { act(); } finally { Console.SetOut(console); }
+			return log.ToString();
+		}
+
+		/// <summary>
+		/// The player plays every card the hand offers (calls, buddy call, equip, spells, charge), attacks
+		/// with the first attacker that can, answers every prompt, and the COM plays on its rules.
+		/// </summary>
+		[Fact]
+		public void ABattleAgainstTheComPlaysToItsResultAndReturnsToTheMenus()
+		{
+			var fight = StartSingle();
+			var me = Fighter.ID.F1;
+			var used = new HashSet<string>();
+			string step = null;
+			int tries = 0, idle = 0;
+			for (int frame = 0; fight != null; frame++)
+			{
+				Assert.True(frame < 60000 && idle < 900, "the battle stopped at " + step);
+				FrameLoop.RunFrame();
+				string now = fight == null ? "" : Step(fight);
+				idle = now == step ? idle + 1 : 0;
+				tries = now == step ? tries : 0;
+				step = now;
+				if (idle % 4 != 3) continue;
+				var handUI = Find<SelectHandCards>();
+				if (Find<YesNoDialog>() is YesNoDialog dialog)
+				{
+					dialog.OnClick(true);
+					continue;
+				}
+				switch (step)
+				{
+					case "StateJankenSelectHand": Find<JankenSelectHand>()?.OnClickButton(frame % 3); break;
+					case "StateYesNoDialog": Find<YesNoDialog>()?.OnClick(true); break;
+					case "StateWaitForResult`1": used.Add(Find<GameResultUI>().type.ToString()); Find<GameResultUI>().OnClickClose(); break;
+					case "StateconfirmDropCard": Find<ConfirmCardList>().ForceClose(); break;
+					case "StateSelectCounter": Press(ConfirmCardsButton.ButtonInfo.Type.Next); break;
+					case "StateSelectMonsterMoveCard": Find<SelectFieldPosition>().OnClickEnd(); break;
+					case "StateSelectTargetCards": handUI.OnClickCancel(); break;
+					case "StateSelectCallPosition": Click(fight, Slot(me, s => s.selectable && BF.Stage.monsterPositions.Contains(s.position))); break;
+					case "StateSelectDefender": Click(fight, Slot(Fighter.ID.F2, s => s.selectable)); used.Add("Attack"); break;
+					case "StateSelectCounterAttack":
+					case "StateSelectDropsByMonsterSizeOver":
+						Click(fight, Slot(step == "StateSelectCounterAttack" ? fight.engine.turnFighterID : me, s => s.selectable));
+						if (Find<ConfirmPosition>() is ConfirmPosition confirm)
+							((Button)typeof(ConfirmPosition).GetField("selectButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(confirm)).onClick.Invoke();
+						break;
+					case "StateSelectGauge":
+						foreach (var item in Find<SelectGauge>().GetComponentsInChildren<SelectGaugeItem>()) if (!item.selected) { item.OnClick(); break; }
+						Find<SelectGauge>()?.OnClickDecide();
+						break;
+					case "StateSelectEffectTargetCards":
+						if (!Press(ConfirmCardsButton.ButtonInfo.Type.Select) && !Press(ConfirmCardsButton.ButtonInfo.Type.Call)) handUI.OnClickDecide();
+						break;
+					case "StateSelectAttack":
+						var attacker = tries++ == 0 ? Slot(me, s => s.selectable) : null;
+						if (attacker != null)
+						{
+							Click(fight, attacker);
+							Run(2);
+							if (Press(ConfirmCardsButton.ButtonInfo.Type.Attack)) break;
+							Press(ConfirmCardsButton.ButtonInfo.Type.Close);
+						}
+						Find<SelectFieldPosition>().OnClickEnd();
+						break;
+					case "StatePlayTimingSelectCard":
+					case "StateChargeAndDrawSelect":
+						var cards = handUI.GetComponentsInChildren<SelectHandCardsItem>();
+						if (tries++ < cards.Length)
+						{
+							cards[tries - 1].OnClick();
+							Run(2);
+							var kinds = new[] { "BuddyCall", "Call", "Equip", "Cast", "ChargeAndDraw" };
+							var done = kinds.FirstOrDefault(k => Press((ConfirmCardsButton.ButtonInfo.Type)Enum.Parse(typeof(ConfirmCardsButton.ButtonInfo.Type), k)));
+							if (done != null) used.Add(done);
+							else Press(ConfirmCardsButton.ButtonInfo.Type.Close);
+							break;
+						}
+						handUI.OnClickCancel();
+						break;
+				}
+			}
+			Run();
+			Assert.NotNull(Open<MenuBattle>());
+			Assert.Contains("Call", used);
+			Assert.Contains("Attack", used);
+			Assert.True(used.Contains("Win") || used.Contains("Lose") || used.Contains("Draw"));
+		}
+
+		[Fact]
+		public void TheLogsPlayInTheirTreeOrderAndAClickOutsideItsStepIsNotTaken()
+		{
+			string log = Log(() =>
+			{
+				var fight = StartSingle();
+				for (int i = 0; i < 600 && Step(fight) != "StateJankenSelectHand"; i++) FrameLoop.RunFrame();
+				Assert.Equal("StateJankenSelectHand", Step(fight));
+				Click(fight, Slot(Fighter.ID.F1, s => s.position == Pos.Center));
+				Assert.Equal("StateJankenSelectHand", Step(fight));
+			});
+			var executed = log.Split('\n').Where(l => l.StartsWith("*** ")).Select(l => l.Substring(4).Trim()).ToArray();
+			Assert.Equal(new[] { "Setup", "FightStart", "ShuffleDeck", "DrawFromDeck", "ChargeFromDeck", "Janken" }, executed);
+			Assert.Contains("Fight: the click on", log);
+		}
+
+		[Fact]
+		public void ACallPositionIsOnlyTakenOnThePlayersOwnFreeMonsterSlots()
+		{
+			var fight = StartSingle();
+			var me = fight.engine.GetFighter(Fighter.ID.F1);
+			Card monster = null;
+			Pos free = Pos.Free;
+			for (int i = 0; i < 40000 && monster == null; i++)
+			{
+				FrameLoop.RunFrame();
+				if (i % 10 != 9) continue;
+				Find<JankenSelectHand>()?.OnClickButton(0);
+				Find<YesNoDialog>()?.OnClick(true);
+				Find<ConfirmCardList>()?.ForceClose();
+				Press(ConfirmCardsButton.ButtonInfo.Type.Next);
+				string step = Step(fight);
+				if (step == "StatePlayTimingSelectCard" && fight.engine.GetCurrentExecType() == ExecType.MainPhaseAction)
+				{
+					free = BF.Stage.monsterPositions.FirstOrDefault(p => me.GetCardList(p).Count == 0);
+					monster = me.hand.cards.FirstOrDefault(c => c.type == Data.Card.Type.Monster && fight.engine.CanCall(me, c, false, ExecType.MainPhaseAction, free) == null);
+				}
+				if (monster == null && (step == "StatePlayTimingSelectCard" || step == "StateChargeAndDrawSelect")) Find<SelectHandCards>().OnClickCancel();
+			}
+			Assert.NotNull(monster);
+			Find<SelectHandCards>().Select(monster);
+			Run(2);
+			Assert.True(Press(ConfirmCardsButton.ButtonInfo.Type.Call));
+			Run(2);
+			Assert.Equal("StateSelectCallPosition", Step(fight));
+
+			Click(fight, Slot(Fighter.ID.F2, s => s.position == free));
+			Click(fight, Slot(Fighter.ID.F1, s => s.position == Pos.Flag));
+			Assert.Equal("StateSelectCallPosition", Step(fight));
+			Click(fight, Slot(Fighter.ID.F1, s => s.position == free));
+			Assert.NotEqual("StateSelectCallPosition", Step(fight));
+			// The COM may counter the call first, and the player passes.
+			for (int i = 0; i < 1200 && monster.state.position != free; i++)
+			{
+				FrameLoop.RunFrame();
+				if (i % 10 != 9) continue;
+				Find<YesNoDialog>()?.OnClick(true);
+				Press(ConfirmCardsButton.ButtonInfo.Type.Next);
+				if (Step(fight) == "StatePlayTimingSelectCard") Find<SelectHandCards>().OnClickCancel();
+				if (Step(fight) == "StateSelectGauge")
+				{
+					foreach (var item in Find<SelectGauge>().GetComponentsInChildren<SelectGaugeItem>()) item.OnClick();
+					Find<SelectGauge>().OnClickDecide();
+				}
+			}
+			Assert.Equal(free, monster.state.position);
+		}
+
+		[Fact]
+		public void AWaitWithNothingToWaitForGoesOnAtOnceAndASilentOneAfterItsLimit()
+		{
+			var fight = StartSingle();
+			Run(2);
+			Type Nested(string name) { return typeof(Fight).GetNestedType(name, BindingFlags.NonPublic); }
+			object Request(Type state) { return typeof(Fight).GetMethods().First(m => m.Name == "RequestState" && m.IsGenericMethod).MakeGenericMethod(state).Invoke(fight, null); }
+			Type done = Nested("StateYesNoDialogNetwork");
+
+			var telopWait = Nested("StateWaitForTelop`1").MakeGenericType(done);
+			telopWait.GetMethod("SetTelop").Invoke(Request(telopWait), new object[] { null });
+			FrameLoop.RunFrame();
+			Assert.Equal("StateYesNoDialogNetwork", Step(fight));
+
+			var telop = Telop.Open(UIRoot.Layer.Normal, "never closes");
+			telop.GetComponent<TelopAnimation>().enabled = false;
+			telopWait.GetMethod("SetTelop").Invoke(Request(telopWait), new object[] { telop });
+			FrameLoop.RunFrames(30);
+			Assert.Equal("StateWaitForTelop`1", Step(fight));
+			string log = Log(() => FrameLoop.RunFrames(5 * 30));
+			Assert.Equal("StateYesNoDialogNetwork", Step(fight));
+			Assert.Contains("heard nothing back", log);
+		}
+	}
+}
