@@ -139,5 +139,43 @@ namespace Game.Tests
 			Assert.StartsWith("mailto:" + data.mailAddress + "?subject=", opened[4]);
 			Assert.Contains(Uri.EscapeDataString("User ID: " + SaveManager.Instance.userGuid), opened[4]);
 		}
-	}
+	
+		[Fact]
+		public void SinglePlayWalksDeckAndComSelectToTheBattleAndBackOutOfEither()
+		{
+			StartGame();
+			Open<MenuBattle>().OnClickSingle();
+			Run();
+			Find<DeckSelect>().OnBack();
+			Run();
+			Assert.NotNull(Open<MenuBattle>());
+
+			Open<MenuBattle>().OnClickSingle();
+			Run();
+			var decks = Find<DeckSelect>().GetComponentsInChildren<DeckSelectItem>();
+			Assert.Equal(BF.Data.Instance.decks.Count(d => d.playerUse > 0), decks.Length);
+			decks[1].OnClickDetail();
+			Run();
+			Assert.Equal(32, Find<ConfirmCardList>().GetCards.Count);
+			Find<ConfirmCardList>().ForceClose();
+			decks[1].OnClick();
+			Run();
+			Find<COMSelect>().OnBack();
+			Run();
+			Find<DeckSelect>().GetComponentsInChildren<DeckSelectItem>()[1].OnClick();
+			Run();
+			var coms = Find<COMSelect>().GetComponentsInChildren<COMSelectItem>();
+			Assert.Equal(BF.Data.Instance.coms.Count, coms.Length);
+			coms[0].OnClick();
+			Run(2);
+
+			var fight = StageRoot.Instance.GetComponentInChildren<Fight>();
+			var param = (Fight.SInitParam)typeof(Fight).GetField("initParam", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(fight);
+			Assert.Equal(Fight.Mode.SINGLE, param.mode);
+			Assert.Same(BF.Data.Instance.decks[1], param.deck1);
+			Assert.Same(BF.Data.Instance.coms[0], param.com);
+			Assert.Same(BF.Data.Instance.coms[0].deck, param.deck2);
+			Assert.Equal(BF.Data.Instance.coms[0].displayName, param.enemyName);
+		}
+}
 }
