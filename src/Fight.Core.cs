@@ -36,6 +36,10 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 	Dictionary<Fighter.ID, AIManager> ais = new Dictionary<Fighter.ID, AIManager>();
 	State currentState;
 	bool clickBoard;
+	/// <summary>
+	/// The windows that were open before the battle; the others are the battle's.
+	/// </summary>
+	List<GameObject> menuWindows = new List<GameObject>();
 	float dragX;
 
 	/// <summary>
@@ -54,6 +58,13 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 	void Start()
 	{
 		SetupStateMachine(this);
+		foreach (GameObject root in UIRoot.Instance.layerRoot)
+		{
+			foreach (Transform window in root.transform)
+			{
+				menuWindows.Add(window.gameObject);
+			}
+		}
 		mode = initParam.mode;
 		myFighterID = mode == Mode.NETWORK_F2 ? Fighter.ID.F2 : Fighter.ID.F1;
 		isNetworkVs = mode == Mode.NETWORK_F1 || mode == Mode.NETWORK_F2;

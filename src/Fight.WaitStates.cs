@@ -741,31 +741,17 @@ public partial class Fight
 				PhotonManager.Instance.Disconnect();
 			}
 			self.uiForceCloseEvent.Invoke();
-			if (self.navigation != null)
+			foreach (GameObject root in UIRoot.Instance.layerRoot)
 			{
-				Destroy(self.navigation.gameObject);
+				foreach (Transform window in root.transform)
+				{
+					if (!self.menuWindows.Contains(window.gameObject))
+					{
+						Destroy(window.gameObject);
+					}
+				}
 			}
-			if (self.handUI != null)
-			{
-				Destroy(self.handUI.gameObject);
-			}
-			if (self.uiPrefab != null)
-			{
-				self.uiPrefab.Delete();
-			}
-			if (self.displayPhase != null)
-			{
-				self.displayPhase.Delete();
-			}
-			if (self.displayAct != null)
-			{
-				self.displayAct.ForceDelete();
-			}
-			if (BattleCompare.IsInstance)
-			{
-				BattleCompare.instance.Delete();
-			}
-			CardStatusInfo.SetVisibleAll(false);
+			CardStatusInfo.SetVisibleAll(true);
 			VoiceManager.Instance.RemoveCueSheet("Voice_" + self.initParam.deck1.dataName);
 			VoiceManager.Instance.RemoveCueSheet("Voice_" + self.initParam.deck2.dataName);
 			Destroy(self.gameObject);

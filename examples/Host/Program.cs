@@ -139,8 +139,9 @@ static class Program
 					.Concat(go.GetComponents<Image>().Where(x => x.sprite != null).Select(x => "image " + x.sprite.name))
 					.Concat(go.GetComponents<Slider>().Select(x => "slider " + x.value.ToString("0.00", CultureInfo.InvariantCulture))).ToArray();
 				var taps = go.GetComponents<MonoBehaviour>().SelectMany(Pressable).Distinct().ToArray();
-				// A click reaches the nearest handler upward; a 3D object is hit where it has a mesh.
-				bool clickable = go.GetComponents<IPointerClickHandler>().Any() || go.GetComponent<MeshRenderer>() != null && go.GetComponentInParent<IPointerClickHandler>() != null;
+				// A click reaches the nearest handler upward; on the board, the slots take clicks.
+				var slot = go.GetComponent<StagePositionSelecter>();
+				bool clickable = go.GetComponents<IPointerClickHandler>().Any() || slot != null && go.GetComponentInParent<IPointerClickHandler>() != null;
 				// A blank object with nothing in it stands for a picture (a mark or an icon) that is on screen.
 				bool mark = go.GetComponents<Component>().Length == 1 && go.transform.childCount == 0 && t.parent != root.transform;
 				if (texts.Length == 0 && taps.Length == 0 && !clickable && !mark) continue;
@@ -152,7 +153,7 @@ static class Program
 				text.AppendLine();
 				foreach (var s in texts) text.Append("    ").AppendLine(s);
 				if (taps.Length > 0) text.Append("    tap: ").AppendLine(string.Join(", ", taps));
-				if (clickable) text.AppendLine("    click");
+				if (clickable) text.AppendLine(slot == null ? "    click" : "    click" + (slot.selected ? " (selected)" : slot.selectable ? " (selectable)" : ""));
 				if (mark) text.AppendLine("    (a picture)");
 			}
 		}
