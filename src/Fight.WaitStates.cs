@@ -438,7 +438,8 @@ public partial class Fight
 			self.stage.SetCards(self.currentLog.cards);
 			foreach (Fighter.ID id in Fighter.IDs)
 			{
-				self.stage.CreateFighterField(self.engine.GetFighter(id), id != self.myFighterID);
+				StageFighterField field = self.stage.CreateFighterField(self.engine.GetFighter(id), id != self.myFighterID);
+				field.gameObject.name = "Field" + id;
 			}
 			self.uiPrefab = InGameUI.Open(UIRoot.Layer.Normal, self.myFighterID, self.engine);
 			self.uiPrefab.SetStage(self.stage);

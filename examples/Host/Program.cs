@@ -137,7 +137,8 @@ static class Program
 				var go = t.gameObject;
 				var texts = go.GetComponents<Text>().Select(x => "\"" + (x.shownText ?? "").Replace("\n", "\\n") + "\"").Where(s => s != "\"\"")
 					.Concat(go.GetComponents<Image>().Where(x => x.sprite != null).Select(x => "image " + x.sprite.name))
-					.Concat(go.GetComponents<Slider>().Select(x => "slider " + x.value.ToString("0.00", CultureInfo.InvariantCulture))).ToArray();
+					.Concat(go.GetComponents<Slider>().Select(x => "slider " + x.value.ToString("0.00", CultureInfo.InvariantCulture)))
+					.Concat(go.GetComponents<Renderer>().Where(x => x.enabled && x.material.mainTexture != null).Select(x => "texture " + x.material.mainTexture.name)).ToArray();
 				var taps = go.GetComponents<MonoBehaviour>().SelectMany(Pressable).Distinct().ToArray();
 				// A click reaches the nearest handler upward; on the board, the slots take clicks.
 				var slot = go.GetComponent<StagePositionSelecter>();
