@@ -468,7 +468,7 @@ public partial class Fight
 			if (Tutorial.Instance != null)
 			{
 				Tutorial.Button b = new Tutorial.Button();
-				b.type = buddy ? Tutorial.Button.Type.ConfirmFingerOnRobotBuddyField : Tutorial.Button.Type.ConfirmFingerOnRobotCallPosition;
+				b.type = buddy ? Tutorial.Button.Type.SelectBuddyCallPosition : Tutorial.Button.Type.SelectCallPosition;
 				b.cardID = card.GetData().id;
 				b.position = pos;
 				// If the tutorial rejects this slot, the selection is undone and control goes back
@@ -532,7 +532,7 @@ public partial class Fight
 			if (Tutorial.Instance != null)
 			{
 				Tutorial.Button b = new Tutorial.Button();
-				b.type = this.buddy ? Tutorial.Button.Type.WaitSelectBuddyField : Tutorial.Button.Type.WaitSelectCallPosition;
+				b.type = this.buddy ? Tutorial.Button.Type.StartSelectBuddyCallPosition : Tutorial.Button.Type.StartSelectCallPosition;
 				b.cardID = card.GetData().id;
 				Tutorial.Instance.NoticeButtonClick(b);
 			}
@@ -560,7 +560,7 @@ public partial class Fight
 			if (Tutorial.Instance != null)
 			{
 				Tutorial.Button b = new Tutorial.Button();
-				b.type = this.buddy ? Tutorial.Button.Type.EndSelectBuddyField : Tutorial.Button.Type.EndSelectCallPosition;
+				b.type = this.buddy ? Tutorial.Button.Type.EndSelectBuddyCallPosition : Tutorial.Button.Type.EndSelectCallPosition;
 				b.cardID = card.GetData().id;
 				Tutorial.Instance.NoticeButtonClick(b);
 			}

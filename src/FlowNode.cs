@@ -95,6 +95,13 @@ public abstract class FlowNode : MonoBehaviour {
 	}
 
 	/// <summary>
+	/// The values joined by commas, for an info line.
+	/// </summary>
+	protected static string CreateInfoString(int[] values) {
+		return values == null ? "" : string.Join(",", values);
+	}
+
+	/// <summary>
 	/// Lines describing the node in the editor: each [ShowInInfo] field as name:value.
 	/// </summary>
 	public virtual string[] GetInfoLines() {

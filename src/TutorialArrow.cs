@@ -42,7 +42,7 @@ public class TutorialArrow : MonoBehaviour {
 	bool UpdateArrowPosition() {
 		// 表示を遅延するタイマー
 		if (waitSec > 0.0f) {
-			if (arrowGO.GetActive()) {
+			if (arrowGO.activeSelf) {
 				arrowGO.SetActive(false);
 			}
 			return false;
@@ -59,13 +59,13 @@ public class TutorialArrow : MonoBehaviour {
 		// Targets can appear later, so the arrow is hidden rather than destroyed while the target
 		// is missing.
 		if (navigation == null) {
-			if (arrowGO.GetActive()) {
+			if (arrowGO.activeSelf) {
 				arrowGO.SetActive(false);
 			}
 			return false;
 		}
 
-		if (!arrowGO.GetActive()) {
+		if (!arrowGO.activeSelf) {
 			arrowGO.SetActive(true);
 		}
 
@@ -101,7 +101,7 @@ public class TutorialArrow : MonoBehaviour {
 		waitSec -= Time.deltaTime;
 
 		if (Tutorial.Instance.disableRenderArrows) {
-			if (arrowGO.GetActive()) {
+			if (arrowGO.activeSelf) {
 				arrowGO.SetActive(false);
 			}
 			return;

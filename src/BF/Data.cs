@@ -5,8 +5,8 @@ using System.Text.Json.Serialization;
 namespace BF
 {
     /// <summary>
-    /// Master data: the card table, costs, skills, decks, COM opponents and the game's settings. Read
-    /// from JSON by Load, which links references by id and sets Instance.
+    /// Master data: the card table, costs, skills, decks, COM opponents, tutorials and the game's
+    /// settings. Read from JSON by Load, which links references by id and sets Instance.
     /// </summary>
     public class Data
     {
@@ -51,6 +51,7 @@ namespace BF
         public List<Data.Deck> decks;
         public List<Data.COM> coms;
         public Data.RewardCard[] rewards;
+        public List<Data.Tutorial> tutorials = new List<Data.Tutorial>();
 
         public class World
         {
@@ -481,8 +482,18 @@ namespace BF
             public int needNum;
         }
 
+        /// <summary>
+        /// A tutorial battle: its flow graph ("Tutorial/(dataName).prefab" in the Tutorial bundle),
+        /// which drives the battle, and the decks of the player (deck1) and the COM (deck2).
+        /// </summary>
         public class Tutorial
         {
+            public int id;
+            public string dataName;
+            public int deck1ID;
+            public int deck2ID;
+            public Data.Deck deck1;
+            public Data.Deck deck2;
         }
 
         /// <summary>
@@ -539,6 +550,11 @@ namespace BF
             foreach(Data.COM com in this.coms)
             {
                 com.deck = this.decks.Find(d => d.id == com.deckID);
+            }
+            foreach(Data.Tutorial tutorial in this.tutorials)
+            {
+                tutorial.deck1 = this.decks.Find(d => d.id == tutorial.deck1ID);
+                tutorial.deck2 = this.decks.Find(d => d.id == tutorial.deck2ID);
             }
         }
 
