@@ -70,6 +70,10 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 			RequestState<StateExit>();
 			return;
 		}
+		if (tutorial != null)
+		{
+			StartTutorial();
+		}
 		engine.StartFight();
 		RequestState<StateWaitForLog>();
 	}
@@ -221,11 +225,19 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 	}
 
 	/// <summary>
-	/// Whether the tutorial takes this timing. Outside a tutorial nothing does.
+	/// Whether the tutorial takes this timing; outside a tutorial nothing does. A timing it takes
+	/// waits for the tutorial, then executes the current log again, or else lets the state the
+	/// caller is in go on.
 	/// </summary>
 	bool TutorialTiming(Tutorial.Timing timing, bool again = false)
 	{
-		return false;
+		if (Tutorial.Instance == null || !Tutorial.Instance.NoticeTiming(timing))
+		{
+			return false;
+		}
+		State resume = again ? null : currentState;
+		RequestState<StateWaitForTutorial>().Start(currentLog, resume);
+		return true;
 	}
 
 	/// <summary>

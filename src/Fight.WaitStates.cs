@@ -766,6 +766,7 @@ public partial class Fight
 				BattleCompare.instance.Delete();
 			}
 			CardStatusInfo.SetVisibleAll(false);
+			Tutorial.Close();
 			VoiceManager.Instance.RemoveCueSheet("Voice_" + self.initParam.deck1.dataName);
 			VoiceManager.Instance.RemoveCueSheet("Voice_" + self.initParam.deck2.dataName);
 			Destroy(self.gameObject);

@@ -1,10 +1,13 @@
 using System;
+using System.Reflection;
+using BF;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The tutorial's hooks, set by its graph's nodes.</summary>
+	/// <summary>A tutorial battle, driven by a graph that the test writes into the asset the battle loads.</summary>
 	public class TutorialTests : GameTest
 	{
 		static T Node<T>(GameObject graph, Action<T> set = null) where T : FlowNode
@@ -17,6 +20,126 @@ namespace Game.Tests
 		static void Link(FlowNode from, int outPin, FlowNode to, int inPin = 1)
 		{
 			from.links.Add(new FlowNode.Link { outPin = outPin, target = to, inPin = inPin });
+		}
+
+		/// <summary>The prefab "Tutorial/(name)" the battle will load, whose graph starts from the node returned.</summary>
+		static FlowNode_TutorialStart Graph(string name, out GameObject graph)
+		{
+			graph = Resources.Load<GameObject>("Tutorial/" + name);
+			return Node<FlowNode_TutorialStart>(graph);
+		}
+
+		static Fight StartTutorial(string name)
+		{
+			var data = Data.Instance;
+			var tutorial = new Data.Tutorial { dataName = name, deck1 = data.decks[0], deck2 = data.decks[1] };
+			var fight = Fight.Create(new Fight.SInitParam { mode = Fight.Mode.SINGLE, deck1 = tutorial.deck1, deck2 = tutorial.deck2, tutorial = tutorial, seed = 3 }, null);
+			FrameLoop.RunFrame();
+			return fight;
+		}
+
+		static string Step(Fight fight)
+		{
+			object state = typeof(Fight).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fight);
+			return state == null ? "" : state.GetType().Name;
+		}
+
+		static bool RunTo(Fight fight, string step)
+		{
+			for (int i = 0; i < 600 && Step(fight) != step; i++) FrameLoop.RunFrame();
+			return Step(fight) == step;
+		}
+
+		/// <summary>Waits for the player's turn to act, then passes (or skips the auto skills) and confirms it.</summary>
+		static void Pass(Fight fight)
+		{
+			Assert.True(RunTo(fight, "StatePlayTimingSelectCard"));
+			Find<SelectHandCards>().OnClickCancel();
+			Find<YesNoDialog>()?.OnClick(true);
+		}
+
+		[Fact]
+		public void ATutorialGraphSetsUpTheBattleShowsItsMessageAndLetsTheBattleGoOnAfterTheClick()
+		{
+			StartGame();
+			var start = Graph("First", out var graph);
+			var life = Node<FlowNode_TutorialSetStartLife>(graph, n => n.life = 3);
+			var hand = Node<FlowNode_TutorialSetStartHandNum>(graph, n => n.num = 2);
+			var janken = Node<FlowNode_TutorialSetJanken>(graph);
+			var fromMain = Node<FlowNode_TutorialStartFromMainPhase>(graph);
+			var wait = Node<FlowNode_TutorialWaitForTiming>(graph, n => n.timing = Tutorial.Timing.StartMainPhaseAction);
+			var message = Node<FlowNode_TutorialMessage>(graph, n => n.msg = "MSG2002");
+			var click = Node<FlowNode_TutorialOnButtonClick>(graph, n => n.buttonType = Tutorial.Button.Type.SelectHandCancel);
+			var close = Node<FlowNode_TutorialMessage>(graph);
+			var finish = Node<FlowNode_FinishPlayer>(graph);
+			Link(start, 1, life);
+			Link(life, 10, hand);
+			Link(hand, 10, janken, 2); // the player wins janken
+			Link(janken, 10, fromMain);
+			Link(fromMain, 10, wait);
+			Link(wait, 10, message);
+			Link(message, 10, click);
+			Link(click, 11, close, 2);
+			Link(close, 10, finish);
+
+			var fight = StartTutorial("First");
+			Fighter me = fight.engine.GetFighter(Fighter.ID.F1);
+			Assert.Equal(3, me.life);
+			Assert.Equal(2, me.hand.cards.Count);
+			Assert.Equal(Fighter.ID.F1, fight.engine.turnFighterID);
+
+			// The main phase's timing is the graph's: its message is up while the player picks.
+			Pass(fight);
+			Assert.True(RunTo(fight, "StatePlayTimingSelectCard"));
+			var shown = Tutorial.Instance.GetComponentInChildren<TutorialMessage>();
+			Assert.Equal(MessageManager.Instance.GetMessage("MSG2002"), shown.messageText.text);
+			var player = fight.GetComponentInChildren<FlowNodePlayer>();
+			Assert.False(player.isFinish);
+
+			// The click the graph waits for closes the message, ends the graph and ends the main phase.
+			Find<SelectHandCards>().OnClickCancel();
+			Assert.True(player.isFinish);
+			Find<YesNoDialog>().OnClick(true);
+			Assert.True(RunTo(fight, "StatePlayTimingSelectCard"));
+			Assert.Equal(Engine.Phase.Attack, fight.engine.phase);
+			Assert.Null(Tutorial.Instance.GetComponentInChildren<TutorialMessage>());
+		}
+
+		[Fact]
+		public void AClaimedTimingHoldsTheBattleUntilTheTutorialIsIdleThenItsLogRunsAgain()
+		{
+			StartGame();
+			var start = Graph("Hold", out var graph);
+			var fromMain = Node<FlowNode_TutorialStartFromMainPhase>(graph);
+			var wait = Node<FlowNode_TutorialWaitForTiming>(graph, n => n.timing = Tutorial.Timing.StartAttackPhaseAttack);
+			var touchOff = Node<FlowNode_TutorialTouch>(graph);
+			var tap = Node<FlowNode_TutorialWaitForTap>(graph);
+			var finish = Node<FlowNode_FinishPlayer>(graph);
+			Link(start, 1, fromMain);
+			Link(fromMain, 10, wait);
+			Link(wait, 10, touchOff, 2);
+			Link(touchOff, 10, tap);
+			Link(tap, 10, finish);
+
+			// The main and the attack phase each ask for auto skills and then for an action.
+			var fight = StartTutorial("Hold");
+			for (int i = 0; i < 4; i++) Pass(fight);
+			Assert.True(RunTo(fight, "StateWaitForTutorial"));
+			FrameLoop.RunFrames(60);
+			Assert.Equal("StateWaitForTutorial", Step(fight));
+
+			// A tap on the tutorial's guard ends the graph; the attack log then runs again, unclaimed.
+			Tutorial.Instance.OnPointerClick(new PointerEventData());
+			Assert.True(RunTo(fight, "StateSelectAttack"));
+		}
+
+		[Fact]
+		public void ATutorialWithoutItsGraphIsAPlainBattle()
+		{
+			StartGame();
+			var fight = StartTutorial("Missing");
+			Assert.NotNull(Tutorial.Instance);
+			Assert.True(RunTo(fight, "StateJankenSelectHand"), "nothing set the battle up: it opens with janken");
 		}
 
 		[Fact]
