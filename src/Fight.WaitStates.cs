@@ -753,6 +753,7 @@ public partial class Fight
 				}
 			}
 			CardStatusInfo.SetVisibleAll(true);
+			Tutorial.Close();
 			VoiceManager.Instance.RemoveCueSheet("Voice_" + self.initParam.deck1.dataName);
 			VoiceManager.Instance.RemoveCueSheet("Voice_" + self.initParam.deck2.dataName);
 			Destroy(self.gameObject);
