@@ -1,4 +1,7 @@
+using System;
+using System.Collections;
 using UnityEngine;
+using Random = UnityEngine.Random;
 
 /// <summary>
 /// The start of the game and the owner of the menus. On start it creates the managers that the
@@ -228,18 +231,81 @@ public class MenuTop : MonoBehaviour
 		});
 	}
 
+	/// <summary>
+	/// A versus player's deck, sent to the other player; F1's also carries the battle's seed.
+	/// </summary>
+	[Serializable]
+	class DeckMessage
+	{
+		public int deck;
+		public int seed;
+	}
+
 	void OnVsCallback(VsTop.Callback type, string enemyName, string enemyNameOriginal, string enemyGuid)
 	{
-		if (type != VsTop.Callback.EXIT_VS)
+		if (type == VsTop.Callback.EXIT_VS)
 		{
-			bool f1 = type == VsTop.Callback.GOTO_DECK_SELECT_F1;
-			versus = new Fight.SInitParam();
-			versus.mode = f1 ? Fight.Mode.NETWORK_F1 : Fight.Mode.NETWORK_F2;
-			versus.enemyName = enemyName;
-			versus.enemyNameOriginal = enemyNameOriginal;
-			versus.enemyGUID = enemyGuid;
-			Dbg.Log("MenuTop: versus as " + (f1 ? "F1" : "F2") + " against " + enemyName);
+			next = Menu.Battle;
+			return;
 		}
-		next = Menu.Battle;
+		bool f1 = type == VsTop.Callback.GOTO_DECK_SELECT_F1;
+		versus = new Fight.SInitParam();
+		versus.mode = f1 ? Fight.Mode.NETWORK_F1 : Fight.Mode.NETWORK_F2;
+		versus.enemyName = enemyName;
+		versus.enemyNameOriginal = enemyNameOriginal;
+		versus.enemyGUID = enemyGuid;
+		versus.comLevel = Fight.COMLevel.NORMAL;
+		Dbg.Log("MenuTop: versus as " + (f1 ? "F1" : "F2") + " against " + enemyName);
+		DeckSelect.Open(UIRoot.Instance.GetLayerRoot(UIRoot.Layer.Normal), deck =>
+		{
+			if (deck == null)
+			{
+				PhotonManager.Instance.Disconnect();
+				next = Menu.Battle;
+				return;
+			}
+			StartCoroutine(ExchangeDecks(deck));
+		});
+	}
+
+	/// <summary>
+	/// Sends the player's deck (and F1's seed), waits for the other player's, then starts the
+	/// battle with F1's deck as deck1 on both sides. When the other player has left, the message
+	/// says so and the battle menu comes back.
+	/// </summary>
+	IEnumerator ExchangeDecks(BF.Data.Deck deck)
+	{
+		bool f1 = versus.mode == Fight.Mode.NETWORK_F1;
+		var mine = new DeckMessage();
+		mine.deck = deck.id;
+		mine.seed = f1 ? Random.Range(int.MinValue, int.MaxValue) : 0;
+		PhotonManager.Instance.SendRoomMessage(PhotonManager.Message.Type.Sequence, JsonUtility.ToJson(mine));
+		Indicator indicator = Indicator.Open(UIRoot.Layer.Normal, MessageManager.Instance.GetMessage("MSG8703"));
+		DeckMessage another = null;
+		while (another == null)
+		{
+			yield return null;
+			if (PhotonManager.Instance.GetRoomPlayerList().Count < 2)
+			{
+				indicator.Close();
+				string key = PhotonManager.Instance.state == PhotonManager.State.DISCONNECTED ? "MSG8706" : "MSG8713";
+				PhotonManager.Instance.Disconnect();
+				OKDialog.Open(UIRoot.Layer.Important, MessageManager.Instance.GetMessage(key), () => next = Menu.Battle);
+				yield break;
+			}
+			PhotonManager.Message message = PhotonManager.Instance.messages.Find(m => m.type == PhotonManager.Message.Type.Sequence);
+			if (message != null)
+			{
+				PhotonManager.Instance.messages.Remove(message);
+				another = JsonUtility.FromJson<DeckMessage>(message.message);
+			}
+		}
+		indicator.Close();
+		BF.Data.Deck anotherDeck = BF.Data.Instance.decks.Find(d => d.id == another.deck);
+		Fight.SInitParam param = versus;
+		param.deck1 = f1 ? deck : anotherDeck;
+		param.deck2 = f1 ? anotherDeck : deck;
+		param.seed = f1 ? mine.seed : another.seed;
+		StartFight(param);
 	}
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using Photon;
 using UnityEngine;
@@ -8,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The versus start through the game's screens; the other player is a bare Photon client.</summary>
+	/// <summary>Versus play through the game's screens; the other player is a bare Photon client.</summary>
 	public class VsTests : GameTest, IDisposable
 	{
 		readonly Relay.Server relay = new Relay.Server(IPAddress.Loopback, 0);
@@ -20,6 +22,13 @@ namespace Game.Tests
 			public string name;
 			public string nameOriginal;
 			public string guid;
+		}
+
+		[Serializable]
+		class DeckMessage
+		{
+			public int deck;
+			public int seed;
 		}
 
 		public VsTests()
@@ -80,47 +89,58 @@ namespace Game.Tests
 			Run();
 		}
 
-		/// <summary>Reads the game's version message and answers with the peer's, then a message for the next reader.</summary>
-		static void Handshake(PhotonClient peer)
+		/// <summary>Reads the game's version message and answers with the peer's and, in the same burst, the peer's deck.</summary>
+		static void Handshake(PhotonClient peer, DeckMessage deck = null)
 		{
 			var mine = JsonUtility.FromJson<Hello>(Next(peer, Packet.Op.Message).data);
 			Assert.Equal((BF.Data.Instance.version, SaveManager.Instance.userName, SaveManager.Instance.userGuid), (mine.version, mine.name, mine.guid));
 			var hello = new Hello { version = mine.version, name = "Rival", nameOriginal = "Rival*", guid = "rival-guid" };
 			peer.Send(new Packet { op = Packet.Op.Send, data = JsonUtility.ToJson(hello) });
-			peer.Send(new Packet { op = Packet.Op.Send, data = "next" });
+			if (deck != null) peer.Send(new Packet { op = Packet.Op.Send, data = JsonUtility.ToJson(deck) });
 			// Both reach the game before its next frame, so one read sees them together.
 			Thread.Sleep(50);
 		}
 
-		static void AssertVersus(MenuTop top, Fight.Mode mode)
+		/// <summary>The game makes the room, the peer joins and they pass the version check.</summary>
+		static PhotonClient StartAsF1(DeckMessage deck)
 		{
-			Until(() => top.versus.enemyName != null && PhotonManager.Instance.messages.Count > 0);
-			Assert.Equal((mode, "Rival", "Rival*", "rival-guid"), (top.versus.mode, top.versus.enemyName, top.versus.enemyNameOriginal, top.versus.enemyGUID));
-			Assert.Equal("next", Assert.Single(PhotonManager.Instance.messages).message);
-			Run();
-			Assert.True(Find<VsTop>() == null);
-			Assert.NotNull(Find<MenuBattle>());
-		}
-
-		[Fact]
-		public void TheRoomMakerShowsItsCodeAndAfterTheHandshakeGoesToDeckSelectAsF1()
-		{
-			var top = StartGame();
+			StartGame();
 			OpenVs().OnClickCreate();
 			var create = Find<VsCreate>();
 			Until(() => create.roomIDText.text.Length == 6);
-
 			var peer = Peer(new Packet { op = Packet.Op.Join, room = create.roomIDText.text, key = "" });
-			Handshake(peer);
-			AssertVersus(top, Fight.Mode.NETWORK_F1);
+			Handshake(peer, deck);
+			return peer;
+		}
+
+		/// <summary>The player takes the first deck: the game's message to the peer, and the battle it starts.</summary>
+		static (DeckMessage, Fight.SInitParam, Fight) PickDeck(PhotonClient peer)
+		{
+			Until(() => Find<DeckSelectItem>() != null);
+			Find<DeckSelectItem>().OnClick();
+			var mine = JsonUtility.FromJson<DeckMessage>(Next(peer, Packet.Op.Message).data);
+			Fight fight = null;
+			Until(() => (fight = StageRoot.Instance.GetComponentInChildren<Fight>()) != null);
+			var param = (Fight.SInitParam)typeof(Fight).GetField("initParam", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fight);
+			Assert.Equal(1, mine.deck);
+			Assert.Equal(("Rival", "Rival*", "rival-guid"), (param.enemyName, param.enemyNameOriginal, param.enemyGUID));
+			return (mine, param, fight);
 		}
 
 		[Fact]
-		public void TheJoinerIsRefusedAWrongCodeAndAFarRoomAndJoinsANearOneAsF2()
+		public void TheRoomMakerShowsItsCodeAndAfterTheHandshakeAndTheDecksStartsTheBattleAsF1WithItsSeed()
+		{
+			var peer = StartAsF1(new DeckMessage { deck = 2 });
+			var (mine, param, _) = PickDeck(peer);
+			Assert.Equal((Fight.Mode.NETWORK_F1, 1, 2, mine.seed), (param.mode, param.deck1.id, param.deck2.id, param.seed));
+		}
+
+		[Fact]
+		public void TheJoinerIsRefusedAWrongCodeAndAFarRoomAndJoinsANearOneAsF2WithTheMakersSeed()
 		{
 			Peer(new Packet { op = Packet.Op.Create, room = "111111", lat = 0.1f, key = "" });
 			var near = Peer(new Packet { op = Packet.Op.Create, room = "222222", key = "" });
-			var top = StartGame();
+			StartGame();
 			OpenVs().OnClickJoin();
 			var join = Find<VsJoin>();
 			Until(() => join.waitText.text.StartsWith("Enter the room code."));
@@ -134,8 +154,25 @@ namespace Game.Tests
 				Run();
 			}
 			Enter(join, "222222");
-			Handshake(near);
-			AssertVersus(top, Fight.Mode.NETWORK_F2);
+			Handshake(near, new DeckMessage { deck = 2, seed = 1234 });
+			var (_, param, _) = PickDeck(near);
+			Assert.Equal((Fight.Mode.NETWORK_F2, 2, 1, 1234), (param.mode, param.deck1.id, param.deck2.id, param.seed));
+		}
+
+		[Fact]
+		public void WhenTheOtherPlayerLeavesBeforeItsDeckCameTheGameSaysSoAndGoesBack()
+		{
+			var peer = StartAsF1(null);
+			Until(() => Find<DeckSelectItem>() != null);
+			Find<DeckSelectItem>().OnClick();
+			Next(peer, Packet.Op.Message);
+			peer.Disconnect();
+			Until(() => Find<OKDialog>() != null);
+			Assert.Equal("Your opponent left.", Find<OKDialog>().messageText.text);
+			Find<OKDialog>().OnClickOK();
+			Run();
+			Assert.NotNull(Find<MenuBattle>());
+			Assert.Equal(PhotonManager.State.DISCONNECTED, PhotonManager.Instance.state);
 		}
 	}
 }
