@@ -22,6 +22,10 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 	/// True while the other player of a network match is there; the COM takes over when they leave.
 	/// </summary>
 	bool isNetworkVs;
+	/// <summary>
+	/// The other player left mid-battle: the match is kept as EnemyDisconnected.
+	/// </summary>
+	bool enemyLeft;
 	FightNavigation navigation;
 	SelectHandCards handUI;
 	InGameUI uiPrefab;
@@ -75,21 +79,46 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 	}
 
 	/// <summary>
-	/// The other player of a network match leaving ends the battle in the player's favour, unless
-	/// the battle is already over.
+	/// The states that wait for the other player's decision.
+	/// </summary>
+	static readonly Type[] networkStates =
+	{
+		typeof(StatePlayTimingNetwork), typeof(StateChargeAndDrawNetwork), typeof(StateSelectAttackNetwork),
+		typeof(StateYesNoDialogNetwork), typeof(StateSelectMonsterMoveNetwork), typeof(StateSelectTargetCardsNetwork),
+		typeof(StateSelectDropsByMonsterSizeOverNetwork), typeof(StateSelectCounterAttackNetwork),
+	};
+
+	/// <summary>
+	/// The other player of a network match leaving mid-battle, or the connection dropping, hands
+	/// their side to the COM at the match's comLevel once the decisions they sent are played; the
+	/// decision waited for is asked again. A leave announced at the battle's end changes nothing.
 	/// </summary>
 	public override void OnUpdate()
 	{
-		if (!isNetworkVs || IsInState<StateExit>() || result != Result.Pending)
+		if (!isNetworkVs || IsInState<StateExit>())
 		{
 			return;
 		}
-		if (PhotonManager.Instance.state == PhotonManager.State.DISCONNECTED || PhotonManager.Instance.GetRoomPlayerList().Count < 2)
+		PhotonManager photon = PhotonManager.Instance;
+		if (photon.state != PhotonManager.State.DISCONNECTED && photon.GetRoomPlayerList().Count >= 2)
 		{
-			Dbg.Log("Fight: the other player left");
-			isNetworkVs = false;
-			result = Result.EnemyDisconnected;
-			RequestState<StateExit>();
+			return;
+		}
+		if (photon.messages.Exists(m => m.type == PhotonManager.Message.Type.Disconnect || m.type == PhotonManager.Message.Type.Sequence))
+		{
+			return;
+		}
+		Dbg.Log("Fight: the other player left; the COM takes their side");
+		isNetworkVs = false;
+		enemyLeft = true;
+		if (currentState != null && Array.IndexOf(networkStates, currentState.GetType()) >= 0)
+		{
+			if (displayAct != null)
+			{
+				displayAct.FinishRequest();
+				displayAct = null;
+			}
+			RequestState<StateWaitForLog>().Execute(currentLog);
 		}
 	}
 
@@ -282,19 +311,20 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 	}
 
 	/// <summary>
-	/// Leaving the room tells the other player that the leave is meant, not a lost connection.
+	/// At the battle's end: tells the other player that the leave that follows is meant.
 	/// </summary>
 	void NotifyMyDisconnectToAnother()
 	{
 		if (isNetworkVs)
 		{
 			isNetworkVs = false;
-			PhotonManager.Instance.CloseRoom();
+			PhotonManager.Instance.SendRoomMessage(PhotonManager.Message.Type.Disconnect, "");
 		}
 	}
 
 	/// <summary>
-	/// The in-battle menu's way out: the battle ends as lost by leaving.
+	/// The in-battle menu's way out: the battle ends as lost by leaving; in a network match the
+	/// COM takes this side on the other player's screen.
 	/// </summary>
 	public void RequestExit()
 	{
@@ -303,7 +333,6 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 			return;
 		}
 		result = Result.Disconnected;
-		NotifyMyDisconnectToAnother();
 		RequestState<StateExit>();
 	}
 

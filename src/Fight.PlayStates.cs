@@ -907,8 +907,14 @@ public partial class Fight
 
 		public override void Update()
 		{
-			if (mine == null || !self.isNetworkVs)
+			if (mine == null)
 			{
+				return;
+			}
+			if (!self.isNetworkVs)
+			{
+				// The other player left while their hand was awaited.
+				Decide((JankenHand)UnityEngine.Random.Range(0, 3));
 				return;
 			}
 			JankenMessage m = self.ReceiveMessage<JankenMessage>();

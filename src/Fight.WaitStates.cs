@@ -726,8 +726,8 @@ public partial class Fight
 	}
 
 	/// <summary>
-	/// Leaves the battle: a network result is kept with the friend, the room is left, the battle's
-	/// windows go and the menu comes back.
+	/// Leaves the battle: a network result is kept with the friend (EnemyDisconnected when they left
+	/// mid-battle), the room is left, the battle's windows go and the menu comes back.
 	/// </summary>
 	class StateExit : State
 	{
@@ -736,7 +736,7 @@ public partial class Fight
 			Dbg.Log("Fight: the battle ends: " + self.result);
 			if (self.mode == Mode.NETWORK_F1 || self.mode == Mode.NETWORK_F2)
 			{
-				SaveManager.Instance.AddFightResult(self.initParam.enemyGUID, self.initParam.enemyName, self.initParam.enemyNameOriginal, self.result);
+				SaveManager.Instance.AddFightResult(self.initParam.enemyGUID, self.initParam.enemyName, self.initParam.enemyNameOriginal, self.enemyLeft ? Result.EnemyDisconnected : self.result);
 				SaveManager.Instance.Save();
 				PhotonManager.Instance.Disconnect();
 			}

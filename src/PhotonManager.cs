@@ -34,6 +34,8 @@ public class PhotonManager : MonoBehaviour
 		public enum Type
 		{
 			Sequence,
+			/// <summary>The other player leaves the room on purpose.</summary>
+			Disconnect,
 		}
 
 		public Type type;

@@ -174,5 +174,68 @@ namespace Game.Tests
 			Assert.NotNull(Find<MenuBattle>());
 			Assert.Equal(PhotonManager.State.DISCONNECTED, PhotonManager.Instance.state);
 		}
+
+		static string Step(Fight fight)
+		{
+			object state = typeof(Fight).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fight);
+			return state == null ? "" : state.GetType().Name;
+		}
+
+		static readonly Dictionary<string, string> answers = new Dictionary<string, string>
+		{
+			["StateChargeAndDrawNetwork"] = "{\"uniqueID\":-1}",
+			["StatePlayTimingNetwork"] = "{\"action\":0}",
+			["StateSelectAttackNetwork"] = "{\"action\":0}",
+			["StateYesNoDialogNetwork"] = "{\"flag\":1}",
+		};
+
+		/// <summary>Runs the battle until done: the peer answers each wait for it once (charge nothing, pass, end), the player passes.</summary>
+		static int Play(Fight fight, PhotonClient peer, Func<int, string, bool> done)
+		{
+			int answered = 0;
+			string waiting = null;
+			for (int frame = 0; !done(answered, Step(fight)); frame++)
+			{
+				Assert.True(frame < 3000, "the battle stopped at " + Step(fight));
+				FrameLoop.RunFrame();
+				Thread.Sleep(1);
+				string step = Step(fight);
+				waiting = step == waiting ? waiting : null;
+				if (waiting == null && answers.TryGetValue(step, out var answer))
+				{
+					peer.Send(new Packet { op = Packet.Op.Send, data = answer });
+					waiting = step;
+					answered++;
+				}
+				else if (frame % 10 == 9)
+				{
+					Find<YesNoDialog>()?.OnClick(true);
+					if (step == "StatePlayTimingSelectCard" || step == "StateChargeAndDrawSelect") Find<SelectHandCards>().OnClickCancel();
+				}
+			}
+			return answered;
+		}
+
+		/// <summary>
+		/// The peer's janken hand and decisions are played by the network states; when the peer leaves,
+		/// the COM takes its side, and the battle is kept with the rival as a friend.
+		/// </summary>
+		[Fact]
+		public void TheOtherPlayersDecisionsArePlayedAndWhenItLeavesTheComTakesItsSide()
+		{
+			var peer = StartAsF1(new DeckMessage { deck = 2 });
+			var (_, _, fight) = PickDeck(peer);
+			Until(() => Find<JankenSelectHand>() != null);
+			Find<JankenSelectHand>().OnClickButton(0);
+			Assert.Equal("{\"hand\":0}", Next(peer, Packet.Op.Message).data);
+			// Pa beats Gu: the peer, F2, plays first.
+			peer.Send(new Packet { op = Packet.Op.Send, data = "{\"hand\":2}" });
+			Play(fight, peer, (answered, step) => answered == 4 && !answers.ContainsKey(step));
+			peer.Disconnect();
+			Play(fight, peer, (answered, step) => step.StartsWith("StateWaitForAI"));
+			fight.RequestExit();
+			Run();
+			Assert.Equal("rival-guid", Assert.Single(SaveManager.Instance.GetFriendsInfo()).guid);
+		}
 	}
 }
