@@ -24,7 +24,8 @@ public partial class Fight
 	}
 
 	/// <summary>
-	/// The choices of an effect work, one entry per action, in the work's order.
+	/// The choices of an effect work, one entry per action, in the work's order; no actions at all
+	/// when the choice was cancelled (a null work).
 	/// </summary>
 	[Serializable]
 	class WorkMessage
@@ -34,11 +35,11 @@ public partial class Fight
 		public static WorkMessage From(Engine.EffectWork work)
 		{
 			var message = new WorkMessage();
-			if (work == null || work.selectTargetActions == null)
+			if (work == null)
 			{
 				return message;
 			}
-			message.actions = work.selectTargetActions.ConvertAll(a =>
+			message.actions = (work.selectTargetActions ?? new List<Engine.SelectTargetAction>()).ConvertAll(a =>
 			{
 				var selected = a.selected ?? new List<Engine.SelectTargetAction.Selected>();
 				return new ActionMessage
@@ -203,6 +204,8 @@ public partial class Fight
 				key = "MSG3145";
 			}
 			self.handUI.ReInitialize(fighter.hand.cards, OnSelectCallback, type, MessageManager.Instance.GetMessage(key));
+			// The attack choice may have left the hand's input off.
+			self.handUI.SetCanvasStackEnable(true);
 			self.handUI.isRenderYesNoDialog = !self.navigation.SkipConfrimPhase;
 			EnableClickBoard(true);
 			if (card != null && openWindow)
@@ -462,12 +465,13 @@ public partial class Fight
 				{
 					return;
 				}
-				if (!choices.ApplyTo(self.engine, effectWork))
+				Engine.EffectWork chosen = choices.actions == null ? null : effectWork;
+				if (chosen != null && !choices.ApplyTo(self.engine, chosen))
 				{
 					Dbg.Error("Fight: the other player's choices don't fit the effect");
 					return;
 				}
-				self.engine.EndSelectEffectActionAndTargets(effectWork);
+				self.engine.EndSelectEffectActionAndTargets(chosen);
 				self.RequestState<StateWaitForLog>();
 				return;
 			}
@@ -541,6 +545,7 @@ public partial class Fight
 		{
 			fighter = self.engine.turnFighter;
 			self.handUI.ReInitialize(fighter.hand.cards, OnSelectCallback, SelectHandCards.ButtonType.Skip, MessageManager.Instance.GetMessage("MSG3147"));
+			self.handUI.SetCanvasStackEnable(true);
 			self.handUI.isRenderYesNoDialog = !self.navigation.SkipConfrimPhase;
 			EnableClickBoard(true);
 		}
