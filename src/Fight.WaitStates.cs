@@ -65,10 +65,29 @@ public partial class Fight
 		}
 	}
 
-	class StateWaitForDisplayAct<T> : StateWait where T : StateMachine<Fight>.State, new()
+	/// <summary>
+	/// Waits until the awaited object calls back (done), runs then when set, and goes on to T.
+	/// </summary>
+	class StateWaitForCallback<T> : StateWait where T : StateMachine<Fight>.State, new()
 	{
-		bool done;
+		protected bool done;
+		protected Action then;
 
+		public override void Update()
+		{
+			if (done || TimedOut())
+			{
+				if (then != null)
+				{
+					then();
+				}
+				Next<T>();
+			}
+		}
+	}
+
+	class StateWaitForDisplayAct<T> : StateWaitForCallback<T> where T : StateMachine<Fight>.State, new()
+	{
 		public void SetObject(DisplayAct act)
 		{
 			if (act == null)
@@ -78,46 +97,19 @@ public partial class Fight
 			}
 			act.SetCallback(() => done = true);
 		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				Next<T>();
-			}
-		}
 	}
 
-	class StateWaitForDisplayAct : StateWait
+	class StateWaitForDisplayAct : StateWaitForDisplayAct<StateWaitForLog>
 	{
-		bool done;
-		DisplayAct.OnCallback callback;
-
 		public void SetObject(DisplayAct act, DisplayAct.OnCallback callback)
 		{
-			this.callback = callback;
-			if (act == null)
-			{
-				done = true;
-				return;
-			}
-			act.SetCallback(() => done = true);
-		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				callback();
-				Next<StateWaitForLog>();
-			}
+			then = () => callback();
+			SetObject(act);
 		}
 	}
 
-	class StateWaitForTelop<T> : StateWait where T : StateMachine<Fight>.State, new()
+	class StateWaitForTelop<T> : StateWaitForCallback<T> where T : StateMachine<Fight>.State, new()
 	{
-		bool done;
-
 		public void SetTelop(Telop telop)
 		{
 			if (telop == null)
@@ -127,46 +119,19 @@ public partial class Fight
 			}
 			telop.SetCallback(destroy => done |= destroy);
 		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				Next<T>();
-			}
-		}
 	}
 
-	class StateWaitForTelop : StateWait
+	class StateWaitForTelop : StateWaitForTelop<StateWaitForLog>
 	{
-		bool done;
-		Action callback;
-
 		public void Start(Telop telop, Action callback)
 		{
-			this.callback = callback;
-			if (telop == null)
-			{
-				done = true;
-				return;
-			}
-			telop.SetCallback(destroy => done |= destroy);
-		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				callback();
-				Next<StateWaitForLog>();
-			}
+			then = callback;
+			SetTelop(telop);
 		}
 	}
 
-	class StateWaitForPhaseTelop<T> : StateWait where T : StateMachine<Fight>.State, new()
+	class StateWaitForPhaseTelop<T> : StateWaitForCallback<T> where T : StateMachine<Fight>.State, new()
 	{
-		bool done;
-
 		public void SetTelop(PhaseTelop telop)
 		{
 			if (telop == null)
@@ -176,20 +141,10 @@ public partial class Fight
 			}
 			telop.SetCallback(() => done = true);
 		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				Next<T>();
-			}
-		}
 	}
 
-	class StateWaitForOpenTheFlag<T> : StateWait where T : StateMachine<Fight>.State, new()
+	class StateWaitForOpenTheFlag<T> : StateWaitForCallback<T> where T : StateMachine<Fight>.State, new()
 	{
-		bool done;
-
 		public void SetObject(OpenTheFlag openTheFlag)
 		{
 			if (openTheFlag == null)
@@ -198,14 +153,6 @@ public partial class Fight
 				return;
 			}
 			openTheFlag.SetCallback(() => done = true);
-		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				Next<T>();
-			}
 		}
 	}
 
@@ -275,27 +222,13 @@ public partial class Fight
 	/// <summary>
 	/// The cards leave the player's hand panel before they are set on the board.
 	/// </summary>
-	class StateWaitForHandAnim : StateWait
+	class StateWaitForHandAnim : StateWaitForCallback<StateWaitForLog>
 	{
-		bool done;
-		List<int> uniqueIDs;
-		Func<List<int>, Log> callback;
-
 		public void Start(List<int> uniqueIDs, Func<List<int>, Log> callback)
 		{
-			this.uniqueIDs = uniqueIDs;
-			this.callback = callback;
+			// The next log is the one the walk reaches anyway.
+			then = () => callback(uniqueIDs);
 			self.handUI.StartRemoveAnim(uniqueIDs, () => done = true);
-		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				// The next log is the one the walk reaches anyway.
-				callback(uniqueIDs);
-				Next<StateWaitForLog>();
-			}
 		}
 	}
 
@@ -329,11 +262,8 @@ public partial class Fight
 		}
 	}
 
-	class StateWaitForDisplaySkill : StateWait
+	class StateWaitForDisplaySkill : StateWaitForCallback<StateWaitForLog>
 	{
-		bool done;
-		Action callback;
-
 		public void Start(DisplayEffect.SkillType type, List<Vector3> worldPositions, Func<Log> callback)
 		{
 			Start(type, worldPositions, () => { callback(); });
@@ -341,17 +271,8 @@ public partial class Fight
 
 		public void Start(DisplayEffect.SkillType type, List<Vector3> worldPositions, Action callback)
 		{
-			this.callback = callback;
+			then = callback;
 			DisplayEffect.Create(UIRoot.Layer.Normal, type, worldPositions, () => done = true);
-		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				callback();
-				Next<StateWaitForLog>();
-			}
 		}
 	}
 
@@ -387,31 +308,12 @@ public partial class Fight
 	/// <summary>
 	/// The Charge banner of the player's own charge, then the cards' move to the gauge.
 	/// </summary>
-	class StateWaitForCharge : StateWait
+	class StateWaitForCharge : StateWaitForDisplayAct<StateWaitForLog>
 	{
-		bool done;
-		List<int> uniqueIDs;
-		Action<List<int>> callback;
-
 		public void SetObject(DisplayAct act, List<int> uniqueIDs, Action<List<int>> callback)
 		{
-			this.uniqueIDs = uniqueIDs;
-			this.callback = callback;
-			if (act == null)
-			{
-				done = true;
-				return;
-			}
-			act.SetCallback(() => done = true);
-		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				callback(uniqueIDs);
-				Next<StateWaitForLog>();
-			}
+			then = () => callback(uniqueIDs);
+			SetObject(act);
 		}
 	}
 
@@ -474,10 +376,8 @@ public partial class Fight
 	/// <summary>
 	/// The player's opening hand comes into the hand panel.
 	/// </summary>
-	class StateFirstDraw : StateWait
+	class StateFirstDraw : StateWaitForCallback<StateWaitForAnim<StateWaitForLog>>
 	{
-		bool done;
-
 		public void Start(List<Card> cards)
 		{
 			// The setup's draw holds both fighters' hands; only the player's own come in here.
@@ -486,36 +386,18 @@ public partial class Fight
 			self.handUI.DisableButtons();
 			self.handUI.StartAddCardAnim(mine.Count, () => done = true, true);
 		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				Next<StateWaitForAnim<StateWaitForLog>>();
-			}
-		}
 	}
 
 	/// <summary>
 	/// A draw of the player's comes into the hand panel.
 	/// </summary>
-	class StateDraw : StateWait
+	class StateDraw : StateWaitForCallback<StateWaitForAnim<StateWaitForLog>>
 	{
-		bool done;
-
 		public void Set(List<Card> cards)
 		{
 			self.handUI.ReInitialize(self.engine.GetFighter(self.myFighterID).hand.cards, null, SelectHandCards.ButtonType.Cancel, null);
 			self.handUI.DisableButtons();
 			self.handUI.StartAddCardAnim(cards.FindAll(c => c.fighter.fighterID == self.myFighterID).Count, () => done = true, false);
-		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				Next<StateWaitForAnim<StateWaitForLog>>();
-			}
 		}
 	}
 
@@ -567,10 +449,8 @@ public partial class Fight
 	/// <summary>
 	/// An attack hits: the camera shakes and the hit shows on the defender.
 	/// </summary>
-	class StateDoAttack : StateWait
+	class StateDoAttack : StateWaitForCallback<StateWaitForLog>
 	{
-		bool done;
-
 		public override void Init()
 		{
 			CameraShake.Instance.Shake();
@@ -590,14 +470,6 @@ public partial class Fight
 				target = self.stage.GetFighterField(self.engine.anotherFighterID).GetStageCardManager(BF.Stage.Position.Flag);
 			}
 			HitEffect.Create(UIRoot.Layer.Normal, target, "", () => done = true);
-		}
-
-		public override void Update()
-		{
-			if (done || TimedOut())
-			{
-				Next<StateWaitForLog>();
-			}
 		}
 	}
 
