@@ -1,7 +1,4 @@
 using System;
-using System.Diagnostics;
-using System.Net;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 using S = PhotonManager.State;
@@ -9,33 +6,8 @@ using S = PhotonManager.State;
 namespace Game.Tests
 {
 	/// <summary>The versus rules, through the game's PhotonManager against a relay on a free port.</summary>
-	public class PhotonTests : GameTest, IDisposable
+	public class PhotonTests : RelayTest
 	{
-		readonly Relay.Server relay = new Relay.Server(IPAddress.Loopback, 0);
-
-		public PhotonTests()
-		{
-			relay.Start();
-			Environment.SetEnvironmentVariable("PHOTON_PORT", relay.Port.ToString());
-		}
-
-		public new void Dispose()
-		{
-			base.Dispose();
-			relay.Stop();
-		}
-
-		static void Until(Func<bool> done)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
-				FrameLoop.RunFrame();
-				Thread.Sleep(1);
-			}
-		}
-
 		static PhotonManager Connect()
 		{
 			var photon = new GameObject("PhotonManager").AddComponent<PhotonManager>();

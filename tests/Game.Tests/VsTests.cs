@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Net;
 using System.Reflection;
 using System.Threading;
 using Photon;
@@ -11,10 +9,8 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>Versus play through the game's screens; the other player is a bare Photon client.</summary>
-	public class VsTests : GameTest, IDisposable
+	public class VsTests : RelayTest
 	{
-		readonly Relay.Server relay = new Relay.Server(IPAddress.Loopback, 0);
-
 		[Serializable]
 		class Hello
 		{
@@ -29,29 +25,6 @@ namespace Game.Tests
 		{
 			public int deck;
 			public int seed;
-		}
-
-		public VsTests()
-		{
-			relay.Start();
-			Environment.SetEnvironmentVariable("PHOTON_PORT", relay.Port.ToString());
-		}
-
-		public new void Dispose()
-		{
-			base.Dispose();
-			relay.Stop();
-		}
-
-		static void Until(Func<bool> done)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!done())
-			{
-				Assert.True(watch.ElapsedMilliseconds < 5000, "timed out");
-				FrameLoop.RunFrame();
-				Thread.Sleep(1);
-			}
 		}
 
 		static Packet Next(PhotonClient peer, Packet.Op op)
