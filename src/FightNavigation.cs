@@ -36,16 +36,8 @@ public class FightNavigation : MonoBehaviour
 		}
 		navigation.fight = fight;
 		SaveManager.OptionData data = SaveManager.Instance != null ? SaveManager.Instance.GetCurrentOptionData() : null;
-		if (data == null)
-		{
-			// Options never set: the options window's defaults.
-			data = new SaveManager.OptionData();
-			data.renderCardDraw = true;
-			data.renderCardAppear = true;
-			data.confirmEndPhase = true;
-			data.autoPassCounter = true;
-		}
-		navigation.option = data;
+		// Options never set: the options window's defaults.
+		navigation.option = data ?? new SaveManager.OptionData();
 		return navigation;
 	}
 

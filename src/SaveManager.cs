@@ -19,10 +19,11 @@ public class SaveManager : MonoBehaviour
 	[Serializable]
 	public class OptionData
 	{
-		public bool renderCardDraw;
-		public bool renderCardAppear;
-		public bool confirmEndPhase;
-		public bool autoPassCounter;
+		// The options window's defaults.
+		public bool renderCardDraw = true;
+		public bool renderCardAppear = true;
+		public bool confirmEndPhase = true;
+		public bool autoPassCounter = true;
 		public bool autoSelectGauge;
 		public bool confirmAllCounter;
 		public bool renderTelop;
