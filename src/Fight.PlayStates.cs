@@ -193,12 +193,12 @@ public partial class Fight
 			{
 				type = SelectHandCards.ButtonType.Skip;
 			}
-			else if (self.currentLog.playTimingState == Engine.PlayTiming.State.TurnFighterAction && self.currentLog.playTimingType == Engine.PlayTiming.Type.MainPhase)
+			else if (self.currentLog.playTimingState == Engine.PlayTiming.State.TurnFighterAction && self.currentLog.playTimingType == Engine.PlayTiming.Type.MainPhase && fighter.fighterID == self.engine.turnFighterID)
 			{
 				type = SelectHandCards.ButtonType.ToAttack;
 				key = "MSG3144";
 			}
-			else if (self.currentLog.playTimingState == Engine.PlayTiming.State.TurnFighterAction && self.currentLog.playTimingType == Engine.PlayTiming.Type.FinalPhase)
+			else if (self.currentLog.playTimingState == Engine.PlayTiming.State.TurnFighterAction && self.currentLog.playTimingType == Engine.PlayTiming.Type.FinalPhase && fighter.fighterID == self.engine.turnFighterID)
 			{
 				type = SelectHandCards.ButtonType.Turnend;
 				key = "MSG3145";

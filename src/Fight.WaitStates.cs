@@ -455,6 +455,7 @@ public partial class Fight
 		{
 			CameraShake.Instance.Shake();
 			StageCardManager target = null;
+			string attackType = "";
 			foreach (Log.FighterLog fighter in self.currentLog.fighters)
 			{
 				foreach (Log.CardLog card in fighter.cards)
@@ -463,13 +464,17 @@ public partial class Fight
 					{
 						target = self.stage.GetFighterField(fighter.fighterID).GetStageCardManager(card.state.position);
 					}
+					else
+					{
+						attackType = card.card.GetData().attackType;
+					}
 				}
 			}
 			if (target == null)
 			{
 				target = self.stage.GetFighterField(self.engine.anotherFighterID).GetStageCardManager(BF.Stage.Position.Flag);
 			}
-			HitEffect.Create(UIRoot.Layer.Normal, target, "", () => done = true);
+			HitEffect.Create(UIRoot.Layer.Normal, target, attackType, () => done = true);
 		}
 	}
 

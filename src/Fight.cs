@@ -271,7 +271,7 @@ public partial class Fight : StateMachineBehaviour<Fight>
 				manager.transform,
 				fieldTurn.GetStageCardManager(target.state.position).transform,
 				isCollaborate: false,
-				isEnemy: !field.IsEnemy);
+				isEnemy: field.IsEnemy);
 
 			//------------------------------------------------------
 			// 簡易戦力比較の表示。
@@ -291,11 +291,11 @@ public partial class Fight : StateMachineBehaviour<Fight>
 				if(isBaseCardIsMyCard)
 				{
 					BattleCompare.instance.SetNumF1(baseCard.param.offense , true , baseCard.param.strike);
-					BattleCompare.instance.SetNumF2(self.engine.CalcDefense(target) , false , -1);
+					BattleCompare.instance.SetNumF2(target.param.defense , false , -1);
 				}
 				else
 				{
-					BattleCompare.instance.SetNumF1(self.engine.CalcDefense(target) , false , -1);
+					BattleCompare.instance.SetNumF1(target.param.defense , false , -1);
 					BattleCompare.instance.SetNumF2(baseCard.param.offense , true , baseCard.param.strike);
 				}
 			}

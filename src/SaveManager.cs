@@ -93,7 +93,7 @@ public class SaveManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Reads the save; on the first run the user's id and names are made.
+	/// Reads the save; on the first run the user's id and names are made and saved.
 	/// </summary>
 	void Load()
 	{
@@ -106,6 +106,7 @@ public class SaveManager : MonoBehaviour
 		data.userGuid = Guid.NewGuid().ToString();
 		data.userName = "Player" + data.userGuid.Substring(0, 4).ToUpper();
 		data.userNameOriginal = data.userName;
+		Save();
 	}
 
 	public void Save()

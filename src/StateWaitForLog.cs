@@ -454,9 +454,9 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 							int strike = self.engine.CalcStrike (attackCards);
 							// Assumes at least one defender card; an empty list would throw here.
 							int defense = self.engine.CalcDefense (defCards[0]);
-							// A defender that is not a Monster shows -1, meaning no defense value,
+							// A defender of type Nothing shows -1, meaning no defense value,
 							// instead of a calculated number.
-							if (defCards[0].type == BF.Data.Card.Type.Monster) {
+							if (defCards[0].type != BF.Data.Card.Type.None) {
 								BattleCompare.instance.SetNumF1 (defense, false, -1);
 							} else {
 								BattleCompare.instance.SetNumF1 (-1, false, -1);

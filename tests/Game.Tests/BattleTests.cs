@@ -129,6 +129,12 @@ namespace Game.Tests
 						break;
 					case "StatePlayTimingSelectCard":
 					case "StateChargeAndDrawSelect":
+						// The counter step in the COM's turn passes; going to attack or ending the turn is the COM's.
+						if (step == "StatePlayTimingSelectCard" && fight.engine.turnFighterID != me)
+						{
+							Assert.DoesNotContain(handUI.CurrentButtonType(), new[] { SelectHandCards.ButtonType.ToAttack, SelectHandCards.ButtonType.Turnend });
+							used.Add("Counter");
+						}
 						var cards = handUI.GetComponentsInChildren<SelectHandCardsItem>();
 						if (tries++ < cards.Length)
 						{
@@ -148,6 +154,7 @@ namespace Game.Tests
 			Assert.NotNull(Open<MenuBattle>());
 			Assert.Contains("Call", used);
 			Assert.Contains("Attack", used);
+			Assert.Contains("Counter", used);
 			Assert.True(used.Contains("Win") || used.Contains("Lose") || used.Contains("Draw"));
 		}
 

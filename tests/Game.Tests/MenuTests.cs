@@ -38,6 +38,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheFirstRunsUserIsSavedAtOnce()
+		{
+			StartGame();
+			string guid = SaveManager.Instance.userGuid;
+			FrameLoop.Reset();
+			StartGame();
+			Assert.Equal(guid, SaveManager.Instance.userGuid);
+		}
+
+		[Fact]
 		public void PlayerInfoLeadsToTheFriendsAndTheirResults()
 		{
 			var top = StartGame();
