@@ -4,6 +4,8 @@
 //                         what can be pressed (the renderer's stand-in)
 //   tap N Method [args]   calls the public method Method on object N, as a button wired to it would
 //   click N               a pointer click on object N, delivered to its click handlers
+//   drag N DX DY          a pointer drag on object N by DX, DY pixels (up is positive), delivered
+//                         to its drag handlers (a scroll view moves its content)
 //   wait N                runs N frames
 //   quit                  ends the program
 // Every command but show and wait is followed by frames until the screen settles.
@@ -52,8 +54,11 @@ static class Program
 					case "click":
 						Click(Target(words));
 						break;
+					case "drag":
+						Drag(Target(words), new Vector2(float.Parse(words[2], CultureInfo.InvariantCulture), float.Parse(words[3], CultureInfo.InvariantCulture)));
+						break;
 					default:
-						Console.WriteLine("unknown command: " + words[0] + " (show, tap N Method [args], click N, wait N, quit)");
+						Console.WriteLine("unknown command: " + words[0] + " (show, tap N Method [args], click N, drag N DX DY, wait N, quit)");
 						continue;
 				}
 			}
@@ -143,9 +148,10 @@ static class Program
 				// A click reaches the nearest handler upward; on the board, the slots take clicks.
 				var slot = go.GetComponent<StagePositionSelecter>();
 				bool clickable = go.GetComponents<IPointerClickHandler>().Any() || slot != null && go.GetComponentInParent<IPointerClickHandler>() != null;
+				bool draggable = go.GetComponents<IDragHandler>().Any();
 				// A blank object with nothing in it stands for a picture (a mark or an icon) that is on screen.
 				bool mark = go.GetComponents<Component>().Length == 1 && go.transform.childCount == 0 && t.parent != root.transform;
-				if (texts.Length == 0 && taps.Length == 0 && !clickable && !mark) continue;
+				if (texts.Length == 0 && taps.Length == 0 && !clickable && !draggable && !mark) continue;
 				list.Add(go);
 				text.Append(list.Count).Append(' ').Append(Path(go, root.transform));
 				var kinds = go.GetComponents<MonoBehaviour>().Select(c => c.GetType()).Where(c => c.Assembly != typeof(GameObject).Assembly).Select(c => c.Name).ToArray();
@@ -155,6 +161,7 @@ static class Program
 				foreach (var s in texts) text.Append("    ").AppendLine(s);
 				if (taps.Length > 0) text.Append("    tap: ").AppendLine(string.Join(", ", taps));
 				if (clickable) text.AppendLine(slot == null ? "    click" : "    click" + (slot.selected ? " (selected)" : slot.selectable ? " (selectable)" : ""));
+				if (draggable) text.AppendLine("    drag");
 				if (mark) text.AppendLine("    (a picture)");
 			}
 		}
@@ -243,6 +250,25 @@ static class Program
 			return;
 		}
 		throw new HostError("nothing takes a click on " + go.name);
+	}
+
+	/// <summary>The event system's drag: begin, one move by delta and end, to the nearest object upward that has drag handlers.</summary>
+	static void Drag(GameObject go, Vector2 delta)
+	{
+		var data = new PointerEventData { position = go.transform.position, delta = delta };
+		data.pointerCurrentRaycast.gameObject = go;
+		for (var t = go.transform; t != null; t = t.parent)
+		{
+			if (t.GetComponents<IDragHandler>().Length == 0) continue;
+			if (!Interactable(t.gameObject)) throw new HostError(go.name + " is not interactable now");
+			Console.WriteLine("> drag " + go.name + " " + delta);
+			foreach (var h in t.GetComponents<IBeginDragHandler>()) Invoke(() => h.OnBeginDrag(data));
+			data.position += delta;
+			foreach (var h in t.GetComponents<IDragHandler>()) Invoke(() => h.OnDrag(data));
+			foreach (var h in t.GetComponents<IEndDragHandler>()) Invoke(() => h.OnEndDrag(data));
+			return;
+		}
+		throw new HostError("nothing takes a drag on " + go.name);
 	}
 
 	static void Invoke(Action action)

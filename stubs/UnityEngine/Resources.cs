@@ -111,9 +111,9 @@ namespace UnityEngine
 		/// as lines "child/path: Component, Component(field=value, field=value)" ("." is the root, and
 		/// a path starting with "!" is inactive);
 		/// otherwise the root carries the game's component of the prefab's name. A value is an enum
-		/// name, a number, a string, a child path (for a component or GameObject field), a count of
-		/// blank elements (components on children named after the field and the index) or a list
-		/// "[a, b]" of placeholder names (for a list or array field), or
+		/// name, a number, a vector "(x, y)", a string, a child path (for a component or GameObject
+		/// field), a count of blank elements (components on children named after the field and the
+		/// index) or a list "[a, b]" of placeholder names (for a list or array field), or
 		/// nothing (the field stays empty). Then every other empty serialized component or GameObject
 		/// field is filled with the child of the field's name, made blank where there is none, and a
 		/// component array with the children of the child of its name.
@@ -205,6 +205,11 @@ namespace UnityEngine
 		{
 			if (type.IsEnum) return Enum.Parse(type, text);
 			if (type == typeof(GameObject)) return Child(go, text);
+			if (type == typeof(Vector2))
+			{
+				var xy = text.Trim('(', ')').Split(',').Select(n => float.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+				return new Vector2(xy[0], xy[1]);
+			}
 			if (typeof(Component).IsAssignableFrom(type)) return AddBlank(Child(go, text), type);
 			var element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : null;
 			if (element == null) return Convert.ChangeType(text.Trim('"'), type, System.Globalization.CultureInfo.InvariantCulture);

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's UI: the components hold their data; nothing is drawn. A Button's
-// onClick is invoked by the host when a person presses it (see the host's `tap` and `click`).
+// onClick is invoked by the host when a person presses it (see the host's `tap` and `click`), and a
+// ScrollRect moves its content when the host drags it (`drag`).
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -23,6 +24,7 @@ namespace UnityEngine.EventSystems
 		public RaycastResult pointerCurrentRaycast = new RaycastResult();
 		public GameObject pointerPress;
 		public Vector2 position;
+		public Vector2 delta;
 	}
 
 	public interface IEventSystemHandler { }
@@ -132,10 +134,17 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class ScrollRect : UIBehaviour
+	public class ScrollRect : UIBehaviour, IDragHandler
 	{
+		public RectTransform content;
 		public float horizontalNormalizedPosition { get; set; }
 		public RectTransform viewport { get { return (RectTransform)transform; } }
+
+		/// <summary>Moves the content with the pointer; without content the ScrollRect is inactive.</summary>
+		public void OnDrag(PointerEventData eventData)
+		{
+			if (content != null) content.anchoredPosition += eventData.delta;
+		}
 	}
 
 	public class CanvasScaler : UIBehaviour
