@@ -219,6 +219,9 @@ static class Program
 			var m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
 				.FirstOrDefault(x => x.Name == method && !x.IsGenericMethod && x.GetParameters().Length == args.Length && x.GetParameters().All(p => Plain(p.ParameterType)));
 			if (m == null) continue;
+			// A method wired to buttons is pressed through them: refused when none takes a press.
+			var buttons = go.GetComponentsInChildren<Button>(true).Where(b => b.onClickMethod == method && b.onClickTarget == c).ToArray();
+			if (buttons.Length > 0 && !buttons.Any(b => b.interactable)) throw new HostError(buttons[0].name + " is not interactable now");
 			var values = m.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
 			Console.WriteLine("> " + c.GetType().Name + "." + method + "(" + string.Join(", ", args) + ")");
 			Invoke(() => m.Invoke(c, values));

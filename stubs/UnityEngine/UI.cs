@@ -110,10 +110,26 @@ namespace UnityEngine.UI
 		public class ButtonClickedEvent : UnityEvent { }
 		public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 		public Image image { get { return GetComponent<Image>(); } }
+		/// <summary>The method the prefab wires to onClick, taking no argument, on the nearest component upward that has it.</summary>
+		[SerializeField] internal string onClickMethod;
+
+		internal MonoBehaviour onClickTarget
+		{
+			get
+			{
+				for (var t = transform; t != null && onClickMethod != null; t = t.parent)
+					foreach (var c in t.GetComponents<MonoBehaviour>())
+						if (c.GetType().GetMethod(onClickMethod, System.Type.EmptyTypes) != null) return c;
+				return null;
+			}
+		}
 
 		public void OnPointerClick(PointerEventData eventData)
 		{
-			if (interactable && isActiveAndEnabled) onClick.Invoke();
+			if (!interactable || !isActiveAndEnabled) return;
+			var target = onClickTarget;
+			if (target != null) target.GetType().GetMethod(onClickMethod, System.Type.EmptyTypes).Invoke(target, null);
+			onClick.Invoke();
 		}
 	}
 
