@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's UI: the components hold their data; nothing is drawn. A Button's
-// onClick is invoked by the host when a person presses it (see the host's `tap` and `click`).
+// onClick is invoked by the host when a person presses it (see the host's `tap` and `click`), and a
+// ScrollRect moves its content when the host drags it (`drag`).
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -23,6 +24,7 @@ namespace UnityEngine.EventSystems
 		public RaycastResult pointerCurrentRaycast = new RaycastResult();
 		public GameObject pointerPress;
 		public Vector2 position;
+		public Vector2 delta;
 	}
 
 	public interface IEventSystemHandler { }
@@ -108,10 +110,26 @@ namespace UnityEngine.UI
 		public class ButtonClickedEvent : UnityEvent { }
 		public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
 		public Image image { get { return GetComponent<Image>(); } }
+		/// <summary>The method the prefab wires to onClick, taking no argument, on the nearest component upward that has it.</summary>
+		[SerializeField] internal string onClickMethod;
+
+		internal MonoBehaviour onClickTarget
+		{
+			get
+			{
+				for (var t = transform; t != null && onClickMethod != null; t = t.parent)
+					foreach (var c in t.GetComponents<MonoBehaviour>())
+						if (c.GetType().GetMethod(onClickMethod, System.Type.EmptyTypes) != null) return c;
+				return null;
+			}
+		}
 
 		public void OnPointerClick(PointerEventData eventData)
 		{
-			if (interactable && isActiveAndEnabled) onClick.Invoke();
+			if (!interactable || !isActiveAndEnabled) return;
+			var target = onClickTarget;
+			if (target != null) target.GetType().GetMethod(onClickMethod, System.Type.EmptyTypes).Invoke(target, null);
+			onClick.Invoke();
 		}
 	}
 
@@ -132,10 +150,17 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class ScrollRect : UIBehaviour
+	public class ScrollRect : UIBehaviour, IDragHandler
 	{
+		public RectTransform content;
 		public float horizontalNormalizedPosition { get; set; }
 		public RectTransform viewport { get { return (RectTransform)transform; } }
+
+		/// <summary>Moves the content with the pointer; without content the ScrollRect is inactive.</summary>
+		public void OnDrag(PointerEventData eventData)
+		{
+			if (content != null) content.anchoredPosition += eventData.delta;
+		}
 	}
 
 	public class CanvasScaler : UIBehaviour
