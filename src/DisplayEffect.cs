@@ -39,11 +39,6 @@ public class DisplayEffect : MonoBehaviour
 			return null;
 		}
 		DisplayEffect script = obj.GetComponent<DisplayEffect>();
-		if (script == null)
-		{
-			Destroy(obj);
-			return null;
-		}
 		script.onFinish = onFinish;
 		foreach (Vector3 worldPosition in worldPositions)
 		{

@@ -53,30 +53,19 @@ public partial class Fight
 		}
 
 		/// <summary>
-		/// Fills the same work made on this side; false when the choices don't fit it.
+		/// Fills the same work made on this side.
 		/// </summary>
-		public bool ApplyTo(Engine engine, Engine.EffectWork work)
+		public void ApplyTo(Engine engine, Engine.EffectWork work)
 		{
-			int count = (work == null || work.selectTargetActions == null) ? 0 : work.selectTargetActions.Count;
-			if ((actions == null ? 0 : actions.Length) != count)
-			{
-				return false;
-			}
-			for (int i = 0; i < count; i++)
+			for (int i = 0; i < actions.Length; i++)
 			{
 				Engine.SelectTargetAction action = work.selectTargetActions[i];
 				action.selected = new List<Engine.SelectTargetAction.Selected>();
 				for (int j = 0; j < actions[i].cards.Length; j++)
 				{
-					Card card = engine.GetCard(actions[i].cards[j]);
-					if (card == null || !action.selectableCards.Contains(card))
-					{
-						return false;
-					}
-					action.selected.Add(new Engine.SelectTargetAction.Selected { card = card, position = (BF.Stage.Position)actions[i].positions[j], buddy = actions[i].buddies[j] });
+					action.selected.Add(new Engine.SelectTargetAction.Selected { card = engine.GetCard(actions[i].cards[j]), position = (BF.Stage.Position)actions[i].positions[j], buddy = actions[i].buddies[j] });
 				}
 			}
-			return true;
 		}
 	}
 
@@ -143,8 +132,7 @@ public partial class Fight
 	}
 
 	/// <summary>
-	/// The other player's next message of that kind, with the wait banner shown until it comes;
-	/// a message that can't be read is logged and dropped.
+	/// The other player's next message of that kind, with the wait banner shown until it comes.
 	/// </summary>
 	T ReceiveMessage<T>() where T : class
 	{
@@ -162,15 +150,7 @@ public partial class Fight
 			displayAct.FinishRequest();
 			displayAct = null;
 		}
-		try
-		{
-			return JsonUtility.FromJson<T>(text);
-		}
-		catch (Exception)
-		{
-			Dbg.Error("Fight: a message from the other player can't be read: " + text);
-			return null;
-		}
+		return JsonUtility.FromJson<T>(text);
 	}
 
 	//--------------------------------------------------------------------------------------------
@@ -466,10 +446,9 @@ public partial class Fight
 					return;
 				}
 				Engine.EffectWork chosen = choices.actions == null ? null : effectWork;
-				if (chosen != null && !choices.ApplyTo(self.engine, chosen))
+				if (chosen != null)
 				{
-					Dbg.Error("Fight: the other player's choices don't fit the effect");
-					return;
+					choices.ApplyTo(self.engine, chosen);
 				}
 				self.engine.EndSelectEffectActionAndTargets(chosen);
 				self.RequestState<StateWaitForLog>();
@@ -504,10 +483,13 @@ public partial class Fight
 					work = self.engine.CreateSkillWork(fighter, evoked, out cancel);
 					break;
 			}
-			if (m.action != PlayTimingMessage.Action.Pass && (card == null || (costs != null && !m.costs.ApplyTo(self.engine, costs)) || (work != null && !m.work.ApplyTo(self.engine, work))))
+			if (costs != null)
 			{
-				Dbg.Error("Fight: the other player's action doesn't fit the battle");
-				return;
+				m.costs.ApplyTo(self.engine, costs);
+			}
+			if (work != null)
+			{
+				m.work.ApplyTo(self.engine, work);
 			}
 			switch (m.action)
 			{
@@ -619,11 +601,6 @@ public partial class Fight
 				return;
 			}
 			Card card = m.uniqueID < 0 ? null : self.engine.GetCard(m.uniqueID);
-			if (card != null && self.engine.CanChargeAndDraw(card) != null)
-			{
-				Dbg.Error("Fight: the other player's charge doesn't fit the battle");
-				return;
-			}
 			self.engine.ChargeAndDraw(card);
 			self.RequestState<StateWaitForLog>();
 		}
@@ -742,15 +719,7 @@ public partial class Fight
 			{
 				attackers.Add(self.engine.GetCard(id));
 			}
-			Card defender = self.engine.GetCard(m.defender);
-			bool final = self.currentLog.type == Log.Type.FinalPhaseAttack;
-			CardSelectNG ng = (defender == null || attackers.Contains(null)) ? null : self.engine.CanAttack(attackers, defender, final);
-			if (defender == null || attackers.Contains(null) || (ng != null && ng.IsFatal()))
-			{
-				Dbg.Error("Fight: the other player's attack doesn't fit the battle");
-				return;
-			}
-			self.engine.Attack(attackers, defender);
+			self.engine.Attack(attackers, self.engine.GetCard(m.defender));
 			self.RequestState<StateWaitForLog>();
 		}
 	}

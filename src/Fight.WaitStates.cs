@@ -5,31 +5,12 @@ using BF;
 
 /// <summary>
 /// The battle screen's waits and presentations. Each waits for its banner, animation or effect and
-/// then goes on; an object that could not be made (no art) counts as finished, and a wait that never
-/// hears back ends after WaitLimit seconds.
+/// then goes on; an object that could not be made (no art) counts as finished.
 /// </summary>
 public partial class Fight
 {
-	const float WaitLimit = 5f;
-
-	/// <summary>
-	/// Counts the seconds a wait has taken; true once the limit is passed.
-	/// </summary>
 	class StateWait : State
 	{
-		float elapsed;
-
-		protected bool TimedOut()
-		{
-			elapsed += Time.deltaTime;
-			if (elapsed < WaitLimit)
-			{
-				return false;
-			}
-			Dbg.Warning("Fight: " + GetType().Name + " heard nothing back and goes on");
-			return true;
-		}
-
 		/// <summary>
 		/// Goes to the next state unless the callback already asked for another.
 		/// </summary>
@@ -53,7 +34,7 @@ public partial class Fight
 
 		public override void Update()
 		{
-			if (!self.IsAnimEnd() && !TimedOut())
+			if (!self.IsAnimEnd())
 			{
 				return;
 			}
@@ -75,7 +56,7 @@ public partial class Fight
 
 		public override void Update()
 		{
-			if (done || TimedOut())
+			if (done)
 			{
 				if (then != null)
 				{
@@ -210,7 +191,7 @@ public partial class Fight
 
 		public override void Update()
 		{
-			if (CameraAnimator.Instance != null && CameraAnimator.Instance.isMoving && !TimedOut())
+			if (CameraAnimator.Instance != null && CameraAnimator.Instance.isMoving)
 			{
 				return;
 			}
@@ -254,7 +235,7 @@ public partial class Fight
 
 		public override void Update()
 		{
-			if (playing <= 0 || TimedOut())
+			if (playing <= 0)
 			{
 				callback();
 				Next<StateWaitForLog>();
@@ -297,7 +278,7 @@ public partial class Fight
 
 		public override void Update()
 		{
-			if ((lifeDone && telopDone) || TimedOut())
+			if (lifeDone && telopDone)
 			{
 				self.uiPrefab.SetCallback(null);
 				Next<StateWaitForLog>();
@@ -435,7 +416,7 @@ public partial class Fight
 
 		public override void Update()
 		{
-			if ((cutInDone && self.IsAnimEnd()) || TimedOut())
+			if (cutInDone && self.IsAnimEnd())
 			{
 				foreach (Fighter.ID id in Fighter.IDs)
 				{
@@ -544,7 +525,7 @@ public partial class Fight
 
 		public override void Update()
 		{
-			if (player != null && !player.isFinish && !TimedOut())
+			if (player != null && !player.isFinish)
 			{
 				return;
 			}

@@ -29,13 +29,8 @@ public class FightNavigation : MonoBehaviour
 			return null;
 		}
 		FightNavigation navigation = obj.GetComponent<FightNavigation>();
-		if (navigation == null)
-		{
-			Destroy(obj);
-			return null;
-		}
 		navigation.fight = fight;
-		SaveManager.OptionData data = SaveManager.Instance != null ? SaveManager.Instance.GetCurrentOptionData() : null;
+		SaveManager.OptionData data = SaveManager.Instance.GetCurrentOptionData();
 		// Options never set: the options window's defaults.
 		navigation.option = data ?? new SaveManager.OptionData();
 		return navigation;

@@ -34,11 +34,6 @@ public class GameResultUI : MonoBehaviour
 			return null;
 		}
 		GameResultUI script = obj.GetComponent<GameResultUI>();
-		if (script == null)
-		{
-			Destroy(obj);
-			return null;
-		}
 		script.type = type;
 		return script;
 	}

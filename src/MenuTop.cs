@@ -175,11 +175,6 @@ public class MenuTop : MonoBehaviour
 			case Menu.RewardCard:
 				child = RewardCard.Open(root);
 				break;
-			default:
-				Dbg.Log("MenuTop: " + menu + " is not joined yet");
-				current = Menu.Battle;
-				child = MenuBattle.Open(root);
-				break;
 		}
 		UICanvasGroupStack.UpdateTree();
 	}

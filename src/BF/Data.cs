@@ -51,7 +51,6 @@ namespace BF
         public List<Data.Deck> decks;
         public List<Data.COM> coms;
         public Data.RewardCard[] rewards;
-        public List<Data.Tutorial> tutorials = new List<Data.Tutorial>();
 
         public class World
         {
@@ -484,16 +483,11 @@ namespace BF
 
         /// <summary>
         /// A tutorial battle: its flow graph ("Tutorial/(dataName).prefab" in the Tutorial bundle),
-        /// which drives the battle, and the decks of the player (deck1) and the COM (deck2).
+        /// which drives the battle.
         /// </summary>
         public class Tutorial
         {
-            public int id;
             public string dataName;
-            public int deck1ID;
-            public int deck2ID;
-            public Data.Deck deck1;
-            public Data.Deck deck2;
         }
 
         /// <summary>
@@ -550,11 +544,6 @@ namespace BF
             foreach(Data.COM com in this.coms)
             {
                 com.deck = this.decks.Find(d => d.id == com.deckID);
-            }
-            foreach(Data.Tutorial tutorial in this.tutorials)
-            {
-                tutorial.deck1 = this.decks.Find(d => d.id == tutorial.deck1ID);
-                tutorial.deck2 = this.decks.Find(d => d.id == tutorial.deck2ID);
             }
         }
 

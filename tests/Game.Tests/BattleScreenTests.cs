@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Linq;
 using BF;
 using UnityEngine;
@@ -7,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	/// <summary>The battle screen's board and windows with no art: what the battle waits on ends.</summary>
+	/// <summary>The battle screen's board, built from the engine's setup log.</summary>
 	public class BattleScreenTests : GameTest
 	{
 		Engine engine;
@@ -28,77 +26,6 @@ namespace Game.Tests
 			stage.SetCards(setup.cards);
 			foreach (var id in Fighter.IDs) stage.CreateFighterField(engine.GetFighter(id), id == Fighter.ID.F2);
 			FrameLoop.RunFrames(1);
-		}
-
-		static bool Within(int frames, Func<bool> done)
-		{
-			for (int i = 0; i < frames && !done(); i++) FrameLoop.RunFrame();
-			return done();
-		}
-
-		/// <summary>Puts the board's copy of a deck card on a zone, as a SetCard log does.</summary>
-		int Set(StageFighterField field, int index, BF.Stage.Position pos, StageCard.AppearType appear)
-		{
-			int id = engine.GetFighter(Fighter.ID.F1).deck.cards[index].uniqueID;
-			stage.cards[id].state.position = pos;
-			field.StartSetCardAnim(pos, id, appear);
-			return id;
-		}
-
-		[Fact]
-		public void TheBoardsAnimationsEndWithoutArt()
-		{
-			StartBoard();
-			var field = stage.GetFighterField(Fighter.ID.F1);
-			Assert.Equal(10, field.GetComponentsInChildren<StagePositionSelecter>().Count(s => s.fighterID == Fighter.ID.F1));
-
-			// A called monster appears once its caller makes it; an equipped item once its effect has played.
-			int called = Set(field, 0, BF.Stage.Position.Center, StageCard.AppearType.Effect);
-			field.centerCards.CreateMonster(called, false);
-			Set(field, 1, BF.Stage.Position.Item, StageCard.AppearType.Normal);
-			FrameLoop.RunFrame();
-			Assert.False(field.isAnimEnd);
-			Assert.True(Within(150, () => field.isAnimEnd), "the call and the equip end");
-
-			// A move plays out of the old slot and into the new one.
-			stage.cards[called].state.position = BF.Stage.Position.Left;
-			field.StartMonsterMoveAnim(new List<int> { called }, true);
-			FrameLoop.RunFrame();
-			Assert.True(Within(150, () => field.isAnimEnd && field.leftCards.cards.Contains(called) && !field.centerCards.cards.Contains(called)), "the move ends");
-
-			bool pierced = false, hit = false;
-			field.PlayPenetrateEffect(() => pierced = true);
-			HitEffect.Create(UIRoot.Layer.Normal, field.leftCards, null, () => hit = true);
-			Assert.True(Within(30, () => pierced && hit), "the penetrate and hit effects call back");
-		}
-
-		[Fact]
-		public void TheBattlesBannersAndWindowsCallBackWithoutArt()
-		{
-			StartBoard();
-			var done = new HashSet<string>();
-			DisplayAct.Create(UIRoot.Layer.Normal, DisplayAct.TextType.Cast, false).SetCallback(() => done.Add("act"));
-			Telop.Open(UIRoot.Layer.Normal, "caption").SetCallback(destroy => { if (destroy) done.Add("telop"); });
-			PhaseTelop.Open(UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Main, false, () => done.Add("phase"));
-			var flags = setup.fighters.Where(f => f.type == Log.FighterLog.Type.Flag).ToList();
-			var buddies = setup.fighters.Where(f => f.type == Log.FighterLog.Type.Buddy).ToList();
-			OpenTheFlag.Create(UIRoot.Layer.Normal, null, flags[0].cards[0], buddies[0].cards[0], flags[1].cards[0], buddies[1].cards[0]).SetCallback(() => done.Add("flag"));
-			CutIn.Create(BF.Stage.Position.Buddy, buddies[0].cards[0].uniqueID, engine.GetFighter(Fighter.ID.F1), CutIn.CutInType.BuddyCall, destroy => done.Add("cutin"));
-			DisplayEffect.Create(UIRoot.Layer.Normal, DisplayEffect.SkillType.CounterAttack, new List<Vector3> { Vector3.zero }, () => done.Add("skill"));
-			var ui = InGameUI.Open(UIRoot.Layer.Normal, Fighter.ID.F1, engine);
-			ui.SetStage(stage);
-			FrameLoop.RunFrame();
-			ui.SetCallback(() => done.Add("life"));
-			stage.GetFighterField(Fighter.ID.F2).StartDamageFighter(2);
-			ui.UpdateLife();
-			Assert.True(Within(150, () => done.Count == 7), "waiting on " + string.Join(", ", new[] { "act", "telop", "phase", "flag", "cutin", "skill", "life" }.Except(done)));
-
-			var result = GameResultUI.Open(UIRoot.Layer.NavigationChild, GameResultUI.Type.Lose);
-			FrameLoop.RunFrame();
-			Assert.False(result.isClosed);
-			result.OnClickClose();
-			Assert.True(result.isClosed);
-			Assert.True(Within(30, () => result == null), "the result closes");
 		}
 
 		[Fact]

@@ -27,13 +27,6 @@ namespace Game.Tests
 			return StageRoot.Instance.GetComponentInChildren<Fight>();
 		}
 
-		/// <summary>The name of the battle's current step.</summary>
-		static string Step(Fight fight)
-		{
-			object state = typeof(Fight).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fight);
-			return state == null ? "" : state.GetType().Name;
-		}
-
 		/// <summary>Presses the open card window's button of that kind.</summary>
 		static bool Press(ConfirmCardsButton.ButtonInfo.Type type)
 		{
@@ -54,15 +47,6 @@ namespace Game.Tests
 			var data = new PointerEventData();
 			data.pointerCurrentRaycast.gameObject = slot.gameObject;
 			fight.OnPointerClick(data);
-		}
-
-		static string Log(Action act)
-		{
-			var log = new StringWriter();
-			var console = Console.Out;
-			Console.SetOut(log);
-			try { act(); } finally { Console.SetOut(console); }
-			return log.ToString();
 		}
 
 		/// <summary>
@@ -161,7 +145,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheLogsPlayInTheirTreeOrderAndAClickOutsideItsStepIsNotTaken()
 		{
-			string log = Log(() =>
+			string log = ConsoleOutput(() =>
 			{
 				var fight = StartSingle();
 				for (int i = 0; i < 600 && Step(fight) != "StateJankenSelectHand"; i++) FrameLoop.RunFrame();
@@ -224,30 +208,6 @@ namespace Game.Tests
 				}
 			}
 			Assert.Equal(free, monster.state.position);
-		}
-
-		[Fact]
-		public void AWaitWithNothingToWaitForGoesOnAtOnceAndASilentOneAfterItsLimit()
-		{
-			var fight = StartSingle();
-			Run(2);
-			Type Nested(string name) { return typeof(Fight).GetNestedType(name, BindingFlags.NonPublic); }
-			object Request(Type state) { return typeof(Fight).GetMethods().First(m => m.Name == "RequestState" && m.IsGenericMethod).MakeGenericMethod(state).Invoke(fight, null); }
-			Type done = Nested("StateYesNoDialogNetwork");
-
-			var telopWait = Nested("StateWaitForTelop`1").MakeGenericType(done);
-			telopWait.GetMethod("SetTelop").Invoke(Request(telopWait), new object[] { null });
-			FrameLoop.RunFrame();
-			Assert.Equal("StateYesNoDialogNetwork", Step(fight));
-
-			var telop = Telop.Open(UIRoot.Layer.Normal, "never closes");
-			telop.GetComponent<TelopAnimation>().enabled = false;
-			telopWait.GetMethod("SetTelop").Invoke(Request(telopWait), new object[] { telop });
-			FrameLoop.RunFrames(30);
-			Assert.Equal("StateWaitForTelop`1", Step(fight));
-			string log = Log(() => FrameLoop.RunFrames(5 * 30));
-			Assert.Equal("StateYesNoDialogNetwork", Step(fight));
-			Assert.Contains("heard nothing back", log);
 		}
 	}
 }

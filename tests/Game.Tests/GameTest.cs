@@ -45,6 +45,23 @@ namespace Game.Tests
 			return UIRoot.Instance.GetComponentInChildren<T>();
 		}
 
+		/// <summary>The name of the battle's current step.</summary>
+		protected static string Step(Fight fight)
+		{
+			object state = typeof(Fight).GetField("currentState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(fight);
+			return state == null ? "" : state.GetType().Name;
+		}
+
+		/// <summary>What the game writes to the console while act runs.</summary>
+		protected static string ConsoleOutput(Action act)
+		{
+			var log = new System.IO.StringWriter();
+			var console = Console.Out;
+			Console.SetOut(log);
+			try { act(); } finally { Console.SetOut(console); }
+			return log.ToString();
+		}
+
 		/// <summary>Runs frames until the screens settle.</summary>
 		protected static void Run(int frames = 15)
 		{

@@ -116,10 +116,7 @@ namespace Game.Tests
 		public void TheOptionPagesShowTheirTextAndOpenTheirAddresses()
 		{
 			var top = StartGame();
-			var log = new StringWriter();
-			var console = Console.Out;
-			Console.SetOut(log);
-			try
+			string log = ConsoleOutput(() =>
 			{
 				OpenOptions(top).OnClickCopyRight();
 				Run();
@@ -138,18 +135,14 @@ namespace Game.Tests
 				Find<YesNoDialog>().OnClick(true);
 				Run();
 				Find<MenuOptionTop>().OnClickContact();
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
+			});
 			var data = BF.Data.Instance;
-			var opened = log.ToString().Split('\n').Where(l => l.StartsWith("OpenURL: ")).Select(l => l.Substring(9).Trim()).ToArray();
+			var opened = log.Split('\n').Where(l => l.StartsWith("OpenURL: ")).Select(l => l.Substring(9).Trim()).ToArray();
 			Assert.Equal(new[] { data.termsURL, data.privacyPolicyURL, data.lawURL, data.campainURL }, opened.Take(4));
 			Assert.StartsWith("mailto:" + data.mailAddress + "?subject=", opened[4]);
 			Assert.Contains(Uri.EscapeDataString("User ID: " + SaveManager.Instance.userGuid), opened[4]);
 		}
-	
+
 		[Fact]
 		public void SinglePlayWalksDeckAndComSelectToTheBattleAndBackOutOfEither()
 		{
@@ -187,5 +180,5 @@ namespace Game.Tests
 			Assert.Same(BF.Data.Instance.coms[0].deck, param.deck2);
 			Assert.Equal(BF.Data.Instance.coms[0].displayName, param.enemyName);
 		}
-}
+	}
 }

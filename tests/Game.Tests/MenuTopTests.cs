@@ -6,19 +6,6 @@ namespace Game.Tests
 	public class MenuTopTests : GameTest
 	{
 		[Fact]
-		public void StartOpensTheBattleMenuWhoseSinglePlayReachesMenuTop()
-		{
-			var top = StartGame();
-			var battle = Open<MenuBattle>();
-			Assert.NotNull(battle);
-
-			battle.OnClickSingle();
-			Assert.Equal(MenuTop.Menu.SinglePlay, top.next);
-			FrameLoop.RunFrames(3);
-			Assert.True(battle == null, "the battle menu closes on the request");
-		}
-
-		[Fact]
 		public void ARequestForTheOpenMenuReopensIt()
 		{
 			var top = StartGame();

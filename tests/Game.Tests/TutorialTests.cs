@@ -32,16 +32,9 @@ namespace Game.Tests
 		static Fight StartTutorial(string name)
 		{
 			var data = Data.Instance;
-			var tutorial = new Data.Tutorial { dataName = name, deck1 = data.decks[0], deck2 = data.decks[1] };
-			var fight = Fight.Create(new Fight.SInitParam { mode = Fight.Mode.SINGLE, deck1 = tutorial.deck1, deck2 = tutorial.deck2, tutorial = tutorial, seed = 3 }, null);
+			var fight = Fight.Create(new Fight.SInitParam { mode = Fight.Mode.SINGLE, deck1 = data.decks[0], deck2 = data.decks[1], tutorial = new Data.Tutorial { dataName = name }, seed = 3 }, null);
 			FrameLoop.RunFrame();
 			return fight;
-		}
-
-		static string Step(Fight fight)
-		{
-			object state = typeof(Fight).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fight);
-			return state == null ? "" : state.GetType().Name;
 		}
 
 		static bool RunTo(Fight fight, string step)
@@ -131,15 +124,6 @@ namespace Game.Tests
 			// A tap on the tutorial's guard ends the graph; the attack log then runs again, unclaimed.
 			Tutorial.Instance.OnPointerClick(new PointerEventData());
 			Assert.True(RunTo(fight, "StateSelectAttack"));
-		}
-
-		[Fact]
-		public void ATutorialWithoutItsGraphIsAPlainBattle()
-		{
-			StartGame();
-			var fight = StartTutorial("Missing");
-			Assert.NotNull(Tutorial.Instance);
-			Assert.True(RunTo(fight, "StateJankenSelectHand"), "nothing set the battle up: it opens with janken");
 		}
 
 		[Fact]

@@ -148,12 +148,6 @@ namespace Game.Tests
 			Assert.Equal(PhotonManager.State.DISCONNECTED, PhotonManager.Instance.state);
 		}
 
-		static string Step(Fight fight)
-		{
-			object state = typeof(Fight).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fight);
-			return state == null ? "" : state.GetType().Name;
-		}
-
 		static readonly Dictionary<string, string> answers = new Dictionary<string, string>
 		{
 			["StateChargeAndDrawNetwork"] = "{\"uniqueID\":-1}",
