@@ -58,18 +58,17 @@ public class UIText : Text
 	}
 
 	/// <summary>
-	/// A tap on the icon of the path calls its callback with its detail; false when the text has
-	/// no such icon.
+	/// A tap on the icon of the path calls its callback with its detail; nothing happens when the
+	/// text has no such icon.
 	/// </summary>
-	public bool TapIcon(string path)
+	public void OnTapIcon(string path)
 	{
 		IconData icon = iconDatas.Find(i => i.path == path);
 		if (icon == null || icon.callback == null)
 		{
-			return false;
+			return;
 		}
 		icon.callback(icon.detail);
-		return true;
 	}
 
 	void LateUpdate()
