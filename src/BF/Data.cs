@@ -1,11 +1,10 @@
 using System.Collections.Generic;
-using System.Text.Json;
-using System.Text.Json.Serialization;
+using UnityEngine;
 
 namespace BF
 {
     /// <summary>
-    /// Master data: the card table, costs, skills, decks, COM opponents, tutorials and the game's
+    /// Master data: the card table, costs, skills, decks, COM opponents and the game's
     /// settings. Read from JSON by Load, which links references by id and sets Instance.
     /// </summary>
     public class Data
@@ -499,13 +498,11 @@ namespace BF
         }
 
         /// <summary>
-        /// Reads master data from JSON (enums by name) and makes it the Instance.
+        /// Reads master data from JSON and makes it the Instance.
         /// </summary>
         public static Data Load(string json)
         {
-            JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
-            options.Converters.Add(new JsonStringEnumConverter());
-            Data data = JsonSerializer.Deserialize<Data>(json, options);
+            Data data = JsonUtility.FromJson<Data>(json);
             data.Link();
             Data.Instance = data;
             return data;
