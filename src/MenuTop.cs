@@ -205,7 +205,7 @@ public class MenuTop : MonoBehaviour
 					return;
 				}
 				var param = new Fight.SInitParam();
-				param.mode = Fight.Mode.SINGLE;
+				param.mode = Dbg.isDebugBuild ? Fight.Mode.SINGLE_DEBUG : Fight.Mode.SINGLE;
 				param.deck1 = deck;
 				param.deck2 = com.deck;
 				param.com = com;
