@@ -244,7 +244,11 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 
         private void OnSelectCallback(SelectHandCards.CallbackType type, BF.Card card)
         {
-            CommonSelectHandCardsCallback(type, card, true, card.fighter.fighterID);
+            // A debug button gives no card: the engine takes none at this step.
+            if (card != null)
+            {
+                CommonSelectHandCardsCallback(type, card, true, card.fighter.fighterID);
+            }
         }
 
         public override SelectHandCards SetUpConfirmHandCard()
@@ -384,7 +388,11 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 
         private void OnSelectCallback(SelectHandCards.CallbackType type, BF.Card card)
         {
-            CommonSelectHandCardsCallback(type, card, true, card.fighter.fighterID);
+            // A debug button gives no card: the engine takes none at this step.
+            if (card != null)
+            {
+                CommonSelectHandCardsCallback(type, card, true, card.fighter.fighterID);
+            }
         }
 
         public override SelectHandCards SetUpConfirmHandCard()
@@ -691,7 +699,11 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
                     break;
 
                 default:
-                    CommonSelectHandCardsCallback(type, card, true, card.fighter.fighterID);
+                    // A debug button gives no card: the engine takes none at this step.
+                    if (card != null)
+                    {
+                        CommonSelectHandCardsCallback(type, card, true, card.fighter.fighterID);
+                    }
                     break;
             }
         }

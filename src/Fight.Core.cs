@@ -682,9 +682,11 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 					break;
 				case SelectHandCards.CallbackType.DebugDraw:
 					self.engine.DebugDraw(fighterID, 1);
+					self.RequestState<StateWaitForLog>();
 					break;
 				case SelectHandCards.CallbackType.DebugCharge:
 					self.engine.DebugCharge(fighterID, 1);
+					self.RequestState<StateWaitForLog>();
 					break;
 				case SelectHandCards.CallbackType.DebugChangeLife_F1Inc:
 				case SelectHandCards.CallbackType.DebugChangeLife_F1Dec:
@@ -694,6 +696,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 						Fighter.ID id = (type == SelectHandCards.CallbackType.DebugChangeLife_F1Inc || type == SelectHandCards.CallbackType.DebugChangeLife_F1Dec) ? Fighter.ID.F1 : Fighter.ID.F2;
 						int delta = (type == SelectHandCards.CallbackType.DebugChangeLife_F1Inc || type == SelectHandCards.CallbackType.DebugChangeLife_F2Inc) ? 1 : -1;
 						self.engine.DebugSetLife(id, self.engine.GetFighter(id).life + delta);
+						self.RequestState<StateWaitForLog>();
 					}
 					break;
 				default:

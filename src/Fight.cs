@@ -848,7 +848,11 @@ public partial class Fight : StateMachineBehaviour<Fight>
 					}
 					break;
 				default:
-					CommonSelectHandCardsCallback(type,card);
+					// A debug button gives no card; it is not taken while targets are picked.
+					if (card != null)
+					{
+						CommonSelectHandCardsCallback(type,card);
+					}
 					break;
 			}
 		}

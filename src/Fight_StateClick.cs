@@ -245,6 +245,8 @@ public partial class Fight
 
 		void OnSelectCallback(SelectHandCards.CallbackType type, BF.Card card)
 		{
+			// A debug button gives no card: the engine takes none at this step.
+			if (card == null) return;
 			CommonSelectHandCardsCallback(type, card, true, self.engine.turnFighterID);
 		}
 
