@@ -1167,7 +1167,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					}
 					break;
 				case Log.Type.SelectEffectActionAndTargets:
-					if (this.self.TutorialTiming(Tutorial.Timing.SelectEffectActionAndTargets, false))
+					if (this.self.TutorialTiming(Tutorial.Timing.SelectEffectActionAndTargets, true))
 					{
 						return;
 					}

@@ -322,7 +322,8 @@ public partial class Fight
 
 	/// <summary>
 	/// Builds the board from the Setup log: a mirror of every card, both fighters' fields with
-	/// their flag, buddy and deck, the camera, the status panels and the hand panel.
+	/// their flag, buddy, deck and the cards placed before the fight, the camera, the status panels
+	/// and the hand panel.
 	/// </summary>
 	class StateSetupStage : StateWait
 	{
@@ -365,6 +366,27 @@ public partial class Fight
 					field.StartCreateFlagAnim(fighter.flag.cards[0].uniqueID);
 					field.StartCreateBuddyAnim(fighter.buddy.cards[0].uniqueID);
 					field.StartCreateDeckAnim(fighter.deck.cards.ConvertAll(c => c.uniqueID));
+					// Cards a tutorial placed before the fight go where the Setup log has them.
+					foreach (Log.CardLog card in self.currentLog.cards.FindAll(c => c.card.fighter == fighter))
+					{
+						var ids = new List<int> { card.uniqueID };
+						if (card.state.position == BF.Stage.Position.Hand)
+						{
+							field.StartBackToHandAnim(ids);
+						}
+						else if (card.state.position == BF.Stage.Position.Gauge)
+						{
+							field.StartChargeFromDeckAnim(ids);
+						}
+						else if (card.state.position == BF.Stage.Position.Drop)
+						{
+							field.StartDropCardsAnim(ids);
+						}
+						else if (BF.Stage.fieldPositions.Contains(card.state.position) && card.state.position != BF.Stage.Position.Flag)
+						{
+							field.StartSetCardAnim(card.state.position, card.uniqueID, StageCard.AppearType.NOP);
+						}
+					}
 				}
 				self.handUI.EnableDebug(self.engine, self.mode == Mode.SINGLE_DEBUG);
 				return;

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using BF;
 using UnityEngine;
@@ -65,6 +66,7 @@ namespace Game.Tests
 			var start = Graph("First", out var graph);
 			var life = Node<FlowNode_TutorialSetStartLife>(graph, n => n.life = 3);
 			var hand = Node<FlowNode_TutorialSetStartHandNum>(graph, n => n.num = 2);
+			var squire = Node<FlowNode_TutorialSetStartCard>(graph, n => { n.fighterID = Fighter.ID.F2; n.position = BF.Stage.Position.Center; n.cardIDs = new[] { 2 }; });
 			var janken = Node<FlowNode_TutorialSetJanken>(graph);
 			var fromMain = Node<FlowNode_TutorialStartFromMainPhase>(graph);
 			var wait = Node<FlowNode_TutorialWaitForTiming>(graph, n => n.timing = Tutorial.Timing.StartMainPhaseAction);
@@ -74,7 +76,8 @@ namespace Game.Tests
 			var finish = Node<FlowNode_FinishPlayer>(graph);
 			Link(start, 1, life);
 			Link(life, 10, hand);
-			Link(hand, 10, janken, 2); // the player wins janken
+			Link(hand, 10, squire);
+			Link(squire, 10, janken, 2); // the player wins janken
 			Link(janken, 10, fromMain);
 			Link(fromMain, 10, wait);
 			Link(wait, 10, message);
@@ -103,30 +106,59 @@ namespace Game.Tests
 			Assert.True(RunTo(fight, "StatePlayTimingSelectCard"));
 			Assert.Equal(Engine.Phase.Attack, fight.engine.phase);
 			Assert.Null(Tutorial.Instance.GetComponentInChildren<TutorialMessage>());
+
+			// The enemy's squire, placed before the fight, is on the board.
+			var squireCard = fight.engine.GetFighter(Fighter.ID.F2).GetCardList(BF.Stage.Position.Center).cards[0];
+			Assert.Equal(new[] { squireCard.uniqueID }, fight.GetComponentsInChildren<StageFighterField>().Single(f => f.gameObject.name == "FieldF2").centerCards.cards);
 		}
 
 		[Fact]
 		public void AClaimedTimingHoldsTheBattleUntilTheTutorialIsIdleThenItsLogRunsAgain()
 		{
 			StartGame();
+			// Insight's resolution first picks up to one card of the hand, so it asks for a selection.
+			var insight = Data.Instance.skills.Find(s => s.id == 20);
+			var pick = new Data.Effect { type = Data.Effect.Type.SelectCardLessEqualN, targetID = 1, intParam = 1, refines = new[] { new Data.CardRefineContainer { data = new Data.CardRefine { position = Data.CardRefine.Position.Hand } } } };
+			insight.resolveEffects = insight.resolveEffects.Prepend(pick).ToArray();
 			var start = Graph("Hold", out var graph);
+			var hand = Node<FlowNode_TutorialSetStartCard>(graph, n => { n.fighterID = Fighter.ID.F1; n.position = BF.Stage.Position.Hand; n.cardIDs = new[] { 8 }; });
 			var fromMain = Node<FlowNode_TutorialStartFromMainPhase>(graph);
+			var select = Node<FlowNode_TutorialWaitForTiming>(graph, n => n.timing = Tutorial.Timing.SelectEffectActionAndTargets);
+			var selectTap = Node<FlowNode_TutorialWaitForTap>(graph);
 			var wait = Node<FlowNode_TutorialWaitForTiming>(graph, n => n.timing = Tutorial.Timing.StartAttackPhaseAttack);
 			var touchOff = Node<FlowNode_TutorialTouch>(graph);
 			var tap = Node<FlowNode_TutorialWaitForTap>(graph);
 			var finish = Node<FlowNode_FinishPlayer>(graph);
-			Link(start, 1, fromMain);
-			Link(fromMain, 10, wait);
-			Link(wait, 10, touchOff, 2);
-			Link(touchOff, 10, tap);
+			Link(start, 1, hand);
+			Link(hand, 10, fromMain);
+			Link(fromMain, 10, select);
+			Link(select, 10, touchOff, 2);
+			Link(touchOff, 10, selectTap);
+			Link(selectTap, 10, wait);
+			Link(wait, 10, tap);
 			Link(tap, 10, finish);
 
-			// The main and the attack phase each ask for auto skills and then for an action.
+			// Insight cast in the main phase: the graph holds its selection, and after a tap the selection is asked.
 			var fight = StartTutorial("Hold");
-			for (int i = 0; i < 4; i++) Pass(fight);
+			Pass(fight);
+			Assert.True(RunTo(fight, "StatePlayTimingSelectCard"));
+			Find<SelectHandCards>().GetComponentsInChildren<SelectHandCardsItem>().First(i => i.GetCard().GetData().id == 8).OnClick();
+			FrameLoop.RunFrames(2);
+			var info = typeof(ConfirmCardsButton).GetField("info", BindingFlags.NonPublic | BindingFlags.Instance);
+			UIRoot.Instance.GetComponentsInChildren<ConfirmCardsButton>().First(b => ((ConfirmCardsButton.ButtonInfo)info.GetValue(b)).type == ConfirmCardsButton.ButtonInfo.Type.Cast).OnClick();
+			FrameLoop.RunFrames(2);
+			Find<SelectGauge>().GetComponentInChildren<SelectGaugeItem>().OnClick();
+			Find<SelectGauge>().OnClickDecide();
 			Assert.True(RunTo(fight, "StateWaitForTutorial"));
 			FrameLoop.RunFrames(60);
 			Assert.Equal("StateWaitForTutorial", Step(fight));
+			Tutorial.Instance.OnPointerClick(new PointerEventData());
+			Assert.True(RunTo(fight, "StateSelectEffectTargetCards"));
+			Find<SelectHandCards>().OnClickCancel();
+
+			// The main and the attack phase each ask for auto skills and then for an action.
+			for (int i = 0; i < 4; i++) Pass(fight);
+			Assert.True(RunTo(fight, "StateWaitForTutorial"));
 
 			// A tap on the tutorial's guard ends the graph; the attack log then runs again, unclaimed.
 			Tutorial.Instance.OnPointerClick(new PointerEventData());
