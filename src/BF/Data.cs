@@ -4,8 +4,8 @@ using UnityEngine;
 namespace BF
 {
     /// <summary>
-    /// Master data: the card table, costs, skills, decks, COM opponents and the game's
-    /// settings. Read from JSON by Load, which links references by id and sets Instance.
+    /// Master data: the card table, costs, skills, decks, COM opponents and the game's settings. Read
+    /// from JSON by Load, which links references by id and sets Instance.
     /// </summary>
     public class Data
     {

@@ -27,15 +27,6 @@ namespace Game.Tests
 			return StageRoot.Instance.GetComponentInChildren<Fight>();
 		}
 
-		/// <summary>Presses the open card window's button of that kind.</summary>
-		static bool Press(ConfirmCardsButton.ButtonInfo.Type type)
-		{
-			var field = typeof(ConfirmCardsButton).GetField("info", BindingFlags.NonPublic | BindingFlags.Instance);
-			var button = UIRoot.Instance.GetComponentsInChildren<ConfirmCardsButton>().FirstOrDefault(b => ((ConfirmCardsButton.ButtonInfo)field.GetValue(b)).type == type);
-			button?.OnClick();
-			return button != null;
-		}
-
 		static StagePositionSelecter Slot(Fighter.ID id, Func<StagePositionSelecter, bool> which)
 		{
 			return StageRoot.Instance.GetComponentsInChildren<StagePositionSelecter>().FirstOrDefault(s => s.fighterID == id && which(s));

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -50,6 +51,15 @@ namespace Game.Tests
 		{
 			object state = typeof(Fight).GetField("currentState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(fight);
 			return state == null ? "" : state.GetType().Name;
+		}
+
+		/// <summary>Presses the open card window's button of that kind.</summary>
+		protected static bool Press(ConfirmCardsButton.ButtonInfo.Type type)
+		{
+			var field = typeof(ConfirmCardsButton).GetField("info", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			var button = UIRoot.Instance.GetComponentsInChildren<ConfirmCardsButton>().FirstOrDefault(b => ((ConfirmCardsButton.ButtonInfo)field.GetValue(b)).type == type);
+			button?.OnClick();
+			return button != null;
 		}
 
 		/// <summary>What the game writes to the console while act runs.</summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using BF;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -137,8 +136,7 @@ namespace Game.Tests
 			Assert.True(RunTo(fight, "StatePlayTimingSelectCard"));
 			Find<SelectHandCards>().GetComponentsInChildren<SelectHandCardsItem>().First(i => i.GetCard().GetData().id == 8).OnClick();
 			FrameLoop.RunFrames(2);
-			var info = typeof(ConfirmCardsButton).GetField("info", BindingFlags.NonPublic | BindingFlags.Instance);
-			UIRoot.Instance.GetComponentsInChildren<ConfirmCardsButton>().First(b => ((ConfirmCardsButton.ButtonInfo)info.GetValue(b)).type == ConfirmCardsButton.ButtonInfo.Type.Cast).OnClick();
+			Assert.True(Press(ConfirmCardsButton.ButtonInfo.Type.Cast));
 			FrameLoop.RunFrames(2);
 			Find<SelectGauge>().GetComponentInChildren<SelectGaugeItem>().OnClick();
 			Find<SelectGauge>().OnClickDecide();
