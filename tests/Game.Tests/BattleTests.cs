@@ -200,5 +200,73 @@ namespace Game.Tests
 			}
 			Assert.Equal(free, monster.state.position);
 		}
+
+		/// <summary>Runs the battle, answering janken and dialogs, until it asks that step.</summary>
+		static void RunTo(Fight fight, string step)
+		{
+			for (int i = 0; i < 6000 && Step(fight) != step; i++)
+			{
+				FrameLoop.RunFrame();
+				if (i % 10 != 9) continue;
+				Find<JankenSelectHand>()?.OnClickButton(0);
+				Find<YesNoDialog>()?.OnClick(true);
+			}
+			Assert.Equal(step, Step(fight));
+		}
+
+		[Fact]
+		public void AnOptionChangedInTheInBattleMenuIsTakenAtOnceAndLeavingEndsTheBattleAsDisconnected()
+		{
+			var fight = StartSingle();
+			RunTo(fight, "StateJankenSelectHand");
+			var navigation = Find<FightNavigation>();
+			Assert.False(navigation.SkipConfrimPhase);
+			navigation.OnClickMenu();
+			Run();
+			Find<InGameMenu>().OnClickOption();
+			Run();
+			Find<Option>().button3.GetComponent<Button>().OnPointerClick(null);
+			Find<Option>().OnClickClose();
+			Run();
+			Find<InGameMenu>().OnClickClose();
+			Run();
+			Assert.True(navigation.SkipConfrimPhase);
+			Assert.Contains("\"confirmEndPhase\":false", File.ReadAllText(Path.Combine(dataDir, "save.json")));
+
+			navigation.OnClickMenu();
+			Run();
+			Find<InGameMenu>().OnClickEndFight();
+			Run();
+			string log = ConsoleOutput(() => { Find<YesNoDialog>().OnClick(true); Run(); });
+			Assert.Contains("the battle ends: Disconnected", log);
+			Assert.NotNull(Open<MenuBattle>());
+			Assert.Null(StageRoot.Instance.GetComponentInChildren<Fight>());
+			Assert.Empty(SaveManager.Instance.GetFriendsInfo());
+		}
+
+		/// <summary>A development build's single play is the debug battle, whose debug draw shows at once.</summary>
+		[Fact]
+		public void TheDebugBattlesDrawAddsAHandCardAtOnceAndAsksThePausedStepOnce()
+		{
+			// The setting is process-wide; the tests run one at a time.
+			Environment.SetEnvironmentVariable("DEVELOPMENT_BUILD", "1");
+			try
+			{
+				var fight = StartSingle();
+				RunTo(fight, "StatePlayTimingSelectCard");
+				var hand = Find<SelectHandCards>();
+				Assert.True(hand.debugDraw.activeSelf);
+				int count = hand.GetComponentsInChildren<SelectHandCardsItem>().Length;
+				string log = ConsoleOutput(() => { hand.OnDebugDraw(); Run(100); });
+				Assert.Equal(count + 1, hand.GetComponentsInChildren<SelectHandCardsItem>().Length);
+				Assert.Single(log.Split('\n'), l => l.Trim() == "*** Debug");
+				Assert.Single(log.Split('\n'), l => l.Trim() == "InitState:Fight+StatePlayTimingSelectCard");
+				Assert.Equal("StatePlayTimingSelectCard", Step(fight));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("DEVELOPMENT_BUILD", null);
+			}
+		}
 	}
 }
