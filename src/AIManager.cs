@@ -504,10 +504,10 @@ public class AIManager : MonoBehaviour {
             }
 
         default:
-            if (drawN > 0 && me.gauge.Count < 3) {
+            if (drawN > 0 && me.hand.Count < 3) {
                 return true;
             }
-            if (chargeN > 0 && me.hand.Count < 3) {
+            if (chargeN > 0 && me.gauge.Count < 3) {
                 return true;
             }
             break;

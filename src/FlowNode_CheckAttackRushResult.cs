@@ -27,9 +27,9 @@ public class FlowNode_CheckAttackRushResult : FlowNode {
 		if (life - damage <= 0) {
 			ActivateOutputLinks(12);
 		} else if (life > borderLife && life - damage <= borderLife) {
-			ActivateOutputLinks(10);
-		} else {
 			ActivateOutputLinks(11);
+		} else {
+			ActivateOutputLinks(10);
 		}
 	}
 
@@ -48,8 +48,8 @@ public class FlowNode_CheckAttackRushResult : FlowNode {
 			return;
 		}
 		// With a center card left, only Zero or Normal is possible. Otherwise, with borderLife 4:
-		// life 6 and strike 3 leaves 3, crossing the border, so Normal. Life 4 and strike 1 is
-		// already at the border, so UnderBorder. Strike 6 or more gives Zero.
+		// life 6 and strike 3 leaves 3, crossing the border, so UnderBorder. Life 4 and strike 1 is
+		// already at the border, so Normal. Strike 6 or more gives Zero.
 		if (attackRush.centerAlive) {
 			//	奥にカードが残っている
 			if (enemyFighter.life - attackRush.strike <= 0) {
@@ -65,10 +65,10 @@ public class FlowNode_CheckAttackRushResult : FlowNode {
 				ActivateOutputLinks(12);
 			} else if (enemyFighter.life > borderLife && enemyFighter.life - attackRush.strike <= borderLife) {
 				//	危険
-				ActivateOutputLinks(10);
+				ActivateOutputLinks(11);
 			} else {
 				//	大丈夫
-				ActivateOutputLinks(11);
+				ActivateOutputLinks(10);
 			}
 		}
 	}

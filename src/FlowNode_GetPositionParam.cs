@@ -59,7 +59,7 @@ public class FlowNode_GetPositionParam : FlowNode
 			}
 			BF.Fighter fighter = (pinID == 20) ? player.fighter : player.fighter.GetAnotherFighter();
 			List<BF.Card> cards = fighter.GetCardList(position).cards;
-			// An out-of-range index is only logged, and the access that follows can still throw.
+			// An out-of-range index is logged and writes nothing, but still fires Output.
 			if (cards == null || cards.Count <= index)
 			{
 				Dbg.Error(string.Concat(new object[]
@@ -84,8 +84,11 @@ public class FlowNode_GetPositionParam : FlowNode
 					this.getVariableName
 				}));
 			}
-			BF.Card card = cards[index];
-			player.Set(this.getVariableName, card.uniqueID);
+			else
+			{
+				BF.Card card = cards[index];
+				player.Set(this.getVariableName, card.uniqueID);
+			}
 		}
 		else
 		{

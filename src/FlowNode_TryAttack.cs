@@ -429,8 +429,7 @@ public class FlowNode_TryAttack : FlowNode
 					});
 				}
 
-				// This flag is declared outside the defender loop, so once one listed card has
-				// been seen the bonus sticks for every later defender and attacker set.
+				// Set for each tried group: the bonus applies while the group holds a listed card.
 				bool		addOffense = false;
 				foreach (Card defender in defenders)
 				{
@@ -493,16 +492,19 @@ public class FlowNode_TryAttack : FlowNode
 							{
 								candidate = attacker_i;
 							}
-							if (addOffense == false &&
-								additionalConditionAttackerCardIDs != null)
+							addOffense = false;
+							if (additionalConditionAttackerCardIDs != null)
 							{
-								int	id = attacker_i.GetData().id;
-								foreach (int id_i in additionalConditionAttackerCardIDs)
+								foreach (Card member in attackers)
 								{
-									if (id_i == id)
+									int	id = member.GetData().id;
+									foreach (int id_i in additionalConditionAttackerCardIDs)
 									{
-										addOffense = true;
-										break;
+										if (id_i == id)
+										{
+											addOffense = true;
+											break;
+										}
 									}
 								}
 							}

@@ -166,8 +166,7 @@ public class FlowNode_TryCast : FlowNode
 		{
 			return false;
 		}
-		// new List<int>(targetCardIDs) requires targetCardIDs to be non-null when this is reached.
-		if (FlowNode_FightAI.SetupEffectWork(player, ew, targetType, callPosition, new List<int>(targetCardIDs), null, targetCardMinAIPoint, targetOnlyBattle, false) == false)
+		if (FlowNode_FightAI.SetupEffectWork(player, ew, targetType, callPosition, (targetCardIDs != null) ? new List<int>(targetCardIDs) : null, null, targetCardMinAIPoint, targetOnlyBattle, false) == false)
 		{
 			return false;
 		}

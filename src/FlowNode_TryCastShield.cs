@@ -179,7 +179,7 @@ public class FlowNode_TryCastShield : FlowNode
 					break;
 				default:
 					if( !FlowNode_FightAI.SetupEffectWork( player, skillEffect,
-						FlowNode_FightAI.EffectTargetType.Any, Stage.Position.Center, new List<int>( targetCardIDs ), null, 0, false, false ) )
+						FlowNode_FightAI.EffectTargetType.Any, Stage.Position.Center, ( targetCardIDs != null ) ? new List<int>( targetCardIDs ) : null, null, 0, false, false ) )
 					{
 						continue;
 					}

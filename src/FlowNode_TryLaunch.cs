@@ -181,7 +181,7 @@ public class FlowNode_TryLaunch : FlowNode
 
 		//　効果対象を登録
 		if( !FlowNode_FightAI.SetupEffectWork( player, skillLaunch, targetType, callPosition,
-			new List<int>( targetCardIDs ), null, 0, false, limitedIDs ) && evokedSkill.skill.data.usage != Skill.Usage.Auto )
+			( targetCardIDs != null ) ? new List<int>( targetCardIDs ) : null, null, 0, false, limitedIDs ) && evokedSkill.skill.data.usage != Skill.Usage.Auto )
 		{	//　効果対象が無い
 			return false;
 		}

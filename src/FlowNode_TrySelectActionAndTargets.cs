@@ -63,7 +63,7 @@ public class FlowNode_TrySelectActionAndTargets : FlowNode
 					// The result of target setup is ignored; the selection is always ended once
 					// the skill matches.
 					FlowNode_FightAI.SetupEffectWork( player, player.work,
-						targetType, callPosition, new List<int>( targetCardIDs ), null, 0, false, false );
+						targetType, callPosition, ( targetCardIDs != null ) ? new List<int>( targetCardIDs ) : null, null, 0, false, false );
 					// selectActionDo decides whether the action is accepted or declined.
 					player.work.selected = selectActionDo;
 					player.engine.EndSelectEffectActionAndTargets( player.work );

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BF;
 using Engine = BF.Engine;
 using Skill = BF.Data.Skill;
@@ -160,8 +161,8 @@ public class FlowNode_TrySoloAttack : FlowNode
 					attackers.AddRange( player.fighter.GetCardList( p ).cards );
 				}
 
-				// List.Sort is not stable, so cards that compare equal may change order.
-				attackers.Sort( (Card a,Card b)=>SortCompare(priority,defenderPosition,a,b) );
+				// OrderBy is stable, so cards that compare equal keep their position order.
+				attackers = attackers.OrderBy( c => c, Comparer<Card>.Create( (Card a,Card b)=>SortCompare(priority,defenderPosition,a,b) ) ).ToList();
 
 				foreach( var d in defenders )
 				{

@@ -129,7 +129,7 @@ public class FlowNode_TutorialEmphasis : FlowNode {
 	}
 	void SetStageOff( FlowNodePlayer player, GameObject root )
 	{
-		if(meshColors == null)
+		if(meshColors == null || root == null)
 			return;
 		
 		Renderer[] renderers = root.GetComponentsInChildren<Renderer>();
@@ -173,6 +173,8 @@ public class FlowNode_TutorialEmphasis : FlowNode {
 	{
 		if(meshColors == null)
 			meshColors = new Dictionary<int, Color>();
+		if( root == null )
+			return;
 		
 		Renderer[] renderers = root.GetComponentsInChildren<Renderer>();
 		foreach( var r in renderers ){

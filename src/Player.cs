@@ -53,7 +53,7 @@ public class FlowNode_FindBattleDefender : FlowNode
                 int num2 = player.engine.CalcOffense(player.engine.attackState.attackers);
                 foreach (Card card in player.engine.attackState.defenders)
                 {
-                    num = player.engine.CalcDefense(player.engine.attackState.defenders[0]);
+                    num = player.engine.CalcDefense(card);
                     bool flag = false;
                     switch (pinID)
                     {
@@ -531,9 +531,9 @@ public class FlowNode_FightAI : FlowNode
             switch (action.type)
             {
                 case Engine.SelectTargetAction.Type.PayGauges:
-                    // Gauge payment looks at the opposing side in this call, and it ignores the
-                    // minimum AI point, the battle-only rule and the limited-IDs rule.
-                    action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, player.fighter.GetAnotherFighter(), targetCardIDs, targetUniqueIDs, 0, false, false, out flag2);
+                    // Gauge payment looks at the player's own side, and it ignores the minimum AI
+                    // point, the battle-only rule and the limited-IDs rule.
+                    action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, player.fighter, targetCardIDs, targetUniqueIDs, 0, false, false, out flag2);
                     break;
 
                 case Engine.SelectTargetAction.Type.TargetCards:
@@ -1009,7 +1009,7 @@ public class FlowNode_FightAI : FlowNode
                 return (!flag ? 1 : -1);
             }
             bool flag3 = a.param.offense >= this.center.param.defense;
-            bool flag4 = a.param.defense >= this.center.param.defense;
+            bool flag4 = a.param.defense >= this.center.param.offense;
             if (!flag3 || !flag4)
             {
                 return (b.param.offense - a.param.offense);

@@ -12,7 +12,7 @@ namespace Game.Tests
 	public class EngineTests : GameTest
 	{
 		// Card ids of the shipped master data.
-		const int SQUIRE = 2, LANCER = 3, COLOSSUS = 4, SCOUT = 6, WARDEN = 7, SHIELD = 9, SWORD = 10;
+		const int SQUIRE = 2, LANCER = 3, COLOSSUS = 4, SCOUT = 6, WARDEN = 7, INSIGHT = 8, SHIELD = 9, SWORD = 10;
 
 		/// <summary>The shipped decks, F1 with the first. Listed cards go on top of a deck, so they make the opening hand.</summary>
 		static Engine NewFight(int[] top1 = null, int[] top2 = null, Action<Engine> setup = null)
@@ -141,6 +141,108 @@ namespace Game.Tests
 			var loser = e.GetFighter(Fighter.GetAnotherFighterID(winner));
 			Assert.True(loser.isLose && (loser.life <= 0 || loser.deck.Count == 0));
 			Assert.False(e.GetFighter(winner).isLose);
+		}
+
+		/// <summary>A flow AI's player for that fighter on this engine, as AIManager.Load makes one.</summary>
+		static FlowNodePlayer AIPlayer(Engine e, Fighter.ID id)
+		{
+			var player = new GameObject("AI").AddComponent<FlowNodePlayer>();
+			typeof(FlowNodePlayer).GetProperty("engine").SetValue(player, e);
+			player.fighter = e.GetFighter(id);
+			return player;
+		}
+
+		static T AINode<T>(FlowNodePlayer player, Action<T> set = null) where T : FlowNode
+		{
+			var node = FlowNodeTests.Node<T>(player.gameObject);
+			set?.Invoke(node);
+			return node;
+		}
+
+		/// <summary>Records the pins a node's outputs activate.</summary>
+		class Probe : FlowNode
+		{
+			public readonly List<int> pins = new List<int>();
+			public override void OnActivate(int pinID) { pins.Add(pinID); }
+		}
+
+		[Fact]
+		public void TheComsChecksReadTheBoardAsTheirOutputsAreNamed()
+		{
+			var e = NewFight(null, null, x => { x.startFromMainPhase = true; Place(x, Fighter.ID.F1, Pos.Left, SCOUT); });
+			new Reader(e).To(Log.Type.AttackPhaseAttack);
+			var player = AIPlayer(e, Fighter.ID.F1);
+			var probe = AINode<Probe>(player);
+			var rush = AINode<FlowNode_CheckAttackRushResult>(player);
+			foreach (var pin in new[] { 10, 11, 12 }) FlowNodeTests.Link(rush, pin, probe, pin);
+			var get = AINode<FlowNode_GetPositionParam>(player, n => { n.position = Pos.Right; n.getVariableName = "card"; });
+			FlowNodeTests.Link(get, 1, probe, 1);
+
+			// The Scout's strike of 1 leaves life 9, well above the border of 4: Normal. From life 5 it goes under it.
+			rush.OnActivate(1);
+			e.GetFighter(Fighter.ID.F2).life = 5;
+			rush.OnActivate(1);
+			// The card of an empty position is not there: nothing is written, and the graph goes on.
+			get.OnActivate(20);
+			Assert.Equal(new[] { 10, 11, 1 }, probe.pins);
+		}
+
+		[Fact]
+		public void TheComsGroupAttackTakesTheBonusOnlyWithAListedCard()
+		{
+			Card squire = null, scout = null;
+			var e = NewFight(null, null, x =>
+			{
+				x.startFromMainPhase = true;
+				squire = Place(x, Fighter.ID.F1, Pos.Left, SQUIRE);
+				scout = Place(x, Fighter.ID.F1, Pos.Right, SCOUT);
+				Place(x, Fighter.ID.F2, Pos.Center, WARDEN);
+			});
+			new Reader(e).To(Log.Type.AttackPhaseAttack);
+			var player = AIPlayer(e, Fighter.ID.F1);
+			AINode<FlowNode_TryAttack>(player, n => { n.defenderPosition = Pos.Center; n.additionalOffense = 1500; n.additionalConditionAttackerCardIDs = new[] { SQUIRE }; }).OnActivate(1);
+			// The Scout's 4000 alone falls short of the Warden's 5000; with the listed Squire the bonus counts.
+			Assert.True(player.isFinish);
+			Assert.Equal(new[] { squire, scout }, e.attackState.attackers);
+		}
+
+		[Fact]
+		public void TheComPaysTheGaugeCardsItNamesAndAnswersASelectionWithNoTargetIDsSet()
+		{
+			var e = NewFight(new[] { LANCER, INSIGHT, COLOSSUS, COLOSSUS, SQUIRE, SQUIRE, SCOUT, WARDEN }, null, x =>
+			{
+				x.startFromMainPhase = true;
+				// Insight with a pick of a hand card first, so its resolution asks for a selection.
+				var insight = x.GetFighter(Fighter.ID.F1).deck.cards.First(c => c.GetData().id == INSIGHT).skills[0].data;
+				var pick = new Data.Effect { type = Data.Effect.Type.SelectCardLessEqualN, targetID = 1, intParam = 1, refines = new[] { new Data.CardRefineContainer { data = new Data.CardRefine { position = Data.CardRefine.Position.Hand } } } };
+				insight.resolveEffects = insight.resolveEffects.Prepend(pick).ToArray();
+			});
+			var r = new Reader(e);
+			var f1 = e.GetFighter(Fighter.ID.F1);
+			r.Main();
+			var player = AIPlayer(e, Fighter.ID.F1);
+			// The Lancer's cost is paid with the gauge card the node names, not the first one.
+			var named = f1.gauge.cards[1];
+			AINode<FlowNode_TryCall>(player, n => { n.type = FlowNode_TryCall.Type.CardID; n.cardID = LANCER; n.costCardIDs = new[] { named.GetData().id }; }).OnActivate(1);
+			Assert.True(player.isFinish);
+			Assert.Equal(Pos.Drop, named.state.position);
+
+			// Neither the cast nor the answer to Insight's selection has target card IDs set.
+			r.Main();
+			int deck = f1.deck.Count;
+			player.Restart();
+			player.evokedSkills = f1.evokedSkills;
+			AINode<FlowNode_TryCast>(player, n => { n.type = FlowNode_TryCast.Type.SkillID; n.skillID = 20; }).OnActivate(1);
+			Assert.True(player.isFinish);
+			var select = r.To(Log.Type.SelectEffectActionAndTargets);
+			player.Restart();
+			player.work = select.fighters[0].effectWork;
+			AINode<FlowNode_TrySelectActionAndTargets>(player, n => n.skillID = 20).OnActivate(FlowNode_TrySelectActionAndTargets.PIN_INPUT);
+			Assert.True(player.isFinish);
+			r.Main();
+			// Insight resolved: two cards drawn.
+			Assert.Equal(deck - 2, f1.deck.Count);
+			Assert.Equal(INSIGHT, f1.drop.cards.Last().GetData().id);
 		}
 
 		[Fact]

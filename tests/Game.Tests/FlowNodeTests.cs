@@ -5,14 +5,14 @@ namespace Game.Tests
 {
 	public class FlowNodeTests : GameTest
 	{
-		static T Node<T>(GameObject graph) where T : FlowNode
+		internal static T Node<T>(GameObject graph) where T : FlowNode
 		{
 			var go = new GameObject(typeof(T).Name);
 			go.transform.SetParent(graph.transform, false);
 			return go.AddComponent<T>();
 		}
 
-		static void Link(FlowNode from, int outPin, FlowNode to, int inPin)
+		internal static void Link(FlowNode from, int outPin, FlowNode to, int inPin)
 		{
 			from.links.Add(new FlowNode.Link { outPin = outPin, target = to, inPin = inPin });
 		}
