@@ -142,6 +142,8 @@ public class WindowAnimation : MonoBehaviour
 			return;
 		}
 		// アニメーションが終わったので終了処理
+		// Done: the callback runs once, also for a window that is kept.
+		this.finishFlag = false;
 		if (this.callback != null)
 		{
 			// The callback runs before the object is destroyed.

@@ -144,6 +144,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AWindowKeptOnCloseCallsBackOnce()
+		{
+			StartGame();
+			var window = new GameObject("Window").AddComponent<WindowAnimation>();
+			Run();
+			int closed = 0;
+			WindowAnimation.Close(window.gameObject, () => closed++, false);
+			Run(30);
+			Assert.Equal(1, closed);
+			Assert.True(window != null);
+		}
+
+		[Fact]
 		public void SinglePlayWalksDeckAndComSelectToTheBattleAndBackOutOfEither()
 		{
 			StartGame();
