@@ -87,7 +87,8 @@ public class MessageManager : MonoBehaviour
         foreach (var item1 in splits1)
         {
             // The line format is the label, a tab, then the text. An empty label is skipped, a
-            // label of "//" marks a comment, and for a repeated label the first entry wins.
+            // label of "//" marks a comment, a line without a tab is skipped, and for a repeated
+            // label the first entry wins.
             var splits2 = item1.Split(splitMarkLabel);
 
             if (string.IsNullOrEmpty(splits2[0]))
@@ -98,6 +99,11 @@ public class MessageManager : MonoBehaviour
 
             // コメント行か
             if (splits2[0] == "//")
+            {
+                continue;
+            }
+
+            if (splits2.Length < 2)
             {
                 continue;
             }

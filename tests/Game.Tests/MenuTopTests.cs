@@ -18,5 +18,14 @@ namespace Game.Tests
 			Assert.True(first == null);
 			Assert.NotNull(second);
 		}
+
+		[Fact]
+		public void AMessageLineWithoutATabIsSkipped()
+		{
+			StartGame();
+			MessageManager.Instance.Load(new TextAsset("MSG1\tOne\n// a note\nMSG2\tTwo {0}\n"));
+			Assert.Equal("One", MessageManager.Instance.GetMessage("MSG1"));
+			Assert.Equal("Two 2", MessageManager.Instance.GetMessage("MSG2", "2"));
+		}
 	}
 }
