@@ -67,6 +67,7 @@ public class Luminize : MonoBehaviour {
 						this.callback();
 					}
 					GameObject.Destroy(this.gameObject);
+					return;
 				}
 			}
 		}
