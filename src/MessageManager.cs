@@ -44,7 +44,7 @@ public class MessageManager : MonoBehaviour
 
         Analyze(data);
         
-        if(asset != null)
+        if(asset == null)
         {
             ResourceManager.Instance.Unload(data);
         }
@@ -167,11 +167,13 @@ public class MessageManager : MonoBehaviour
     /// </summary>
     string AnalyzeNumMessage(string message, int n, params string[] str)
     {
-        int find = message.IndexOf("{n}");
+        string mark = "{n}";
+        int find = message.IndexOf(mark);
 
         if (find == -1)
         {
-            find = message.IndexOf("{" + n.ToString() + "}");
+            mark = "{" + n.ToString() + "}";
+            find = message.IndexOf(mark);
             if (find < 0)
             {
                 return message;
@@ -179,10 +181,11 @@ public class MessageManager : MonoBehaviour
         }
 
         var s0 = message.Substring(0, find);
-        var s1 = message.Substring(find + 3);
+        var s1 = message.Substring(find + mark.Length);
 
         string ret = s0 + str[0] + s1;
 
+        str = (string[])str.Clone();
         str[0] = null;
 
         str = str.Where(val => val != null).ToArray();

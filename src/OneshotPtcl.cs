@@ -76,14 +76,14 @@ public class OneshotPtcl : MonoBehaviour
 
     /// <summary>
     /// While the delay counts down, the effect is held paused. Playback starts on the frame the
-    /// delay crosses below zero.
+    /// delay reaches zero.
     /// </summary>
     private void Update()
     {
         if (this.currentStartDelay > 0f)
         {
             this.currentStartDelay -= Time.deltaTime;
-            if (this.currentStartDelay < 0f)
+            if (this.currentStartDelay <= 0f)
             {
                 this.particle.Play(true);
             }

@@ -186,7 +186,8 @@ public class RewardWindow : MonoBehaviour
                                 var r = item2.GetComponent<Renderer>();
                                 if (r == null) continue;
                                 // Renderer.material returns this renderer's own material instance,
-                                // so the shared material asset is not changed.
+                                // so the shared material asset is not changed; the instance is
+                                // destroyed when the fade ends.
                                 var m = r.material;
                                 if (m == null) continue;
                                 if (m.HasProperty("_Color"))
@@ -210,6 +211,7 @@ public class RewardWindow : MonoBehaviour
                                     col.a *= rate;
                                     m.SetColor("_TintColor", col);
                                 }
+                                if (currentStopSec >= stopSec) Destroy(m);
                             }
                         }
                     }
