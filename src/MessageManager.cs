@@ -44,7 +44,7 @@ public class MessageManager : MonoBehaviour
 
         Analyze(data);
         
-        if(asset != null)
+        if(asset == null)
         {
             ResourceManager.Instance.Unload(data);
         }
@@ -87,7 +87,8 @@ public class MessageManager : MonoBehaviour
         foreach (var item1 in splits1)
         {
             // The line format is the label, a tab, then the text. An empty label is skipped, a
-            // label of "//" marks a comment, and for a repeated label the first entry wins.
+            // label of "//" marks a comment, a line without a tab is skipped, and for a repeated
+            // label the first entry wins.
             var splits2 = item1.Split(splitMarkLabel);
 
             if (string.IsNullOrEmpty(splits2[0]))
@@ -98,6 +99,11 @@ public class MessageManager : MonoBehaviour
 
             // コメント行か
             if (splits2[0] == "//")
+            {
+                continue;
+            }
+
+            if (splits2.Length < 2)
             {
                 continue;
             }
@@ -161,11 +167,13 @@ public class MessageManager : MonoBehaviour
     /// </summary>
     string AnalyzeNumMessage(string message, int n, params string[] str)
     {
-        int find = message.IndexOf("{n}");
+        string mark = "{n}";
+        int find = message.IndexOf(mark);
 
         if (find == -1)
         {
-            find = message.IndexOf("{" + n.ToString() + "}");
+            mark = "{" + n.ToString() + "}";
+            find = message.IndexOf(mark);
             if (find < 0)
             {
                 return message;
@@ -173,10 +181,11 @@ public class MessageManager : MonoBehaviour
         }
 
         var s0 = message.Substring(0, find);
-        var s1 = message.Substring(find + 3);
+        var s1 = message.Substring(find + mark.Length);
 
         string ret = s0 + str[0] + s1;
 
+        str = (string[])str.Clone();
         str[0] = null;
 
         str = str.Where(val => val != null).ToArray();
