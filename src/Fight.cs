@@ -514,10 +514,8 @@ public partial class Fight : StateMachineBehaviour<Fight>
 			int currentSize = self.engine.CalcMonsterSize(fighter, drops, null, BF.Stage.Position.Free);
 			var text = string.Format("{0}/{1}", currentSize, targetSize);
 			if (currentSize > targetSize) { text = string.Format("<color=red>{0}</color>/{1}", currentSize, targetSize); }
-			// Confirm is enabled only when exactly one card is marked, whatever the size total.
-			// With a limit of 3 and a total of 4 after one drop, the text reads "4/3" in red, yet
-			// confirm is still enabled.
-			ui.SetSelectButtonInteractable(drops.Count==1);
+			// Confirm is enabled once the marked drops bring the size total within the limit.
+			ui.SetSelectButtonInteractable(currentSize <= targetSize);
 			ui.SetText(text);
 		}
 

@@ -244,6 +244,56 @@ namespace Game.Tests
 			Assert.Empty(SaveManager.Instance.GetFriendsInfo());
 		}
 
+		/// <summary>
+		/// Runs a single play of the shipped decks against the first COM with that seed, passing every
+		/// step, until the player may play a card in the main phase.
+		/// </summary>
+		static Fight RunToMyMainPhase(Fight fight, int seed = 0)
+		{
+			if (fight == null)
+			{
+				StartGame();
+				var com = Data.Instance.coms[0];
+				fight = Fight.Create(new Fight.SInitParam { mode = Fight.Mode.SINGLE, deck1 = Data.Instance.decks[0], deck2 = com.deck, com = com, seed = seed }, result => { });
+			}
+			for (int i = 0; i < 20000; i++)
+			{
+				FrameLoop.RunFrame();
+				if (i % 10 != 9) continue;
+				string step = Step(fight);
+				if (step == "StatePlayTimingSelectCard" && fight.engine.turnFighterID == Fighter.ID.F1 && fight.engine.GetCurrentExecType() == ExecType.MainPhaseAction) return fight;
+				Find<JankenSelectHand>()?.OnClickButton(0);
+				Find<YesNoDialog>()?.OnClick(true);
+				Find<ConfirmCardList>()?.ForceClose();
+				Press(ConfirmCardsButton.ButtonInfo.Type.Next);
+				if (step == "StatePlayTimingSelectCard" || step == "StateChargeAndDrawSelect") Find<SelectHandCards>().OnClickCancel();
+				if (step == "StateSelectAttack") Find<SelectFieldPosition>().OnClickEnd();
+			}
+			throw new Exception("no main phase of the player; the battle is at " + Step(fight));
+		}
+
+		[Fact]
+		public void TheSizeOverDropsAreConfirmedOnceTheFieldFitsTheLimit()
+		{
+			// The seed deals the player three Squires (size 1) and a Colossus (size 3); the limit is 3.
+			Fight fight = null;
+			foreach (var call in new[] { ("Squire", Pos.Center), ("Squire", Pos.Left), ("Colossus", Pos.Right) })
+			{
+				fight = RunToMyMainPhase(fight, 13);
+				Find<SelectHandCards>().Select(fight.engine.GetFighter(Fighter.ID.F1).hand.cards.First(c => c.GetData().name == call.Item1));
+				Run(2);
+				Assert.True(Press(ConfirmCardsButton.ButtonInfo.Type.Call));
+				Run(2);
+				Click(fight, Slot(Fighter.ID.F1, s => s.position == call.Item2));
+			}
+			RunTo(fight, "StateSelectDropsByMonsterSizeOver");
+			var select = (Button)typeof(ConfirmPosition).GetField("selectButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Find<ConfirmPosition>());
+			Click(fight, Slot(Fighter.ID.F1, s => s.position == Pos.Center));
+			Assert.False(select.interactable);
+			Click(fight, Slot(Fighter.ID.F1, s => s.position == Pos.Left));
+			Assert.True(select.interactable);
+		}
+
 		/// <summary>A development build's single play is the debug battle, whose debug draw shows at once.</summary>
 		[Fact]
 		public void TheDebugBattlesDrawAddsAHandCardAtOnceAndAsksThePausedStepOnce()
