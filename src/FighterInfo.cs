@@ -172,9 +172,9 @@ public class FighterInfo : MonoBehaviour {
 		// Negative life is shown as 0, matching the clamp in CheckError.
 		life = life < 0 ? 0 : life;
 
-		// No change still reports the animation as finished, so a waiting InGameUI callback is not
-		// held up.
-		if (this.renderLife == life) {
+		// No change with no step queued reports the animation as finished, so a waiting InGameUI
+		// callback is not held up; steps still queued keep playing and report it themselves.
+		if (this.renderLife == life && this.finishAllAnim) {
 			this.isAnimation = false;
 			this.finishAllAnim = true;
 			return;

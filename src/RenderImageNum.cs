@@ -73,7 +73,7 @@ public class RenderImageNum : MonoBehaviour
         obj.transform.localPosition = Vector3.one;
         r.sizeDelta = new Vector2(data.size.x, data.size.y);
         r.localScale = new Vector3(1f, 1f, 1f);
-        r.localRotation = new Quaternion(0f, 0f, 0f, 0f);
+        r.localRotation = Quaternion.identity;
 
         var image = obj.AddComponent<Image>();
         image.sprite = sprite;

@@ -29,6 +29,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ALifeChangeAskedAgainWithTheSameValueWaitsForItsStepsAndEachBarGoes()
+		{
+			StartGame();
+			var info = FighterInfo.Open(UIRoot.Instance.GetLayerRoot(UIRoot.Layer.Normal), true);
+			FrameLoop.RunFrames(1);
+			info.Initialize(10, 0, 0, null);
+			var digit = info.transform.Find("life").GetComponentInChildren<UnityEngine.UI.Image>().transform;
+			Assert.Equal(Quaternion.identity, digit.localRotation);
+
+			info.ChangeLife(8);
+			FrameLoop.RunFrames(5);
+			info.ChangeLife(8);
+			FrameLoop.RunFrames(5);
+			Assert.False(info.IsAnimation);
+			FrameLoop.RunFrames(100);
+			Assert.True(info.IsAnimation);
+			Assert.Equal(8, Enumerable.Range(0, 10).Count(i => info.transform.Find("barList" + i).gameObject.activeSelf));
+		}
+
+		[Fact]
 		public void TheBoardsCardsShowTheLogsSnapshotsNotTheEngine()
 		{
 			StartBoard();
