@@ -84,8 +84,11 @@ public class StageCardList : MonoBehaviour
 				}
 			}
 
-			// Assumes every listed ID has a child card; an ID still waiting in an add coroutine
-			// has none yet.
+			// An ID still waiting in an add coroutine has no child card yet; AddAnim places it.
+			if (stageCard == null)
+			{
+				continue;
+			}
 			var pos = stageCard.gameObject.transform.localPosition;
 			if ( type == listType.Gauge )
 			{
@@ -314,8 +317,7 @@ public class StageCardList : MonoBehaviour
 		card.PlayOneshotEffect(StageCard.OneshotEffect.AddGauge);
 
 		float startTime = Time.timeSinceLevelLoad;
-		// Uses removeAnimTime, not addAnimTime, for the add slide.
-		float time = removeAnimTime;
+		float time = addAnimTime;
 		
 		// 生成位置は補正上げて配置.
 		Vector3 startPos = targetPos;

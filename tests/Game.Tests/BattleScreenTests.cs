@@ -67,5 +67,19 @@ namespace Game.Tests
 			card.Apply(drawn);
 			Assert.Equal(BF.Stage.Position.Hand, card.state.position);
 		}
+
+		[Fact]
+		public void ACardSetOnTheFieldWhileAChargeStillMovesInLeavesTheGaugeToFinish()
+		{
+			StartBoard();
+			var field = stage.GetFighterField(Fighter.ID.F1);
+			var deck = engine.GetFighter(Fighter.ID.F1).deck.cards;
+			int gauge = field.gaugeList.cards.Count;
+			field.StartChargeFromDeckAnim(new System.Collections.Generic.List<int> { deck[0].uniqueID, deck[1].uniqueID });
+			field.StartSetCardAnim(BF.Stage.Position.Center, deck[2].uniqueID, StageCard.AppearType.Normal);
+			FrameLoop.RunFrames(30);
+			Assert.True(field.gaugeList.isAnimEnd);
+			Assert.Equal(gauge + 2, field.gaugeList.GetComponentsInChildren<StageCard>().Length);
+		}
 	}
 }
