@@ -128,6 +128,7 @@ public class StageCardManager : UnityEngine.MonoBehaviour
         StageCard target = null;
         foreach (int id in uniqueIDs)
         {
+            flag = false;
             foreach (StageCard stageCard in componentsInChildren)
             {
                 if (id != stageCard.uniqueID)
@@ -143,8 +144,7 @@ public class StageCardManager : UnityEngine.MonoBehaviour
                 break;
             }
 
-            // flag is never reset between ids, so once one id has matched, later ids that match
-            // nothing still start a wait using the last matched target.
+            // Only an id found on this slot starts a wait.
             if (componentsInChildren == null || componentsInChildren.Length <= 0 || !flag)
             {
                 continue;

@@ -69,6 +69,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASlotsMoveEffectCallsBackOnceForEachCardItHolds()
+		{
+			StartBoard();
+			var me = engine.GetFighter(Fighter.ID.F1);
+			var field = stage.GetFighterField(Fighter.ID.F1);
+			field.StartCreateFlagAnim(me.flag.cards[0].uniqueID);
+			field.StartCreateBuddyAnim(me.buddy.cards[0].uniqueID);
+			FrameLoop.RunFrames(30);
+			int calls = 0;
+			field.flagCards.PlayMoveEffect(new System.Collections.Generic.List<int> { me.flag.cards[0].uniqueID, me.buddy.cards[0].uniqueID }, () => calls++);
+			FrameLoop.RunFrames(60);
+			Assert.Equal(1, calls);
+		}
+
+		[Fact]
 		public void ACardSetOnTheFieldWhileAChargeStillMovesInLeavesTheGaugeToFinish()
 		{
 			StartBoard();
