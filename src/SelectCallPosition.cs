@@ -34,6 +34,8 @@ public class SelectCallPosition : MonoBehaviour
 		}
 
 		script.card = card;
+		// Select starts disabled; the caller enables it through SetSelectButtonActive.
+		script.selectButton.interactable = false;
 
 		return script;
 	}
@@ -85,7 +87,7 @@ public class SelectCallPosition : MonoBehaviour
 	{
 		Sprite img;
 		
-		BF.Data.AssetData data = card.GetData().asset;
+		BF.Data.AssetData data = card.GetData().asset ?? new BF.Data.AssetData();
 		
 		img = ResourceManager.Instance.LoadABAsset< Sprite >( data.bundleName + "/card/" + data.assetName + ".png" );
 		// A missing sprite is only logged; the image keeps what the prefab had.
@@ -99,9 +101,6 @@ public class SelectCallPosition : MonoBehaviour
 		{
 			this.cardImage.sprite = img;
 		}
-
-		// Select starts disabled; the caller enables it through SetSelectButtonActive.
-		this.selectButton.interactable = false;
 	}
 	
 	// Update is called once per frame

@@ -115,7 +115,7 @@ public class StageCard : MonoBehaviour
 		StageFighterField field = stage.GetFighterField(card.fighter.fighterID);
 
 		BF.Data.AssetData assetData = card.GetData().asset;
-		Texture tex = ResourceManager.Instance.LoadABAsset<Texture>(assetData.bundleName + "/card/" + assetData.assetName + ".png");
+		Texture tex = (assetData == null) ? null : ResourceManager.Instance.LoadABAsset<Texture>(assetData.bundleName + "/card/" + assetData.assetName + ".png");
 		if (null != tex)
 		{
 			frontRenderer.material.mainTexture = tex;
@@ -179,10 +179,9 @@ public class StageCard : MonoBehaviour
 					++soulNum;
 				}
 			}
-			// The image count is the whole soul zone size, not soulNum.
-			if (card.fighter.soul.cards.Count > 0)
+			if (soulNum > 0)
 			{
-				statusInfo.SetSoulImage(card.fighter.soul.cards.Count);
+				statusInfo.SetSoulImage(soulNum);
 			}
 
 			// Ｄシェア表示.

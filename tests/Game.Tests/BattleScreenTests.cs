@@ -84,6 +84,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheCallWindowsSelectButtonTakesWhatItsCallerSetsBeforeItsFirstFrame()
+		{
+			StartBoard();
+			var window = SelectCallPosition.Create(UIRoot.Layer.Normal, engine.GetFighter(Fighter.ID.F1).hand.cards[0]);
+			Assert.False(window.selectButton.interactable);
+			window.SetSelectButtonActive(true);
+			FrameLoop.RunFrames(2);
+			Assert.True(window.selectButton.interactable);
+		}
+
+		[Fact]
+		public void ACardWithoutArtIsStillSetUpOnTheBoard()
+		{
+			StartBoard();
+			var flag = engine.GetFighter(Fighter.ID.F1).flag.cards[0];
+			flag.GetData().asset = null;
+			var field = stage.GetFighterField(Fighter.ID.F1);
+			field.StartCreateFlagAnim(flag.uniqueID);
+			FrameLoop.RunFrames(2);
+			var card = field.flagCards.GetComponentInChildren<StageCard>(true);
+			Assert.Equal(stage.cards[flag.uniqueID].state.isFront, card.front.activeSelf);
+			SelectCallPosition.Create(UIRoot.Layer.Normal, flag);
+			FrameLoop.RunFrames(1);
+		}
+
+		[Fact]
 		public void ACardSetOnTheFieldWhileAChargeStillMovesInLeavesTheGaugeToFinish()
 		{
 			StartBoard();

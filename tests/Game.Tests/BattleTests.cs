@@ -272,26 +272,52 @@ namespace Game.Tests
 			throw new Exception("no main phase of the player; the battle is at " + Step(fight));
 		}
 
+		/// <summary>A seeded single play where the player calls each monster, by name, to its slot.</summary>
+		static Fight CallMonsters(int seed, params (string name, Pos slot)[] calls)
+		{
+			Fight fight = null;
+			foreach (var call in calls)
+			{
+				fight = RunToMyMainPhase(fight, seed);
+				Find<SelectHandCards>().Select(fight.engine.GetFighter(Fighter.ID.F1).hand.cards.First(c => c.GetData().name == call.name));
+				Run(2);
+				Assert.True(Press(ConfirmCardsButton.ButtonInfo.Type.Call));
+				Run(2);
+				Click(fight, Slot(Fighter.ID.F1, s => s.position == call.slot));
+			}
+			return fight;
+		}
+
 		[Fact]
 		public void TheSizeOverDropsAreConfirmedOnceTheFieldFitsTheLimit()
 		{
 			// The seed deals the player three Squires (size 1) and a Colossus (size 3); the limit is 3.
-			Fight fight = null;
-			foreach (var call in new[] { ("Squire", Pos.Center), ("Squire", Pos.Left), ("Colossus", Pos.Right) })
-			{
-				fight = RunToMyMainPhase(fight, 13);
-				Find<SelectHandCards>().Select(fight.engine.GetFighter(Fighter.ID.F1).hand.cards.First(c => c.GetData().name == call.Item1));
-				Run(2);
-				Assert.True(Press(ConfirmCardsButton.ButtonInfo.Type.Call));
-				Run(2);
-				Click(fight, Slot(Fighter.ID.F1, s => s.position == call.Item2));
-			}
+			var fight = CallMonsters(13, ("Squire", Pos.Center), ("Squire", Pos.Left), ("Colossus", Pos.Right));
 			RunTo(fight, "StateSelectDropsByMonsterSizeOver");
 			var select = (Button)typeof(ConfirmPosition).GetField("selectButton", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Find<ConfirmPosition>());
 			Click(fight, Slot(Fighter.ID.F1, s => s.position == Pos.Center));
 			Assert.False(select.interactable);
 			Click(fight, Slot(Fighter.ID.F1, s => s.position == Pos.Left));
 			Assert.True(select.interactable);
+		}
+
+		[Fact]
+		public void AFieldMonstersPanelCountsOnlyItsOwnSouls()
+		{
+			// The seed deals the player a Warden, whose call puts a card in its soul, and a Squire.
+			var fight = CallMonsters(1, ("Warden", Pos.Center), ("Squire", Pos.Left));
+			// A card's panel and its soul mark, as the card's first frame on the field builds them.
+			var priv = BindingFlags.NonPublic | BindingFlags.Instance;
+			Func<StageCardManager, GameObject> soulMark = slot =>
+			{
+				var card = slot.GetComponentInChildren<StageCard>();
+				var panel = card == null ? null : typeof(StageCard).GetField("statusInfo", priv).GetValue(card);
+				return panel == null ? null : (GameObject)typeof(CardStatusInfo).GetField("soulImage", priv).GetValue(panel);
+			};
+			var field = fight.stage.GetFighterField(Fighter.ID.F1);
+			for (int i = 0; i < 600 && soulMark(field.leftCards) == null; i++) FrameLoop.RunFrame();
+			Assert.False(soulMark(field.leftCards).activeSelf);
+			Assert.True(soulMark(field.centerCards).activeSelf);
 		}
 
 		/// <summary>A development build's single play is the debug battle, whose debug draw shows at once.</summary>
