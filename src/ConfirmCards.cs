@@ -30,6 +30,8 @@ public class ConfirmCards : MonoBehaviour
 	private List<GameObject> handCards;
 
 	private List<ConfirmCardsButton> buttonList = null;
+	// The soul button's blank spacers, removed with the buttons when another hand card is picked.
+	private List<GameObject> spacers = new List<GameObject>();
 
 
 	private SelectHandCards parentUI = null;
@@ -109,13 +111,13 @@ public class ConfirmCards : MonoBehaviour
 		GameObject StageUIScrolContents = StageUI.transform.Find("ViewPort").gameObject;
 		StageUIScrolContents = StageUIScrolContents.transform.Find("Content").gameObject;
 
-		GameObject handCardPrefab = cardListRes.transform.Find("Item").gameObject;
+		GameObject handCardItem = cardListRes.transform.Find("Item").gameObject;
+		GameObject handCardPrefab;
 
-		// Each pass clones the previous clone rather than the template "Item", so a clone's state
-		// is carried into the next one.
+		// Each pass clones the template "Item", so no clone's state is carried into the next one.
 		foreach (Card card in cards)
 		{
-			handCardPrefab = Instantiate(handCardPrefab);
+			handCardPrefab = Instantiate(handCardItem);
 			handCardPrefab.SetActive(true);
 			handCardPrefab.transform.SetParent(StageUIScrolContents.transform, false);
 
@@ -163,6 +165,11 @@ public class ConfirmCards : MonoBehaviour
 					{
 						buttonList = new List<ConfirmCardsButton>();
 					}
+					foreach (GameObject spacer in spacers)
+					{
+						Destroy(spacer);
+					}
+					spacers.Clear();
 
 					// キャンセルボタン位置はデフォルトに戻す
 					Vector3 canselPos = canselButtonParent.transform.localPosition;
@@ -172,7 +179,7 @@ public class ConfirmCards : MonoBehaviour
 
 
 					// ボタン生成
-					foreach (var info in buttonInfos)
+					foreach (var info in buttonInfos ?? new List<ConfirmCardsButton.ButtonInfo>())
 					{
 						if (info.type == ConfirmCardsButton.ButtonInfo.Type.Cancel || info.type == ConfirmCardsButton.ButtonInfo.Type.Close)
 						{
@@ -191,6 +198,7 @@ public class ConfirmCards : MonoBehaviour
 								for (int i = 0; i < 2; ++i)
 								{
 									ConfirmCardsButton buttonObj = ConfirmCardsButton.Create(buttonsContent, card, info, false, null);
+									spacers.Add(buttonObj.gameObject);
 									Destroy(buttonObj.GetComponent<ConfirmCardsButton>());
 									foreach(Transform trans in buttonObj.transform)
 									{
@@ -362,8 +370,8 @@ public class ConfirmCards : MonoBehaviour
 		cancelDefaultX = canselButtonParent.transform.localPosition.x;
 
 		// Cancel and Close go to the cancel slot, ConfirmSoul to its own slot, all others to
-		// buttonsContent in the given order. A null button list throws here.
-		foreach (var info in buttonInfos)
+		// buttonsContent in the given order. A null button list makes no buttons.
+		foreach (var info in buttonInfos ?? new List<ConfirmCardsButton.ButtonInfo>())
 		{
 			// キャンセルか閉じるボタン
 			if (info.type == ConfirmCardsButton.ButtonInfo.Type.Cancel || info.type == ConfirmCardsButton.ButtonInfo.Type.Close)
@@ -381,6 +389,7 @@ public class ConfirmCards : MonoBehaviour
 					for (int i = 0; i < 2; ++i)
 					{
 						ConfirmCardsButton buttonObj = ConfirmCardsButton.Create(buttonsContent, card, info, false, null);
+						spacers.Add(buttonObj.gameObject);
 						Destroy(buttonObj.GetComponent<ConfirmCardsButton>());
 						foreach (Transform trans in buttonObj.transform)
 						{

@@ -84,6 +84,32 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheCardWindowsHandListBuildsEachCardsButtonsAfresh()
+		{
+			StartBoard();
+			var hand = engine.GetFighter(Fighter.ID.F1).hand.cards;
+			var buttons = new[] { new ConfirmCardsButton.ButtonInfo(ConfirmCardsButton.ButtonInfo.Type.Close), new ConfirmCardsButton.ButtonInfo(ConfirmCardsButton.ButtonInfo.Type.ConfirmSoul) };
+			var window = ConfirmCards.Open(hand[0], (c, info) => { }, buttons);
+			window.OpenCardList(hand, c => buttons, null);
+			FrameLoop.RunFrames(2);
+			var items = window.GetComponentsInChildren<ConfirmHandCardItem>();
+			for (int i = 0; i < 3; i++)
+			{
+				items[i % 2].button.onClick.Invoke();
+				FrameLoop.RunFrames(1);
+			}
+			// The soul button's two blank spacers, once.
+			Assert.Equal(2, window.buttonsContent.transform.childCount);
+
+			window = ConfirmCards.Open(hand[0], (c, info) => { }, buttons);
+			window.OpenCardList(hand, null, null);
+			FrameLoop.RunFrames(2);
+			window.GetComponentInChildren<ConfirmHandCardItem>().button.onClick.Invoke();
+			FrameLoop.RunFrames(1);
+			Assert.Empty(window.GetComponentsInChildren<ConfirmCardsButton>());
+		}
+
+		[Fact]
 		public void TheCallWindowsSelectButtonTakesWhatItsCallerSetsBeforeItsFirstFrame()
 		{
 			StartBoard();
