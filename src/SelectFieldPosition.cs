@@ -38,6 +38,9 @@ public class SelectFieldPosition : MonoBehaviour {
 		script = obj.GetComponent<SelectFieldPosition>();
 		script.callback = callback;
 		script.type = type;
+		// Capture the prefab layout before any SetEndButtonText, which resets to it.
+		script.cancelButtonBasePos = script.buttonBaseImage.transform.localPosition;
+		script.cancelButtonBaseSize = script.buttonBaseImage.GetComponent<RectTransform>().sizeDelta;
 		// The confirm dialog is on by default; SetRenderDialog(false) turns it off.
 		script.isRenderDialog = true;
 		return script;
@@ -54,8 +57,9 @@ public class SelectFieldPosition : MonoBehaviour {
 
 	public void SetEndButtonText( SelectFieldPosition.SelectType type )
 	{
-        // Reset to the layout captured in Start so a switch away from Attacker drops its moved,
-        // resized button. Before Start these are zero vectors.
+        // Reset to the layout captured in Open so a switch away from Attacker drops its moved,
+        // resized button. Start applies the last type set.
+        this.type = type;
         buttonBaseImage.GetComponent<RectTransform>().sizeDelta = cancelButtonBaseSize;
         buttonBaseImage.transform.localPosition = cancelButtonBasePos;
 
@@ -160,9 +164,6 @@ public class SelectFieldPosition : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-        // Capture the prefab layout before the first SetEndButtonText, which resets to it.
-        cancelButtonBasePos = buttonBaseImage.transform.localPosition;
-        cancelButtonBaseSize = buttonBaseImage.GetComponent<RectTransform>().sizeDelta;
 		SetEndButtonText( type );
 	}
 

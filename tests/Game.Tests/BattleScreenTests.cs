@@ -110,6 +110,16 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheBoardsEndButtonKeepsTheTextItsCallerSetsBeforeItsFirstFrame()
+		{
+			StartGame();
+			var window = SelectFieldPosition.Open(SelectFieldPosition.SelectType.Attacker, type => true);
+			window.SetEndButtonText(SelectFieldPosition.SelectType.Cancel);
+			FrameLoop.RunFrames(2);
+			Assert.Equal("button_text_cancel", window.textImage.sprite.name);
+		}
+
+		[Fact]
 		public void TheCallWindowsSelectButtonTakesWhatItsCallerSetsBeforeItsFirstFrame()
 		{
 			StartBoard();
