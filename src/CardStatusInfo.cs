@@ -214,6 +214,8 @@ public class CardStatusInfo : MonoBehaviour {
 
 	public void ChangeActive(bool active)
 	{
+		// Update shows or hides BG by visible each frame, so visible follows too.
+		this.visible = active;
 		BG.gameObject.SetActive(active);
 	}
 

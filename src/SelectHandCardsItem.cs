@@ -27,6 +27,8 @@ public class SelectHandCardsItem : MonoBehaviour
 
 	private bool isSelect;
 	private float offsetY = 50f;
+	// The copy's raise, fixed by the first StartEffect.
+	private float dummyOffsetY;
 
 	public bool IsSelect
 	{
@@ -71,6 +73,7 @@ public class SelectHandCardsItem : MonoBehaviour
 			{
 				// Outside the hand the copy is raised by offsetY, 50 units in the new parent's
 				// local space.
+				dummyOffsetY = offsetY;
 				dummyCardPos = new Vector3(dummyCardPos.x, dummyCardPos.y + offsetY, dummyCardPos.z);
 			}
 			dummyCard.transform.localPosition = dummyCardPos;
@@ -225,12 +228,13 @@ public class SelectHandCardsItem : MonoBehaviour
 
 	void LateUpdate()
 	{
-		// The copy follows the original each frame so it tracks scrolling or layout moves.
+		// The copy follows the original each frame, keeping its raise, so it tracks scrolling or
+		// layout moves.
 		if (dummyCard != null && isSelect)
 		{
 			dummyCard.transform.position = transform.position;
 			var cardPos = dummyCard.transform.localPosition;
-			cardPos = new Vector3(cardPos.x,cardPos.y,cardPos.z);
+			cardPos = new Vector3(cardPos.x,cardPos.y + dummyOffsetY,cardPos.z);
 			dummyCard.transform.localPosition = cardPos;
 		}
 	}

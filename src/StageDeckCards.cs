@@ -519,6 +519,8 @@ public class StageDeckCards : UnityEngine.MonoBehaviour
 
 					changeCount++;
 					oneCount = 0;
+					// The list shrank by four; go on from the entry after the new Five.
+					i = changeCount - 1;
 				}
 			}
 		}

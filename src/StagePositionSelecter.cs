@@ -54,6 +54,8 @@ public class StagePositionSelecter : MonoBehaviour {
 			return;
 		}
 
+		// The hex shows while the position is selected or selectable.
+		renderer.enabled = true;
 		//選択中
 		if (this.selected) {
 			this.glow_hex_yel.SetActive(false);
@@ -66,7 +68,6 @@ public class StagePositionSelecter : MonoBehaviour {
 		}
 		//どちらも無い
 		else {
-			// The renderer is only ever disabled here and never turned on again in this class.
 			renderer.enabled = false;
 			this.glow_hex_yel.SetActive(false);
 			this.glow_hex_red.SetActive(false);
