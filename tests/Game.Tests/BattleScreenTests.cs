@@ -29,6 +29,26 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ALifeChangeAskedAgainWithTheSameValueWaitsForItsStepsAndEachBarGoes()
+		{
+			StartGame();
+			var info = FighterInfo.Open(UIRoot.Instance.GetLayerRoot(UIRoot.Layer.Normal), true);
+			FrameLoop.RunFrames(1);
+			info.Initialize(10, 0, 0, null);
+			var digit = info.transform.Find("life").GetComponentInChildren<UnityEngine.UI.Image>().transform;
+			Assert.Equal(Quaternion.identity, digit.localRotation);
+
+			info.ChangeLife(8);
+			FrameLoop.RunFrames(5);
+			info.ChangeLife(8);
+			FrameLoop.RunFrames(5);
+			Assert.False(info.IsAnimation);
+			FrameLoop.RunFrames(100);
+			Assert.True(info.IsAnimation);
+			Assert.Equal(8, Enumerable.Range(0, 10).Count(i => info.transform.Find("barList" + i).gameObject.activeSelf));
+		}
+
+		[Fact]
 		public void TheBoardsCardsShowTheLogsSnapshotsNotTheEngine()
 		{
 			StartBoard();
@@ -46,6 +66,97 @@ namespace Game.Tests
 
 			card.Apply(drawn);
 			Assert.Equal(BF.Stage.Position.Hand, card.state.position);
+		}
+
+		[Fact]
+		public void ASlotsMoveEffectCallsBackOnceForEachCardItHolds()
+		{
+			StartBoard();
+			var me = engine.GetFighter(Fighter.ID.F1);
+			var field = stage.GetFighterField(Fighter.ID.F1);
+			field.StartCreateFlagAnim(me.flag.cards[0].uniqueID);
+			field.StartCreateBuddyAnim(me.buddy.cards[0].uniqueID);
+			FrameLoop.RunFrames(30);
+			int calls = 0;
+			field.flagCards.PlayMoveEffect(new System.Collections.Generic.List<int> { me.flag.cards[0].uniqueID, me.buddy.cards[0].uniqueID }, () => calls++);
+			FrameLoop.RunFrames(60);
+			Assert.Equal(1, calls);
+		}
+
+		[Fact]
+		public void TheCardWindowsHandListBuildsEachCardsButtonsAfresh()
+		{
+			StartBoard();
+			var hand = engine.GetFighter(Fighter.ID.F1).hand.cards;
+			var buttons = new[] { new ConfirmCardsButton.ButtonInfo(ConfirmCardsButton.ButtonInfo.Type.Close), new ConfirmCardsButton.ButtonInfo(ConfirmCardsButton.ButtonInfo.Type.ConfirmSoul) };
+			var window = ConfirmCards.Open(hand[0], (c, info) => { }, buttons);
+			window.OpenCardList(hand, c => buttons, null);
+			FrameLoop.RunFrames(2);
+			var items = window.GetComponentsInChildren<ConfirmHandCardItem>();
+			for (int i = 0; i < 3; i++)
+			{
+				items[i % 2].button.onClick.Invoke();
+				FrameLoop.RunFrames(1);
+			}
+			// The soul button's two blank spacers, once.
+			Assert.Equal(2, window.buttonsContent.transform.childCount);
+
+			window = ConfirmCards.Open(hand[0], (c, info) => { }, buttons);
+			window.OpenCardList(hand, null, null);
+			FrameLoop.RunFrames(2);
+			window.GetComponentInChildren<ConfirmHandCardItem>().button.onClick.Invoke();
+			FrameLoop.RunFrames(1);
+			Assert.Empty(window.GetComponentsInChildren<ConfirmCardsButton>());
+		}
+
+		[Fact]
+		public void TheBoardsEndButtonKeepsTheTextItsCallerSetsBeforeItsFirstFrame()
+		{
+			StartGame();
+			var window = SelectFieldPosition.Open(SelectFieldPosition.SelectType.Attacker, type => true);
+			window.SetEndButtonText(SelectFieldPosition.SelectType.Cancel);
+			FrameLoop.RunFrames(2);
+			Assert.Equal("button_text_cancel", window.textImage.sprite.name);
+		}
+
+		[Fact]
+		public void TheCallWindowsSelectButtonTakesWhatItsCallerSetsBeforeItsFirstFrame()
+		{
+			StartBoard();
+			var window = SelectCallPosition.Create(UIRoot.Layer.Normal, engine.GetFighter(Fighter.ID.F1).hand.cards[0]);
+			Assert.False(window.selectButton.interactable);
+			window.SetSelectButtonActive(true);
+			FrameLoop.RunFrames(2);
+			Assert.True(window.selectButton.interactable);
+		}
+
+		[Fact]
+		public void ACardWithoutArtIsStillSetUpOnTheBoard()
+		{
+			StartBoard();
+			var flag = engine.GetFighter(Fighter.ID.F1).flag.cards[0];
+			flag.GetData().asset = null;
+			var field = stage.GetFighterField(Fighter.ID.F1);
+			field.StartCreateFlagAnim(flag.uniqueID);
+			FrameLoop.RunFrames(2);
+			var card = field.flagCards.GetComponentInChildren<StageCard>(true);
+			Assert.Equal(stage.cards[flag.uniqueID].state.isFront, card.front.activeSelf);
+			SelectCallPosition.Create(UIRoot.Layer.Normal, flag);
+			FrameLoop.RunFrames(1);
+		}
+
+		[Fact]
+		public void ACardSetOnTheFieldWhileAChargeStillMovesInLeavesTheGaugeToFinish()
+		{
+			StartBoard();
+			var field = stage.GetFighterField(Fighter.ID.F1);
+			var deck = engine.GetFighter(Fighter.ID.F1).deck.cards;
+			int gauge = field.gaugeList.cards.Count;
+			field.StartChargeFromDeckAnim(new System.Collections.Generic.List<int> { deck[0].uniqueID, deck[1].uniqueID });
+			field.StartSetCardAnim(BF.Stage.Position.Center, deck[2].uniqueID, StageCard.AppearType.Normal);
+			FrameLoop.RunFrames(30);
+			Assert.True(field.gaugeList.isAnimEnd);
+			Assert.Equal(gauge + 2, field.gaugeList.GetComponentsInChildren<StageCard>().Length);
 		}
 	}
 }
