@@ -152,13 +152,6 @@ namespace Game.Tests
 			return player;
 		}
 
-		static T AINode<T>(FlowNodePlayer player, Action<T> set = null) where T : FlowNode
-		{
-			var node = FlowNodeTests.Node<T>(player.gameObject);
-			set?.Invoke(node);
-			return node;
-		}
-
 		/// <summary>Records the pins a node's outputs activate.</summary>
 		class Probe : FlowNode
 		{
@@ -172,11 +165,11 @@ namespace Game.Tests
 			var e = NewFight(null, null, x => { x.startFromMainPhase = true; Place(x, Fighter.ID.F1, Pos.Left, SCOUT); });
 			new Reader(e).To(Log.Type.AttackPhaseAttack);
 			var player = AIPlayer(e, Fighter.ID.F1);
-			var probe = AINode<Probe>(player);
-			var rush = AINode<FlowNode_CheckAttackRushResult>(player);
-			foreach (var pin in new[] { 10, 11, 12 }) FlowNodeTests.Link(rush, pin, probe, pin);
-			var get = AINode<FlowNode_GetPositionParam>(player, n => { n.position = Pos.Right; n.getVariableName = "card"; });
-			FlowNodeTests.Link(get, 1, probe, 1);
+			var probe = Node<Probe>(player.gameObject);
+			var rush = Node<FlowNode_CheckAttackRushResult>(player.gameObject);
+			foreach (var pin in new[] { 10, 11, 12 }) Link(rush, pin, probe, pin);
+			var get = Node<FlowNode_GetPositionParam>(player.gameObject, n => { n.position = Pos.Right; n.getVariableName = "card"; });
+			Link(get, 1, probe, 1);
 
 			// The Scout's strike of 1 leaves life 9, well above the border of 4: Normal. From life 5 it goes under it.
 			rush.OnActivate(1);
@@ -200,7 +193,7 @@ namespace Game.Tests
 			});
 			new Reader(e).To(Log.Type.AttackPhaseAttack);
 			var player = AIPlayer(e, Fighter.ID.F1);
-			AINode<FlowNode_TryAttack>(player, n => { n.defenderPosition = Pos.Center; n.additionalOffense = 1500; n.additionalConditionAttackerCardIDs = new[] { SQUIRE }; }).OnActivate(1);
+			Node<FlowNode_TryAttack>(player.gameObject, n => { n.defenderPosition = Pos.Center; n.additionalOffense = 1500; n.additionalConditionAttackerCardIDs = new[] { SQUIRE }; }).OnActivate(1);
 			// The Scout's 4000 alone falls short of the Warden's 5000; with the listed Squire the bonus counts.
 			Assert.True(player.isFinish);
 			Assert.Equal(new[] { squire, scout }, e.attackState.attackers);
@@ -212,10 +205,7 @@ namespace Game.Tests
 			var e = NewFight(new[] { LANCER, INSIGHT, COLOSSUS, COLOSSUS, SQUIRE, SQUIRE, SCOUT, WARDEN }, null, x =>
 			{
 				x.startFromMainPhase = true;
-				// Insight with a pick of a hand card first, so its resolution asks for a selection.
-				var insight = x.GetFighter(Fighter.ID.F1).deck.cards.First(c => c.GetData().id == INSIGHT).skills[0].data;
-				var pick = new Data.Effect { type = Data.Effect.Type.SelectCardLessEqualN, targetID = 1, intParam = 1, refines = new[] { new Data.CardRefineContainer { data = new Data.CardRefine { position = Data.CardRefine.Position.Hand } } } };
-				insight.resolveEffects = insight.resolveEffects.Prepend(pick).ToArray();
+				PickAHandCardFirst(x.GetFighter(Fighter.ID.F1).deck.cards.First(c => c.GetData().id == INSIGHT).skills[0].data);
 			});
 			var r = new Reader(e);
 			var f1 = e.GetFighter(Fighter.ID.F1);
@@ -223,7 +213,7 @@ namespace Game.Tests
 			var player = AIPlayer(e, Fighter.ID.F1);
 			// The Lancer's cost is paid with the gauge card the node names, not the first one.
 			var named = f1.gauge.cards[1];
-			AINode<FlowNode_TryCall>(player, n => { n.type = FlowNode_TryCall.Type.CardID; n.cardID = LANCER; n.costCardIDs = new[] { named.GetData().id }; }).OnActivate(1);
+			Node<FlowNode_TryCall>(player.gameObject, n => { n.type = FlowNode_TryCall.Type.CardID; n.cardID = LANCER; n.costCardIDs = new[] { named.GetData().id }; }).OnActivate(1);
 			Assert.True(player.isFinish);
 			Assert.Equal(Pos.Drop, named.state.position);
 
@@ -232,12 +222,12 @@ namespace Game.Tests
 			int deck = f1.deck.Count;
 			player.Restart();
 			player.evokedSkills = f1.evokedSkills;
-			AINode<FlowNode_TryCast>(player, n => { n.type = FlowNode_TryCast.Type.SkillID; n.skillID = 20; }).OnActivate(1);
+			Node<FlowNode_TryCast>(player.gameObject, n => { n.type = FlowNode_TryCast.Type.SkillID; n.skillID = 20; }).OnActivate(1);
 			Assert.True(player.isFinish);
 			var select = r.To(Log.Type.SelectEffectActionAndTargets);
 			player.Restart();
 			player.work = select.fighters[0].effectWork;
-			AINode<FlowNode_TrySelectActionAndTargets>(player, n => n.skillID = 20).OnActivate(FlowNode_TrySelectActionAndTargets.PIN_INPUT);
+			Node<FlowNode_TrySelectActionAndTargets>(player.gameObject, n => n.skillID = 20).OnActivate(FlowNode_TrySelectActionAndTargets.PIN_INPUT);
 			Assert.True(player.isFinish);
 			r.Main();
 			// Insight resolved: two cards drawn.

@@ -5,18 +5,6 @@ namespace Game.Tests
 {
 	public class FlowNodeTests : GameTest
 	{
-		internal static T Node<T>(GameObject graph) where T : FlowNode
-		{
-			var go = new GameObject(typeof(T).Name);
-			go.transform.SetParent(graph.transform, false);
-			return go.AddComponent<T>();
-		}
-
-		internal static void Link(FlowNode from, int outPin, FlowNode to, int inPin)
-		{
-			from.links.Add(new FlowNode.Link { outPin = outPin, target = to, inPin = inPin });
-		}
-
 		[Fact]
 		public void AGraphRunsItsLinkedNodesFromStartupAndFinishesItsPlayer()
 		{

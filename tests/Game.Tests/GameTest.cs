@@ -53,6 +53,26 @@ namespace Game.Tests
 			return state == null ? "" : state.GetType().Name;
 		}
 
+		/// <summary>A flow node on that graph object, set up by set.</summary>
+		protected static T Node<T>(GameObject graph, Action<T> set = null) where T : FlowNode
+		{
+			var node = graph.AddComponent<T>();
+			set?.Invoke(node);
+			return node;
+		}
+
+		protected static void Link(FlowNode from, int outPin, FlowNode to, int inPin = 1)
+		{
+			from.links.Add(new FlowNode.Link { outPin = outPin, target = to, inPin = inPin });
+		}
+
+		/// <summary>The skill's resolution first picks up to one card of the hand, so it asks for a selection.</summary>
+		protected static void PickAHandCardFirst(BF.Data.Skill skill)
+		{
+			var pick = new BF.Data.Effect { type = BF.Data.Effect.Type.SelectCardLessEqualN, targetID = 1, intParam = 1, refines = new[] { new BF.Data.CardRefineContainer { data = new BF.Data.CardRefine { position = BF.Data.CardRefine.Position.Hand } } } };
+			skill.resolveEffects = skill.resolveEffects.Prepend(pick).ToArray();
+		}
+
 		/// <summary>Presses the open card window's button of that kind.</summary>
 		protected static bool Press(ConfirmCardsButton.ButtonInfo.Type type)
 		{

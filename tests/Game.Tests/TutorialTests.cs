@@ -10,18 +10,6 @@ namespace Game.Tests
 	/// <summary>A tutorial battle, driven by a graph that the test writes into the asset the battle loads.</summary>
 	public class TutorialTests : GameTest
 	{
-		static T Node<T>(GameObject graph, Action<T> set = null) where T : FlowNode
-		{
-			var node = graph.AddComponent<T>();
-			set?.Invoke(node);
-			return node;
-		}
-
-		static void Link(FlowNode from, int outPin, FlowNode to, int inPin = 1)
-		{
-			from.links.Add(new FlowNode.Link { outPin = outPin, target = to, inPin = inPin });
-		}
-
 		/// <summary>The prefab "Tutorial/(name)" the battle will load, whose graph starts from the node returned.</summary>
 		static FlowNode_TutorialStart Graph(string name, out GameObject graph)
 		{
@@ -108,10 +96,7 @@ namespace Game.Tests
 		public void AClaimedTimingHoldsTheBattleUntilTheTutorialIsIdleThenItsLogRunsAgain()
 		{
 			StartGame();
-			// Insight's resolution first picks up to one card of the hand, so it asks for a selection.
-			var insight = Data.Instance.skills.Find(s => s.id == 20);
-			var pick = new Data.Effect { type = Data.Effect.Type.SelectCardLessEqualN, targetID = 1, intParam = 1, refines = new[] { new Data.CardRefineContainer { data = new Data.CardRefine { position = Data.CardRefine.Position.Hand } } } };
-			insight.resolveEffects = insight.resolveEffects.Prepend(pick).ToArray();
+			PickAHandCardFirst(Data.Instance.skills.Find(s => s.id == 20));
 			var start = Graph("Hold", out var graph);
 			var hand = Node<FlowNode_TutorialSetStartCard>(graph, n => { n.fighterID = Fighter.ID.F1; n.position = BF.Stage.Position.Hand; n.cardIDs = new[] { 8 }; });
 			var fromMain = Node<FlowNode_TutorialStartFromMainPhase>(graph);
