@@ -497,14 +497,9 @@ public class FlowNode_TryAttack : FlowNode
 							{
 								foreach (Card member in attackers)
 								{
-									int	id = member.GetData().id;
-									foreach (int id_i in additionalConditionAttackerCardIDs)
+									if (additionalConditionAttackerCardIDs.Contains(member.GetData().id))
 									{
-										if (id_i == id)
-										{
-											addOffense = true;
-											break;
-										}
+										addOffense = true;
 									}
 								}
 							}
