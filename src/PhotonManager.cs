@@ -71,7 +71,7 @@ public class PhotonManager : MonoBehaviour
 	}
 
 	/// <summary>Starts connecting to the lobby; false when already connected.</summary>
-	public bool ConnectToJobby()
+	public bool ConnectToLobby()
 	{
 		if (state != State.DISCONNECTED)
 		{

@@ -216,7 +216,7 @@ namespace VsCreateOrJoin
 			{
 				self.waitTextString = MessageManager.Instance.GetMessage( "MSG8710" );
 				self.backIfDisconnected = true;
-				if( !PhotonManager.Instance.ConnectToJobby() )
+				if( !PhotonManager.Instance.ConnectToLobby() )
 				{
 					self.RequestState<StateConnectFailed>();
 					return;
