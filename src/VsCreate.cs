@@ -61,8 +61,8 @@ public class VsCreate : VsCreateOrJoin.VsCreateOrJoin<VsCreate>
 					// Random.Range with ints excludes the upper bound, so each digit is 1 to 9 and
 					// never 0. The code therefore always has six digits, e.g. 3,7,1,9,2,5 gives
 					// 371925, and D6 never has to pad it.
-					int		num = UnityEngine.Random.Range( 1, 9+1 );
-					roomNumber = roomNumber * 10 + num;
+					int		digit = UnityEngine.Random.Range( 1, 9+1 );
+					roomNumber = roomNumber * 10 + digit;
 				}
 
 				string		roomID = roomNumber.ToString( "D6" );

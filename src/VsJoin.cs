@@ -43,13 +43,13 @@ public class VsJoin : VsCreateOrJoin.VsCreateOrJoin<VsJoin>
 		}
 	}
 
-	public void OnClickNumber(int num)
+	public void OnClickNumber(int digit)
 	{
 		// Digits past the last slot are ignored.
 		if( currentPos < numText.Length )
 		{
-			numText[currentPos].text = num.ToString();
-			currentKey = currentKey * 10 + num;
+			numText[currentPos].text = digit.ToString();
+			currentKey = currentKey * 10 + digit;
 			++currentPos;
 		}
 		deleteBtn.interactable = true;
@@ -208,9 +208,9 @@ public class VsJoin : VsCreateOrJoin.VsCreateOrJoin<VsJoin>
 				self.RequestState<StateJoinRoomFailed>();
 				return;
 			}
-			double rd = VsJoin.CalcDistance( self.latitude, self.longitude, room.latitude, room.longitude );
-			// rd and gpsDistance must share a unit, metres here.
-			if( rd > BF.Data.Instance.gpsDistance )
+			double distance = VsJoin.CalcDistance( self.latitude, self.longitude, room.latitude, room.longitude );
+			// distance and gpsDistance must share a unit, metres here.
+			if( distance > BF.Data.Instance.gpsDistance )
 			{
 				// Debug builds may still join after seeing the distance.
 				if( Dbg.isDebugBuild )
@@ -220,7 +220,7 @@ public class VsJoin : VsCreateOrJoin.VsCreateOrJoin<VsJoin>
 						self.gameObject,
 						MessageManager.Instance.GetMessage(
 							"MSG8718",
-							new string[]{ rd.ToString() }
+							new string[]{ distance.ToString() }
 							),
 						new OKDialog.OnClickCallbackFunc(OnClickDebug)
 						);

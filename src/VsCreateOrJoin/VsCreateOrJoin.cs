@@ -489,9 +489,9 @@ namespace VsCreateOrJoin
 				this.waitText.text = this.waitTextString;
 				// Cycles through 0 to 3 dots, one step per real-time second, repeating every 4
 				// seconds. With 0 dots the text passed is null.
-				int num = (int)(Time.realtimeSinceStartup % 4f);
+				int dotCount = (int)(Time.realtimeSinceStartup % 4f);
 				string textString = null;
-				for( int i = 0; i < num; ++i )
+				for( int i = 0; i < dotCount; ++i )
 				{
 					textString += ".";
 				}
