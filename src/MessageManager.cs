@@ -54,18 +54,18 @@ public class MessageManager : MonoBehaviour
 
     string CreatePath(SystemLanguage language)
     {
-        string tmp = "JP";
+        string fileName = "JP";
 
         switch (language)
         {
             case SystemLanguage.Japanese:
                 {
-                    tmp = "JP";
+                    fileName = "JP";
                 }
                 break;
         }
 
-        return "Localize/" + tmp + ".txt";
+        return "Localize/" + fileName + ".txt";
     }
 
     void Analyze(TextAsset text)
@@ -78,46 +78,46 @@ public class MessageManager : MonoBehaviour
         // Each load replaces the whole table.
         Message.Clear();
 
-        string word1 = text.text;
+        string allText = text.text;
 
-        if (string.IsNullOrEmpty(word1)) return;
+        if (string.IsNullOrEmpty(allText)) return;
 
-        var splits1 = word1.Split(splitMarkLine);
+        var lines = allText.Split(splitMarkLine);
 
-        foreach (var item1 in splits1)
+        foreach (var line in lines)
         {
             // The line format is the label, a tab, then the text. An empty label is skipped, a
             // label of "//" marks a comment, a line without a tab is skipped, and for a repeated
             // label the first entry wins.
-            var splits2 = item1.Split(splitMarkLabel);
+            var words = line.Split(splitMarkLabel);
 
-            if (string.IsNullOrEmpty(splits2[0]))
+            if (string.IsNullOrEmpty(words[0]))
             {
                 Dbg.Log("MessageManager Label is Null or Empty");
                 continue;
             }
 
             // コメント行か
-            if (splits2[0] == "//")
+            if (words[0] == "//")
             {
                 continue;
             }
 
-            if (splits2.Length < 2)
+            if (words.Length < 2)
             {
                 continue;
             }
 
-            if (Message.ContainsKey(splits2[0]))
+            if (Message.ContainsKey(words[0]))
             {
                 Dbg.Log("既に登録されているラベルが使用されています。");
                 continue;
             }
 
-            Dbg.Log(string.Format("Analyze Message word[0] : {0}", splits2[0]));
-            Dbg.Log(string.Format("Analyze Message word[1] : {0}", splits2[1]));
+            Dbg.Log(string.Format("Analyze Message word[0] : {0}", words[0]));
+            Dbg.Log(string.Format("Analyze Message word[1] : {0}", words[1]));
 
-            Message.Add(splits2[0], splits2[1]);
+            Message.Add(words[0], words[1]);
         }
     }
 
@@ -153,11 +153,11 @@ public class MessageManager : MonoBehaviour
             return label;
         }
 
-        string textPulus = Message[label];
+        string text = Message[label];
 
-        textPulus = AnalyzeNumMessage(textPulus, 0, str);
+        text = AnalyzeNumMessage(text, 0, str);
 
-        return textPulus.Replace("<br>", "\n");
+        return text.Replace("<br>", "\n");
     }
 
     /// <summary>
