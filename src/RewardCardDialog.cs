@@ -47,45 +47,45 @@ public class RewardCardDialog : MonoBehaviour
             return null;
         }
 
-        RewardCardDialog kf = go.GetComponent<RewardCardDialog>();
+        RewardCardDialog dialog = go.GetComponent<RewardCardDialog>();
         // A loaded prefab that has no RewardCardDialog is destroyed, so no stray object is left
         // behind.
-        if (kf == null)
+        if (dialog == null)
         {
             Destroy(go);
             return null;
         }
 
-        kf.onClick = callback;
+        dialog.onClick = callback;
         if (oneButton)
         {
-            kf.button1.SetActive(true);
-            kf.button2.SetActive(false);
+            dialog.button1.SetActive(true);
+            dialog.button2.SetActive(false);
             if (string.IsNullOrEmpty(message))
             {
-                kf.message1.text = MessageManager.Instance.GetMessage("MSG8916");
+                dialog.message1.text = MessageManager.Instance.GetMessage("MSG8916");
             }
             else
             {
-                kf.message1.text = message;
+                dialog.message1.text = message;
             }
-            kf.message2.gameObject.SetActive(false);
+            dialog.message2.gameObject.SetActive(false);
         }
         else
         {
-            kf.button1.SetActive(false);
-            kf.button2.SetActive(true);
+            dialog.button1.SetActive(false);
+            dialog.button2.SetActive(true);
             if (string.IsNullOrEmpty(message))
             {
-                kf.message1.text = MessageManager.Instance.GetMessage("MSG8914");
+                dialog.message1.text = MessageManager.Instance.GetMessage("MSG8914");
             }
             else
             {
-                kf.message1.text = message;
+                dialog.message1.text = message;
             }
-            kf.message2.gameObject.SetActive(true);
+            dialog.message2.gameObject.SetActive(true);
         }
 
-        return kf;
+        return dialog;
     }
 }

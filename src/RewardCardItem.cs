@@ -192,10 +192,10 @@ public class RewardCardItem : MonoBehaviour
             return null;
         }
 
-        RewardCardItem kf = go.GetComponent<RewardCardItem>();
-        kf.menu = menu;
-        kf.data = data;
-        return kf;
+        RewardCardItem item = go.GetComponent<RewardCardItem>();
+        item.menu = menu;
+        item.data = data;
+        return item;
     }
 
 	private void Start()

@@ -66,20 +66,20 @@ public class RewardWindow : MonoBehaviour
         UICanvasGroupStack.DisableAll();
 
         // エフェクトを削除
-        var kf = RewardCardParam.Instance;
-        if (data.dataName != null && kf.effectTable.GetTable().ContainsKey(data.dataName))
+        var param = RewardCardParam.Instance;
+        if (data.dataName != null && param.effectTable.GetTable().ContainsKey(data.dataName))
         {
-            var value = kf.effectTable.GetTable()[data.dataName];
+            var value = param.effectTable.GetTable()[data.dataName];
             
             // Particles are stopped in every effect object, not only the one matching this card.
             foreach (var item in effectGOs)
             {
                 // スタンプを押す演出のエフェクトの中から探します
                 var list = item.GetComponentsInChildren<ParticleSystem>();
-                foreach (var item2 in list)
+                foreach (var particle in list)
                 {
                     // 子ParticleSystemをすべて停止
-                    item2.Stop();
+                    particle.Stop();
                 }
             }
         }
@@ -99,18 +99,18 @@ public class RewardWindow : MonoBehaviour
             return null;
         }
 
-        RewardWindow kf = go.GetComponent<RewardWindow>();
-        if (kf == null)
+        RewardWindow window = go.GetComponent<RewardWindow>();
+        if (window == null)
         {
             Destroy(go);
             return null;
         }
 
-        kf.onClick = callback;
+        window.onClick = callback;
 
-        kf.title.text = data.displayName;
+        window.title.text = data.displayName;
 
-        kf.detail.text = data.description;
+        window.detail.text = data.description;
 
         string card = data.dataName;
         // An empty dataName falls back to the PRcard01 image.
@@ -118,21 +118,21 @@ public class RewardWindow : MonoBehaviour
         {
             card = "PRcard01";
         }
-        kf.cardImage.sprite = ResourceManager.Instance.LoadABAsset<Sprite>("Reward/" + card + ".png");
+        window.cardImage.sprite = ResourceManager.Instance.LoadABAsset<Sprite>("Reward/" + card + ".png");
 
-        kf.data = data;
+        window.data = data;
 
         // Reading Instance here loads and caches the param asset before Update uses it.
-        var i = RewardCardParam.Instance;
+        var param = RewardCardParam.Instance;
 
         // ふだんは演出物は非表示で初期化
-        foreach (var item in kf.effectGOs)
+        foreach (var item in window.effectGOs)
         {
             item.SetActive(false);
         }
 
 
-        return kf;
+        return window;
     }
 
     void Update()
@@ -150,10 +150,10 @@ public class RewardWindow : MonoBehaviour
 
                     state = EffectState.Playing;
 
-                    var i = RewardCardParam.Instance;
-                    if (data.dataName != null && i.effectTable.GetTable().ContainsKey(data.dataName))
+                    var param = RewardCardParam.Instance;
+                    if (data.dataName != null && param.effectTable.GetTable().ContainsKey(data.dataName))
                     {
-                        var value = i.effectTable.GetTable()[data.dataName];
+                        var value = param.effectTable.GetTable()[data.dataName];
                         
                         foreach (var item in effectGOs)
                         {
@@ -173,17 +173,17 @@ public class RewardWindow : MonoBehaviour
                     var rate = 1f - currentStopSec / stopSec;
                     rate = Mathf.Max(rate, 0f);
                     // イメージのアルファだめだったので…
-                    var i = RewardCardParam.Instance;
-                    if (data.dataName != null && i.effectTable.GetTable().ContainsKey(data.dataName))
+                    var param = RewardCardParam.Instance;
+                    if (data.dataName != null && param.effectTable.GetTable().ContainsKey(data.dataName))
                     {
-                        var value = i.effectTable.GetTable()[data.dataName];
+                        var value = param.effectTable.GetTable()[data.dataName];
                         
                         foreach (var item in effectGOs)
                         {
                             var list = item.GetComponentsInChildren<ParticleSystem>();
-                            foreach (var item2 in list)
+                            foreach (var particle in list)
                             {
-                                var r = item2.GetComponent<Renderer>();
+                                var r = particle.GetComponent<Renderer>();
                                 if (r == null) continue;
                                 // Renderer.material returns this renderer's own material instance,
                                 // so the shared material asset is not changed; the instance is
@@ -223,9 +223,9 @@ public class RewardWindow : MonoBehaviour
                         state = EffectState.Closing;
                         
                         // エフェクトを削除
-                        if (data.dataName != null && i.effectTable.GetTable().ContainsKey(data.dataName))
+                        if (data.dataName != null && param.effectTable.GetTable().ContainsKey(data.dataName))
                         {
-                            var value = i.effectTable.GetTable()[data.dataName];
+                            var value = param.effectTable.GetTable()[data.dataName];
                             
                             foreach (var item in effectGOs)
                             {
