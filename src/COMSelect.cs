@@ -63,7 +63,7 @@ public class COMSelect : MonoBehaviour
         AssetBundleManager.Instance.Load("CharaFace");
         foreach (BF.Data.COM com in BF.Data.Instance.coms)
         {
-            COMSelectItem item = COMSelectItem.Create(content, com, OnSelect);
+            COMSelectItem.Create(content, com, OnSelect);
         }
     }
 

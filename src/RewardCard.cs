@@ -56,8 +56,7 @@ public class RewardCard : MenuChildBase<RewardCard>, IMenuChild
 			return null;
 		}
 
-		RewardCard kf = go.GetComponent<RewardCard>();
-		return kf;
+		return go.GetComponent<RewardCard>();
 	}
 
 	void Start()
@@ -140,7 +139,7 @@ public class RewardCard : MenuChildBase<RewardCard>, IMenuChild
             {
                 foreach (var item in rewards)
                 {
-                    RewardCardItem kf = RewardCardItem.Create(self, self.content, item);
+                    RewardCardItem.Create(self, self.content, item);
                 }
             }
 			if (Dbg.isDebugBuild)
