@@ -97,18 +97,18 @@ public class FriendList : MenuChild.MenuChildBase<FriendList>, MenuChild.IMenuCh
             // pixels above the viewport top with 100-pixel rows gives 3 - 1 = 2.
             int first = (int)((rect.yMax - viewRect.yMax) / itemHeight ) - 1;
             // Rows that fit in the viewport plus two spare; e.g. 640 / 100 gives 6 + 2 = 8.
-            int num = (int)(viewRect.height / itemHeight) + 2;
+            int rowNum = (int)(viewRect.height / itemHeight) + 2;
             // Only active rows are returned, so pooled rows are never matched by index below.
             FriendListItem[] itemList = self.gameObject.GetComponentsInChildren<FriendListItem>();
             for (int i = 0; i < itemList.Length; ++i) {
-                if (itemList[i].index < first || itemList[i].index > first + num) {
+                if (itemList[i].index < first || itemList[i].index > first + rowNum) {
                     Discard(itemList[i].gameObject);
                     // Cleared so the search below treats that index as missing and fills it.
                     itemList[i] = null;
                 }
             }
-            // Clamped because first can be -1 and first + num can pass the last friend.
-            for (int i = Mathf.Max(0, first); i < Mathf.Min(friendNum, first + num); ++i) {
+            // Clamped because first can be -1 and first + rowNum can pass the last friend.
+            for (int i = Mathf.Max(0, first); i < Mathf.Min(friendNum, first + rowNum); ++i) {
                 bool find = false;
                 foreach (var item in itemList) {
                     if (item != null && item.index == i) {
