@@ -175,13 +175,13 @@ public class Option : MonoBehaviour
         bool disable = this.tutorialData != null ? true : false;
 
         //-------------------------------------------------------------------------------------
-        button1.Initialize(displayData.renderCardDraw == true, new OptionButton.OnChange(OnChange1), disable);
-        button2.Initialize(displayData.renderCardAppear == true, new OptionButton.OnChange(OnChange2), disable);
-        button3.Initialize(displayData.confirmEndPhase == true, new OptionButton.OnChange(OnChange3), disable);
-        button4.Initialize(displayData.autoPassCounter == true, new OptionButton.OnChange(OnChange4), disable);
-        button5.Initialize(displayData.autoSelectGauge == true, new OptionButton.OnChange(OnChange5), disable);
-        button6.Initialize(displayData.confirmAllCounter == true, new OptionButton.OnChange(OnChange6), disable);
-        button7.Initialize(displayData.renderTelop == true, new OptionButton.OnChange(OnChange7), disable);
+        button1.Initialize(displayData.renderCardDraw == true, new OptionButton.OnChange(OnChangeRenderCardDraw), disable);
+        button2.Initialize(displayData.renderCardAppear == true, new OptionButton.OnChange(OnChangeRenderCardAppear), disable);
+        button3.Initialize(displayData.confirmEndPhase == true, new OptionButton.OnChange(OnChangeConfirmEndPhase), disable);
+        button4.Initialize(displayData.autoPassCounter == true, new OptionButton.OnChange(OnChangeAutoPassCounter), disable);
+        button5.Initialize(displayData.autoSelectGauge == true, new OptionButton.OnChange(OnChangeAutoSelectGauge), disable);
+        button6.Initialize(displayData.confirmAllCounter == true, new OptionButton.OnChange(OnChangeConfirmAllCounter), disable);
+        button7.Initialize(displayData.renderTelop == true, new OptionButton.OnChange(OnChangeRenderTelop), disable);
 
         // The fields track mute for the listeners below, so slider moves made while muted update
         // data but not the output volume.
@@ -338,49 +338,49 @@ public class Option : MonoBehaviour
         }
     }
 
-    void OnChange1(bool value)
+    void OnChangeRenderCardDraw(bool value)
     {
         data.renderCardDraw = value;
         SEManager.Instance.Play("41_switch", true);
         isChange = true;
     }
 
-    void OnChange2(bool value)
+    void OnChangeRenderCardAppear(bool value)
     {
         data.renderCardAppear = value;
         SEManager.Instance.Play("41_switch", true);
         isChange = true;
     }
 
-    void OnChange3(bool value)
+    void OnChangeConfirmEndPhase(bool value)
     {
         data.confirmEndPhase = value;
         SEManager.Instance.Play("41_switch", true);
         isChange = true;
     }
 
-    void OnChange4(bool value)
+    void OnChangeAutoPassCounter(bool value)
     {
         data.autoPassCounter = value;
         SEManager.Instance.Play("41_switch", true);
         isChange = true;
     }
 
-    void OnChange5(bool value)
+    void OnChangeAutoSelectGauge(bool value)
     {
         data.autoSelectGauge = value;
         SEManager.Instance.Play("41_switch", true);
         isChange = true;
     }
 
-    void OnChange6(bool value)
+    void OnChangeConfirmAllCounter(bool value)
     {
         data.confirmAllCounter = value;
         SEManager.Instance.Play("41_switch", true);
         isChange = true;
     }
 
-    void OnChange7(bool value)
+    void OnChangeRenderTelop(bool value)
     {
         data.renderTelop = value;
         SEManager.Instance.Play("41_switch", true);
