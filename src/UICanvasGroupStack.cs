@@ -144,8 +144,8 @@ public class UICanvasGroupStack : MonoBehaviour {
 			if (!cg.interactable) {
 				continue;
 			}
-			var l = cg.gameObject.GetComponentInParent<UICanvasGroupStack>();
-			if (l != this) {
+			var owner = cg.gameObject.GetComponentInParent<UICanvasGroupStack>();
+			if (owner != this) {
 				continue;
 			}
 			canvasGroups.Add(cg);

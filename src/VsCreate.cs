@@ -190,9 +190,9 @@ public class VsCreate : VsCreateOrJoin.VsCreateOrJoin<VsCreate>
 		//=============================================================================
 		public override void Update()
 		{
-			List<PhotonManager.Player>	player = PhotonManager.Instance.GetRoomPlayerList();
+			List<PhotonManager.Player>	players = PhotonManager.Instance.GetRoomPlayerList();
 			// The version check waits until exactly two players are in the room.
-			if ( player.Count != 2 )
+			if ( players.Count != 2 )
 			{
 				// まだ
 				return;
