@@ -343,14 +343,14 @@ namespace BF
 
             // Cards from deck1 come first, then deck2. For example, 50 + 50 cards gives uniqueIDs
             // 0–49 for F1 and 50–99 for F2. That is why fighter 2's offset is deck1's length.
-            int num = deck1.cardDataIDs.Length + deck2.cardDataIDs.Length;
-            this.cards = new List<Card>(num);
-            for(int i = 0 ; i < num ; i++)
+            int cardNum = deck1.cardDataIDs.Length + deck2.cardDataIDs.Length;
+            this.cards = new List<Card>(cardNum);
+            for(int i = 0 ; i < cardNum ; i++)
             {
                 int id = i >= deck1.cardDataIDs.Length ? deck2.cardDataIDs[i - deck1.cardDataIDs.Length] : deck1.cardDataIDs[i];
                 Card card = this.CreateCard(this, i, id);
                 this.cards.Add(card);
-                Engine.DebugLog("Setup card uniqueID:" + card.uniqueID + " dataID:" + card.dataID + " fighter:" + (Fighter.ID)((i >= deck1.cardDataIDs.Length) ? 1 : 0));
+                Engine.DebugLog("Setup card uniqueID:" + card.uniqueID + " dataID:" + card.dataID + " fighter:" + (i >= deck1.cardDataIDs.Length ? Fighter.ID.F2 : Fighter.ID.F1));
             }
 
             this.fighters = new Fighter[2];
@@ -393,22 +393,22 @@ namespace BF
             // These three child logs are created before the loop. Each fighter's cards are added
             // to the same entries, so the screen sees one shuffle, one draw and one charge event
             // for both players.
-            Log log2 = this.PushLog(log, Log.Type.ShuffleDeck);
-            Log log3 = this.PushLog(log, Log.Type.DrawFromDeck);
-            Log log4 = this.PushLog(log, Log.Type.ChargeFromDeck);
-            foreach(Fighter fighter2 in this.fighters)
+            Log shuffleLog = this.PushLog(log, Log.Type.ShuffleDeck);
+            Log drawLog = this.PushLog(log, Log.Type.DrawFromDeck);
+            Log chargeLog = this.PushLog(log, Log.Type.ChargeFromDeck);
+            foreach(Fighter fighter in this.fighters)
             {
-                if(!fighter2.disableShuffle)
+                if(!fighter.disableShuffle)
                 {
-                    fighter2.deck.Shuffle(this.rnd);
+                    fighter.deck.Shuffle(this.rnd);
                 }
                 // The post-shuffle order is logged even when shuffling is disabled.
-                log2.AddCards(Log.FighterLog.Type.Target, fighter2.fighterID, fighter2.deck.cards, Stage.Position.Free);
+                shuffleLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.deck.cards, Stage.Position.Free);
                 // 初期手札
-                List<Card> list = fighter2.deck.Draw(fighter2.startDrawNum);
+                List<Card> drawn = fighter.deck.Draw(fighter.startDrawNum);
                 // Too few cards for the starting hand is a setup failure, not an ordinary
                 // deck-out. The fight never starts.
-                if(list == null || list.Count < fighter2.startDrawNum)
+                if(drawn == null || drawn.Count < fighter.startDrawNum)
                 {
                     Dbg.Error("[Engine]setup failed");
                     this.state = Engine.State.Error;
@@ -416,19 +416,19 @@ namespace BF
                 }
                 // The hand is drawn before the gauge, so the top startDrawNum cards go to the hand
                 // and the next startChargeNum go to the gauge.
-                fighter2.hand.Add(list, true);
-                log3.AddCards(Log.FighterLog.Type.Target, fighter2.fighterID, list, Stage.Position.Free);
+                fighter.hand.Add(drawn, true);
+                drawLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, drawn, Stage.Position.Free);
 
                 // 初期ゲージ
-                List<Card> list2 = fighter2.deck.Draw(fighter2.startChargeNum);
-                if(list2 == null || list2.Count < fighter2.startChargeNum)
+                List<Card> charged = fighter.deck.Draw(fighter.startChargeNum);
+                if(charged == null || charged.Count < fighter.startChargeNum)
                 {
                     Dbg.Error("[Engine]setup failed");
                     this.state = Engine.State.Error;
                     return false;
                 }
-                fighter2.gauge.Add(list2, true);
-                log4.AddCards(Log.FighterLog.Type.Target, fighter2.fighterID, list2, Stage.Position.Free);
+                fighter.gauge.Add(charged, true);
+                chargeLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, charged, Stage.Position.Free);
             }
 
             // The state is Janken even when janken is skipped. It is replaced by the main phase
@@ -441,12 +441,12 @@ namespace BF
             }
             else
             {
-                Log log5 = this.PushLog(Log.Type.SetCardFront);
-                foreach(Fighter fighter3 in this.fighters)
+                Log frontLog = this.PushLog(Log.Type.SetCardFront);
+                foreach(Fighter fighter in this.fighters)
                 {
-                    fighter3.OpenTheFlag();
-                    log5.AddCards(Log.FighterLog.Type.Target, fighter3.fighterID, fighter3.flag.cards, Stage.Position.Free);
-                    log5.AddCards(Log.FighterLog.Type.Target, fighter3.fighterID, fighter3.buddy.cards, Stage.Position.Free);
+                    fighter.OpenTheFlag();
+                    frontLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.flag.cards, Stage.Position.Free);
+                    frontLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.buddy.cards, Stage.Position.Free);
                 }
                 // In this path the first player is forced instead of being decided by janken: F2
                 // when the AI is the winner, otherwise F1.
@@ -493,12 +493,12 @@ namespace BF
             Engine.DebugLog("Janken f1:" + f1 + " f2:" + f2 + " >> next:" + nextFighterID);
             this.nextFighter = this.fighters[(int)nextFighterID];
             log.AddFighterID(Log.FighterLog.Type.Winner, nextFighterID);
-            Log log2 = this.PushLog(Log.Type.OpenTheFlag);
+            Log openLog = this.PushLog(Log.Type.OpenTheFlag);
             foreach(Fighter fighter in this.fighters)
             {
                 fighter.OpenTheFlag();
-                log2.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.flag.cards, Stage.Position.Free);
-                log2.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.buddy.cards, Stage.Position.Free);
+                openLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.flag.cards, Stage.Position.Free);
+                openLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.buddy.cards, Stage.Position.Free);
             }
             this.PushStartPhase();
             this.ExecCommand();
