@@ -842,8 +842,8 @@ namespace BF
                 {
                     return CardSelectNG.Create(ng, card, CardSelectNG.Type.Attacker, CardSelectNG.Result.ItemAttackOverCenter);
                 }
-                CardSelectNG ng2 = this.CheckEffect(null, null, card.fighter, card, skill, skill.data.evokeEffects, Data.Effect.Type.NOP, CardSelectNG.Type.Attacker);
-                if(ng2 != null && ng2.IsFatal())
+                CardSelectNG ignoreCenterNG = this.CheckEffect(null, null, card.fighter, card, skill, skill.data.evokeEffects, Data.Effect.Type.NOP, CardSelectNG.Type.Attacker);
+                if(ignoreCenterNG != null && ignoreCenterNG.IsFatal())
                 {
                     return CardSelectNG.Create(ng, card, CardSelectNG.Type.Attacker, CardSelectNG.Result.ItemAttackOverCenter);
                 }
@@ -1061,12 +1061,12 @@ namespace BF
         /// </summary>
         public int CalcOffense(List<Card> attackers)
         {
-            int num = 0;
+            int offense = 0;
             foreach(Card card in attackers)
             {
-                num += card.param.offense;
+                offense += card.param.offense;
             }
-            return num;
+            return offense;
         }
 
         /// <summary>
@@ -1074,12 +1074,12 @@ namespace BF
         /// </summary>
         public int CalcStrike(List<Card> attackers)
         {
-            int num = 0;
+            int strike = 0;
             foreach(Card card in attackers)
             {
-                num += card.param.strike;
+                strike += card.param.strike;
             }
-            return num;
+            return strike;
         }
 
         /// <summary>
@@ -1088,15 +1088,15 @@ namespace BF
         /// </summary>
         public int CalcDefense(Card defender)
         {
-            int num = defender.param.defense;
+            int defense = defender.param.defense;
             if(defender.type == Data.Card.Type.Monster)
             {
                 foreach(Card card in defender.fighter.item.cards)
                 {
-                    num += card.param.defense;
+                    defense += card.param.defense;
                 }
             }
-            return num;
+            return defense;
         }
 
         private void DamageFighter(Log parentLog, Fighter fighter, List<Card> cards, Fighter target, int damage)
@@ -1129,9 +1129,9 @@ namespace BF
             // pass null attackers.
             if(attackers != null && card.type == Data.Card.Type.Monster)
             {
-                foreach(Card card2 in attackers)
+                foreach(Card attacker in attackers)
                 {
-                    this.CreateEvokeEvent(Data.Skill.EvokeEvent.DestroyMonster, card2.fighter, card2, Stage.Position.Free, null);
+                    this.CreateEvokeEvent(Data.Skill.EvokeEvent.DestroyMonster, attacker.fighter, attacker, Stage.Position.Free, null);
                 }
             }
             this.PushCommand(parent, new Engine.UpdatePersistantSkills(this));
@@ -1266,7 +1266,7 @@ namespace BF
         /// </summary>
         public int CalcMonsterSize(Fighter fighter, List<Card> ignores, Card callCard, Stage.Position position = Stage.Position.Free)
         {
-            int num = 0;
+            int size = 0;
             foreach(Stage.Position pos in Stage.monsterPositions)
             {
                 CardList cardList = fighter.GetCardList(pos);
@@ -1277,12 +1277,12 @@ namespace BF
                         continue; // コール時のカード
                     if(ignores != null && ignores.Contains(card))
                         continue; // ドロップに指定したカード
-                    num += card.param.size;
+                    size += card.param.size;
                 }
             }
             if(callCard != null)
-                num += callCard.param.size; // コール時のカード
-            return num;
+                size += callCard.param.size; // コール時のカード
+            return size;
         }
 
         /// <summary>
@@ -1306,30 +1306,30 @@ namespace BF
                 ng = CardSelectNG.Create(ng, card, CardSelectNG.Type.Call, CardSelectNG.Result.AlreadyCalledToPosition, false);
             }
 
-            List<Card> list = null;
+            List<Card> replaced = null;
             // When the target zone is full, its largest card is assumed to be replaced. It is left
             // out of the size sum, so a swap that fits is not flagged.
             if(cardList.Count >= cardList.capacity)
             {
-                Card card2 = null;
+                Card largest = null;
                 if(cardList.cards != null)
                 {
                     foreach(Card item in cardList.cards)
                     {
-                        if(card2 == null || card2.param.size < item.param.size)
+                        if(largest == null || largest.param.size < item.param.size)
                         {
-                            card2 = item;
+                            largest = item;
                         }
                     }
                 }
-                if(card2 != null)
+                if(largest != null)
                 {
-                    list = new List<Card>();
-                    list.Add(card2);
+                    replaced = new List<Card>();
+                    replaced.Add(largest);
                 }
             }
-            int num = this.CalcMonsterSize(fighter, list, card, position);
-            if(num > fighter.monsterSizeLimit)
+            int size = this.CalcMonsterSize(fighter, replaced, card, position);
+            if(size > fighter.monsterSizeLimit)
             {
                 ng = CardSelectNG.Create(ng, card, CardSelectNG.Type.Call, CardSelectNG.Result.MonsterSizeOverSum, false);
             }
@@ -4271,28 +4271,28 @@ namespace BF
                     engine.PushLog(this.commandLog, Log.Type.AttackFailed).AddCards(Log.FighterLog.Type.Attack, engine.turnFighter.fighterID, engine.attackState.attackers).AddCards(Log.FighterLog.Type.Defence, engine.anotherFighter.fighterID, engine.attackState.defenders).attackFailedReason = attackFailedReason;
                     return true;
                 }
-                int num = engine.CalcOffense(engine.attackState.attackers);
-                int num2 = engine.CalcStrike(engine.attackState.attackers);
-                bool flag = false;
+                int offense = engine.CalcOffense(engine.attackState.attackers);
+                int strike = engine.CalcStrike(engine.attackState.attackers);
+                bool centerDestroyed = false;
                 Log log = engine.PushLog(this.commandLog, Log.Type.AttackHit).AddCards(Log.FighterLog.Type.Attack, engine.turnFighter.fighterID, engine.attackState.attackers).AddCards(Log.FighterLog.Type.Defence, engine.anotherFighter.fighterID, engine.attackState.defenders);
                 for(int i = 0 ; i < engine.attackState.defenders.Count ; i++)
                 {
                     Card card = engine.attackState.defenders[i];
-                    int num3 = engine.CalcDefense(card);
+                    int defense = engine.CalcDefense(card);
                     // A tie hits: 5000 offense against 5000 defense destroys the monster.
-                    if(num >= num3)
+                    if(offense >= defense)
                     {
                         if(engine.anotherFighter.flag.cards.Contains(card))
                         {
                             // フラッグへの攻撃は、ダメージ
-                            engine.DamageFighter(log, engine.turnFighter, engine.attackState.attackers, engine.anotherFighter, num2);
+                            engine.DamageFighter(log, engine.turnFighter, engine.attackState.attackers, engine.anotherFighter, strike);
                         }
                         else
                         {
                             if(card.state.position == Stage.Position.Center)
                             {
                                 // Only destroying a center monster opens the penetrate prompt.
-                                flag = true;
+                                centerDestroyed = true;
                             }
                             engine.PushDestroyMonster(this, null, card, engine.attackState.attackers, DropReason.Attacked);
                         }
@@ -4304,7 +4304,7 @@ namespace BF
                     }
                 }
                 engine.PushCommand(this, new Engine.UpdatePersistantSkills(engine));
-                if(flag)
+                if(centerDestroyed)
                 {
                     engine.PushCommand(this, new Engine.Penetrate());
                 }
@@ -5469,8 +5469,8 @@ namespace BF
                 foreach(Fighter fighter in engine.fighters)
                 {
                     int limit = fighter.monsterSizeLimit;
-                    int num = engine.CalcMonsterSize(fighter, null, null);
-                    if(num <= limit)
+                    int size = engine.CalcMonsterSize(fighter, null, null);
+                    if(size <= limit)
                     {
                         continue;
                     }
