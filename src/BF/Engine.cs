@@ -1779,9 +1779,9 @@ namespace BF
                 // A copy of the paused PlayTiming, with the same counter target, is pushed as a
                 // child of its parent. After the discard, execution reaches the copy and pauses
                 // there.
-                Engine.PlayTiming playTiming2 = new PlayTiming(playTiming.type, playTiming.state, playTiming.step);
-                this.PushCommand(playTiming.parent, playTiming2);
-                playTiming2.SetCounterTarget(playTiming.counterTaget);
+                Engine.PlayTiming playTimingCopy = new PlayTiming(playTiming.type, playTiming.state, playTiming.step);
+                this.PushCommand(playTiming.parent, playTimingCopy);
+                playTimingCopy.SetCounterTarget(playTiming.counterTaget);
                 this.DiscardCurrentCommand();
             }
             this.ExecCommand();
@@ -1928,11 +1928,11 @@ namespace BF
                         break;
                     case Data.Effect.Type.CardNumGreaterEqualN:
                     case Data.Effect.Type.CardNumLessEqualN:
-                        int num = 0;
+                        int cardNum = 0;
                         if(effect.refines == null)
                         {
                             // With no refine, the count is every card in the game.
-                            num = this.cards.Count;
+                            cardNum = this.cards.Count;
                         }
                         else
                         {
@@ -1940,19 +1940,19 @@ namespace BF
                             {
                                 List<Card> selectables = this.RefineCards(card, crc.data);
                                 if(selectables != null)
-                                    num += selectables.Count;
+                                    cardNum += selectables.Count;
                             }
                         }
                         if(effect.type == Data.Effect.Type.CardNumGreaterEqualN)
                         {
-                            if(num < effect.intParam)
+                            if(cardNum < effect.intParam)
                             {
                                 return CardSelectNG.Create(ng, card, ngType, CardSelectNG.Result.CardNumNotMatch);
                             }
                         }
                         else
                         {
-                            if(num > effect.intParam)
+                            if(cardNum > effect.intParam)
                             {
                                 return CardSelectNG.Create(ng, card, ngType, CardSelectNG.Result.CardNumNotMatch);
                             }
@@ -2091,32 +2091,32 @@ namespace BF
                         }
                         break;
                     case Data.Effect.Type.UseNumLessEqualNAtTurn:
-                        int num2 = 0;
+                        int useCount = 0;
                         foreach(Fighter.TurnState.UsedSkill usedSkill in target.turnState.usedSkills)
                         {
                             if(usedSkill.label.Equals(skill.data.label))
                             {
-                                num2++;
+                                useCount++;
                             }
                         }
                         // The condition fails only once uses exceed intParam. A limit of 1
                         // therefore allows a use when one is already recorded. Checks by skill
                         // label, so copies with the same label share the count.
-                        if(num2 > effect.intParam)
+                        if(useCount > effect.intParam)
                         {
                             return CardSelectNG.Create(ng, card, ngType, CardSelectNG.Result.TooManyUseNum);
                         }
                         break;
                     case Data.Effect.Type.ThisUseNumLessEqualNAtTurn:
-                        int num3 = 0;
-                        foreach(Fighter.TurnState.UsedSkill usedSkill2 in target.turnState.usedSkills)
+                        int thisUseCount = 0;
+                        foreach(Fighter.TurnState.UsedSkill usedSkill in target.turnState.usedSkills)
                         {
-                            if(usedSkill2.skill == skill)
+                            if(usedSkill.skill == skill)
                             {
-                                num3++;
+                                thisUseCount++;
                             }
                         }
-                        if(num3 > effect.intParam)
+                        if(thisUseCount > effect.intParam)
                         {
                             return CardSelectNG.Create(ng, card, ngType, CardSelectNG.Result.TooManyUseNum);
                         }
@@ -2532,9 +2532,9 @@ namespace BF
                             List<Card> selectables = new List<Card>();
                             foreach(Data.CardRefineContainer crc in effect.refines)
                             {
-                                List<Card> selectables2 = this.RefineCards(work.card, crc.data);
-                                if(selectables2 == null || selectables2.Count <= 0) continue;
-                                selectables.AddRange(selectables2);
+                                List<Card> refined = this.RefineCards(work.card, crc.data);
+                                if(refined == null || refined.Count <= 0) continue;
+                                selectables.AddRange(refined);
                             }
                             if(effect.type == Data.Effect.Type.DamageFighterRefineNum)
                             {
@@ -2580,9 +2580,9 @@ namespace BF
                             List<Card> selectables = new List<Card>();
                             foreach(Data.CardRefineContainer crc in effect.refines)
                             {
-                                List<Card> selectables2 = this.RefineCards(work.card, crc.data);
-                                if(selectables2 == null || selectables2.Count <= 0) continue;
-                                selectables.AddRange(selectables2);
+                                List<Card> refined = this.RefineCards(work.card, crc.data);
+                                if(refined == null || refined.Count <= 0) continue;
+                                selectables.AddRange(refined);
                             }
                             Engine.SelectTargetAction action = new Engine.SelectTargetAction();
                             action.type = Engine.SelectTargetAction.Type.TargetCards;
@@ -2912,14 +2912,14 @@ namespace BF
                                 }
                                 // For a buddy call the card sent to the soul ends up under the
                                 // card now in the buddy zone, not the selected card.
-                                Card card2 = buddy ? target.buddy.cards[0] : card;
+                                Card soulMaster = buddy ? target.buddy.cards[0] : card;
                                 Engine.CancelType cancel = Engine.CancelType.NOP;
                                 Engine.EffectWork childWork = this.CreateCallWork(target, card, out cancel);
                                 this.PushCommand(cmd, new Engine.CallAction(this, null, target, card, buddy, position, null, childWork, execType, work.skill, effect.playEffect));
                                 DropReason dropReason = (work.card.fighter.fighterID == you.fighterID) ? DropReason.MyEffect : DropReason.EnemyEffect;
                                 // The source card goes into the called monster's soul. The move is
                                 // queued after each call.
-                                this.PushCommand(cmd, new Engine.MoveCardCommand(null, work.card, Stage.Position.Soul, dropReason, card2));
+                                this.PushCommand(cmd, new Engine.MoveCardCommand(null, work.card, Stage.Position.Soul, dropReason, soulMaster));
                                 this.PushExecRules(cmd);
                             }
                             this.isPersistantSkillsDirty = true;
@@ -3093,11 +3093,11 @@ namespace BF
             evokeEvent.position = position;
             evokeEvent.execSkill = execSkill;
             this.evokeEvents.Add(evokeEvent);
-            foreach(Fighter fighter2 in this.fighters)
+            foreach(Fighter owner in this.fighters)
             {
-                foreach(Card card2 in fighter2.GetFieldCards())
+                foreach(Card fieldCard in owner.GetFieldCards())
                 {
-                    this.EvokeSkills(evokeEvent, fighter2, card2, Data.Skill.Usage.Auto);
+                    this.EvokeSkills(evokeEvent, owner, fieldCard, Data.Skill.Usage.Auto);
                 }
             }
         }
@@ -3115,22 +3115,22 @@ namespace BF
             // Adds an Always event so skills with no trigger can match, then removes it. Only real
             // events stay for the next rebuild.
             this.CreateEvokeEvent(Data.Skill.EvokeEvent.Always, null, null, Stage.Position.Free, null);
-            foreach(Fighter fighter2 in this.fighters)
+            foreach(Fighter fighter in this.fighters)
             {
-                foreach(Card card in fighter2.GetCardList(Stage.Position.Hand).cards)
+                foreach(Card card in fighter.GetCardList(Stage.Position.Hand).cards)
                 {
                     foreach(Engine.EvokeEvent ev in this.evokeEvents)
                     {
-                        this.EvokeSkills(ev, fighter2, card, Data.Skill.Usage.Cast);
-                        this.EvokeSkills(ev, fighter2, card, Data.Skill.Usage.CounterCast);
+                        this.EvokeSkills(ev, fighter, card, Data.Skill.Usage.Cast);
+                        this.EvokeSkills(ev, fighter, card, Data.Skill.Usage.CounterCast);
                     }
                 }
-                foreach(Card card2 in fighter2.GetFieldCards())
+                foreach(Card fieldCard in fighter.GetFieldCards())
                 {
-                    foreach(Engine.EvokeEvent ev2 in this.evokeEvents)
+                    foreach(Engine.EvokeEvent ev in this.evokeEvents)
                     {
-                        this.EvokeSkills(ev2, fighter2, card2, Data.Skill.Usage.Launch);
-                        this.EvokeSkills(ev2, fighter2, card2, Data.Skill.Usage.CounterLaunch);
+                        this.EvokeSkills(ev, fighter, fieldCard, Data.Skill.Usage.Launch);
+                        this.EvokeSkills(ev, fighter, fieldCard, Data.Skill.Usage.CounterLaunch);
                     }
                 }
             }
@@ -3192,12 +3192,12 @@ namespace BF
         {
             parent = this.PushCommand(parent, new Engine.LogCommand(this.CreateLog(Log.Type.ExecRules)));
             this.PushCommand(parent, new Engine.CheckFightEnd());
-            Engine.Command command = new Engine.LogCommand(this.CreateLog(Log.Type.CheckAreaCapacity));
-            this.PushCommand(parent, command);
-            this.PushCommand(command, new Engine.CheckAreaCapacity(this));
-            Engine.Command command2 = new Engine.LogCommand(this.CreateLog(Log.Type.CheckMonsterSize));
-            this.PushCommand(parent, command2);
-            this.PushCommand(command2, new Engine.CheckMonsterSize(this));
+            Engine.Command capacityCommand = new Engine.LogCommand(this.CreateLog(Log.Type.CheckAreaCapacity));
+            this.PushCommand(parent, capacityCommand);
+            this.PushCommand(capacityCommand, new Engine.CheckAreaCapacity(this));
+            Engine.Command sizeCommand = new Engine.LogCommand(this.CreateLog(Log.Type.CheckMonsterSize));
+            this.PushCommand(parent, sizeCommand);
+            this.PushCommand(sizeCommand, new Engine.CheckMonsterSize(this));
             this.PushCommand(parent, new Engine.UpdatePersistantSkills(this));
         }
 
@@ -3649,8 +3649,8 @@ namespace BF
             {
                 // Moves to the next value of the State enum, so the order ReadySkill, ReadySkill,
                 // Action, Action matters.
-                Engine.PlayTiming playTiming2 = new Engine.PlayTiming(cmd.type, cmd.state + 1, Engine.PlayTiming.Step.Action);
-                this.PushCommand(cmd.parent, playTiming2);
+                Engine.PlayTiming nextPlayTiming = new Engine.PlayTiming(cmd.type, cmd.state + 1, Engine.PlayTiming.Step.Action);
+                this.PushCommand(cmd.parent, nextPlayTiming);
             }
             else
             {
