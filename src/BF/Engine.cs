@@ -3864,10 +3864,10 @@ namespace BF
                 }
                 // Looks the command up in its parent's children to find its next sibling, which
                 // costs a scan each step.
-                int num = this.parent.children.FindIndex((Engine.Command l) => l == this);
-                if(num + 1 < this.parent.children.Count)
+                int index = this.parent.children.FindIndex(l => l == this);
+                if(index + 1 < this.parent.children.Count)
                 {
-                    return this.parent.children[num + 1];
+                    return this.parent.children[index + 1];
                 }
                 return this.parent.GetNext(true);
             }
@@ -3966,11 +3966,11 @@ namespace BF
                 this.commandLog = engine.CreateLog(Log.Type.SelectSoulGuard).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, Stage.Position.Free);
                 this.commandLog.dropReason = dropReason;
                 // The prompt lists only soul cards under this card.
-                foreach(Card card2 in fighter.soul.cards)
+                foreach(Card soulCard in fighter.soul.cards)
                 {
-                    if(card2.state.soulMasterUniqueID != card.uniqueID)
+                    if(soulCard.state.soulMasterUniqueID != card.uniqueID)
                         continue;
-                    this.commandLog.AddCard(Log.FighterLog.Type.Soul, fighter.fighterID, card2, Stage.Position.Free);
+                    this.commandLog.AddCard(Log.FighterLog.Type.Soul, fighter.fighterID, soulCard, Stage.Position.Free);
                 }
             }
             public override bool Exec(Engine engine)
@@ -3995,9 +3995,9 @@ namespace BF
                 }
                 else
                 {
-                    Log rootLog2 = engine.CreateLog(Log.Type.DoSoulGuard).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, soul, Stage.Position.Free);
-                    rootLog2.soulMaster = this.card;
-                    engine.PushCommand(this, new Engine.MoveCardCommand(rootLog2, soul, Stage.Position.Drop, DropReason.SoulGuard, null, true));
+                    Log rootLog = engine.CreateLog(Log.Type.DoSoulGuard).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, soul, Stage.Position.Free);
+                    rootLog.soulMaster = this.card;
+                    engine.PushCommand(this, new Engine.MoveCardCommand(rootLog, soul, Stage.Position.Drop, DropReason.SoulGuard, null, true));
                 }
                 engine.DiscardCurrentCommand();
             }
@@ -4036,7 +4036,7 @@ namespace BF
             }
             public override bool Exec(Engine engine)
             {
-                Log log2 = null;
+                Log lastLog = null;
                 foreach(Card card in this.cards)
                 {
                     Fighter fighter = card.fighter;
@@ -4085,9 +4085,9 @@ namespace BF
                     {
                         // Drops with the same reason share a log entry. A different reason, or any
                         // other move between them, starts a new entry.
-                        if(log2 != null && log2.type == Log.Type.DropCard && log2.dropReason == this.dropReason)
+                        if(lastLog != null && lastLog.type == Log.Type.DropCard && lastLog.dropReason == this.dropReason)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4097,9 +4097,9 @@ namespace BF
                     }
                     else if(this.position == Stage.Position.Hand && position != Stage.Position.Deck && position != Stage.Position.Free)
                     {
-                        if(log2 != null && log2.type == Log.Type.BackToHand)
+                        if(lastLog != null && lastLog.type == Log.Type.BackToHand)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4108,9 +4108,9 @@ namespace BF
                     }
                     else if(this.position == Stage.Position.Hand && (position == Stage.Position.Free || position == Stage.Position.Deck))
                     {
-                        if(log2 != null && log2.type == Log.Type.DrawFromDeck)
+                        if(lastLog != null && lastLog.type == Log.Type.DrawFromDeck)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4119,9 +4119,9 @@ namespace BF
                     }
                     else if(this.position == Stage.Position.Gauge && position == Stage.Position.Free)
                     {
-                        if(log2 != null && log2.type == Log.Type.ChargeFromDeck)
+                        if(lastLog != null && lastLog.type == Log.Type.ChargeFromDeck)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4130,9 +4130,9 @@ namespace BF
                     }
                     else if(this.position == Stage.Position.Gauge && position == Stage.Position.Hand)
                     {
-                        if(log2 != null && log2.type == Log.Type.ChargeFromHand)
+                        if(lastLog != null && lastLog.type == Log.Type.ChargeFromHand)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4141,9 +4141,9 @@ namespace BF
                     }
                     else if(this.position == Stage.Position.Gauge && Stage.fieldPositions.Contains(position))
                     {
-                        if(log2 != null && log2.type == Log.Type.ChargeFromField)
+                        if(lastLog != null && lastLog.type == Log.Type.ChargeFromField)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4152,9 +4152,9 @@ namespace BF
                     }
                     else if(this.position == Stage.Position.Soul)
                     {
-                        if(log2 != null && log2.type == Log.Type.SoulIn && log2.soulMaster == this.soulMaster)
+                        if(lastLog != null && lastLog.type == Log.Type.SoulIn && lastLog.soulMaster == this.soulMaster)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4198,33 +4198,33 @@ namespace BF
                     {
                         // ソウルインする場合 は、ソウル送り先のカードを記録しておく
                         card.SetSoulMaster(this.soulMaster);
-                        Log log3 = null;
+                        Log soulInLog = null;
                         foreach(Card soulCard in fighter.soul.cards)
                         {
                             if(soulCard.state.soulMasterUniqueID != card.uniqueID)
                                 continue;
                             soulCard.SetSoulMaster(this.soulMaster);
-                            if(log3 == null)
+                            if(soulInLog == null)
                             {
-                                log3 = engine.PushLog(log, Log.Type.SoulIn);
-                                log3.soulMaster = this.soulMaster;
+                                soulInLog = engine.PushLog(log, Log.Type.SoulIn);
+                                soulInLog.soulMaster = this.soulMaster;
                             }
-                            log3.AddCard(Log.FighterLog.Type.Target, fighter.fighterID, soulCard, Stage.Position.Free);
+                            soulInLog.AddCard(Log.FighterLog.Type.Target, fighter.fighterID, soulCard, Stage.Position.Free);
                         }
                     }
                     // フィールドから外の場合、自分のソウルで自分を指定している仲魔達はドロップ送り
                     else if(fromField && !toField)
                     {
                         // A card leaving the field takes its souls to the drop with it.
-                        List<Card> soulMasters = fighter.soul.cards.FindAll(s => s.state.soulMasterUniqueID == card.uniqueID);
-                        if(soulMasters != null && soulMasters.Count > 0)
+                        List<Card> souls = fighter.soul.cards.FindAll(s => s.state.soulMasterUniqueID == card.uniqueID);
+                        if(souls != null && souls.Count > 0)
                         {
                             log = engine.PushLog(log, Log.Type.DropCard);
-                            foreach(Card soulCard in soulMasters)
+                            foreach(Card soulCard in souls)
                             {
                                 fighter.soul.MoveTo(fighter.drop, soulCard, true);
                             }
-                            log.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, soulMasters);
+                            log.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, souls);
                         }
                     }
                     // 攻撃対象
@@ -4243,7 +4243,7 @@ namespace BF
                     {
                         engine.isPersistantSkillsDirty = true;
                     }
-                    log2 = log;
+                    lastLog = log;
                 }
                 return true;
             }
@@ -4360,17 +4360,17 @@ namespace BF
                 {
                     engine.PushEffect(engine.currentCommand, fighter, callSkill.data.declareEffects, work, true);
                 }
-                Log log2 = engine.CreateLog(Log.Type.DoCall).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, position);
-                log2.buddy = this.buddy;
+                Log doCallLog = engine.CreateLog(Log.Type.DoCall).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, position);
+                doCallLog.buddy = this.buddy;
                 if(execSkill != null)
                 {
-                    log2.AddSkill(Log.FighterLog.Type.Skill, fighter.fighterID, execSkill);
+                    doCallLog.AddSkill(Log.FighterLog.Type.Skill, fighter.fighterID, execSkill);
                     if(playEffect > 0 && execSkill.data != null)
                     {
-                        log2.playEffect = execSkill.data.asset;
+                        doCallLog.playEffect = execSkill.data.asset;
                     }
                 }
-                this.commandLog = log2;
+                this.commandLog = doCallLog;
                 if(playTiming != null)
                 {
                     this.commandLog.SetPlayTiming(playTiming.type, playTiming.state, playTiming.step);
@@ -4388,9 +4388,9 @@ namespace BF
                 if(this.buddy)
                 {
                     // 供物
-                    Log log2 = engine.PushLog(this.commandLog, Log.Type.BuddyGift);
+                    Log giftLog = engine.PushLog(this.commandLog, Log.Type.BuddyGift);
                     this.fighter.life += Data.Instance.buddyGiftHeal;
-                    engine.PushLog(log2, Log.Type.HealFighter).AddFighterDamage(this.fighter.fighterID, Data.Instance.buddyGiftHeal);
+                    engine.PushLog(giftLog, Log.Type.HealFighter).AddFighterDamage(this.fighter.fighterID, Data.Instance.buddyGiftHeal);
                 }
                 if(this.card.type == Data.Card.Type.SpecialMonster)
                 {
@@ -4492,19 +4492,19 @@ namespace BF
                 // immunity on the target stops it.
                 if(owner.param.offense >= target.param.defense)
                 {
-                    bool flag = true;
+                    bool destroyable = true;
                     if(target.skills != null)
                     {
                         foreach(Skill a in target.skills)
                         {
                             if(a.boost.disableDestroyByCardEffect)
                             {
-                                flag = false;
+                                destroyable = false;
                                 break;
                             }
                         }
                     }
-                    if(flag)
+                    if(destroyable)
                     {
                         engine.PushDestroyMonster(this, log, target, new List<Card>
                         {
@@ -4544,11 +4544,11 @@ namespace BF
                     return true;
                 }
                 Log log = null;
-                foreach(Card card2 in engine.attackState.defenders)
+                foreach(Card defender in engine.attackState.defenders)
                 {
-                    if(card2.skills == null || !Stage.defenderPositions.Contains(card2.state.position))
+                    if(defender.skills == null || !Stage.defenderPositions.Contains(defender.state.position))
                         continue;
-                    foreach(Skill skill in card2.skills)
+                    foreach(Skill skill in defender.skills)
                     {
                         if(skill.data == null || !skill.isValid || skill.data.type != Data.Skill.Type.CounterAttack)
                         {
@@ -4561,12 +4561,12 @@ namespace BF
                         if(log == null)
                         {
                             log = engine.PushLog(this.commandLog, Log.Type.SelectCounterAttack);
-                            foreach(Card card3 in this.targets)
+                            foreach(Card target in this.targets)
                             {
-                                log.AddCard(Log.FighterLog.Type.Attack, card3.fighter.fighterID, card3, Stage.Position.Free);
+                                log.AddCard(Log.FighterLog.Type.Attack, target.fighter.fighterID, target, Stage.Position.Free);
                             }
                         }
-                        log.AddSkill(Log.FighterLog.Type.Target, card2.fighter.fighterID, skill);
+                        log.AddSkill(Log.FighterLog.Type.Target, defender.fighter.fighterID, skill);
                     }
                 }
                 // Pauses only when some unused counterattack skill was offered.
@@ -4680,18 +4680,18 @@ namespace BF
                 }
                 foreach(Engine.SelectTargetAction action in this.selectTargetActions)
                 {
-                    int num = (action.selected == null) ? 0 : action.selected.Count;
+                    int selectedNum = (action.selected == null) ? 0 : action.selected.Count;
                     bool ok = false;
                     switch(action.numType)
                     {
                         case Engine.SelectTargetAction.NumType.Equal:
-                            ok = num == action.num;
+                            ok = selectedNum == action.num;
                             break;
                         case Engine.SelectTargetAction.NumType.GreaterEqual:
-                            ok = num >= action.num;
+                            ok = selectedNum >= action.num;
                             break;
                         case Engine.SelectTargetAction.NumType.LessEqual:
-                            ok = num <= action.num;
+                            ok = selectedNum <= action.num;
                             break;
                     }
                     // A wrong count discards every pending selection. Effects that need them then
@@ -4772,13 +4772,13 @@ namespace BF
                 {
                     engine.PushEffect(engine.currentCommand, fighter, equipSkill.data.declareEffects, work, true);
                 }
-                Log log2 = engine.CreateLog(Log.Type.DoEquip).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, Stage.Position.Free);
-                log2.buddy = this.buddy;
+                Log doEquipLog = engine.CreateLog(Log.Type.DoEquip).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, Stage.Position.Free);
+                doEquipLog.buddy = this.buddy;
                 if(execSkill != null)
                 {
-                    log2.AddSkill(Log.FighterLog.Type.Skill, fighter.fighterID, execSkill);
+                    doEquipLog.AddSkill(Log.FighterLog.Type.Skill, fighter.fighterID, execSkill);
                 }
-                this.commandLog = log2;
+                this.commandLog = doEquipLog;
                 if(playTiming != null)
                 {
                     this.commandLog.SetPlayTiming(playTiming.type, playTiming.state, playTiming.step);
