@@ -215,7 +215,7 @@ namespace BF
         /// <summary>
         /// ログ入りの
         /// </summary>
-        private Log PushLog(Log.Type type)=> this.PushLog((Log)null, type);
+        private Log PushLog(Log.Type type)=> this.PushLog(null, type);
 
         /// <summary>
         /// Every log is stamped with the turn it was created in. A log created early but pushed
@@ -3890,7 +3890,7 @@ namespace BF
                     this.pushFlag = true;
                     engine.PushLog(this.parent == null ? null : this.parent.commandLog, this.commandLog);
                 }
-                Engine.DebugLog("CallExec:" + base.GetType() + "(" + this.debugInfo + ") parent:" + ((this.parent == null) ? "null" : (this.parent.GetType() + "(" + this.parent.debugInfo + ")")));
+                Engine.DebugLog("CallExec:" + this.GetType() + "(" + this.debugInfo + ") parent:" + ((this.parent == null) ? "null" : (this.parent.GetType() + "(" + this.parent.debugInfo + ")")));
                 return this.Exec(engine);
             }
         }
@@ -5899,13 +5899,7 @@ namespace BF
                 engine.nextFighter = engine.anotherFighter;
                 engine.turnFighter.turnState.Reset();
                 engine.PushLog(Log.Type.StartTurn).SetTurnID(engine.turnID).AddFighterID(Log.FighterLog.Type.Target, engine.turnFighter.fighterID);
-                Engine.DebugLog(string.Concat(new object[]
-                {
-                    "turnFighter:",
-                    engine.turnFighterID,
-                    " another:",
-                    engine.anotherFighterID
-                }));
+                Engine.DebugLog("turnFighter:" + engine.turnFighterID + " another:" + engine.anotherFighterID);
                 engine.phase = Engine.Phase.Start;
                 engine.PushLog(Log.Type.StartPhase);
                 engine.CreateEvokeEvent(Data.Skill.EvokeEvent.TurnStart, null, null, Stage.Position.Free, null);
