@@ -3844,9 +3844,6 @@ namespace BF
             public string debugInfo;
             public Engine.Command parent;
             public List<Engine.Command> children;
-            public Command()
-            {
-            }
             public Log commandLog { get; protected set; }
             /// <summary>
             /// Pre-order successor. With ignoreChildren the children are skipped, which is used
@@ -3941,9 +3938,6 @@ namespace BF
             public List<Card> defenders;
             public bool invalidated;
             public List<Skill> doneSkills;
-            public AttackState()
-            {
-            }
         }
 
         /// <summary>
@@ -4478,9 +4472,6 @@ namespace BF
         private class CounterAttack : Engine.Command
         {
             private List<Card> targets;
-            public CounterAttack()
-            {
-            }
             public void Launch(Engine engine, Skill skill, Card target)
             {
                 Card owner = skill.owner;
@@ -4606,9 +4597,6 @@ namespace BF
                 public Card card;
                 public Stage.Position position;
                 public bool buddy;
-                public Selected()
-                {
-                }
             }
         }
 
@@ -5124,9 +5112,6 @@ namespace BF
         /// </summary>
         private class UpdatePersistantSkills_Boost : Engine.Command
         {
-            public UpdatePersistantSkills_Boost()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 foreach(Fighter fighter in engine.fighters)
@@ -5240,9 +5225,6 @@ namespace BF
         /// </summary>
         private class UpdatePersistantSkills_ApplyBoost : Engine.Command
         {
-            public UpdatePersistantSkills_ApplyBoost()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 // Cleared first, so changes made later set the flag again.
@@ -5311,9 +5293,6 @@ namespace BF
             public Card card;
             public Stage.Position position;
             public Skill execSkill;
-            public EvokeEvent()
-            {
-            }
         }
 
         /// <summary>
@@ -5322,9 +5301,6 @@ namespace BF
         /// </summary>
         private class CheckFightEnd : Engine.Command
         {
-            public CheckFightEnd()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 engine.state = Engine.State.ExecRules;
@@ -5639,9 +5615,6 @@ namespace BF
         /// </summary>
         private class MultiAttack : Engine.Command
         {
-            public MultiAttack()
-            {
-            }
             public void Launch(Engine engine, Skill skill)
             {
                 Card owner = skill.owner;
@@ -5697,9 +5670,6 @@ namespace BF
         /// </summary>
         private class Penetrate : Engine.Command
         {
-            public Penetrate()
-            {
-            }
             public void Launch(Engine engine, Skill skill)
             {
                 Card owner = skill.owner;
@@ -5887,9 +5857,6 @@ namespace BF
         /// </summary>
         private class StartPhase : Engine.Command
         {
-            public StartPhase()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 engine.turnID++;
@@ -5914,9 +5881,6 @@ namespace BF
         /// </summary>
         private class StartPhaseStand : Engine.Command
         {
-            public StartPhaseStand()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 Log log = engine.PushLog(this.commandLog, Log.Type.StandUpAll).AddFighterID(Log.FighterLog.Type.Target, engine.turnFighter.fighterID);
@@ -5932,9 +5896,6 @@ namespace BF
 
         private class StartPhaseDraw : Engine.Command
         {
-            public StartPhaseDraw()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 engine.DrawFromDeck(null, engine.turnFighter, 1);
