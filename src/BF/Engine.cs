@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
-using System.Linq;
-using Card = BF.Card;
-using Fighter = BF.Fighter;
 
 namespace BF
 {
