@@ -1777,7 +1777,7 @@ namespace BF
                 // there.
                 Engine.PlayTiming playTimingCopy = new PlayTiming(playTiming.type, playTiming.state, playTiming.step);
                 this.PushCommand(playTiming.parent, playTimingCopy);
-                playTimingCopy.SetCounterTarget(playTiming.counterTaget);
+                playTimingCopy.SetCounterTarget(playTiming.counterTarget);
                 this.DiscardCurrentCommand();
             }
             this.ExecCommand();
@@ -3678,7 +3678,7 @@ namespace BF
                 this.PushCommand(cmd.parent, action);
                 this.PushExecRules(cmd.parent);
             }
-            this.PushCommand(cmd.parent, cmd.counterTaget);
+            this.PushCommand(cmd.parent, cmd.counterTarget);
             this.PushExecRules(cmd.parent);
             // After any action the loop restarts from the turn fighter's ready step, so both
             // players are offered auto skills again.
@@ -3704,11 +3704,11 @@ namespace BF
         public Engine.PlayTimingAction.Type GetPlayTimingActionType()
         {
             Engine.PlayTiming playTiming = this.GetCurrentCommand<Engine.PlayTiming>();
-            if(playTiming == null || playTiming.counterTaget == null)
+            if(playTiming == null || playTiming.counterTarget == null)
             {
                 return Engine.PlayTimingAction.Type.NOP;
             }
-            return playTiming.counterTaget.type;
+            return playTiming.counterTarget.type;
         }
 
         /// <summary>
@@ -5232,7 +5232,7 @@ namespace BF
                     foreach(Card card in fighter.GetFieldCards())
                     {
                         SBoostParam newParam = card.GetData().param;
-                        bool skillCanged = false;
+                        bool skillChanged = false;
                         List<Skill> doneSkills = null;
                         if(card.skills != null)
                         {
@@ -5247,7 +5247,7 @@ namespace BF
                                     if(doneSkills == null) doneSkills = new List<Skill>();
                                     doneSkills.Add(skill);
                                 }
-                                skillCanged |= skill.enchant.isNew;
+                                skillChanged |= skill.enchant.isNew;
                                 skill.enchant.isNew = false;
                                 // Boosts add up. For example base 3000 + 1000 + 2000 = 6000.
                                 newParam.offense += skill.boost.offense;
@@ -5257,7 +5257,7 @@ namespace BF
                                 newParam.disableDestroyByCardEffect |= skill.boost.disableDestroyByCardEffect;
                             }
                         }
-                        if(skillCanged || card.removedSkillNum > 0 || !newParam.Equals(card.param))
+                        if(skillChanged || card.removedSkillNum > 0 || !newParam.Equals(card.param))
                         {
                             if(log == null)
                             {
@@ -5641,10 +5641,10 @@ namespace BF
                         List<Fighter.TurnState.UsedSkill> usedSkills = f.turnState.usedSkills;
                         if(usedSkills != null)
                         {
-                            Fighter.TurnState.UsedSkill find = usedSkills.Find(u => u.skill == skill);
+                            Fighter.TurnState.UsedSkill used = usedSkills.Find(u => u.skill == skill);
                             // intParams[0] is the total number of attacks. For example 3 allows 2
                             // extra attacks, so the skill stops once used 2 times.
-                            if(find != null && find.count >= skill.data.intParams[0] - 1) // このターンの使用回数が上限に達している
+                            if(used != null && used.count >= skill.data.intParams[0] - 1) // このターンの使用回数が上限に達している
                             {
                                 continue;
                             }
@@ -5787,10 +5787,10 @@ namespace BF
             public Engine.PlayTiming.Type type { get; private set; }
             public Engine.PlayTiming.State state { get; private set; }
             public Engine.PlayTiming.Step step { get; private set; }
-            public Engine.PlayTimingAction counterTaget { get; private set; }
+            public Engine.PlayTimingAction counterTarget { get; private set; }
             public void SetCounterTarget(Engine.PlayTimingAction action)
             {
-                this.counterTaget = action;
+                this.counterTarget = action;
             }
             public override bool Exec(Engine engine)
             {
@@ -5833,11 +5833,11 @@ namespace BF
                         {
                             case Engine.PlayTiming.State.TurnFighterReadySkill:
                             case Engine.PlayTiming.State.TurnFighterAction:
-                                engine.PushLog(this.commandLog, Log.Type.SelectCounter).AddFighterID(Log.FighterLog.Type.Target, engine.anotherFighterID).SetAction(this.counterTaget).SetPlayTiming(this.type, this.state, this.step);
+                                engine.PushLog(this.commandLog, Log.Type.SelectCounter).AddFighterID(Log.FighterLog.Type.Target, engine.anotherFighterID).SetAction(this.counterTarget).SetPlayTiming(this.type, this.state, this.step);
                                 break;
                             case Engine.PlayTiming.State.AnotherFighterReadySkill:
                             case Engine.PlayTiming.State.AnotherFighterAction:
-                                engine.PushLog(this.commandLog, Log.Type.SelectCounter).AddFighterID(Log.FighterLog.Type.Target, engine.turnFighterID).SetAction(this.counterTaget).SetPlayTiming(this.type, this.state, this.step);
+                                engine.PushLog(this.commandLog, Log.Type.SelectCounter).AddFighterID(Log.FighterLog.Type.Target, engine.turnFighterID).SetAction(this.counterTarget).SetPlayTiming(this.type, this.state, this.step);
                                 break;
                         }
                         break;
