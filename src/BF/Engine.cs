@@ -1799,10 +1799,10 @@ namespace BF
             this.DebugAction(delegate (Log rootLog)
             {
                 Fighter fighter = this.GetFighter(fighterID);
-                Log parent = this.PushLog(rootLog, Log.Type.ChargeFromDeck).SetCardNum(Log.FighterLog.Type.Target, fighterID, num, Stage.Position.Free);
+                Log chargeLog = this.PushLog(rootLog, Log.Type.ChargeFromDeck).SetCardNum(Log.FighterLog.Type.Target, fighterID, num, Stage.Position.Free);
                 List<Card> list = fighter.deck.Draw(num);
                 fighter.gauge.Add(list, true);
-                parent.AddCards(Log.FighterLog.Type.Target, fighterID, list);
+                chargeLog.AddCards(Log.FighterLog.Type.Target, fighterID, list);
             });
         }
 
