@@ -4030,13 +4030,13 @@ namespace BF
                 foreach(Card card in this.cards)
                 {
                     Fighter fighter = card.fighter;
-                    Stage.Position position = card.state.position;
+                    Stage.Position from = card.state.position;
                     // A card already in the target zone is skipped, except a soul card being moved
                     // under a different card.
-                    if(position == this.position)
+                    if(from == this.position)
                     {
                         // 動かない
-                        if(position == Stage.Position.Soul)
+                        if(from == Stage.Position.Soul)
                         {
                             if(this.soulMaster == null)
                             {
@@ -4046,17 +4046,17 @@ namespace BF
                             }
                             if(card.state.soulMasterUniqueID == this.soulMaster.uniqueID)
                             {
-                                Dbg.Log("[Engine] MoveCardCommand not moved(soul)." + position + " to:" + this.position);
+                                Dbg.Log("[Engine] MoveCardCommand not moved(soul)." + from + " to:" + this.position);
                                 continue;
                             }
                         }
                         else
                         {
-                            Dbg.Log("[Engine] MoveCardCommand not moved." + position + " to:" + this.position);
+                            Dbg.Log("[Engine] MoveCardCommand not moved." + from + " to:" + this.position);
                             continue;
                         }
                     }
-                    bool fromField = Stage.fieldPositions.Contains(position);
+                    bool fromField = Stage.fieldPositions.Contains(from);
                     bool toField = Stage.fieldPositions.Contains(this.position);
                     // Soul guard only applies when leaving the field. The move of that card waits
                     // for the prompt; the other cards in the list still move.
@@ -4085,7 +4085,7 @@ namespace BF
                             log.dropReason = this.dropReason;
                         }
                     }
-                    else if(this.position == Stage.Position.Hand && position != Stage.Position.Deck && position != Stage.Position.Free)
+                    else if(this.position == Stage.Position.Hand && from != Stage.Position.Deck && from != Stage.Position.Free)
                     {
                         if(lastLog != null && lastLog.type == Log.Type.BackToHand)
                         {
@@ -4096,7 +4096,7 @@ namespace BF
                             log = engine.PushLog(this.commandLog, Log.Type.BackToHand);
                         }
                     }
-                    else if(this.position == Stage.Position.Hand && (position == Stage.Position.Free || position == Stage.Position.Deck))
+                    else if(this.position == Stage.Position.Hand && (from == Stage.Position.Free || from == Stage.Position.Deck))
                     {
                         if(lastLog != null && lastLog.type == Log.Type.DrawFromDeck)
                         {
@@ -4107,7 +4107,7 @@ namespace BF
                             log = engine.PushLog(this.commandLog, Log.Type.DrawFromDeck);
                         }
                     }
-                    else if(this.position == Stage.Position.Gauge && position == Stage.Position.Free)
+                    else if(this.position == Stage.Position.Gauge && from == Stage.Position.Free)
                     {
                         if(lastLog != null && lastLog.type == Log.Type.ChargeFromDeck)
                         {
@@ -4118,7 +4118,7 @@ namespace BF
                             log = engine.PushLog(this.commandLog, Log.Type.ChargeFromDeck);
                         }
                     }
-                    else if(this.position == Stage.Position.Gauge && position == Stage.Position.Hand)
+                    else if(this.position == Stage.Position.Gauge && from == Stage.Position.Hand)
                     {
                         if(lastLog != null && lastLog.type == Log.Type.ChargeFromHand)
                         {
@@ -4129,7 +4129,7 @@ namespace BF
                             log = engine.PushLog(this.commandLog, Log.Type.ChargeFromHand);
                         }
                     }
-                    else if(this.position == Stage.Position.Gauge && Stage.fieldPositions.Contains(position))
+                    else if(this.position == Stage.Position.Gauge && Stage.fieldPositions.Contains(from))
                     {
                         if(lastLog != null && lastLog.type == Log.Type.ChargeFromField)
                         {
@@ -4152,19 +4152,19 @@ namespace BF
                             log.soulMaster = this.soulMaster;
                         }
                     }
-                    else if(Stage.monsterPositions.Contains(position) && Stage.monsterPositions.Contains(this.position))
+                    else if(Stage.monsterPositions.Contains(from) && Stage.monsterPositions.Contains(this.position))
                     {
                         log = engine.PushLog(this.commandLog, Log.Type.DoMonsterMove);
                     }
                     else
                     {
-                        Dbg.Error("[Engine] this card move not implemented from:" + position + " to:" + this.position);
+                        Dbg.Error("[Engine] this card move not implemented from:" + from + " to:" + this.position);
                         engine.state = Engine.State.Error;
                         return false;
                     }
                     // Cards drawn from the deck come in with position Free. They are added
                     // directly to the target zone instead of being moved out of a zone.
-                    if(position == Stage.Position.Free)
+                    if(from == Stage.Position.Free)
                     {
                         // 新しく出現させる
                         fighter.GetCardList(this.position).Add(card, true);
@@ -4172,7 +4172,7 @@ namespace BF
                     else
                     {
                         // 移動
-                        CardList cardList = fighter.GetCardList(position);
+                        CardList cardList = fighter.GetCardList(from);
                         bool isStand = card.state.isStand;
                         cardList.MoveTo(fighter.GetCardList(this.position), card, true);
                         if(log.type == Log.Type.DoMonsterMove)
