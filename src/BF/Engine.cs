@@ -519,15 +519,15 @@ namespace BF
         /// </summary>
         public void SelectSoulGuard(Card soul)
         {
-            Engine.SoulGuardCommand currentCommand = this.GetCurrentCommand<Engine.SoulGuardCommand>();
+            Engine.SoulGuardCommand cmd = this.GetCurrentCommand<Engine.SoulGuardCommand>();
             // Only valid while a SoulGuardCommand is paused. Otherwise it logs an error and
             // returns without changing state.
-            if(currentCommand == null)
+            if(cmd == null)
             {
                 Dbg.Error("[Engine] SelectSoulGuard error.");
                 return;
             }
-            currentCommand.Do(this, soul);
+            cmd.Do(this, soul);
             this.ExecCommand();
         }
 
