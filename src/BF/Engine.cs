@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using UnityEngine;
-using System.Linq;
-using Card = BF.Card;
-using Fighter = BF.Fighter;
 
 namespace BF
 {
@@ -215,7 +211,7 @@ namespace BF
         /// <summary>
         /// ログ入りの
         /// </summary>
-        private Log PushLog(Log.Type type)=> this.PushLog((Log)null, type);
+        private Log PushLog(Log.Type type)=> this.PushLog(null, type);
 
         /// <summary>
         /// Every log is stamped with the turn it was created in. A log created early but pushed
@@ -343,14 +339,14 @@ namespace BF
 
             // Cards from deck1 come first, then deck2. For example, 50 + 50 cards gives uniqueIDs
             // 0–49 for F1 and 50–99 for F2. That is why fighter 2's offset is deck1's length.
-            int num = deck1.cardDataIDs.Length + deck2.cardDataIDs.Length;
-            this.cards = new List<Card>(num);
-            for(int i = 0 ; i < num ; i++)
+            int cardNum = deck1.cardDataIDs.Length + deck2.cardDataIDs.Length;
+            this.cards = new List<Card>(cardNum);
+            for(int i = 0 ; i < cardNum ; i++)
             {
                 int id = i >= deck1.cardDataIDs.Length ? deck2.cardDataIDs[i - deck1.cardDataIDs.Length] : deck1.cardDataIDs[i];
                 Card card = this.CreateCard(this, i, id);
                 this.cards.Add(card);
-                Engine.DebugLog("Setup card uniqueID:" + card.uniqueID + " dataID:" + card.dataID + " fighter:" + (Fighter.ID)((i >= deck1.cardDataIDs.Length) ? 1 : 0));
+                Engine.DebugLog("Setup card uniqueID:" + card.uniqueID + " dataID:" + card.dataID + " fighter:" + (i >= deck1.cardDataIDs.Length ? Fighter.ID.F2 : Fighter.ID.F1));
             }
 
             this.fighters = new Fighter[2];
@@ -393,22 +389,22 @@ namespace BF
             // These three child logs are created before the loop. Each fighter's cards are added
             // to the same entries, so the screen sees one shuffle, one draw and one charge event
             // for both players.
-            Log log2 = this.PushLog(log, Log.Type.ShuffleDeck);
-            Log log3 = this.PushLog(log, Log.Type.DrawFromDeck);
-            Log log4 = this.PushLog(log, Log.Type.ChargeFromDeck);
-            foreach(Fighter fighter2 in this.fighters)
+            Log shuffleLog = this.PushLog(log, Log.Type.ShuffleDeck);
+            Log drawLog = this.PushLog(log, Log.Type.DrawFromDeck);
+            Log chargeLog = this.PushLog(log, Log.Type.ChargeFromDeck);
+            foreach(Fighter fighter in this.fighters)
             {
-                if(!fighter2.disableShuffle)
+                if(!fighter.disableShuffle)
                 {
-                    fighter2.deck.Shuffle(this.rnd);
+                    fighter.deck.Shuffle(this.rnd);
                 }
                 // The post-shuffle order is logged even when shuffling is disabled.
-                log2.AddCards(Log.FighterLog.Type.Target, fighter2.fighterID, fighter2.deck.cards, Stage.Position.Free);
+                shuffleLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.deck.cards, Stage.Position.Free);
                 // 初期手札
-                List<Card> list = fighter2.deck.Draw(fighter2.startDrawNum);
+                List<Card> drawn = fighter.deck.Draw(fighter.startDrawNum);
                 // Too few cards for the starting hand is a setup failure, not an ordinary
                 // deck-out. The fight never starts.
-                if(list == null || list.Count < fighter2.startDrawNum)
+                if(drawn == null || drawn.Count < fighter.startDrawNum)
                 {
                     Dbg.Error("[Engine]setup failed");
                     this.state = Engine.State.Error;
@@ -416,19 +412,19 @@ namespace BF
                 }
                 // The hand is drawn before the gauge, so the top startDrawNum cards go to the hand
                 // and the next startChargeNum go to the gauge.
-                fighter2.hand.Add(list, true);
-                log3.AddCards(Log.FighterLog.Type.Target, fighter2.fighterID, list, Stage.Position.Free);
+                fighter.hand.Add(drawn, true);
+                drawLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, drawn, Stage.Position.Free);
 
                 // 初期ゲージ
-                List<Card> list2 = fighter2.deck.Draw(fighter2.startChargeNum);
-                if(list2 == null || list2.Count < fighter2.startChargeNum)
+                List<Card> charged = fighter.deck.Draw(fighter.startChargeNum);
+                if(charged == null || charged.Count < fighter.startChargeNum)
                 {
                     Dbg.Error("[Engine]setup failed");
                     this.state = Engine.State.Error;
                     return false;
                 }
-                fighter2.gauge.Add(list2, true);
-                log4.AddCards(Log.FighterLog.Type.Target, fighter2.fighterID, list2, Stage.Position.Free);
+                fighter.gauge.Add(charged, true);
+                chargeLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, charged, Stage.Position.Free);
             }
 
             // The state is Janken even when janken is skipped. It is replaced by the main phase
@@ -441,12 +437,12 @@ namespace BF
             }
             else
             {
-                Log log5 = this.PushLog(Log.Type.SetCardFront);
-                foreach(Fighter fighter3 in this.fighters)
+                Log frontLog = this.PushLog(Log.Type.SetCardFront);
+                foreach(Fighter fighter in this.fighters)
                 {
-                    fighter3.OpenTheFlag();
-                    log5.AddCards(Log.FighterLog.Type.Target, fighter3.fighterID, fighter3.flag.cards, Stage.Position.Free);
-                    log5.AddCards(Log.FighterLog.Type.Target, fighter3.fighterID, fighter3.buddy.cards, Stage.Position.Free);
+                    fighter.OpenTheFlag();
+                    frontLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.flag.cards, Stage.Position.Free);
+                    frontLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.buddy.cards, Stage.Position.Free);
                 }
                 // In this path the first player is forced instead of being decided by janken: F2
                 // when the AI is the winner, otherwise F1.
@@ -493,12 +489,12 @@ namespace BF
             Engine.DebugLog("Janken f1:" + f1 + " f2:" + f2 + " >> next:" + nextFighterID);
             this.nextFighter = this.fighters[(int)nextFighterID];
             log.AddFighterID(Log.FighterLog.Type.Winner, nextFighterID);
-            Log log2 = this.PushLog(Log.Type.OpenTheFlag);
+            Log openLog = this.PushLog(Log.Type.OpenTheFlag);
             foreach(Fighter fighter in this.fighters)
             {
                 fighter.OpenTheFlag();
-                log2.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.flag.cards, Stage.Position.Free);
-                log2.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.buddy.cards, Stage.Position.Free);
+                openLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.flag.cards, Stage.Position.Free);
+                openLog.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, fighter.buddy.cards, Stage.Position.Free);
             }
             this.PushStartPhase();
             this.ExecCommand();
@@ -523,15 +519,15 @@ namespace BF
         /// </summary>
         public void SelectSoulGuard(Card soul)
         {
-            Engine.SoulGuardCommand currentCommand = this.GetCurrentCommand<Engine.SoulGuardCommand>();
+            Engine.SoulGuardCommand cmd = this.GetCurrentCommand<Engine.SoulGuardCommand>();
             // Only valid while a SoulGuardCommand is paused. Otherwise it logs an error and
             // returns without changing state.
-            if(currentCommand == null)
+            if(cmd == null)
             {
                 Dbg.Error("[Engine] SelectSoulGuard error.");
                 return;
             }
-            currentCommand.Do(this, soul);
+            cmd.Do(this, soul);
             this.ExecCommand();
         }
 
@@ -842,8 +838,8 @@ namespace BF
                 {
                     return CardSelectNG.Create(ng, card, CardSelectNG.Type.Attacker, CardSelectNG.Result.ItemAttackOverCenter);
                 }
-                CardSelectNG ng2 = this.CheckEffect(null, null, card.fighter, card, skill, skill.data.evokeEffects, Data.Effect.Type.NOP, CardSelectNG.Type.Attacker);
-                if(ng2 != null && ng2.IsFatal())
+                CardSelectNG ignoreCenterNG = this.CheckEffect(null, null, card.fighter, card, skill, skill.data.evokeEffects, Data.Effect.Type.NOP, CardSelectNG.Type.Attacker);
+                if(ignoreCenterNG != null && ignoreCenterNG.IsFatal())
                 {
                     return CardSelectNG.Create(ng, card, CardSelectNG.Type.Attacker, CardSelectNG.Result.ItemAttackOverCenter);
                 }
@@ -1061,12 +1057,12 @@ namespace BF
         /// </summary>
         public int CalcOffense(List<Card> attackers)
         {
-            int num = 0;
+            int offense = 0;
             foreach(Card card in attackers)
             {
-                num += card.param.offense;
+                offense += card.param.offense;
             }
-            return num;
+            return offense;
         }
 
         /// <summary>
@@ -1074,12 +1070,12 @@ namespace BF
         /// </summary>
         public int CalcStrike(List<Card> attackers)
         {
-            int num = 0;
+            int strike = 0;
             foreach(Card card in attackers)
             {
-                num += card.param.strike;
+                strike += card.param.strike;
             }
-            return num;
+            return strike;
         }
 
         /// <summary>
@@ -1088,15 +1084,15 @@ namespace BF
         /// </summary>
         public int CalcDefense(Card defender)
         {
-            int num = defender.param.defense;
+            int defense = defender.param.defense;
             if(defender.type == Data.Card.Type.Monster)
             {
                 foreach(Card card in defender.fighter.item.cards)
                 {
-                    num += card.param.defense;
+                    defense += card.param.defense;
                 }
             }
-            return num;
+            return defense;
         }
 
         private void DamageFighter(Log parentLog, Fighter fighter, List<Card> cards, Fighter target, int damage)
@@ -1129,9 +1125,9 @@ namespace BF
             // pass null attackers.
             if(attackers != null && card.type == Data.Card.Type.Monster)
             {
-                foreach(Card card2 in attackers)
+                foreach(Card attacker in attackers)
                 {
-                    this.CreateEvokeEvent(Data.Skill.EvokeEvent.DestroyMonster, card2.fighter, card2, Stage.Position.Free, null);
+                    this.CreateEvokeEvent(Data.Skill.EvokeEvent.DestroyMonster, attacker.fighter, attacker, Stage.Position.Free, null);
                 }
             }
             this.PushCommand(parent, new Engine.UpdatePersistantSkills(this));
@@ -1266,7 +1262,7 @@ namespace BF
         /// </summary>
         public int CalcMonsterSize(Fighter fighter, List<Card> ignores, Card callCard, Stage.Position position = Stage.Position.Free)
         {
-            int num = 0;
+            int size = 0;
             foreach(Stage.Position pos in Stage.monsterPositions)
             {
                 CardList cardList = fighter.GetCardList(pos);
@@ -1277,12 +1273,12 @@ namespace BF
                         continue; // コール時のカード
                     if(ignores != null && ignores.Contains(card))
                         continue; // ドロップに指定したカード
-                    num += card.param.size;
+                    size += card.param.size;
                 }
             }
             if(callCard != null)
-                num += callCard.param.size; // コール時のカード
-            return num;
+                size += callCard.param.size; // コール時のカード
+            return size;
         }
 
         /// <summary>
@@ -1306,30 +1302,30 @@ namespace BF
                 ng = CardSelectNG.Create(ng, card, CardSelectNG.Type.Call, CardSelectNG.Result.AlreadyCalledToPosition, false);
             }
 
-            List<Card> list = null;
+            List<Card> replaced = null;
             // When the target zone is full, its largest card is assumed to be replaced. It is left
             // out of the size sum, so a swap that fits is not flagged.
             if(cardList.Count >= cardList.capacity)
             {
-                Card card2 = null;
+                Card largest = null;
                 if(cardList.cards != null)
                 {
                     foreach(Card item in cardList.cards)
                     {
-                        if(card2 == null || card2.param.size < item.param.size)
+                        if(largest == null || largest.param.size < item.param.size)
                         {
-                            card2 = item;
+                            largest = item;
                         }
                     }
                 }
-                if(card2 != null)
+                if(largest != null)
                 {
-                    list = new List<Card>();
-                    list.Add(card2);
+                    replaced = new List<Card>();
+                    replaced.Add(largest);
                 }
             }
-            int num = this.CalcMonsterSize(fighter, list, card, position);
-            if(num > fighter.monsterSizeLimit)
+            int size = this.CalcMonsterSize(fighter, replaced, card, position);
+            if(size > fighter.monsterSizeLimit)
             {
                 ng = CardSelectNG.Create(ng, card, CardSelectNG.Type.Call, CardSelectNG.Result.MonsterSizeOverSum, false);
             }
@@ -1779,9 +1775,9 @@ namespace BF
                 // A copy of the paused PlayTiming, with the same counter target, is pushed as a
                 // child of its parent. After the discard, execution reaches the copy and pauses
                 // there.
-                Engine.PlayTiming playTiming2 = new PlayTiming(playTiming.type, playTiming.state, playTiming.step);
-                this.PushCommand(playTiming.parent, playTiming2);
-                playTiming2.SetCounterTarget(playTiming.counterTaget);
+                Engine.PlayTiming playTimingCopy = new PlayTiming(playTiming.type, playTiming.state, playTiming.step);
+                this.PushCommand(playTiming.parent, playTimingCopy);
+                playTimingCopy.SetCounterTarget(playTiming.counterTarget);
                 this.DiscardCurrentCommand();
             }
             this.ExecCommand();
@@ -1803,10 +1799,10 @@ namespace BF
             this.DebugAction(delegate (Log rootLog)
             {
                 Fighter fighter = this.GetFighter(fighterID);
-                Log parent = this.PushLog(rootLog, Log.Type.ChargeFromDeck).SetCardNum(Log.FighterLog.Type.Target, fighterID, num, Stage.Position.Free);
+                Log chargeLog = this.PushLog(rootLog, Log.Type.ChargeFromDeck).SetCardNum(Log.FighterLog.Type.Target, fighterID, num, Stage.Position.Free);
                 List<Card> list = fighter.deck.Draw(num);
                 fighter.gauge.Add(list, true);
-                parent.AddCards(Log.FighterLog.Type.Target, fighterID, list);
+                chargeLog.AddCards(Log.FighterLog.Type.Target, fighterID, list);
             });
         }
 
@@ -1928,11 +1924,11 @@ namespace BF
                         break;
                     case Data.Effect.Type.CardNumGreaterEqualN:
                     case Data.Effect.Type.CardNumLessEqualN:
-                        int num = 0;
+                        int cardNum = 0;
                         if(effect.refines == null)
                         {
                             // With no refine, the count is every card in the game.
-                            num = this.cards.Count;
+                            cardNum = this.cards.Count;
                         }
                         else
                         {
@@ -1940,19 +1936,19 @@ namespace BF
                             {
                                 List<Card> selectables = this.RefineCards(card, crc.data);
                                 if(selectables != null)
-                                    num += selectables.Count;
+                                    cardNum += selectables.Count;
                             }
                         }
                         if(effect.type == Data.Effect.Type.CardNumGreaterEqualN)
                         {
-                            if(num < effect.intParam)
+                            if(cardNum < effect.intParam)
                             {
                                 return CardSelectNG.Create(ng, card, ngType, CardSelectNG.Result.CardNumNotMatch);
                             }
                         }
                         else
                         {
-                            if(num > effect.intParam)
+                            if(cardNum > effect.intParam)
                             {
                                 return CardSelectNG.Create(ng, card, ngType, CardSelectNG.Result.CardNumNotMatch);
                             }
@@ -2091,32 +2087,32 @@ namespace BF
                         }
                         break;
                     case Data.Effect.Type.UseNumLessEqualNAtTurn:
-                        int num2 = 0;
+                        int useCount = 0;
                         foreach(Fighter.TurnState.UsedSkill usedSkill in target.turnState.usedSkills)
                         {
                             if(usedSkill.label.Equals(skill.data.label))
                             {
-                                num2++;
+                                useCount++;
                             }
                         }
                         // The condition fails only once uses exceed intParam. A limit of 1
                         // therefore allows a use when one is already recorded. Checks by skill
                         // label, so copies with the same label share the count.
-                        if(num2 > effect.intParam)
+                        if(useCount > effect.intParam)
                         {
                             return CardSelectNG.Create(ng, card, ngType, CardSelectNG.Result.TooManyUseNum);
                         }
                         break;
                     case Data.Effect.Type.ThisUseNumLessEqualNAtTurn:
-                        int num3 = 0;
-                        foreach(Fighter.TurnState.UsedSkill usedSkill2 in target.turnState.usedSkills)
+                        int thisUseCount = 0;
+                        foreach(Fighter.TurnState.UsedSkill usedSkill in target.turnState.usedSkills)
                         {
-                            if(usedSkill2.skill == skill)
+                            if(usedSkill.skill == skill)
                             {
-                                num3++;
+                                thisUseCount++;
                             }
                         }
-                        if(num3 > effect.intParam)
+                        if(thisUseCount > effect.intParam)
                         {
                             return CardSelectNG.Create(ng, card, ngType, CardSelectNG.Result.TooManyUseNum);
                         }
@@ -2532,9 +2528,9 @@ namespace BF
                             List<Card> selectables = new List<Card>();
                             foreach(Data.CardRefineContainer crc in effect.refines)
                             {
-                                List<Card> selectables2 = this.RefineCards(work.card, crc.data);
-                                if(selectables2 == null || selectables2.Count <= 0) continue;
-                                selectables.AddRange(selectables2);
+                                List<Card> refined = this.RefineCards(work.card, crc.data);
+                                if(refined == null || refined.Count <= 0) continue;
+                                selectables.AddRange(refined);
                             }
                             if(effect.type == Data.Effect.Type.DamageFighterRefineNum)
                             {
@@ -2580,9 +2576,9 @@ namespace BF
                             List<Card> selectables = new List<Card>();
                             foreach(Data.CardRefineContainer crc in effect.refines)
                             {
-                                List<Card> selectables2 = this.RefineCards(work.card, crc.data);
-                                if(selectables2 == null || selectables2.Count <= 0) continue;
-                                selectables.AddRange(selectables2);
+                                List<Card> refined = this.RefineCards(work.card, crc.data);
+                                if(refined == null || refined.Count <= 0) continue;
+                                selectables.AddRange(refined);
                             }
                             Engine.SelectTargetAction action = new Engine.SelectTargetAction();
                             action.type = Engine.SelectTargetAction.Type.TargetCards;
@@ -2912,14 +2908,14 @@ namespace BF
                                 }
                                 // For a buddy call the card sent to the soul ends up under the
                                 // card now in the buddy zone, not the selected card.
-                                Card card2 = buddy ? target.buddy.cards[0] : card;
+                                Card soulMaster = buddy ? target.buddy.cards[0] : card;
                                 Engine.CancelType cancel = Engine.CancelType.NOP;
                                 Engine.EffectWork childWork = this.CreateCallWork(target, card, out cancel);
                                 this.PushCommand(cmd, new Engine.CallAction(this, null, target, card, buddy, position, null, childWork, execType, work.skill, effect.playEffect));
                                 DropReason dropReason = (work.card.fighter.fighterID == you.fighterID) ? DropReason.MyEffect : DropReason.EnemyEffect;
                                 // The source card goes into the called monster's soul. The move is
                                 // queued after each call.
-                                this.PushCommand(cmd, new Engine.MoveCardCommand(null, work.card, Stage.Position.Soul, dropReason, card2));
+                                this.PushCommand(cmd, new Engine.MoveCardCommand(null, work.card, Stage.Position.Soul, dropReason, soulMaster));
                                 this.PushExecRules(cmd);
                             }
                             this.isPersistantSkillsDirty = true;
@@ -3093,11 +3089,11 @@ namespace BF
             evokeEvent.position = position;
             evokeEvent.execSkill = execSkill;
             this.evokeEvents.Add(evokeEvent);
-            foreach(Fighter fighter2 in this.fighters)
+            foreach(Fighter owner in this.fighters)
             {
-                foreach(Card card2 in fighter2.GetFieldCards())
+                foreach(Card fieldCard in owner.GetFieldCards())
                 {
-                    this.EvokeSkills(evokeEvent, fighter2, card2, Data.Skill.Usage.Auto);
+                    this.EvokeSkills(evokeEvent, owner, fieldCard, Data.Skill.Usage.Auto);
                 }
             }
         }
@@ -3115,22 +3111,22 @@ namespace BF
             // Adds an Always event so skills with no trigger can match, then removes it. Only real
             // events stay for the next rebuild.
             this.CreateEvokeEvent(Data.Skill.EvokeEvent.Always, null, null, Stage.Position.Free, null);
-            foreach(Fighter fighter2 in this.fighters)
+            foreach(Fighter fighter in this.fighters)
             {
-                foreach(Card card in fighter2.GetCardList(Stage.Position.Hand).cards)
+                foreach(Card card in fighter.GetCardList(Stage.Position.Hand).cards)
                 {
                     foreach(Engine.EvokeEvent ev in this.evokeEvents)
                     {
-                        this.EvokeSkills(ev, fighter2, card, Data.Skill.Usage.Cast);
-                        this.EvokeSkills(ev, fighter2, card, Data.Skill.Usage.CounterCast);
+                        this.EvokeSkills(ev, fighter, card, Data.Skill.Usage.Cast);
+                        this.EvokeSkills(ev, fighter, card, Data.Skill.Usage.CounterCast);
                     }
                 }
-                foreach(Card card2 in fighter2.GetFieldCards())
+                foreach(Card fieldCard in fighter.GetFieldCards())
                 {
-                    foreach(Engine.EvokeEvent ev2 in this.evokeEvents)
+                    foreach(Engine.EvokeEvent ev in this.evokeEvents)
                     {
-                        this.EvokeSkills(ev2, fighter2, card2, Data.Skill.Usage.Launch);
-                        this.EvokeSkills(ev2, fighter2, card2, Data.Skill.Usage.CounterLaunch);
+                        this.EvokeSkills(ev, fighter, fieldCard, Data.Skill.Usage.Launch);
+                        this.EvokeSkills(ev, fighter, fieldCard, Data.Skill.Usage.CounterLaunch);
                     }
                 }
             }
@@ -3192,12 +3188,12 @@ namespace BF
         {
             parent = this.PushCommand(parent, new Engine.LogCommand(this.CreateLog(Log.Type.ExecRules)));
             this.PushCommand(parent, new Engine.CheckFightEnd());
-            Engine.Command command = new Engine.LogCommand(this.CreateLog(Log.Type.CheckAreaCapacity));
-            this.PushCommand(parent, command);
-            this.PushCommand(command, new Engine.CheckAreaCapacity(this));
-            Engine.Command command2 = new Engine.LogCommand(this.CreateLog(Log.Type.CheckMonsterSize));
-            this.PushCommand(parent, command2);
-            this.PushCommand(command2, new Engine.CheckMonsterSize(this));
+            Engine.Command capacityCommand = new Engine.LogCommand(this.CreateLog(Log.Type.CheckAreaCapacity));
+            this.PushCommand(parent, capacityCommand);
+            this.PushCommand(capacityCommand, new Engine.CheckAreaCapacity(this));
+            Engine.Command sizeCommand = new Engine.LogCommand(this.CreateLog(Log.Type.CheckMonsterSize));
+            this.PushCommand(parent, sizeCommand);
+            this.PushCommand(sizeCommand, new Engine.CheckMonsterSize(this));
             this.PushCommand(parent, new Engine.UpdatePersistantSkills(this));
         }
 
@@ -3649,8 +3645,8 @@ namespace BF
             {
                 // Moves to the next value of the State enum, so the order ReadySkill, ReadySkill,
                 // Action, Action matters.
-                Engine.PlayTiming playTiming2 = new Engine.PlayTiming(cmd.type, cmd.state + 1, Engine.PlayTiming.Step.Action);
-                this.PushCommand(cmd.parent, playTiming2);
+                Engine.PlayTiming nextPlayTiming = new Engine.PlayTiming(cmd.type, cmd.state + 1, Engine.PlayTiming.Step.Action);
+                this.PushCommand(cmd.parent, nextPlayTiming);
             }
             else
             {
@@ -3682,7 +3678,7 @@ namespace BF
                 this.PushCommand(cmd.parent, action);
                 this.PushExecRules(cmd.parent);
             }
-            this.PushCommand(cmd.parent, cmd.counterTaget);
+            this.PushCommand(cmd.parent, cmd.counterTarget);
             this.PushExecRules(cmd.parent);
             // After any action the loop restarts from the turn fighter's ready step, so both
             // players are offered auto skills again.
@@ -3708,11 +3704,11 @@ namespace BF
         public Engine.PlayTimingAction.Type GetPlayTimingActionType()
         {
             Engine.PlayTiming playTiming = this.GetCurrentCommand<Engine.PlayTiming>();
-            if(playTiming == null || playTiming.counterTaget == null)
+            if(playTiming == null || playTiming.counterTarget == null)
             {
                 return Engine.PlayTimingAction.Type.NOP;
             }
-            return playTiming.counterTaget.type;
+            return playTiming.counterTarget.type;
         }
 
         /// <summary>
@@ -3844,9 +3840,6 @@ namespace BF
             public string debugInfo;
             public Engine.Command parent;
             public List<Engine.Command> children;
-            public Command()
-            {
-            }
             public Log commandLog { get; protected set; }
             /// <summary>
             /// Pre-order successor. With ignoreChildren the children are skipped, which is used
@@ -3864,10 +3857,10 @@ namespace BF
                 }
                 // Looks the command up in its parent's children to find its next sibling, which
                 // costs a scan each step.
-                int num = this.parent.children.FindIndex((Engine.Command l) => l == this);
-                if(num + 1 < this.parent.children.Count)
+                int index = this.parent.children.FindIndex(l => l == this);
+                if(index + 1 < this.parent.children.Count)
                 {
-                    return this.parent.children[num + 1];
+                    return this.parent.children[index + 1];
                 }
                 return this.parent.GetNext(true);
             }
@@ -3890,7 +3883,7 @@ namespace BF
                     this.pushFlag = true;
                     engine.PushLog(this.parent == null ? null : this.parent.commandLog, this.commandLog);
                 }
-                Engine.DebugLog("CallExec:" + base.GetType() + "(" + this.debugInfo + ") parent:" + ((this.parent == null) ? "null" : (this.parent.GetType() + "(" + this.parent.debugInfo + ")")));
+                Engine.DebugLog("CallExec:" + this.GetType() + "(" + this.debugInfo + ") parent:" + ((this.parent == null) ? "null" : (this.parent.GetType() + "(" + this.parent.debugInfo + ")")));
                 return this.Exec(engine);
             }
         }
@@ -3941,9 +3934,6 @@ namespace BF
             public List<Card> defenders;
             public bool invalidated;
             public List<Skill> doneSkills;
-            public AttackState()
-            {
-            }
         }
 
         /// <summary>
@@ -3966,11 +3956,11 @@ namespace BF
                 this.commandLog = engine.CreateLog(Log.Type.SelectSoulGuard).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, Stage.Position.Free);
                 this.commandLog.dropReason = dropReason;
                 // The prompt lists only soul cards under this card.
-                foreach(Card card2 in fighter.soul.cards)
+                foreach(Card soulCard in fighter.soul.cards)
                 {
-                    if(card2.state.soulMasterUniqueID != card.uniqueID)
+                    if(soulCard.state.soulMasterUniqueID != card.uniqueID)
                         continue;
-                    this.commandLog.AddCard(Log.FighterLog.Type.Soul, fighter.fighterID, card2, Stage.Position.Free);
+                    this.commandLog.AddCard(Log.FighterLog.Type.Soul, fighter.fighterID, soulCard, Stage.Position.Free);
                 }
             }
             public override bool Exec(Engine engine)
@@ -3995,9 +3985,9 @@ namespace BF
                 }
                 else
                 {
-                    Log rootLog2 = engine.CreateLog(Log.Type.DoSoulGuard).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, soul, Stage.Position.Free);
-                    rootLog2.soulMaster = this.card;
-                    engine.PushCommand(this, new Engine.MoveCardCommand(rootLog2, soul, Stage.Position.Drop, DropReason.SoulGuard, null, true));
+                    Log rootLog = engine.CreateLog(Log.Type.DoSoulGuard).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, soul, Stage.Position.Free);
+                    rootLog.soulMaster = this.card;
+                    engine.PushCommand(this, new Engine.MoveCardCommand(rootLog, soul, Stage.Position.Drop, DropReason.SoulGuard, null, true));
                 }
                 engine.DiscardCurrentCommand();
             }
@@ -4036,17 +4026,17 @@ namespace BF
             }
             public override bool Exec(Engine engine)
             {
-                Log log2 = null;
+                Log lastLog = null;
                 foreach(Card card in this.cards)
                 {
                     Fighter fighter = card.fighter;
-                    Stage.Position position = card.state.position;
+                    Stage.Position from = card.state.position;
                     // A card already in the target zone is skipped, except a soul card being moved
                     // under a different card.
-                    if(position == this.position)
+                    if(from == this.position)
                     {
                         // 動かない
-                        if(position == Stage.Position.Soul)
+                        if(from == Stage.Position.Soul)
                         {
                             if(this.soulMaster == null)
                             {
@@ -4056,17 +4046,17 @@ namespace BF
                             }
                             if(card.state.soulMasterUniqueID == this.soulMaster.uniqueID)
                             {
-                                Dbg.Log("[Engine] MoveCardCommand not moved(soul)." + position + " to:" + this.position);
+                                Dbg.Log("[Engine] MoveCardCommand not moved(soul)." + from + " to:" + this.position);
                                 continue;
                             }
                         }
                         else
                         {
-                            Dbg.Log("[Engine] MoveCardCommand not moved." + position + " to:" + this.position);
+                            Dbg.Log("[Engine] MoveCardCommand not moved." + from + " to:" + this.position);
                             continue;
                         }
                     }
-                    bool fromField = Stage.fieldPositions.Contains(position);
+                    bool fromField = Stage.fieldPositions.Contains(from);
                     bool toField = Stage.fieldPositions.Contains(this.position);
                     // Soul guard only applies when leaving the field. The move of that card waits
                     // for the prompt; the other cards in the list still move.
@@ -4085,9 +4075,9 @@ namespace BF
                     {
                         // Drops with the same reason share a log entry. A different reason, or any
                         // other move between them, starts a new entry.
-                        if(log2 != null && log2.type == Log.Type.DropCard && log2.dropReason == this.dropReason)
+                        if(lastLog != null && lastLog.type == Log.Type.DropCard && lastLog.dropReason == this.dropReason)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4095,55 +4085,55 @@ namespace BF
                             log.dropReason = this.dropReason;
                         }
                     }
-                    else if(this.position == Stage.Position.Hand && position != Stage.Position.Deck && position != Stage.Position.Free)
+                    else if(this.position == Stage.Position.Hand && from != Stage.Position.Deck && from != Stage.Position.Free)
                     {
-                        if(log2 != null && log2.type == Log.Type.BackToHand)
+                        if(lastLog != null && lastLog.type == Log.Type.BackToHand)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
                             log = engine.PushLog(this.commandLog, Log.Type.BackToHand);
                         }
                     }
-                    else if(this.position == Stage.Position.Hand && (position == Stage.Position.Free || position == Stage.Position.Deck))
+                    else if(this.position == Stage.Position.Hand && (from == Stage.Position.Free || from == Stage.Position.Deck))
                     {
-                        if(log2 != null && log2.type == Log.Type.DrawFromDeck)
+                        if(lastLog != null && lastLog.type == Log.Type.DrawFromDeck)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
                             log = engine.PushLog(this.commandLog, Log.Type.DrawFromDeck);
                         }
                     }
-                    else if(this.position == Stage.Position.Gauge && position == Stage.Position.Free)
+                    else if(this.position == Stage.Position.Gauge && from == Stage.Position.Free)
                     {
-                        if(log2 != null && log2.type == Log.Type.ChargeFromDeck)
+                        if(lastLog != null && lastLog.type == Log.Type.ChargeFromDeck)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
                             log = engine.PushLog(this.commandLog, Log.Type.ChargeFromDeck);
                         }
                     }
-                    else if(this.position == Stage.Position.Gauge && position == Stage.Position.Hand)
+                    else if(this.position == Stage.Position.Gauge && from == Stage.Position.Hand)
                     {
-                        if(log2 != null && log2.type == Log.Type.ChargeFromHand)
+                        if(lastLog != null && lastLog.type == Log.Type.ChargeFromHand)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
                             log = engine.PushLog(this.commandLog, Log.Type.ChargeFromHand);
                         }
                     }
-                    else if(this.position == Stage.Position.Gauge && Stage.fieldPositions.Contains(position))
+                    else if(this.position == Stage.Position.Gauge && Stage.fieldPositions.Contains(from))
                     {
-                        if(log2 != null && log2.type == Log.Type.ChargeFromField)
+                        if(lastLog != null && lastLog.type == Log.Type.ChargeFromField)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4152,9 +4142,9 @@ namespace BF
                     }
                     else if(this.position == Stage.Position.Soul)
                     {
-                        if(log2 != null && log2.type == Log.Type.SoulIn && log2.soulMaster == this.soulMaster)
+                        if(lastLog != null && lastLog.type == Log.Type.SoulIn && lastLog.soulMaster == this.soulMaster)
                         {
-                            log = log2;
+                            log = lastLog;
                         }
                         else
                         {
@@ -4162,19 +4152,19 @@ namespace BF
                             log.soulMaster = this.soulMaster;
                         }
                     }
-                    else if(Stage.monsterPositions.Contains(position) && Stage.monsterPositions.Contains(this.position))
+                    else if(Stage.monsterPositions.Contains(from) && Stage.monsterPositions.Contains(this.position))
                     {
                         log = engine.PushLog(this.commandLog, Log.Type.DoMonsterMove);
                     }
                     else
                     {
-                        Dbg.Error("[Engine] this card move not implemented from:" + position + " to:" + this.position);
+                        Dbg.Error("[Engine] this card move not implemented from:" + from + " to:" + this.position);
                         engine.state = Engine.State.Error;
                         return false;
                     }
                     // Cards drawn from the deck come in with position Free. They are added
                     // directly to the target zone instead of being moved out of a zone.
-                    if(position == Stage.Position.Free)
+                    if(from == Stage.Position.Free)
                     {
                         // 新しく出現させる
                         fighter.GetCardList(this.position).Add(card, true);
@@ -4182,7 +4172,7 @@ namespace BF
                     else
                     {
                         // 移動
-                        CardList cardList = fighter.GetCardList(position);
+                        CardList cardList = fighter.GetCardList(from);
                         bool isStand = card.state.isStand;
                         cardList.MoveTo(fighter.GetCardList(this.position), card, true);
                         if(log.type == Log.Type.DoMonsterMove)
@@ -4198,33 +4188,33 @@ namespace BF
                     {
                         // ソウルインする場合 は、ソウル送り先のカードを記録しておく
                         card.SetSoulMaster(this.soulMaster);
-                        Log log3 = null;
+                        Log soulInLog = null;
                         foreach(Card soulCard in fighter.soul.cards)
                         {
                             if(soulCard.state.soulMasterUniqueID != card.uniqueID)
                                 continue;
                             soulCard.SetSoulMaster(this.soulMaster);
-                            if(log3 == null)
+                            if(soulInLog == null)
                             {
-                                log3 = engine.PushLog(log, Log.Type.SoulIn);
-                                log3.soulMaster = this.soulMaster;
+                                soulInLog = engine.PushLog(log, Log.Type.SoulIn);
+                                soulInLog.soulMaster = this.soulMaster;
                             }
-                            log3.AddCard(Log.FighterLog.Type.Target, fighter.fighterID, soulCard, Stage.Position.Free);
+                            soulInLog.AddCard(Log.FighterLog.Type.Target, fighter.fighterID, soulCard, Stage.Position.Free);
                         }
                     }
                     // フィールドから外の場合、自分のソウルで自分を指定している仲魔達はドロップ送り
                     else if(fromField && !toField)
                     {
                         // A card leaving the field takes its souls to the drop with it.
-                        List<Card> soulMasters = fighter.soul.cards.FindAll(s => s.state.soulMasterUniqueID == card.uniqueID);
-                        if(soulMasters != null && soulMasters.Count > 0)
+                        List<Card> souls = fighter.soul.cards.FindAll(s => s.state.soulMasterUniqueID == card.uniqueID);
+                        if(souls != null && souls.Count > 0)
                         {
                             log = engine.PushLog(log, Log.Type.DropCard);
-                            foreach(Card soulCard in soulMasters)
+                            foreach(Card soulCard in souls)
                             {
                                 fighter.soul.MoveTo(fighter.drop, soulCard, true);
                             }
-                            log.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, soulMasters);
+                            log.AddCards(Log.FighterLog.Type.Target, fighter.fighterID, souls);
                         }
                     }
                     // 攻撃対象
@@ -4243,7 +4233,7 @@ namespace BF
                     {
                         engine.isPersistantSkillsDirty = true;
                     }
-                    log2 = log;
+                    lastLog = log;
                 }
                 return true;
             }
@@ -4271,28 +4261,28 @@ namespace BF
                     engine.PushLog(this.commandLog, Log.Type.AttackFailed).AddCards(Log.FighterLog.Type.Attack, engine.turnFighter.fighterID, engine.attackState.attackers).AddCards(Log.FighterLog.Type.Defence, engine.anotherFighter.fighterID, engine.attackState.defenders).attackFailedReason = attackFailedReason;
                     return true;
                 }
-                int num = engine.CalcOffense(engine.attackState.attackers);
-                int num2 = engine.CalcStrike(engine.attackState.attackers);
-                bool flag = false;
+                int offense = engine.CalcOffense(engine.attackState.attackers);
+                int strike = engine.CalcStrike(engine.attackState.attackers);
+                bool centerDestroyed = false;
                 Log log = engine.PushLog(this.commandLog, Log.Type.AttackHit).AddCards(Log.FighterLog.Type.Attack, engine.turnFighter.fighterID, engine.attackState.attackers).AddCards(Log.FighterLog.Type.Defence, engine.anotherFighter.fighterID, engine.attackState.defenders);
                 for(int i = 0 ; i < engine.attackState.defenders.Count ; i++)
                 {
                     Card card = engine.attackState.defenders[i];
-                    int num3 = engine.CalcDefense(card);
+                    int defense = engine.CalcDefense(card);
                     // A tie hits: 5000 offense against 5000 defense destroys the monster.
-                    if(num >= num3)
+                    if(offense >= defense)
                     {
                         if(engine.anotherFighter.flag.cards.Contains(card))
                         {
                             // フラッグへの攻撃は、ダメージ
-                            engine.DamageFighter(log, engine.turnFighter, engine.attackState.attackers, engine.anotherFighter, num2);
+                            engine.DamageFighter(log, engine.turnFighter, engine.attackState.attackers, engine.anotherFighter, strike);
                         }
                         else
                         {
                             if(card.state.position == Stage.Position.Center)
                             {
                                 // Only destroying a center monster opens the penetrate prompt.
-                                flag = true;
+                                centerDestroyed = true;
                             }
                             engine.PushDestroyMonster(this, null, card, engine.attackState.attackers, DropReason.Attacked);
                         }
@@ -4304,7 +4294,7 @@ namespace BF
                     }
                 }
                 engine.PushCommand(this, new Engine.UpdatePersistantSkills(engine));
-                if(flag)
+                if(centerDestroyed)
                 {
                     engine.PushCommand(this, new Engine.Penetrate());
                 }
@@ -4360,17 +4350,17 @@ namespace BF
                 {
                     engine.PushEffect(engine.currentCommand, fighter, callSkill.data.declareEffects, work, true);
                 }
-                Log log2 = engine.CreateLog(Log.Type.DoCall).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, position);
-                log2.buddy = this.buddy;
+                Log doCallLog = engine.CreateLog(Log.Type.DoCall).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, position);
+                doCallLog.buddy = this.buddy;
                 if(execSkill != null)
                 {
-                    log2.AddSkill(Log.FighterLog.Type.Skill, fighter.fighterID, execSkill);
+                    doCallLog.AddSkill(Log.FighterLog.Type.Skill, fighter.fighterID, execSkill);
                     if(playEffect > 0 && execSkill.data != null)
                     {
-                        log2.playEffect = execSkill.data.asset;
+                        doCallLog.playEffect = execSkill.data.asset;
                     }
                 }
-                this.commandLog = log2;
+                this.commandLog = doCallLog;
                 if(playTiming != null)
                 {
                     this.commandLog.SetPlayTiming(playTiming.type, playTiming.state, playTiming.step);
@@ -4388,9 +4378,9 @@ namespace BF
                 if(this.buddy)
                 {
                     // 供物
-                    Log log2 = engine.PushLog(this.commandLog, Log.Type.BuddyGift);
+                    Log giftLog = engine.PushLog(this.commandLog, Log.Type.BuddyGift);
                     this.fighter.life += Data.Instance.buddyGiftHeal;
-                    engine.PushLog(log2, Log.Type.HealFighter).AddFighterDamage(this.fighter.fighterID, Data.Instance.buddyGiftHeal);
+                    engine.PushLog(giftLog, Log.Type.HealFighter).AddFighterDamage(this.fighter.fighterID, Data.Instance.buddyGiftHeal);
                 }
                 if(this.card.type == Data.Card.Type.SpecialMonster)
                 {
@@ -4478,9 +4468,6 @@ namespace BF
         private class CounterAttack : Engine.Command
         {
             private List<Card> targets;
-            public CounterAttack()
-            {
-            }
             public void Launch(Engine engine, Skill skill, Card target)
             {
                 Card owner = skill.owner;
@@ -4492,19 +4479,19 @@ namespace BF
                 // immunity on the target stops it.
                 if(owner.param.offense >= target.param.defense)
                 {
-                    bool flag = true;
+                    bool destroyable = true;
                     if(target.skills != null)
                     {
                         foreach(Skill a in target.skills)
                         {
                             if(a.boost.disableDestroyByCardEffect)
                             {
-                                flag = false;
+                                destroyable = false;
                                 break;
                             }
                         }
                     }
-                    if(flag)
+                    if(destroyable)
                     {
                         engine.PushDestroyMonster(this, log, target, new List<Card>
                         {
@@ -4544,11 +4531,11 @@ namespace BF
                     return true;
                 }
                 Log log = null;
-                foreach(Card card2 in engine.attackState.defenders)
+                foreach(Card defender in engine.attackState.defenders)
                 {
-                    if(card2.skills == null || !Stage.defenderPositions.Contains(card2.state.position))
+                    if(defender.skills == null || !Stage.defenderPositions.Contains(defender.state.position))
                         continue;
-                    foreach(Skill skill in card2.skills)
+                    foreach(Skill skill in defender.skills)
                     {
                         if(skill.data == null || !skill.isValid || skill.data.type != Data.Skill.Type.CounterAttack)
                         {
@@ -4561,12 +4548,12 @@ namespace BF
                         if(log == null)
                         {
                             log = engine.PushLog(this.commandLog, Log.Type.SelectCounterAttack);
-                            foreach(Card card3 in this.targets)
+                            foreach(Card target in this.targets)
                             {
-                                log.AddCard(Log.FighterLog.Type.Attack, card3.fighter.fighterID, card3, Stage.Position.Free);
+                                log.AddCard(Log.FighterLog.Type.Attack, target.fighter.fighterID, target, Stage.Position.Free);
                             }
                         }
-                        log.AddSkill(Log.FighterLog.Type.Target, card2.fighter.fighterID, skill);
+                        log.AddSkill(Log.FighterLog.Type.Target, defender.fighter.fighterID, skill);
                     }
                 }
                 // Pauses only when some unused counterattack skill was offered.
@@ -4606,9 +4593,6 @@ namespace BF
                 public Card card;
                 public Stage.Position position;
                 public bool buddy;
-                public Selected()
-                {
-                }
             }
         }
 
@@ -4680,18 +4664,18 @@ namespace BF
                 }
                 foreach(Engine.SelectTargetAction action in this.selectTargetActions)
                 {
-                    int num = (action.selected == null) ? 0 : action.selected.Count;
+                    int selectedNum = (action.selected == null) ? 0 : action.selected.Count;
                     bool ok = false;
                     switch(action.numType)
                     {
                         case Engine.SelectTargetAction.NumType.Equal:
-                            ok = num == action.num;
+                            ok = selectedNum == action.num;
                             break;
                         case Engine.SelectTargetAction.NumType.GreaterEqual:
-                            ok = num >= action.num;
+                            ok = selectedNum >= action.num;
                             break;
                         case Engine.SelectTargetAction.NumType.LessEqual:
-                            ok = num <= action.num;
+                            ok = selectedNum <= action.num;
                             break;
                     }
                     // A wrong count discards every pending selection. Effects that need them then
@@ -4772,13 +4756,13 @@ namespace BF
                 {
                     engine.PushEffect(engine.currentCommand, fighter, equipSkill.data.declareEffects, work, true);
                 }
-                Log log2 = engine.CreateLog(Log.Type.DoEquip).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, Stage.Position.Free);
-                log2.buddy = this.buddy;
+                Log doEquipLog = engine.CreateLog(Log.Type.DoEquip).AddCard(Log.FighterLog.Type.Target, fighter.fighterID, card, Stage.Position.Free);
+                doEquipLog.buddy = this.buddy;
                 if(execSkill != null)
                 {
-                    log2.AddSkill(Log.FighterLog.Type.Skill, fighter.fighterID, execSkill);
+                    doEquipLog.AddSkill(Log.FighterLog.Type.Skill, fighter.fighterID, execSkill);
                 }
-                this.commandLog = log2;
+                this.commandLog = doEquipLog;
                 if(playTiming != null)
                 {
                     this.commandLog.SetPlayTiming(playTiming.type, playTiming.state, playTiming.step);
@@ -5124,9 +5108,6 @@ namespace BF
         /// </summary>
         private class UpdatePersistantSkills_Boost : Engine.Command
         {
-            public UpdatePersistantSkills_Boost()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 foreach(Fighter fighter in engine.fighters)
@@ -5240,9 +5221,6 @@ namespace BF
         /// </summary>
         private class UpdatePersistantSkills_ApplyBoost : Engine.Command
         {
-            public UpdatePersistantSkills_ApplyBoost()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 // Cleared first, so changes made later set the flag again.
@@ -5254,7 +5232,7 @@ namespace BF
                     foreach(Card card in fighter.GetFieldCards())
                     {
                         SBoostParam newParam = card.GetData().param;
-                        bool skillCanged = false;
+                        bool skillChanged = false;
                         List<Skill> doneSkills = null;
                         if(card.skills != null)
                         {
@@ -5269,7 +5247,7 @@ namespace BF
                                     if(doneSkills == null) doneSkills = new List<Skill>();
                                     doneSkills.Add(skill);
                                 }
-                                skillCanged |= skill.enchant.isNew;
+                                skillChanged |= skill.enchant.isNew;
                                 skill.enchant.isNew = false;
                                 // Boosts add up. For example base 3000 + 1000 + 2000 = 6000.
                                 newParam.offense += skill.boost.offense;
@@ -5279,7 +5257,7 @@ namespace BF
                                 newParam.disableDestroyByCardEffect |= skill.boost.disableDestroyByCardEffect;
                             }
                         }
-                        if(skillCanged || card.removedSkillNum > 0 || !newParam.Equals(card.param))
+                        if(skillChanged || card.removedSkillNum > 0 || !newParam.Equals(card.param))
                         {
                             if(log == null)
                             {
@@ -5311,9 +5289,6 @@ namespace BF
             public Card card;
             public Stage.Position position;
             public Skill execSkill;
-            public EvokeEvent()
-            {
-            }
         }
 
         /// <summary>
@@ -5322,9 +5297,6 @@ namespace BF
         /// </summary>
         private class CheckFightEnd : Engine.Command
         {
-            public CheckFightEnd()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 engine.state = Engine.State.ExecRules;
@@ -5469,8 +5441,8 @@ namespace BF
                 foreach(Fighter fighter in engine.fighters)
                 {
                     int limit = fighter.monsterSizeLimit;
-                    int num = engine.CalcMonsterSize(fighter, null, null);
-                    if(num <= limit)
+                    int size = engine.CalcMonsterSize(fighter, null, null);
+                    if(size <= limit)
                     {
                         continue;
                     }
@@ -5639,9 +5611,6 @@ namespace BF
         /// </summary>
         private class MultiAttack : Engine.Command
         {
-            public MultiAttack()
-            {
-            }
             public void Launch(Engine engine, Skill skill)
             {
                 Card owner = skill.owner;
@@ -5672,10 +5641,10 @@ namespace BF
                         List<Fighter.TurnState.UsedSkill> usedSkills = f.turnState.usedSkills;
                         if(usedSkills != null)
                         {
-                            Fighter.TurnState.UsedSkill find = usedSkills.Find(u => u.skill == skill);
+                            Fighter.TurnState.UsedSkill used = usedSkills.Find(u => u.skill == skill);
                             // intParams[0] is the total number of attacks. For example 3 allows 2
                             // extra attacks, so the skill stops once used 2 times.
-                            if(find != null && find.count >= skill.data.intParams[0] - 1) // このターンの使用回数が上限に達している
+                            if(used != null && used.count >= skill.data.intParams[0] - 1) // このターンの使用回数が上限に達している
                             {
                                 continue;
                             }
@@ -5697,9 +5666,6 @@ namespace BF
         /// </summary>
         private class Penetrate : Engine.Command
         {
-            public Penetrate()
-            {
-            }
             public void Launch(Engine engine, Skill skill)
             {
                 Card owner = skill.owner;
@@ -5821,10 +5787,10 @@ namespace BF
             public Engine.PlayTiming.Type type { get; private set; }
             public Engine.PlayTiming.State state { get; private set; }
             public Engine.PlayTiming.Step step { get; private set; }
-            public Engine.PlayTimingAction counterTaget { get; private set; }
+            public Engine.PlayTimingAction counterTarget { get; private set; }
             public void SetCounterTarget(Engine.PlayTimingAction action)
             {
-                this.counterTaget = action;
+                this.counterTarget = action;
             }
             public override bool Exec(Engine engine)
             {
@@ -5867,11 +5833,11 @@ namespace BF
                         {
                             case Engine.PlayTiming.State.TurnFighterReadySkill:
                             case Engine.PlayTiming.State.TurnFighterAction:
-                                engine.PushLog(this.commandLog, Log.Type.SelectCounter).AddFighterID(Log.FighterLog.Type.Target, engine.anotherFighterID).SetAction(this.counterTaget).SetPlayTiming(this.type, this.state, this.step);
+                                engine.PushLog(this.commandLog, Log.Type.SelectCounter).AddFighterID(Log.FighterLog.Type.Target, engine.anotherFighterID).SetAction(this.counterTarget).SetPlayTiming(this.type, this.state, this.step);
                                 break;
                             case Engine.PlayTiming.State.AnotherFighterReadySkill:
                             case Engine.PlayTiming.State.AnotherFighterAction:
-                                engine.PushLog(this.commandLog, Log.Type.SelectCounter).AddFighterID(Log.FighterLog.Type.Target, engine.turnFighterID).SetAction(this.counterTaget).SetPlayTiming(this.type, this.state, this.step);
+                                engine.PushLog(this.commandLog, Log.Type.SelectCounter).AddFighterID(Log.FighterLog.Type.Target, engine.turnFighterID).SetAction(this.counterTarget).SetPlayTiming(this.type, this.state, this.step);
                                 break;
                         }
                         break;
@@ -5887,9 +5853,6 @@ namespace BF
         /// </summary>
         private class StartPhase : Engine.Command
         {
-            public StartPhase()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 engine.turnID++;
@@ -5899,13 +5862,7 @@ namespace BF
                 engine.nextFighter = engine.anotherFighter;
                 engine.turnFighter.turnState.Reset();
                 engine.PushLog(Log.Type.StartTurn).SetTurnID(engine.turnID).AddFighterID(Log.FighterLog.Type.Target, engine.turnFighter.fighterID);
-                Engine.DebugLog(string.Concat(new object[]
-                {
-                    "turnFighter:",
-                    engine.turnFighterID,
-                    " another:",
-                    engine.anotherFighterID
-                }));
+                Engine.DebugLog("turnFighter:" + engine.turnFighterID + " another:" + engine.anotherFighterID);
                 engine.phase = Engine.Phase.Start;
                 engine.PushLog(Log.Type.StartPhase);
                 engine.CreateEvokeEvent(Data.Skill.EvokeEvent.TurnStart, null, null, Stage.Position.Free, null);
@@ -5920,9 +5877,6 @@ namespace BF
         /// </summary>
         private class StartPhaseStand : Engine.Command
         {
-            public StartPhaseStand()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 Log log = engine.PushLog(this.commandLog, Log.Type.StandUpAll).AddFighterID(Log.FighterLog.Type.Target, engine.turnFighter.fighterID);
@@ -5938,9 +5892,6 @@ namespace BF
 
         private class StartPhaseDraw : Engine.Command
         {
-            public StartPhaseDraw()
-            {
-            }
             public override bool Exec(Engine engine)
             {
                 engine.DrawFromDeck(null, engine.turnFighter, 1);
