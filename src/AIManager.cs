@@ -89,70 +89,70 @@ public class AIManager : MonoBehaviour {
             return;
         }
 
-        // Counts distinct dataIDs in hand. For example, hand IDs {5, 5, 7, 9} give num = 3.
-        int num = 0;
+        // Counts distinct dataIDs in hand. For example, hand IDs {5, 5, 7, 9} give distinctIDs = 3.
+        int distinctIDs = 0;
         for (int i = 0; i < handCards.Count; i++) {
-            bool point = true;
+            bool firstOfID = true;
             int dataID = handCards[i].dataID;
             for (int j = 0; j < i; j++) {
                 if (dataID == handCards[j].dataID) {
-                    point = false;
+                    firstOfID = false;
                     break;
                 }
             }
-            if (point) {
-                num++;
+            if (firstOfID) {
+                distinctIDs++;
             }
         }
-        bool flag = false;
-        bool flag2 = false;
-        // flag2 is set when any of my monster positions holds a card.
+        bool noCallableCard = false;
+        bool hasFieldMonster = false;
+        // hasFieldMonster is set when any of my monster positions holds a card.
         foreach (Stage.Position pos in Stage.monsterPositions) {
             if (me.GetCardList(pos).Count > 0) {
-                flag2 = true;
+                hasFieldMonster = true;
                 break;
             }
         }
-        // With an empty field, num3 keeps the first hand card that can be called so it is never
-        // charged away. If none can be called, flag is set and the random skip below is not
-        // allowed.
-        int num3 = -1;
-        if (!flag2) {
+        // With an empty field, firstCallableID keeps the first hand card that can be called so it
+        // is never charged away. If none can be called, noCallableCard is set and the random skip
+        // below is not allowed.
+        int firstCallableID = -1;
+        if (!hasFieldMonster) {
             foreach (Card card in handCards) {
                 if (engine.CanCall(me, card, false, Stage.Position.Free, ExecType.MainPhaseAction, true) == null) {
-                    num3 = card.uniqueID;
+                    firstCallableID = card.uniqueID;
                     break;
                 }
             }
-            if (num3 < 0) {
-                flag = true;
+            if (firstCallableID < 0) {
+                noCallableCard = true;
             }
         }
-        if (!flag) {
+        if (!noCallableCard) {
             // When the hand has at least 3 distinct cards there is a small random chance of not
             // charging at all; the chance depends on engine.rnd.Exec's range.
-            if (num >= 3 && engine.rnd.Exec(0, 10) <= 0) {
+            if (distinctIDs >= 3 && engine.rnd.Exec(0, 10) <= 0) {
                 engine.ChargeAndDraw(null);
                 return;
             }
         }
 
-        int[] array = new int[handCards.Count];
-        int[] array2 = new int[handCards.Count];
+        int[] points = new int[handCards.Count];
+        int[] weights = new int[handCards.Count];
         int maxValue = 0;
         int minValue = 0;
 
         for (int k = 0; k < handCards.Count; k++) {
-            array[k] = this.CalcCardPoint(handCards[k].uniqueID);
-            maxValue = k == 0 ? array[k] : Mathf.Max(array[k], maxValue);
-            minValue = k == 0 ? array[k] : Mathf.Min(array[k], minValue);
+            points[k] = this.CalcCardPoint(handCards[k].uniqueID);
+            maxValue = k == 0 ? points[k] : Mathf.Max(points[k], maxValue);
+            minValue = k == 0 ? points[k] : Mathf.Min(points[k], minValue);
             // The protected callable card gets weight 0 so RandomSelect can never pick it.
-            array2[k] = ((handCards[k].uniqueID == num3) ? 0 : 1);
+            weights[k] = ((handCards[k].uniqueID == firstCallableID) ? 0 : 1);
         }
         // reverse = true favours low-scoring cards, so the weakest cards are charged most often. A
         // result of -1, when every weight is 0, means no charge.
-        int num2 = this.RandomSelect(array, maxValue, minValue, array2, true);
-        engine.ChargeAndDraw(num2 < 0 ? null : handCards[num2]);
+        int chargeIndex = this.RandomSelect(points, maxValue, minValue, weights, true);
+        engine.ChargeAndDraw(chargeIndex < 0 ? null : handCards[chargeIndex]);
     }
 
     /// <summary>
@@ -162,43 +162,43 @@ public class AIManager : MonoBehaviour {
     /// gives {31, 11}. Returns -1 when the total weight is 0 or below.
     /// </summary>
     private int RandomSelect(int[] points, int pointMax, int pointMin, int[] selectables, bool reverse) {
-        int num = 0;
+        int total = 0;
         for (int i = 0; i < points.Length; i++) {
-            int num2 = 0;
+            int weight = 0;
             if (reverse) {
                 // Points outside [pointMin, pointMax] can give weights of 0 or below. Callers
                 // therefore pass the real min and max of the scored entries.
-                num2 = pointMax - (points[i] - pointMin) + 1;
+                weight = pointMax - (points[i] - pointMin) + 1;
             }
             else {
-                num2 = points[i] - pointMin + 1;
+                weight = points[i] - pointMin + 1;
             }
             if (selectables != null) {
-                num2 *= selectables[i];
+                weight *= selectables[i];
             }
-            num += num2;
+            total += weight;
         }
-        if (num <= 0) {
+        if (total <= 0) {
             return -1;
         }
         // Draws a value used as a cumulative offset below. This assumes engine.rnd.Exec returns a
         // value below the total; otherwise the walk runs off the end and returns -1.
-        int num3 = this.engine.rnd.Exec(0, num);
+        int offset = this.engine.rnd.Exec(0, total);
         for (int j = 0; j < points.Length; j++) {
-            int num4 = 0;
+            int weight = 0;
             if (reverse) {
-                num4 = pointMax - (points[j] - pointMin) + 1;
+                weight = pointMax - (points[j] - pointMin) + 1;
             }
             else {
-                num4 = points[j] - pointMin + 1;
+                weight = points[j] - pointMin + 1;
             }
             if (selectables != null) {
-                num4 *= selectables[j];
+                weight *= selectables[j];
             }
-            if (num3 < num4) {
+            if (offset < weight) {
                 return j;
             }
-            num3 -= num4;
+            offset -= weight;
         }
         return -1;
     }
@@ -209,32 +209,32 @@ public class AIManager : MonoBehaviour {
     /// scores 0.
     /// </summary>
     private int CheckCost(Card card, BF.Data.Card.Cost.Type type) {
-        int num = 0;
+        int point = 0;
         BF.Data.Card.Cost cost = card.GetCost(type);
         if (cost == null || cost.data == null || cost.data.effects == null) {
-            return num;
+            return point;
         }
 
         foreach (Effect effect in cost.data.effects) {
             switch (effect.type) {
             case Effect.Type.SelectPayGaugesN: {
-                    int num2 = effect.intParam - this.me.gauge.Count;
-                    if (num2 > 0) {
-                        num -= num2 * 500;
+                    int shortage = effect.intParam - this.me.gauge.Count;
+                    if (shortage > 0) {
+                        point -= shortage * 500;
                     }
                     break;
                 }
             case Effect.Type.FighterLifeGreaterEqualN: {
-                    int num3 = effect.intParam - this.me.life;
-                    if (num3 > 0) {
-                        num -= num3 * 500;
+                    int shortage = effect.intParam - this.me.life;
+                    if (shortage > 0) {
+                        point -= shortage * 500;
                     }
                     break;
                 }
             case Effect.Type.SoulInFromDeckN: {
-                    int num4 = effect.intParam - this.me.deck.Count;
-                    if (num4 > 0) {
-                        num -= num4 * 500;
+                    int shortage = effect.intParam - this.me.deck.Count;
+                    if (shortage > 0) {
+                        point -= shortage * 500;
                     }
                     break;
                 }
@@ -242,7 +242,7 @@ public class AIManager : MonoBehaviour {
                 break;
             }
         }
-        return num;
+        return point;
     }
 
     /// <summary>
@@ -252,45 +252,45 @@ public class AIManager : MonoBehaviour {
     /// types other than Monster and Special score 0.
     /// </summary>
     private int CalcCardPoint(int uniqueID) {
-        bool flag = this.me.center.Count <= 0;
-        bool flag2 = this.engine.GetFighter(this.me.anotherFighterID).center.Count <= 0;
-        int num = 0;
+        bool myCenterEmpty = this.me.center.Count <= 0;
+        bool enemyCenterEmpty = this.engine.GetFighter(this.me.anotherFighterID).center.Count <= 0;
+        int point = 0;
         Card card = this.engine.GetCard(uniqueID);
         switch (card.type) {
         case BF.Data.Card.Type.Monster: {
-                if (!flag) {
-                    num += card.param.offense * 4;
+                if (!myCenterEmpty) {
+                    point += card.param.offense * 4;
                 }
                 else {
-                    num += card.param.offense;
+                    point += card.param.offense;
                 }
-                if (flag) {
-                    num += card.param.defense * 4;
-                }
-                else {
-                    num += card.param.defense;
-                }
-                if (flag2) {
-                    num += card.param.strike * 1000;
+                if (myCenterEmpty) {
+                    point += card.param.defense * 4;
                 }
                 else {
-                    num += card.param.strike * 500;
+                    point += card.param.defense;
+                }
+                if (enemyCenterEmpty) {
+                    point += card.param.strike * 1000;
+                }
+                else {
+                    point += card.param.strike * 500;
                 }
                 int size = card.param.size;
-                num -= size * 500;
-                num += this.CheckCost(card, BF.Data.Card.Cost.Type.Call);
+                point -= size * 500;
+                point += this.CheckCost(card, BF.Data.Card.Cost.Type.Call);
                 break;
             }
         case BF.Data.Card.Type.Special:
-            num += card.param.offense;
-            num += card.param.strike * 500;
-            num += this.CheckCost(card, BF.Data.Card.Cost.Type.Cast);
+            point += card.param.offense;
+            point += card.param.strike * 500;
+            point += this.CheckCost(card, BF.Data.Card.Cost.Type.Cast);
             break;
 
         default:
             break;
         }
-        return num;
+        return point;
     }
 
     /// <summary>
@@ -302,39 +302,39 @@ public class AIManager : MonoBehaviour {
         if (cost <= 0 || selectables == null) {
             return null;
         }
-        List<Engine.SelectTargetAction.Selected> list = new List<Engine.SelectTargetAction.Selected>();
-        List<Card> list2 = selectables.FindAll((Card c) => c.fighter != me);
+        List<Engine.SelectTargetAction.Selected> result = new List<Engine.SelectTargetAction.Selected>();
+        List<Card> enemyCards = selectables.FindAll((Card c) => c.fighter != me);
         while (cost > 0) {
-            if (list2 == null || list2.Count <= 0) {
+            if (enemyCards == null || enemyCards.Count <= 0) {
                 break;
             }
-            Card card = list2[0];
-            list2.RemoveAt(0);
+            Card card = enemyCards[0];
+            enemyCards.RemoveAt(0);
             if (card == null) {
                 break;
             }
 
             Engine.SelectTargetAction.Selected selected = new Engine.SelectTargetAction.Selected();
             selected.card = card;
-            list.Add(selected);
+            result.Add(selected);
             cost--;
         }
-        List<Card> list3 = selectables.FindAll((Card c) => c.fighter == this.me);
+        List<Card> myCards = selectables.FindAll((Card c) => c.fighter == this.me);
         while (cost > 0) {
-            if (list3 == null || list3.Count <= 0) {
+            if (myCards == null || myCards.Count <= 0) {
                 break;
             }
-            Card card2 = list3[0];
-            list3.RemoveAt(0);
-            if (card2 == null) {
+            Card card = myCards[0];
+            myCards.RemoveAt(0);
+            if (card == null) {
                 break;
             }
-            Engine.SelectTargetAction.Selected selected2 = new Engine.SelectTargetAction.Selected();
-            selected2.card = card2;
-            list.Add(selected2);
+            Engine.SelectTargetAction.Selected selected = new Engine.SelectTargetAction.Selected();
+            selected.card = card;
+            result.Add(selected);
             cost--;
         }
-        return list;
+        return result;
     }
 
     /// <summary>
@@ -535,15 +535,15 @@ public class AIManager : MonoBehaviour {
             case BF.Data.Skill.Usage.CounterCast:
                 if (this.engine.CanCast(this.me, evokedSkill) == null) {
                     BF.Engine.CancelType type;
-                    BF.Engine.EffectWork work2 = this.CreatePayCostsWork(evokedSkill.card, BF.Data.Card.Cost.Type.Cast, out type);
+                    BF.Engine.EffectWork costWork = this.CreatePayCostsWork(evokedSkill.card, BF.Data.Card.Cost.Type.Cast, out type);
                     if (type != BF.Engine.CancelType.NOP) {
                         break;
                     }
-                    BF.Engine.EffectWork work = CreateSkillWork(evokedSkill, out type);
+                    BF.Engine.EffectWork skillWork = CreateSkillWork(evokedSkill, out type);
                     if (type != BF.Engine.CancelType.NOP) {
                         break;
                     }
-                    this.engine.Cast(this.me, evokedSkill, work2, work);
+                    this.engine.Cast(this.me, evokedSkill, costWork, skillWork);
                     return true;
                 }
                 break;
@@ -571,9 +571,9 @@ public class AIManager : MonoBehaviour {
     /// cards are ranked by a score.
     /// </summary>
     private void SelectTargetCards(BF.Engine.SelectTargetAction action, BF.Engine.EffectWork work) {
-        int num = action.num;
+        int selectNum = action.num;
         // The number of picks never exceeds the number of selectable cards.
-        num = Mathf.Min(num, action.selectableCards.Count);
+        selectNum = Mathf.Min(selectNum, action.selectableCards.Count);
         int plus = 0;
         if (work.skill != null && work.skill.data != null) {
             foreach (Effect effect in work.skill.data.resolveEffects) {
@@ -607,48 +607,47 @@ public class AIManager : MonoBehaviour {
 
         if (plus == 0) {
             // 足し引き無し
-            List<Card> list = new List<Card>();
-            list.AddRange(action.selectableCards);
-            for (int j = 0; j < num; j++) {
-                if (list.Count <= 0) {
+            List<Card> candidates = new List<Card>();
+            candidates.AddRange(action.selectableCards);
+            for (int j = 0; j < selectNum; j++) {
+                if (candidates.Count <= 0) {
                     break;
                 }
                 Stage.Position position = Stage.Position.Free;
-                bool flag = false;
-                Engine.SelectTargetAction.Type type2 = action.type;
+                bool noPosition = false;
                 // Call actions need an empty monster position of mine. Every pick in this loop
                 // gets the same first empty position, since the field does not change until the
                 // engine resolves. With no empty position, nothing more is selected.
-                if (type2 == Engine.SelectTargetAction.Type.CallCardsAndPositions) {
-                    foreach (Stage.Position position2 in Stage.monsterPositions) {
-                        if (me.GetCardList(position2).Count <= 0) {
-                            position = position2;
+                if (action.type == Engine.SelectTargetAction.Type.CallCardsAndPositions) {
+                    foreach (Stage.Position monsterPosition in Stage.monsterPositions) {
+                        if (me.GetCardList(monsterPosition).Count <= 0) {
+                            position = monsterPosition;
                             break;
                         }
                     }
                     if (position == Stage.Position.Free) {
-                        flag = true;
+                        noPosition = true;
                     }
                 }
-                if (flag) {
+                if (noPosition) {
                     break;
                 }
-                Engine.SelectTargetAction.Selected item = new Engine.SelectTargetAction.Selected();
+                Engine.SelectTargetAction.Selected selected = new Engine.SelectTargetAction.Selected();
                 // This uses UnityEngine.Random rather than engine.rnd, so this choice does not
                 // come from the engine's random stream.
-                int index = UnityEngine.Random.Range(0, list.Count);
-                item.card = list[index];
-                item.position = position;
+                int index = UnityEngine.Random.Range(0, candidates.Count);
+                selected.card = candidates[index];
+                selected.position = position;
                 // The buddy flag is set only if no buddy call has been made yet and the card is my
                 // own buddy monster.
-                item.buddy = !this.me.buddyCallDone && item.card.fighter.fighterID == this.me.fighterID && item.card.isBuddyMonster;
-                action.selected.Add(item);
-                list.RemoveAt(index);
+                selected.buddy = !this.me.buddyCallDone && selected.card.fighter.fighterID == this.me.fighterID && selected.card.isBuddyMonster;
+                action.selected.Add(selected);
+                candidates.RemoveAt(index);
             }
         }
         else {
             // 足し引きある
-            List<SelectableCard> list = new List<SelectableCard>(action.selectableCards.Count);
+            List<SelectableCard> ranked = new List<SelectableCard>(action.selectableCards.Count);
 
             for (int k = 0; k < action.selectableCards.Count; k++) {
                 Card card = action.selectableCards[k];
@@ -666,40 +665,39 @@ public class AIManager : MonoBehaviour {
                     selectableCard.point *= -1;
                 }
                 selectableCard.point *= plus;
-                list.Add(selectableCard);
+                ranked.Add(selectableCard);
             }
 
             // Sorts by descending score. The subtraction assumes scores stay far below the int
             // limits.
-            list.Sort((SelectableCard a, SelectableCard b) => {
+            ranked.Sort((SelectableCard a, SelectableCard b) => {
                 return b.point - a.point;
             });
-            for (int l = 0; l < num; l++) {
-                if (l >= list.Count) {
+            for (int l = 0; l < selectNum; l++) {
+                if (l >= ranked.Count) {
                     break;
                 }
-                Stage.Position position3 = Stage.Position.Free;
-                bool flag2 = false;
-                Engine.SelectTargetAction.Type type3 = action.type;
-                if (type3 == Engine.SelectTargetAction.Type.CallCardsAndPositions) {
-                    foreach (Stage.Position position4 in Stage.monsterPositions) {
-                        if (me.GetCardList(position4).Count <= 0) {
-                            position3 = position4;
+                Stage.Position position = Stage.Position.Free;
+                bool noPosition = false;
+                if (action.type == Engine.SelectTargetAction.Type.CallCardsAndPositions) {
+                    foreach (Stage.Position monsterPosition in Stage.monsterPositions) {
+                        if (me.GetCardList(monsterPosition).Count <= 0) {
+                            position = monsterPosition;
                             break;
                         }
                     }
-                    if (position3 == Stage.Position.Free) {
-                        flag2 = true;
+                    if (position == Stage.Position.Free) {
+                        noPosition = true;
                     }
                 }
-                if (flag2) {
+                if (noPosition) {
                     break;
                 }
-                Engine.SelectTargetAction.Selected item2 = new Engine.SelectTargetAction.Selected();
-                item2.card = list[l].card;
-                item2.position = position3;
-                item2.buddy = !this.me.buddyCallDone && item2.card.fighter.fighterID == this.me.fighterID && item2.card.isBuddyMonster;
-                action.selected.Add(item2);
+                Engine.SelectTargetAction.Selected selected = new Engine.SelectTargetAction.Selected();
+                selected.card = ranked[l].card;
+                selected.position = position;
+                selected.buddy = !this.me.buddyCallDone && selected.card.fighter.fighterID == this.me.fighterID && selected.card.isBuddyMonster;
+                action.selected.Add(selected);
             }
         }
     }
@@ -836,51 +834,51 @@ public class AIManager : MonoBehaviour {
             Dbg.Error("DefaultAI!");
         }
 
-        BF.Fighter fighter = this.engine.GetFighter(this.me.anotherFighterID);
+        BF.Fighter enemy = this.engine.GetFighter(this.me.anotherFighterID);
         List<Card> handCards = this.me.hand.cards;
-        int[] array = new int[handCards.Count];
-        int num = 0;
-        int num2 = 0;
+        int[] points = new int[handCards.Count];
+        int maxPoint = 0;
+        int minPoint = 0;
 
         for (int i = 0; i < handCards.Count; i++) {
-            array[i] = this.CalcCardPoint(handCards[i].uniqueID);
-            num = (i == 0) ? array[i] : Mathf.Max(array[i], num);
-            num2 = (i == 0) ? array[i] : Mathf.Min(array[i], num2);
+            points[i] = this.CalcCardPoint(handCards[i].uniqueID);
+            maxPoint = (i == 0) ? points[i] : Mathf.Max(points[i], maxPoint);
+            minPoint = (i == 0) ? points[i] : Mathf.Min(points[i], minPoint);
         }
-        int num3 = 0;
-        List<Card> list2 = new List<Card>();
+        int sizeSum = 0;
+        List<Card> myMonsters = new List<Card>();
 
-        foreach (Stage.Position card in Stage.monsterPositions) {
-            foreach (Card card2 in this.me.GetCardList(card).cards) {
-                list2.Add(card2);
-                num3 += card2.param.size;
+        foreach (Stage.Position position in Stage.monsterPositions) {
+            foreach (Card monster in this.me.GetCardList(position).cards) {
+                myMonsters.Add(monster);
+                sizeSum += monster.param.size;
             }
         }
-        int num4 = this.engine.CalcOffense(list2);
-        Card card3 = (!(fighter.center.Count <= 0)) ? fighter.center.cards[0] : null;
-        int num5 = (card3 == null) ? 0 : card3.param.defense;
-        if (num3 >= me.monsterSizeLimit && card3 != null && num5 > num4) {
+        int offense = this.engine.CalcOffense(myMonsters);
+        Card enemyCenter = (enemy.center.Count > 0) ? enemy.center.cards[0] : null;
+        int centerDefense = (enemyCenter == null) ? 0 : enemyCenter.param.defense;
+        if (sizeSum >= me.monsterSizeLimit && enemyCenter != null && centerDefense > offense) {
             foreach (Stage.Position current in Stage.monsterPositions) {
                 if (this.me.GetCardList(current).Count <= 0) {
                     continue;
                 }
-                Card card4 = this.me.GetCardList(current).cards[0];
-                foreach (Card card5 in handCards) {
+                Card occupant = this.me.GetCardList(current).cards[0];
+                foreach (Card handCard in handCards) {
                     // Only hand cards with more offense or less size than the current occupant are
                     // worth the swap.
-                    if (card5.param.offense <= card4.param.offense && card5.param.size >= card4.param.size) {
+                    if (handCard.param.offense <= occupant.param.offense && handCard.param.size >= occupant.param.size) {
                         continue;
                     }
-                    BF.CardSelectNG cardSelectNG = this.engine.CanCall(this.me, card5, false, this.engine.GetCurrentExecType(), current, true);
+                    BF.CardSelectNG cardSelectNG = this.engine.CanCall(this.me, handCard, false, this.engine.GetCurrentExecType(), current, true);
                     // The one acceptable refusal is the single non-fatal reason
                     // AlreadyCalledToPosition, which means calling over the occupant is allowed.
                     // The cancel results of the cost and call work are not checked here.
                     if (cardSelectNG != null && !cardSelectNG.IsFatal() && cardSelectNG.results.Count == 1) {
                         if (cardSelectNG.results[0].result == BF.CardSelectNG.Result.AlreadyCalledToPosition) {
-                            BF.Engine.CancelType type2;
-                            BF.Engine.EffectWork work = this.CreatePayCostsWork(card5, BF.Data.Card.Cost.Type.Call, out type2);
-                            BF.Engine.EffectWork work2 = this.CreateCallWork(card5, out type2);
-                            this.engine.Call(this.me, card5, false, current, work, work2);
+                            BF.Engine.CancelType type;
+                            BF.Engine.EffectWork costWork = this.CreatePayCostsWork(handCard, BF.Data.Card.Cost.Type.Call, out type);
+                            BF.Engine.EffectWork callWork = this.CreateCallWork(handCard, out type);
+                            this.engine.Call(this.me, handCard, false, current, costWork, callWork);
                             return;
                         }
                     }
@@ -889,19 +887,19 @@ public class AIManager : MonoBehaviour {
         }
         // Only the first empty position is tried with a pick. If no hand card can be called there,
         // the next empty position is tried with a fresh mask.
-        int[] array2 = new int[handCards.Count];
+        int[] callables = new int[handCards.Count];
         foreach (Stage.Position pos in Stage.monsterPositions) {
             if (this.me.GetCardList(pos).Count <= 0) {
                 for (int j = 0; j < handCards.Count; j++) {
-                    array2[j] = ((this.engine.CanCall(this.me, handCards[j], false, this.engine.GetCurrentExecType(), pos, true) == null) ? 1 : 0);
+                    callables[j] = ((this.engine.CanCall(this.me, handCards[j], false, this.engine.GetCurrentExecType(), pos, true) == null) ? 1 : 0);
                 }
-                int num6 = this.RandomSelect(array, num, num2, array2, false);
-                if (num6 >= 0) {
-                    Card card6 = handCards[num6];
+                int index = this.RandomSelect(points, maxPoint, minPoint, callables, false);
+                if (index >= 0) {
+                    Card callCard = handCards[index];
                     BF.Engine.CancelType type;
-                    BF.Engine.EffectWork work3 = this.CreatePayCostsWork(card6, BF.Data.Card.Cost.Type.Call, out type);
-                    BF.Engine.EffectWork work4 = this.CreateCallWork(card6, out type);
-                    this.engine.Call(this.me, handCards[num6], false, pos, work3, work4);
+                    BF.Engine.EffectWork costWork = this.CreatePayCostsWork(callCard, BF.Data.Card.Cost.Type.Call, out type);
+                    BF.Engine.EffectWork callWork = this.CreateCallWork(callCard, out type);
+                    this.engine.Call(this.me, handCards[index], false, pos, costWork, callWork);
                     return;
                 }
             }
@@ -914,7 +912,7 @@ public class AIManager : MonoBehaviour {
 
     /// <summary>
     /// Drops every other monster on my field that has a size above 0, leaving the new call as the
-    /// only sized monster. num and targetSize do not affect the choice.
+    /// only sized monster. sizeLeft and targetSize do not affect the choice.
     /// </summary>
     public void SelectDropsByMonsterSizeOver(BF.Log log, BF.Card callCard, Stage.Position callPosition, int targetSize) {
         FlowNode_FightAI flowAI = GetFlowNode(FlowNode_FightAI.Type.SelectDropsByMonsterSizeOver);
@@ -930,8 +928,8 @@ public class AIManager : MonoBehaviour {
             Dbg.Error("DefaultAI!");
         }
 
-        List<Card> list = new List<Card>();
-        int num = this.engine.CalcMonsterSize(this.me, null, null, Stage.Position.Free);
+        List<Card> drops = new List<Card>();
+        int sizeLeft = this.engine.CalcMonsterSize(this.me, null, null, Stage.Position.Free);
         foreach (Stage.Position position in Stage.monsterPositions) {
             foreach (Card card in this.me.GetCardList(position).cards) {
                 if (card == callCard) {
@@ -939,12 +937,12 @@ public class AIManager : MonoBehaviour {
                 }
                 int size = card.param.size;
                 if (size > 0) {
-                    list.Add(card);
-                    num -= size;
+                    drops.Add(card);
+                    sizeLeft -= size;
                 }
             }
         }
-        this.engine.SelectDropsByMonsterSizeOver(this.me, list);
+        this.engine.SelectDropsByMonsterSizeOver(this.me, drops);
         this.engine.EndSelectDropsByMonsterSizeOver();
     }
 
@@ -1008,94 +1006,94 @@ public class AIManager : MonoBehaviour {
     /// at random by score. If no subset wins, the attack ends.
     /// </summary>
     private void SelectAttack(bool final) {
-        BF.Fighter fighter = this.engine.GetFighter(this.me.anotherFighterID);
+        BF.Fighter enemy = this.engine.GetFighter(this.me.anotherFighterID);
         List<Card> handCards = this.me.hand.cards;
-        List<Card> list = new List<Card>();
+        List<Card> attackers = new List<Card>();
         // This assumes the opponent's flag zone always holds a card.
-        BF.Card card = fighter.flag.cards[0];
+        BF.Card enemyFlag = enemy.flag.cards[0];
 
         foreach (Stage.Position current in Stage.attackerPositions) {
-            list.Clear();
-            foreach (Card card2 in this.me.GetCardList(current).cards) {
-                list.Add(card2);
-                if (this.engine.CanAttack(list, card, final) == null) {
-                    this.engine.Attack(list, card);
+            attackers.Clear();
+            foreach (Card monster in this.me.GetCardList(current).cards) {
+                attackers.Add(monster);
+                if (this.engine.CanAttack(attackers, enemyFlag, final) == null) {
+                    this.engine.Attack(attackers, enemyFlag);
                     return;
                 }
             }
         }
-        // num = 2^(number of monster positions): one bitmask for each subset. With 3 positions
+        // maskNum = 2^(number of monster positions): one bitmask for each subset. With 3 positions
         // there are 8 masks, 0 to 7.
-        int num = 1;
+        int maskNum = 1;
         foreach (Stage.Position position in Stage.monsterPositions) {
-            num *= 2;
+            maskNum *= 2;
         }
-        int[] array = new int[num];
-        int[] array2 = new int[num];
+        int[] points = new int[maskNum];
+        int[] selectables = new int[maskNum];
 
         foreach (Stage.Position pos in Stage.monsterPositions) {
-            if (fighter.GetCardList(pos).Count <= 0) {
+            if (enemy.GetCardList(pos).Count <= 0) {
                 continue;
             }
-            Card card3 = fighter.GetCardList(pos).cards[0];
-            for (int i = 0; i < num; i++) {
-                array[i] = 0;
-                array2[i] = 0;
+            Card defender = enemy.GetCardList(pos).cards[0];
+            for (int i = 0; i < maskNum; i++) {
+                points[i] = 0;
+                selectables[i] = 0;
             }
 
-            int num2 = -1;
-            int num3 = -1;
-            bool flag = false;
-            for (int j = 0; j < num; j++) {
-                list.Clear();
-                bool flag2 = false;
+            int maxPoint = -1;
+            int minPoint = -1;
+            bool found = false;
+            for (int j = 0; j < maskNum; j++) {
+                attackers.Clear();
+                bool hasEmpty = false;
                 for (int k = 0; k < Stage.monsterPositions.Count; k++) {
                     // Bit k of the mask selects monsterPositions[k]. Masks that include an empty
                     // position are dropped.
                     if ((j & 1 << k) == 0) {
                         continue;
                     }
-                    Stage.Position pos2 = Stage.monsterPositions[k];
-                    if (this.me.GetCardList(pos2).Count <= 0) {
-                        flag2 = true;
+                    Stage.Position position = Stage.monsterPositions[k];
+                    if (this.me.GetCardList(position).Count <= 0) {
+                        hasEmpty = true;
                         break;
                     }
-                    list.Add(this.me.GetCardList(pos2).cards[0]);
+                    attackers.Add(this.me.GetCardList(position).cards[0]);
                 }
-                if (flag2 || this.engine.CanAttack(list, card3, final) != null) {
+                if (hasEmpty || this.engine.CanAttack(attackers, defender, final) != null) {
                     continue;
                 }
-                int num4 = this.engine.CalcOffense(list);
-                int num5 = card3.param.defense;
-                if (num4 < num5) {
+                int offense = this.engine.CalcOffense(attackers);
+                int defense = defender.param.defense;
+                if (offense < defense) {
                     continue;
                 }
-                int num6 = this.engine.CalcStrike(list);
+                int strike = this.engine.CalcStrike(attackers);
                 // Score = defense - offense - strike*1000, picked with higher scores weighted up.
                 // This favours groups that barely exceed the defense and deal little strike, so no
                 // more force than needed is spent. For example, defense 5000, offense 6000, strike
                 // 1 gives -2000.
-                array[j] = num5 - num4 - num6 * 1000;
-                num2 = ((!flag) ? array[j] : Mathf.Max(num2, array[j]));
-                num3 = ((!flag) ? array[j] : Mathf.Min(num3, array[j]));
-                array2[j] = 1;
-                flag = true;
+                points[j] = defense - offense - strike * 1000;
+                maxPoint = ((!found) ? points[j] : Mathf.Max(maxPoint, points[j]));
+                minPoint = ((!found) ? points[j] : Mathf.Min(minPoint, points[j]));
+                selectables[j] = 1;
+                found = true;
             }
             // Masks that fail the checks keep weight 0 and are never picked. If no mask qualifies,
-            // num2 and num3 stay -1, every weight is 0, and the result is -1.
-            int num7 = this.RandomSelect(array, num2, num3, array2, false);
-            if (num7 < 0) {
+            // maxPoint and minPoint stay -1, every weight is 0, and the result is -1.
+            int mask = this.RandomSelect(points, maxPoint, minPoint, selectables, false);
+            if (mask < 0) {
                 continue;
             }
-            list.Clear();
+            attackers.Clear();
             for (int l = 0; l < Stage.monsterPositions.Count; l++) {
-                if ((num7 & 1 << l) == 0) {
+                if ((mask & 1 << l) == 0) {
                     continue;
                 }
-                Stage.Position pos3 = Stage.monsterPositions[l];
-                list.Add(this.me.GetCardList(pos3).cards[0]);
+                Stage.Position position = Stage.monsterPositions[l];
+                attackers.Add(this.me.GetCardList(position).cards[0]);
             }
-            this.engine.Attack(list, card3);
+            this.engine.Attack(attackers, defender);
             return;
         }
         this.engine.EndAttack();
@@ -1207,26 +1205,26 @@ public class AIManager : MonoBehaviour {
 
         foreach (Skill skill in skills) {
             int offense = skill.owner.param.offense;
-            int num = 0;
-            Card card = null;
-            foreach (Card card2 in targets) {
-                if (card2.param.disableDestroyByCardEffect) {
+            int bestPoint = 0;
+            Card target = null;
+            foreach (Card candidate in targets) {
+                if (candidate.param.disableDestroyByCardEffect) {
                     continue;
                 }
-                int defense = card2.param.defense;
+                int defense = candidate.param.defense;
                 if (defense > offense) {
                     continue;
                 }
-                int num2 = card2.param.offense + defense;
-                if (card == null || num2 > num) {
-                    card = card2;
-                    num = num2;
+                int point = candidate.param.offense + defense;
+                if (target == null || point > bestPoint) {
+                    target = candidate;
+                    bestPoint = point;
                 }
             }
-            if (card == null) {
+            if (target == null) {
                 continue;
             }
-            this.engine.EndSelectCounterAttack(skill, card);
+            this.engine.EndSelectCounterAttack(skill, target);
             return;
         }
         this.engine.EndSelectCounterAttack(skills[0], targets[0]);
@@ -1253,12 +1251,12 @@ public class AIManager : MonoBehaviour {
         foreach (Fighter.EvokedSkill evokedSkill in this.me.evokedSkills) {
             if (this.engine.CanCast(this.me, evokedSkill) == null) {
                 BF.Engine.CancelType type;
-                BF.Engine.EffectWork work = this.CreatePayCostsWork(evokedSkill.card, BF.Data.Card.Cost.Type.Cast, out type);
-                BF.Engine.EffectWork work2 = this.CreateSkillWork(evokedSkill, out type);
+                BF.Engine.EffectWork costWork = this.CreatePayCostsWork(evokedSkill.card, BF.Data.Card.Cost.Type.Cast, out type);
+                BF.Engine.EffectWork skillWork = this.CreateSkillWork(evokedSkill, out type);
                 if (type != BF.Engine.CancelType.NOP) {
                     continue;
                 }
-                this.engine.Cast(this.me, evokedSkill, work, work2);
+                this.engine.Cast(this.me, evokedSkill, costWork, skillWork);
                 return;
             }
         }
