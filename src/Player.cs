@@ -87,7 +87,7 @@ public class FlowNode_FindBattleDefender : FlowNode
     }
 }
 
-[FlowNode.Pin(4, "attackers", FlowNode.PinTypes.Input, 4), FlowNode.Pin(40, "allCards", FlowNode.PinTypes.Input, 40), FlowNode.Pin(6, "soulGuardSouls", FlowNode.PinTypes.Input, 6), FlowNode.Pin(5, "movableMonsters", FlowNode.PinTypes.Input, 5), FlowNode.NodeType("FightAI/ForEach/Card", 65535), FlowNode.Pin(3, "enemyFieldMonsters", FlowNode.PinTypes.Input, 3), FlowNode.Pin(1, "myHands", FlowNode.PinTypes.Input, 1), FlowNode.Pin(2, "myFieldMonsters", FlowNode.PinTypes.Input, 2), FlowNode.Pin(0x64, "Each", FlowNode.PinTypes.Output, 0x64), FlowNode.Pin(0x65, "Completed", FlowNode.PinTypes.Output, 0x65)]
+[FlowNode.Pin(4, "attackers", FlowNode.PinTypes.Input, 4), FlowNode.Pin(40, "allCards", FlowNode.PinTypes.Input, 40), FlowNode.Pin(6, "soulGuardSouls", FlowNode.PinTypes.Input, 6), FlowNode.Pin(5, "movableMonsters", FlowNode.PinTypes.Input, 5), FlowNode.NodeType("FightAI/ForEach/Card", 65535), FlowNode.Pin(3, "enemyFieldMonsters", FlowNode.PinTypes.Input, 3), FlowNode.Pin(1, "myHands", FlowNode.PinTypes.Input, 1), FlowNode.Pin(2, "myFieldMonsters", FlowNode.PinTypes.Input, 2), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachCard : FlowNode
 {
     public string cardVariableName;
@@ -129,7 +129,7 @@ public class FlowNode_ForEachCard : FlowNode
                 }
             }
         }
-        base.ActivateOutputLinks(0x65);
+        base.ActivateOutputLinks(101);
     }
 
     public override void OnActivate(int pinID)
@@ -160,7 +160,7 @@ public class FlowNode_ForEachCard : FlowNode
                         }
                     }
                 }
-                base.ActivateOutputLinks(0x65);
+                base.ActivateOutputLinks(101);
                 break;
             }
             case 3:
@@ -180,7 +180,7 @@ public class FlowNode_ForEachCard : FlowNode
                         }
                     }
                 }
-                base.ActivateOutputLinks(0x65);
+                base.ActivateOutputLinks(101);
                 break;
             }
             case 4:
@@ -211,7 +211,7 @@ public class FlowNode_ForEachCard : FlowNode
     }
 }
 
-[FlowNode.Pin(0x64, "Each", FlowNode.PinTypes.Output, 0x64), FlowNode.NodeType("FightAI/ForEach/EvokedSkill", 65535), FlowNode.Pin(1, "Start", FlowNode.PinTypes.Input, 1), FlowNode.Pin(0x65, "Completed", FlowNode.PinTypes.Output, 0x65)]
+[FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/EvokedSkill", 65535), FlowNode.Pin(1, "Start", FlowNode.PinTypes.Input, 1), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachEvokedSkill : FlowNode
 {
     public string evokedSkillVariableName;
@@ -255,12 +255,12 @@ public class FlowNode_ForEachEvokedSkill : FlowNode
                     }
                 }
             }
-            base.ActivateOutputLinks(0x65);
+            base.ActivateOutputLinks(101);
         }
     }
 }
 
-[FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1), FlowNode.Pin(0x64, "Each", FlowNode.PinTypes.Output, 0x64), FlowNode.NodeType("FightAI/ForEach/SelectableCard", 65535), FlowNode.Pin(0x65, "Completed", FlowNode.PinTypes.Output, 0x65)]
+[FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/SelectableCard", 65535), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachSelectableCard : FlowNode
 {
     public string selectTargetActionVariableName;
@@ -306,12 +306,12 @@ public class FlowNode_ForEachSelectableCard : FlowNode
                     }
                 }
             }
-            base.ActivateOutputLinks(0x65);
+            base.ActivateOutputLinks(101);
         }
     }
 }
 
-[FlowNode.Pin(200, "Completed", FlowNode.PinTypes.Output, 200), FlowNode.Pin(100, "EachSelectTargetAction", FlowNode.PinTypes.Output, 100), FlowNode.Pin(0x3E7, "CanNotSelect", FlowNode.PinTypes.Output, 0x3E7), FlowNode.Pin(8, "SelectActionAndTargets", FlowNode.PinTypes.Input, 8), FlowNode.NodeType("FightAI/ForEach/SelectEffectTargets", 0xFFA0A0)]
+[FlowNode.Pin(200, "Completed", FlowNode.PinTypes.Output, 200), FlowNode.Pin(100, "EachSelectTargetAction", FlowNode.PinTypes.Output, 100), FlowNode.Pin(999, "CanNotSelect", FlowNode.PinTypes.Output, 999), FlowNode.Pin(8, "SelectActionAndTargets", FlowNode.PinTypes.Input, 8), FlowNode.NodeType("FightAI/ForEach/SelectEffectTargets", 0xFFA0A0)]
 public class FlowNode_ForEachSelectEffectTargets : FlowNode
 {
     public string selectTargetActionVariableName;
@@ -386,7 +386,7 @@ public class FlowNode_FightAI : FlowNode
         // A standing card has one attack. Each valid MultiAttack skill adds its first int
         // parameter minus one, less any uses already recorded this turn. Example: stand,
         // MultiAttack 3, used once gives 1 + 2 - 1 = 2.
-        int num = card.state.isStand ? 0x1 : 0x0;
+        int num = card.state.isStand ? 1 : 0;
         foreach (Skill skill in card.skills)
         {
             // Skills with no data or no int parameters add nothing.
