@@ -19,8 +19,7 @@ public class FlowNode_FindBattleDefender : FlowNode
 
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "A:" + this.A, "Dest:" + this.getCardVariableName };
-        return strArray;
+        return new string[] { "A:" + this.A, "Dest:" + this.getCardVariableName };
     }
 
     protected override void Awake()
@@ -98,8 +97,7 @@ public class FlowNode_ForEachCard : FlowNode
 
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "LoopCard:@" + this.cardVariableName };
-        return strArray;
+        return new string[] { "LoopCard:@" + this.cardVariableName };
     }
 
     protected override void Awake()
@@ -222,8 +220,7 @@ public class FlowNode_ForEachEvokedSkill : FlowNode
 
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "LoopEvokedSkill:@" + this.evokedSkillVariableName };
-        return strArray;
+        return new string[] { "LoopEvokedSkill:@" + this.evokedSkillVariableName };
     }
 
     protected override void Awake()
@@ -272,8 +269,7 @@ public class FlowNode_ForEachSelectableCard : FlowNode
 
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "SelectTargetAction:@" + this.selectTargetActionVariableName, "LoopCard:@" + this.cardVariableName };
-        return strArray;
+        return new string[] { "SelectTargetAction:@" + this.selectTargetActionVariableName, "LoopCard:@" + this.cardVariableName };
     }
 
     protected override void Awake()
@@ -357,8 +353,7 @@ public class FlowNode_ForEachSelectEffectTargets : FlowNode
 
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "LoopSelectTargetAction:@" + this.selectTargetActionVariableName, "LoopSelectTargetActionSelectNum:@" + this.selectTargetActionSelectNumVariableName };
-        return strArray;
+        return new string[] { "LoopSelectTargetAction:@" + this.selectTargetActionVariableName, "LoopSelectTargetActionSelectNum:@" + this.selectTargetActionSelectNumVariableName };
     }
 
     public override void OnActivate(int pinID)
@@ -396,7 +391,7 @@ public class FlowNode_FightAI : FlowNode
                 List<Fighter.TurnState.UsedSkill> usedSkills = card.fighter.turnState.usedSkills;
                 if (usedSkills != null)
                 {
-                    Fighter.TurnState.UsedSkill usedSkill = usedSkills.Find(new System.Predicate<Fighter.TurnState.UsedSkill>((u) => { return (u.skill == skill); }));
+                    Fighter.TurnState.UsedSkill usedSkill = usedSkills.Find(u => u.skill == skill);
                     if (usedSkill != null)
                     {
                         num -= usedSkill.count;
@@ -860,7 +855,7 @@ public class FlowNode_FightAI : FlowNode
             // Strikers that can attack this center come first. Among those that both out-hit and
             // out-defend it, Penetrate holders come first and then the weakest offense, so the
             // cheapest breakers are used up first.
-            rush2.strikers.Sort(new System.Comparison<Card>(context2.CompareStrikerForCenter));
+            rush2.strikers.Sort(context2.CompareStrikerForCenter);
             // One hit breaks the center, and each soul held under a SoulGuard card costs one more
             // hit. Example: two souls means three strikers are needed.
             int num2 = GetSoulGuardCount(context2.center) + 1;
@@ -874,7 +869,7 @@ public class FlowNode_FightAI : FlowNode
                 // The list is sorted so that usable strikers come first, so the first one that
                 // cannot attack, or is too weak, means no later striker can do better and the walk
                 // stops.
-                if (context.player.engine.CanAttack(striker, context2.center, context.final, (CardSelectNG)null) != null)
+                if (context.player.engine.CanAttack(striker, context2.center, context.final, null) != null)
                 {
                     break;
                 }
@@ -913,8 +908,8 @@ public class FlowNode_FightAI : FlowNode
         context.flag = anotherFighter.flag.cards[0];
         // Strikers that cannot attack at all are dropped, and those left are ordered so the ones
         // able to reach the flag come first, weakest strike first.
-        rush2.strikers.RemoveAll(new System.Predicate<Card>(context.CheckStrikerUnavailable));
-        rush2.strikers.Sort(new System.Comparison<Card>(context.CompareStrikerForFlag));
+        rush2.strikers.RemoveAll(context.CheckStrikerUnavailable);
+        rush2.strikers.Sort(context.CompareStrikerForFlag);
         // Every remaining striker's strike is summed, so one card with several attacks left counts
         // once per attack.
         foreach (Card c in rush2.strikers)
@@ -987,8 +982,8 @@ public class FlowNode_FightAI : FlowNode
 
         internal int CompareStrikerForFlag(Card a, Card b)
         {
-            bool flag = this.player.engine.CanAttack(a, this.flag, this.final, (CardSelectNG)null) == null;
-            bool flag2 = this.player.engine.CanAttack(b, this.flag, this.final, (CardSelectNG)null) == null;
+            bool flag = this.player.engine.CanAttack(a, this.flag, this.final, null) == null;
+            bool flag2 = this.player.engine.CanAttack(b, this.flag, this.final, null) == null;
             // Strikers able to attack the flag sort first, and among equals the lower strike comes
             // first.
             return ((flag == flag2) ? (a.param.strike - b.param.strike) : (!flag ? 1 : -1));
@@ -1002,8 +997,8 @@ public class FlowNode_FightAI : FlowNode
 
         internal int CompareStrikerForCenter(Card a, Card b)
         {
-            bool flag = this.ra.player.engine.CanAttack(a, this.center, this.ra.final, (CardSelectNG)null) == null;
-            bool flag2 = this.ra.player.engine.CanAttack(b, this.center, this.ra.final, (CardSelectNG)null) == null;
+            bool flag = this.ra.player.engine.CanAttack(a, this.center, this.ra.final, null) == null;
+            bool flag2 = this.ra.player.engine.CanAttack(b, this.center, this.ra.final, null) == null;
             if (flag != flag2)
             {
                 return (!flag ? 1 : -1);
