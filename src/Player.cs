@@ -41,7 +41,7 @@ public class FlowNode_FindBattleDefender : FlowNode
         }
         else
         {
-            int num;
+            int defense;
             if (player.engine.attackState.defenders.Count <= 0)
             {
                 base.ActivateOutputLinks(2);
@@ -49,29 +49,29 @@ public class FlowNode_FindBattleDefender : FlowNode
             else
             {
                 // The attackers' combined offense is compared against the defender's defense.
-                int num2 = player.engine.CalcOffense(player.engine.attackState.attackers);
+                int offense = player.engine.CalcOffense(player.engine.attackState.attackers);
                 foreach (Card card in player.engine.attackState.defenders)
                 {
-                    num = player.engine.CalcDefense(card);
-                    bool flag = false;
+                    defense = player.engine.CalcDefense(card);
+                    bool match = false;
                     switch (pinID)
                     {
                         case 100:
                             // Pin 100 matches when the attack falls short by at most A. Example:
                             // offense 5000, defense 6000, A 1000 is a match.
-                            flag = (num2 < num) && ((num2 + this.A) >= num);
+                            match = (offense < defense) && ((offense + this.A) >= defense);
                             break;
 
                         case 101:
                             // Pin 101 matches when the attack wins by less than A. Example:
                             // offense 6000, defense 5500, A 1000 is a match.
-                            flag = (num2 >= num) && (num2 < (num + this.A));
+                            match = (offense >= defense) && (offense < (defense + this.A));
                             break;
 
                         default:
                             break;
                     }
-                    if (flag)
+                    if (match)
                     {
                         // The unique ID of the card that matched is stored under the destination
                         // name. The Found pin fires only once.
@@ -142,17 +142,17 @@ public class FlowNode_ForEachCard : FlowNode
             }
             case 2:
             {
-                FlowNodePlayer player2 = base.GetPlayer();
+                FlowNodePlayer player = base.GetPlayer();
                 // Field monsters are walked position by position in the order of the monster
                 // position list, not as one flat list.
                 foreach (BF.Stage.Position position in BF.Stage.monsterPositions)
                 {
-                    List<Card> cards = player2.fighter.GetCardList(position).cards;
+                    List<Card> cards = player.fighter.GetCardList(position).cards;
                     foreach (Card card in cards)
                     {
-                        player2.Set(this.cardVariableName, card.uniqueID);
+                        player.Set(this.cardVariableName, card.uniqueID);
                         base.ActivateOutputLinks(100);
-                        if (player2.isFinish)
+                        if (player.isFinish)
                         {
                             return;
                         }
@@ -163,16 +163,16 @@ public class FlowNode_ForEachCard : FlowNode
             }
             case 3:
             {
-                FlowNodePlayer player3 = base.GetPlayer();
-                Fighter fighter = player3.fighter.GetAnotherFighter();
+                FlowNodePlayer player = base.GetPlayer();
+                Fighter fighter = player.fighter.GetAnotherFighter();
                 foreach (BF.Stage.Position position in BF.Stage.monsterPositions)
                 {
-                    List<Card> list2 = fighter.GetCardList(position).cards;
-                    foreach (Card card in list2)
+                    List<Card> cards = fighter.GetCardList(position).cards;
+                    foreach (Card card in cards)
                     {
-                        player3.Set(this.cardVariableName, card.uniqueID);
+                        player.Set(this.cardVariableName, card.uniqueID);
                         base.ActivateOutputLinks(100);
-                        if (player3.isFinish)
+                        if (player.isFinish)
                         {
                             return;
                         }
@@ -183,26 +183,26 @@ public class FlowNode_ForEachCard : FlowNode
             }
             case 4:
             {
-                FlowNodePlayer player4 = base.GetPlayer();
-                this.Loop(player4, player4.attackers);
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.attackers);
                 break;
             }
             case 5:
             {
-                FlowNodePlayer player5 = base.GetPlayer();
-                this.Loop(player5, player5.movableMonsters);
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.movableMonsters);
                 break;
             }
             case 6:
             {
-                FlowNodePlayer player6 = base.GetPlayer();
-                this.Loop(player6, player6.souls);
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.souls);
                 break;
             }
             case 40:
             {
-                FlowNodePlayer player7 = base.GetPlayer();
-                this.Loop(player7, player7.engine.GetAllCards());
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.engine.GetAllCards());
                 break;
             }
         }
@@ -381,25 +381,25 @@ public class FlowNode_FightAI : FlowNode
         // A standing card has one attack. Each valid MultiAttack skill adds its first int
         // parameter minus one, less any uses already recorded this turn. Example: stand,
         // MultiAttack 3, used once gives 1 + 2 - 1 = 2.
-        int num = card.state.isStand ? 1 : 0;
+        int count = card.state.isStand ? 1 : 0;
         foreach (Skill skill in card.skills)
         {
             // Skills with no data or no int parameters add nothing.
             if (skill.isValid && (((skill.data != null) && (skill.data.type == Data.Skill.Type.MultiAttack)) && ((skill.data.intParams != null) && (skill.data.intParams.Length > 0))))
             {
-                num += skill.data.intParams[0] - 1;
+                count += skill.data.intParams[0] - 1;
                 List<Fighter.TurnState.UsedSkill> usedSkills = card.fighter.turnState.usedSkills;
                 if (usedSkills != null)
                 {
                     Fighter.TurnState.UsedSkill usedSkill = usedSkills.Find(u => u.skill == skill);
                     if (usedSkill != null)
                     {
-                        num -= usedSkill.count;
+                        count -= usedSkill.count;
                     }
                 }
             }
         }
-        return num;
+        return count;
     }
 
     /// <summary>
@@ -412,15 +412,15 @@ public class FlowNode_FightAI : FlowNode
         {
             return 0;
         }
-        int num = 0;
-        foreach (Card card1 in card.fighter.soul.cards)
+        int count = 0;
+        foreach (Card soul in card.fighter.soul.cards)
         {
-            if (card1.state.soulMasterUniqueID == card.uniqueID)
+            if (soul.state.soulMasterUniqueID == card.uniqueID)
             {
-                num++;
+                count++;
             }
         }
-        return num;
+        return count;
     }
 
     /// <summary>
@@ -444,7 +444,7 @@ public class FlowNode_FightAI : FlowNode
         player.Set("playTiming", ((int) log.playTimingType));
         foreach (Fighter.ID tid in Fighter.IDs)
         {
-            string str;
+            string positionPrefix;
             Fighter fighter = player.fighter;
             string prefix = "my";
             if (tid != player.fighter.fighterID)
@@ -461,36 +461,36 @@ public class FlowNode_FightAI : FlowNode
             player.Set(prefix + "RightNum", fighter.right.Count);
             player.Set(prefix + "DeckNum", fighter.deck.Count);
             player.Set(prefix + "DropNum", fighter.drop.Count);
-            int val = 0;
+            int monsterNum = 0;
             int monsterSizeSum = 0;
             int monsterOffenseSum = 0;
             foreach (BF.Stage.Position position in BF.Stage.monsterPositions)
             {
                 CardList list = fighter.GetCardList(position);
-                val += list.Count;
+                monsterNum += list.Count;
                 int offenseMax = 0;
                 int defenseMax = 0;
                 int strikeMax = 0;
                 int sizeSum = 0;
-                foreach (Card card3 in list.cards)
+                foreach (Card monster in list.cards)
                 {
-                    offenseMax = Mathf.Max(offenseMax, card3.param.offense);
-                    defenseMax = Mathf.Max(defenseMax, card3.param.defense);
-                    strikeMax = Mathf.Max(strikeMax, card3.param.strike);
-                    sizeSum += card3.param.size;
-                    monsterSizeSum += card3.param.size;
-                    monsterOffenseSum += card3.param.offense;
+                    offenseMax = Mathf.Max(offenseMax, monster.param.offense);
+                    defenseMax = Mathf.Max(defenseMax, monster.param.defense);
+                    strikeMax = Mathf.Max(strikeMax, monster.param.strike);
+                    sizeSum += monster.param.size;
+                    monsterSizeSum += monster.param.size;
+                    monsterOffenseSum += monster.param.offense;
                 }
                 // Each monster position gets its own group of variables, named from the prefix and
                 // the position's name.
-                str = prefix + "Monster" + position;
-                player.Set(str + "OffenseMax", offenseMax);
-                player.Set(str + "DefenseMax", defenseMax);
-                player.Set(str + "StrikeMax", strikeMax);
-                player.Set(str + "SizeSum", sizeSum);
-                player.Set(str + "Num", list.Count);
+                positionPrefix = prefix + "Monster" + position;
+                player.Set(positionPrefix + "OffenseMax", offenseMax);
+                player.Set(positionPrefix + "DefenseMax", defenseMax);
+                player.Set(positionPrefix + "StrikeMax", strikeMax);
+                player.Set(positionPrefix + "SizeSum", sizeSum);
+                player.Set(positionPrefix + "Num", list.Count);
             }
-            player.Set(prefix + "MonsterNum", val);
+            player.Set(prefix + "MonsterNum", monsterNum);
             player.Set(prefix + "MonsterSizeSum", monsterSizeSum);
             // The margin is the size limit minus the total size on the field, and it goes negative
             // when over the limit.
@@ -515,20 +515,20 @@ public class FlowNode_FightAI : FlowNode
     /// </summary>
     public static bool SetupEffectWork(FlowNodePlayer player, Engine.EffectWork work, EffectTargetType targetType, BF.Stage.Position callPosition, List<int> targetCardIDs, List<int> targetUniqueIDs, int targetCardMinAIPoint, bool targetOnlyBattle, bool limitedIDs)
     {
-        bool flag = true;
+        bool success = true;
         if ((work == null) || (work.selectTargetActions == null))
         {
             return true;
         }
         foreach (Engine.SelectTargetAction action in work.selectTargetActions)
         {
-            bool flag2 = false;
+            bool cancel = false;
             switch (action.type)
             {
                 case Engine.SelectTargetAction.Type.PayGauges:
                     // Gauge payment looks at the player's own side, and it ignores the minimum AI
                     // point, the battle-only rule and the limited-IDs rule.
-                    action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, player.fighter, targetCardIDs, targetUniqueIDs, 0, false, false, out flag2);
+                    action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, player.fighter, targetCardIDs, targetUniqueIDs, 0, false, false, out cancel);
                     break;
 
                 case Engine.SelectTargetAction.Type.TargetCards:
@@ -536,7 +536,7 @@ public class FlowNode_FightAI : FlowNode
                 case Engine.SelectTargetAction.Type.CallCardsAndPositions:
                 {
                     Fighter fighter = null;
-                    bool flag3 = false;
+                    bool selectNone = false;
                     switch (targetType)
                     {
                         case EffectTargetType.Me:
@@ -556,7 +556,7 @@ public class FlowNode_FightAI : FlowNode
                             {
                                 break;
                             }
-                            List<TargetCard> list = new List<TargetCard>();
+                            List<TargetCard> targets = new List<TargetCard>();
                             foreach (Card card in action.selectableCards)
                             {
                                 if (card.fighter.fighterID != fighter.fighterID)
@@ -587,7 +587,7 @@ public class FlowNode_FightAI : FlowNode
                                 TargetCard item = new TargetCard {
                                     card = card
                                 };
-                                list.Add(item);
+                                targets.Add(item);
                                 item.point = positionAIPoint;
                                 // In our own battle timing, an enemy defender with no SoulGuard
                                 // souls behind it is ranked lowest.
@@ -601,40 +601,40 @@ public class FlowNode_FightAI : FlowNode
                             }
                             // Sorted by point, highest first. Subtracting the points stays in
                             // range only while they are small.
-                            list.Sort((a, b) => (b.point - a.point));
-                            targetUniqueIDs = new List<int>(list.Count);
-                            foreach (TargetCard card3 in list)
+                            targets.Sort((a, b) => (b.point - a.point));
+                            targetUniqueIDs = new List<int>(targets.Count);
+                            foreach (TargetCard target in targets)
                             {
-                                targetUniqueIDs.Add(card3.card.uniqueID);
+                                targetUniqueIDs.Add(target.card.uniqueID);
                             }
                             break;
                         }
                         // A None target type selects nothing and skips SelectCards, leaving the
                         // action with an empty selection instead of null.
                         case EffectTargetType.None:
-                            flag3 = true;
+                            selectNone = true;
                             action.selected = new List<Engine.SelectTargetAction.Selected>();
                             break;
 
                         default:
                             break;
                     }
-                    if (!flag3)
+                    if (!selectNone)
                     {
-                        action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, fighter, targetCardIDs, targetUniqueIDs, targetCardMinAIPoint, targetOnlyBattle, limitedIDs, out flag2);
+                        action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, fighter, targetCardIDs, targetUniqueIDs, targetCardMinAIPoint, targetOnlyBattle, limitedIDs, out cancel);
                     }
                     if (action.selected != null)
                     {
-                        foreach (Engine.SelectTargetAction.Selected selected2 in action.selected)
+                        foreach (Engine.SelectTargetAction.Selected selected in action.selected)
                         {
                             // Every selection gets the calling position, including those for plain
                             // TargetCards actions.
-                            selected2.position = callPosition;
+                            selected.position = callPosition;
                         }
                     }
-                    if (flag2)
+                    if (cancel)
                     {
-                        flag = false;
+                        success = false;
                     }
                     break;
                 }
@@ -642,7 +642,7 @@ public class FlowNode_FightAI : FlowNode
                     break;
             }
         }
-        return flag;
+        return success;
     }
 
     /// <summary>
@@ -733,10 +733,10 @@ public class FlowNode_FightAI : FlowNode
                         continue;
                     }
                 }
-                Engine.SelectTargetAction.Selected item2 = new Engine.SelectTargetAction.Selected {
+                Engine.SelectTargetAction.Selected item = new Engine.SelectTargetAction.Selected {
                     card = card
                 };
-                list.Add(item2);
+                list.Add(item);
                 num--;
             }
         }
@@ -794,10 +794,10 @@ public class FlowNode_FightAI : FlowNode
                 }
                 if ((fighter == null) || (card.fighter.fighterID == fighter.fighterID))
                 {
-                    Engine.SelectTargetAction.Selected item3 = new Engine.SelectTargetAction.Selected {
+                    Engine.SelectTargetAction.Selected item = new Engine.SelectTargetAction.Selected {
                         card = card
                     };
-                    list.Add(item3);
+                    list.Add(item);
                     num--;
                 }
             }
@@ -809,10 +809,10 @@ public class FlowNode_FightAI : FlowNode
                 }
                 if ((fighter == null) || (card.fighter.fighterID != fighter.fighterID))
                 {
-                    Engine.SelectTargetAction.Selected item4 = new Engine.SelectTargetAction.Selected {
+                    Engine.SelectTargetAction.Selected item = new Engine.SelectTargetAction.Selected {
                         card = card
                     };
-                    list.Add(item4);
+                    list.Add(item);
                     num--;
                 }
             }
@@ -825,7 +825,7 @@ public class FlowNode_FightAI : FlowNode
         var context = new AttackRushContext {
             player = player
         };
-        FlowNode_FightAI.AttackRush rush2 = new FlowNode_FightAI.AttackRush {
+        FlowNode_FightAI.AttackRush rush = new FlowNode_FightAI.AttackRush {
             centerBreakers = new List<Card>(),
             strikers = new List<Card>()
         };
@@ -836,71 +836,71 @@ public class FlowNode_FightAI : FlowNode
         {
             // A card goes into the striker list once for each attack it has left, so a card able
             // to attack twice appears twice.
-            int num = GetRestAttackCount(fieldCard);
-            for (int i = 0; i < num; i++)
+            int restAttackCount = GetRestAttackCount(fieldCard);
+            for (int i = 0; i < restAttackCount; i++)
             {
-                rush2.strikers.Add(fieldCard);
+                rush.strikers.Add(fieldCard);
             }
         }
-        if (rush2.strikers.Count <= 0)
+        if (rush.strikers.Count <= 0)
         {
-            return rush2;
+            return rush;
         }
         foreach (Card centerCard in anotherFighter.center.cards)
         {
-            var context2 = new AttackRushContext2 {
-                ra = context,
+            var centerContext = new AttackRushCenterContext {
+                context = context,
                 center = centerCard
             };
             // Strikers that can attack this center come first. Among those that both out-hit and
             // out-defend it, Penetrate holders come first and then the weakest offense, so the
             // cheapest breakers are used up first.
-            rush2.strikers.Sort(context2.CompareStrikerForCenter);
+            rush.strikers.Sort(centerContext.CompareStrikerForCenter);
             // One hit breaks the center, and each soul held under a SoulGuard card costs one more
             // hit. Example: two souls means three strikers are needed.
-            int num2 = GetSoulGuardCount(context2.center) + 1;
-            List<Card> list = new List<Card>();
-            foreach (Card striker in rush2.strikers)
+            int hitsNeeded = GetSoulGuardCount(centerContext.center) + 1;
+            List<Card> breakers = new List<Card>();
+            foreach (Card striker in rush.strikers)
             {
-                if (num2 <= 0)
+                if (hitsNeeded <= 0)
                 {
                     break;
                 }
                 // The list is sorted so that usable strikers come first, so the first one that
                 // cannot attack, or is too weak, means no later striker can do better and the walk
                 // stops.
-                if (context.player.engine.CanAttack(striker, context2.center, context.final, null) != null)
+                if (context.player.engine.CanAttack(striker, centerContext.center, context.final, null) != null)
                 {
                     break;
                 }
                 // A striker whose offense is below the center's defense does not count toward
                 // breaking it.
-                if (striker.param.offense < context2.center.param.defense)
+                if (striker.param.offense < centerContext.center.param.defense)
                 {
                     break;
                 }
-                list.Add(striker);
-                rush2.centerBreakers.Add(striker);
-                num2--;
+                breakers.Add(striker);
+                rush.centerBreakers.Add(striker);
+                hitsNeeded--;
                 // A Penetrate breaker still adds its strike to the total even though its attack is
                 // spent on the center.
                 if (striker.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null)
                 {
-                    rush2.strike += striker.param.strike;
+                    rush.strike += striker.param.strike;
                 }
             }
             // If the hits needed cannot all be supplied, the center survives and the result comes
             // back early with no flag damage beyond the penetration already added.
-            if (num2 > 0)
+            if (hitsNeeded > 0)
             {
-                rush2.centerAlive = true;
-                return rush2;
+                rush.centerAlive = true;
+                return rush;
             }
             // Breakers are taken out only after this center is confirmed broken, so a failed
             // attempt leaves the striker list whole for the caller to inspect.
-            foreach (Card breaker in list)
+            foreach (Card breaker in breakers)
             {
-                rush2.strikers.Remove(breaker);
+                rush.strikers.Remove(breaker);
             }
         }
         // The opponent's flag is taken as the first card of its flag list, so that list must hold
@@ -908,15 +908,15 @@ public class FlowNode_FightAI : FlowNode
         context.flag = anotherFighter.flag.cards[0];
         // Strikers that cannot attack at all are dropped, and those left are ordered so the ones
         // able to reach the flag come first, weakest strike first.
-        rush2.strikers.RemoveAll(context.CheckStrikerUnavailable);
-        rush2.strikers.Sort(context.CompareStrikerForFlag);
+        rush.strikers.RemoveAll(context.CheckStrikerUnavailable);
+        rush.strikers.Sort(context.CompareStrikerForFlag);
         // Every remaining striker's strike is summed, so one card with several attacks left counts
         // once per attack.
-        foreach (Card c in rush2.strikers)
+        foreach (Card c in rush.strikers)
         {
-            rush2.strike += c.param.strike;
+            rush.strike += c.param.strike;
         }
-        return rush2;
+        return rush;
     }
 
     public struct AttackRush
@@ -982,36 +982,36 @@ public class FlowNode_FightAI : FlowNode
 
         internal int CompareStrikerForFlag(Card a, Card b)
         {
-            bool flag = this.player.engine.CanAttack(a, this.flag, this.final, null) == null;
-            bool flag2 = this.player.engine.CanAttack(b, this.flag, this.final, null) == null;
+            bool aCanAttack = this.player.engine.CanAttack(a, this.flag, this.final, null) == null;
+            bool bCanAttack = this.player.engine.CanAttack(b, this.flag, this.final, null) == null;
             // Strikers able to attack the flag sort first, and among equals the lower strike comes
             // first.
-            return ((flag == flag2) ? (a.param.strike - b.param.strike) : (!flag ? 1 : -1));
+            return ((aCanAttack == bCanAttack) ? (a.param.strike - b.param.strike) : (!aCanAttack ? 1 : -1));
         }
     }
 
-    private sealed class AttackRushContext2
+    private sealed class AttackRushCenterContext
     {
-        internal FlowNode_FightAI.AttackRushContext ra;
+        internal FlowNode_FightAI.AttackRushContext context;
         internal Card center;
 
         internal int CompareStrikerForCenter(Card a, Card b)
         {
-            bool flag = this.ra.player.engine.CanAttack(a, this.center, this.ra.final, null) == null;
-            bool flag2 = this.ra.player.engine.CanAttack(b, this.center, this.ra.final, null) == null;
-            if (flag != flag2)
+            bool aCanAttack = this.context.player.engine.CanAttack(a, this.center, this.context.final, null) == null;
+            bool bCanAttack = this.context.player.engine.CanAttack(b, this.center, this.context.final, null) == null;
+            if (aCanAttack != bCanAttack)
             {
-                return (!flag ? 1 : -1);
+                return (!aCanAttack ? 1 : -1);
             }
-            bool flag3 = a.param.offense >= this.center.param.defense;
-            bool flag4 = a.param.defense >= this.center.param.offense;
-            if (!flag3 || !flag4)
+            bool aOutHits = a.param.offense >= this.center.param.defense;
+            bool aOutDefends = a.param.defense >= this.center.param.offense;
+            if (!aOutHits || !aOutDefends)
             {
                 return (b.param.offense - a.param.offense);
             }
-            bool flag5 = a.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null;
-            bool flag6 = b.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null;
-            return ((flag5 == flag6) ? (a.param.offense - b.param.offense) : (!flag5 ? 1 : -1));
+            bool aPenetrate = a.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null;
+            bool bPenetrate = b.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null;
+            return ((aPenetrate == bPenetrate) ? (a.param.offense - b.param.offense) : (!aPenetrate ? 1 : -1));
         }
     }
 }
