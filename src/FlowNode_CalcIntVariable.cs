@@ -39,27 +39,27 @@ public class FlowNode_CalcIntVariable : FlowNode
 	{
 		FlowNodePlayer player = this.GetPlayer();
 		// A non-empty name takes priority over the literal value; the same rule applies to B.
-		int num = string.IsNullOrEmpty(this.variableNameA) ? this.valueA : player.Get(this.variableNameA).intValue;
-		int num2 = string.IsNullOrEmpty(this.variableNameB) ? this.valueB : player.Get(this.variableNameB).intValue;
+		int a = string.IsNullOrEmpty(this.variableNameA) ? this.valueA : player.Get(this.variableNameA).intValue;
+		int b = string.IsNullOrEmpty(this.variableNameB) ? this.valueB : player.Get(this.variableNameB).intValue;
 		int value = 0;
 		switch (pinID)
 		{
 		case 1:
-			value = num + num2;
+			value = a + b;
 			break;
 		case 2:
-			value = num - num2;
+			value = a - b;
 			break;
 		case 3:
-			value = num * num2;
+			value = a * b;
 			break;
 		case 4:
 			// Integer division truncates toward zero, so 7/2 gives 3 and -7/2 gives -3. B of zero
 			// throws for both / and %.
-			value = num / num2;
+			value = a / b;
 			break;
 		case 5:
-			value = num % num2;
+			value = a % b;
 			// The sign follows A, so -7%3 gives -1. Overflow on + - * wraps silently by default.
 			break;
 		}

@@ -46,9 +46,9 @@ public class FlowNode_CheckEvokedSkillUsage : FlowNode
 		case 100:
 			{
 				// The variable holds an index into player.evokedSkills, not an engine card ID.
-				int esID = player.Get(evokedSkillVariableName).intValue;
-				var es = player.evokedSkills[esID];
-				switch(es.skill.data.usage){
+				int index = player.Get(evokedSkillVariableName).intValue;
+				var evokedSkill = player.evokedSkills[index];
+				switch(evokedSkill.skill.data.usage){
 				case Data.Skill.Usage.Cast:
 					ActivateOutputLinks(1);
 					break;

@@ -34,35 +34,35 @@ public class FlowNode_CheckIntVariable : FlowNode
 	}
 
 	/// <summary>
-	/// An unknown pin leaves flag false, so it takes the No output.
+	/// An unknown pin leaves yes false, so it takes the No output.
 	/// </summary>
 	public override void OnActivate(int pinID)
 	{
-		bool flag = false;
+		bool yes = false;
 		FlowNodePlayer player = this.GetPlayer();
-		int num = string.IsNullOrEmpty(this.variableNameA) ? this.valueA : player.Get(this.variableNameA).intValue;
-		int num2 = string.IsNullOrEmpty(this.variableNameB) ? this.valueB : player.Get(this.variableNameB).intValue;
+		int a = string.IsNullOrEmpty(this.variableNameA) ? this.valueA : player.Get(this.variableNameA).intValue;
+		int b = string.IsNullOrEmpty(this.variableNameB) ? this.valueB : player.Get(this.variableNameB).intValue;
 		switch (pinID)
 		{
 		case 1:
-			flag = (num == num2);
+			yes = (a == b);
 			break;
 		case 2:
-			flag = (num < num2);
+			yes = (a < b);
 			break;
 		case 3:
-			flag = (num <= num2);
+			yes = (a <= b);
 			break;
 		case 4:
-			flag = (num > num2);
+			yes = (a > b);
 			break;
 		case 5:
-			flag = (num >= num2);
+			yes = (a >= b);
 			break;
 		case 6:
-			flag = !(num == num2);
+			yes = !(a == b);
 			break;
 		}
-		base.ActivateOutputLinks(flag ? 100 : 101);
+		base.ActivateOutputLinks(yes ? 100 : 101);
 	}
 }

@@ -44,8 +44,8 @@ public class FlowNode_CheckSelectTargetActionNumType : FlowNode
 		case 1:
 			{
 				// The variable holds an index into player.work.selectTargetActions.
-				int esID = player.Get(actionVariableName).intValue;
-				var action = player.work.selectTargetActions[esID];
+				int actionIndex = player.Get(actionVariableName).intValue;
+				var action = player.work.selectTargetActions[actionIndex];
 				switch(action.numType){
 				case Engine.SelectTargetAction.NumType.Equal:
 					ActivateOutputLinks(20);

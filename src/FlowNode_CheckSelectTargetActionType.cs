@@ -45,8 +45,8 @@ public class FlowNode_CheckSelectTargetActionType : FlowNode
 		case 1:
 			{
 				// Index into player.work.selectTargetActions, read from the variable.
-				int esID = player.Get(actionVariableName).intValue;
-				var action = player.work.selectTargetActions[esID];
+				int actionIndex = player.Get(actionVariableName).intValue;
+				var action = player.work.selectTargetActions[actionIndex];
 				switch(action.type){
 				case Engine.SelectTargetAction.Type.CallCards:
 					ActivateOutputLinks(20);

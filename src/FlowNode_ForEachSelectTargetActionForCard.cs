@@ -77,11 +77,11 @@ public class FlowNode_ForEachSelectTargetActionForCard : FlowNode
 		{
 			// The card variable is read as an index into player.stage.cards, so it must be in
 			// range for the stage list.
-			int intValue = player.Get(this.cardVariableName).intValue;
-			Stage.Card card = player.stage.cards[intValue];
+			int uniqueID = player.Get(this.cardVariableName).intValue;
+			Stage.Card stageCard = player.stage.cards[uniqueID];
 			// Cost pins write player.cost and declare pins write player.work, so a later node
 			// reading player.work sees only the last declaration built.
-			player.cost = player.engine.CreatePayCostWork(player.fighter, card.card, BF.Data.Card.Cost.Type.Call, out cancelType);
+			player.cost = player.engine.CreatePayCostWork(player.fighter, stageCard.card, BF.Data.Card.Cost.Type.Call, out cancelType);
 			FlowNodePlayer.Log("CreateCallCostWork:" + (player.cost != null) + " cancel:" + cancelType);
 			// Any cancel other than NOP is treated as unselectable, even when a work object was
 			// returned.
@@ -95,9 +95,9 @@ public class FlowNode_ForEachSelectTargetActionForCard : FlowNode
 		}
 		else if (pinID == 3)
 		{
-			int intValue2 = player.Get(this.cardVariableName).intValue;
-			Stage.Card card2 = player.stage.cards[intValue2];
-			player.work = player.engine.CreateCallWork(player.fighter, card2.card, out cancelType);
+			int uniqueID = player.Get(this.cardVariableName).intValue;
+			Stage.Card stageCard = player.stage.cards[uniqueID];
+			player.work = player.engine.CreateCallWork(player.fighter, stageCard.card, out cancelType);
 			FlowNodePlayer.Log("CreateCallDeclareWork:" + (player.work != null) + " cancel:" + cancelType);
 			if (cancelType != BF.Engine.CancelType.NOP)
 			{
@@ -109,9 +109,9 @@ public class FlowNode_ForEachSelectTargetActionForCard : FlowNode
 		}
 		else if (pinID == 4)
 		{
-			int intValue3 = player.Get(this.cardVariableName).intValue;
-			Stage.Card card3 = player.stage.cards[intValue3];
-			player.cost = player.engine.CreatePayCostWork(player.fighter, card3.card, BF.Data.Card.Cost.Type.Equip, out cancelType);
+			int uniqueID = player.Get(this.cardVariableName).intValue;
+			Stage.Card stageCard = player.stage.cards[uniqueID];
+			player.cost = player.engine.CreatePayCostWork(player.fighter, stageCard.card, BF.Data.Card.Cost.Type.Equip, out cancelType);
 			FlowNodePlayer.Log("CreateEquipCostWork:" + (player.cost != null) + " cancel:" + cancelType);
 			if (cancelType != BF.Engine.CancelType.NOP)
 			{
@@ -128,9 +128,9 @@ public class FlowNode_ForEachSelectTargetActionForCard : FlowNode
 			{
 				return;
 			}
-			int intValue4 = player.Get(this.cardVariableName).intValue;
-			Stage.Card card4 = player.stage.cards[intValue4];
-			player.work = player.engine.CreateEquipWork(player.fighter, card4.card, out cancelType);
+			int uniqueID = player.Get(this.cardVariableName).intValue;
+			Stage.Card stageCard = player.stage.cards[uniqueID];
+			player.work = player.engine.CreateEquipWork(player.fighter, stageCard.card, out cancelType);
 			FlowNodePlayer.Log("CreateEquipDeclareWork:" + (player.work != null) + " cancel:" + cancelType);
 			if (cancelType != BF.Engine.CancelType.NOP)
 			{

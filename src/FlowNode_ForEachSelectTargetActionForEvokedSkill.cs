@@ -69,10 +69,10 @@ public class FlowNode_ForEachSelectTargetActionForEvokedSkill : FlowNode
 		BF.Engine.CancelType cancelType = BF.Engine.CancelType.NOP;
 		if (pinID == 1)
 		{
-			int intValue = player.Get(this.evokedSkillVariableName).intValue;
+			int index = player.Get(this.evokedSkillVariableName).intValue;
 			// The index reads from player.fighter.evokedSkills, not player.evokedSkills, and must
 			// be in range for that list.
-			this.evokedSkill = player.fighter.evokedSkills[intValue];
+			this.evokedSkill = player.fighter.evokedSkills[index];
 			player.work = player.engine.CreateSkillWork(player.fighter, this.evokedSkill, out cancelType);
 			FlowNodePlayer.Log("CreateEvokedSkillWork:" + (player.work != null) + " cancel:" + cancelType);
 			if (cancelType != BF.Engine.CancelType.NOP)
@@ -85,8 +85,8 @@ public class FlowNode_ForEachSelectTargetActionForEvokedSkill : FlowNode
 		}
 		else if (pinID == 6)
 		{
-			int intValue2 = player.Get(this.evokedSkillVariableName).intValue;
-			this.evokedSkill = player.fighter.evokedSkills[intValue2];
+			int index = player.Get(this.evokedSkillVariableName).intValue;
+			this.evokedSkill = player.fighter.evokedSkills[index];
 			// Cast cost is built from the card that owns the evoked skill and is stored in
 			// player.cost, leaving player.work untouched.
 			player.cost = player.engine.CreatePayCostWork(player.fighter, this.evokedSkill.card, BF.Data.Card.Cost.Type.Cast, out cancelType);
@@ -105,8 +105,8 @@ public class FlowNode_ForEachSelectTargetActionForEvokedSkill : FlowNode
 			{
 				return;
 			}
-			int intValue3 = player.Get(this.evokedSkillVariableName).intValue;
-			this.evokedSkill = player.fighter.evokedSkills[intValue3];
+			int index = player.Get(this.evokedSkillVariableName).intValue;
+			this.evokedSkill = player.fighter.evokedSkills[index];
 			player.work = player.engine.CreateSkillWork(player.fighter, this.evokedSkill, out cancelType);
 			FlowNodePlayer.Log("CreateCastDeclareWork:" + (player.work != null) + " cancel:" + cancelType);
 			if (cancelType != BF.Engine.CancelType.NOP)

@@ -36,48 +36,48 @@ public class FlowNode_GetBattleParam : FlowNode
 		FlowNodePlayer player = base.GetPlayer();
 		if (pinID == 10)
 		{
-			int num = 0;
+			int offense = 0;
 			if (player.engine.attackState != null && player.engine.attackState.attackers != null)
 			{
 				// Offense and strike are computed over all attackers together, not per card.
-				num = player.engine.CalcOffense(player.engine.attackState.attackers);
+				offense = player.engine.CalcOffense(player.engine.attackState.attackers);
 			}
-			player.Set(this.targetVariableName, num);
+			player.Set(this.targetVariableName, offense);
 			base.ActivateOutputLinks(1);
 			return;
 		}
 		if (pinID == 11)
 		{
-			int num2 = 0;
+			int defense = 0;
 			// Only the first defender is used, so with two defenders only defenders[0] counts
 			// toward defense.
 			if (player.engine.attackState != null && player.engine.attackState.defenders != null && player.engine.attackState.defenders.Count > 0)
 			{
-				num2 = player.engine.CalcDefense(player.engine.attackState.defenders[0]);
+				defense = player.engine.CalcDefense(player.engine.attackState.defenders[0]);
 			}
-			player.Set(this.targetVariableName, num2);
+			player.Set(this.targetVariableName, defense);
 			base.ActivateOutputLinks(1);
 			return;
 		}
 		if (pinID == 12)
 		{
-			int num3 = 0;
+			int strike = 0;
 			if (player.engine.attackState != null && player.engine.attackState.attackers != null)
 			{
-				num3 = player.engine.CalcStrike(player.engine.attackState.attackers);
+				strike = player.engine.CalcStrike(player.engine.attackState.attackers);
 			}
-			player.Set(this.targetVariableName, num3);
+			player.Set(this.targetVariableName, strike);
 			base.ActivateOutputLinks(1);
 			return;
 		}
 		if (pinID == 13)
 		{
-			int num4 = 0;
+			int attackerNum = 0;
 			if (player.engine.attackState != null && player.engine.attackState.attackers != null)
 			{
-				num4 = player.engine.attackState.attackers.Count;
+				attackerNum = player.engine.attackState.attackers.Count;
 			}
-			player.Set(this.targetVariableName, num4);
+			player.Set(this.targetVariableName, attackerNum);
 			base.ActivateOutputLinks(1);
 			return;
 		}

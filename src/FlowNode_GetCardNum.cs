@@ -35,7 +35,7 @@ public class FlowNode_GetCardNum : FlowNode
 		if (pinID == 10)
 		{
 			BF.Fighter fighter = player.fighter;
-			int num = 0;
+			int count = 0;
 			// A null attrIDs or a card with no attribute list adds nothing, so the count stays 0
 			// in those cases.
 			if (this.attrIDs != null)
@@ -45,23 +45,23 @@ public class FlowNode_GetCardNum : FlowNode
 					int[] attributeIDs = card.GetData().attributeIDs;
 					if (attributeIDs != null)
 					{
-						bool flag = false;
-						foreach (int num2 in this.attrIDs)
+						bool hasAttr = false;
+						foreach (int attrID in this.attrIDs)
 						{
-							if (Extensions.Contains(attributeIDs, num2))
+							if (Extensions.Contains(attributeIDs, attrID))
 							{
-								flag = true;
+								hasAttr = true;
 								break;
 							}
 						}
-						if (flag)
+						if (hasAttr)
 						{
-							num++;
+							count++;
 						}
 					}
 				}
 			}
-			player.Set(this.getVariableName, num);
+			player.Set(this.getVariableName, count);
 		}
 		// Output fires on every pin, but the destination is written only for pin 10.
 		base.ActivateOutputLinks(1);

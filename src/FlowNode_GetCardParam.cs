@@ -49,14 +49,14 @@ public class FlowNode_GetCardParam : FlowNode
 		FlowNodePlayer player = base.GetPlayer();
 		// The same int is used both as an engine card ID and as an index into stage.cards, so the
 		// two must line up.
-		int intValue = player.Get(this.cardVariableName).intValue;
-		BF.Card card = player.engine.GetCard(intValue);
+		int uniqueID = player.Get(this.cardVariableName).intValue;
+		BF.Card card = player.engine.GetCard(uniqueID);
 		switch (pinID)
 		{
 		case 20:
 			// Point comes from the stage's work data, while the other values come from the engine
 			// card.
-			player.Set(this.getVariableName, player.stage.cards[intValue].work.point);
+			player.Set(this.getVariableName, player.stage.cards[uniqueID].work.point);
 			break;
 		case 21:
 			player.Set(this.getVariableName, card.GetData().id);

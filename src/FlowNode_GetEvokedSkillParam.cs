@@ -48,23 +48,23 @@ public class FlowNode_GetEvokedSkillParam : FlowNode
 		}
 		else
 		{
-			int intValue = player.Get(this.evokedSkillVariableName).intValue;
+			int index = player.Get(this.evokedSkillVariableName).intValue;
 			// Lists player.evokedSkills to the warning log before indexing, so an out-of-range
 			// index can be traced.
 			Dbg.Warning("---------------------- CheckStart ----------------------");
 			Dbg.Warning(string.Format("evokedSkillVariableName : {0}", this.evokedSkillVariableName));
-			Dbg.Warning(string.Format("index : {0}", intValue));
+			Dbg.Warning(string.Format("index : {0}", index));
 			Dbg.Warning(string.Format("player.evokedSkills.Count : {0}", player.evokedSkills.Count));
-			int num = 0;
+			int i = 0;
 			foreach (BF.Fighter.EvokedSkill evokedSkill in player.evokedSkills)
 			{
-				Dbg.Warning(string.Format("index : {0}, skillName : {1}", num, evokedSkill.skill.data.displayName));
-				num++;
+				Dbg.Warning(string.Format("index : {0}, skillName : {1}", i, evokedSkill.skill.data.displayName));
+				i++;
 			}
 			Dbg.Warning("---------------------- CheckFinish ----------------------");
 			// The index reads from player.evokedSkills, not the fighter's list used by the ForEach
 			// node.
-			BF.Fighter.EvokedSkill evokedSkill2 = player.evokedSkills[intValue];
+			BF.Fighter.EvokedSkill evokedSkill2 = player.evokedSkills[index];
 			player.Set(this.getVariableName, evokedSkill2.skill.data.id);
 		}
 		base.ActivateOutputLinks(1);

@@ -35,15 +35,15 @@ public class FlowNode_GetMonsterNum : FlowNode
 		if (pinID == 10)
 		{
 			BF.Fighter fighter = player.fighter;
-			int num = 0;
+			int count = 0;
 			foreach (BF.Card card in fighter.GetFieldCards())
 			{
 				if (BF.Stage.monsterPositions.Contains(card.state.position) && card.param.size <= 1)
 				{
-					num++;
+					count++;
 				}
 			}
-			player.Set(this.getVariableName, num);
+			player.Set(this.getVariableName, count);
 		}
 		base.ActivateOutputLinks(1);
 	}

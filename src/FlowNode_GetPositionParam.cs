@@ -92,13 +92,13 @@ public class FlowNode_GetPositionParam : FlowNode
 		}
 		else
 		{
-			BF.Stage.Position position2 = this.position;
+			BF.Stage.Position position = this.position;
 			if (!string.IsNullOrEmpty(this.positionVariableName))
 			{
-				position2 = (BF.Stage.Position)player.Get(this.positionVariableName).intValue;
+				position = (BF.Stage.Position)player.Get(this.positionVariableName).intValue;
 			}
-			BF.Fighter fighter2 = (pinID == 10) ? player.fighter : player.fighter.GetAnotherFighter();
-			int count = fighter2.GetCardList(position2).Count;
+			BF.Fighter fighter = (pinID == 10) ? player.fighter : player.fighter.GetAnotherFighter();
+			int count = fighter.GetCardList(position).Count;
 			player.Set(this.getVariableName, count);
 		}
 		base.ActivateOutputLinks(1);

@@ -36,8 +36,8 @@ public class FlowNode_GetSelectTargetActionParam : FlowNode
 	public override void OnActivate(int pinID)
 	{
 		FlowNodePlayer player = base.GetPlayer();
-		int intValue = player.Get(this.actionVariableName).intValue;
-		BF.Engine.SelectTargetAction selectTargetAction = player.work.selectTargetActions[intValue];
+		int actionIndex = player.Get(this.actionVariableName).intValue;
+		BF.Engine.SelectTargetAction selectTargetAction = player.work.selectTargetActions[actionIndex];
 		if (pinID == 20)
 		{
 			player.Set(this.getVariableName, selectTargetAction.num);
@@ -45,8 +45,8 @@ public class FlowNode_GetSelectTargetActionParam : FlowNode
 		else if (pinID == 21)
 		{
 			// A null selectable list counts as 0 selectable cards.
-			int num = (selectTargetAction.selectableCards == null) ? 0 : selectTargetAction.selectableCards.Count;
-			player.Set(this.getVariableName, num);
+			int selectableNum = (selectTargetAction.selectableCards == null) ? 0 : selectTargetAction.selectableCards.Count;
+			player.Set(this.getVariableName, selectableNum);
 		}
 		base.ActivateOutputLinks(1);
 	}

@@ -37,11 +37,11 @@ public class FlowNode_TutorialSetStartCard : FlowNode
 		Fighter fighter = player.engine.GetFighter(this.fighterID);
 		CardList deck = fighter.deck;
 		CardList cardList = fighter.GetCardList(this.position);
-		foreach (int num in this.cardIDs)
+		foreach (int cardID in this.cardIDs)
 		{
 			foreach (Card card in deck.cards)
 			{
-				if (card.GetData().id == num)
+				if (card.GetData().id == cardID)
 				{
 					// Removing inside the foreach is only valid because the loop breaks right
 					// after; dropping the break would modify the list during enumeration.
