@@ -109,10 +109,10 @@ public class FlowNode_TryAttack : FlowNode
 							continue;
 						}
 						
-						CardSelectNG	ew_ = engine.CheckEffect(null, null, attacker.fighter, attacker, skill, skill.data.evokeEffects, BF.Data.Effect.Type.NOP, CardSelectNG.Type.Evoke, null);
+						CardSelectNG	evokeNG = engine.CheckEffect(null, null, attacker.fighter, attacker, skill, skill.data.evokeEffects, BF.Data.Effect.Type.NOP, CardSelectNG.Type.Evoke, null);
 						// A non-null result from CheckEffect means the evoke effect cannot apply
 						// now, so this tag is skipped.
-						if (ew_ != null)
+						if (evokeNG != null)
 						{
 							continue;
 						}
@@ -268,9 +268,9 @@ public class FlowNode_TryAttack : FlowNode
 					continue;
 				}
 			}
-			List<Card>	card	  = new List<Card>();
-			card.Add(attacker);
-			CardSelectNG	attack_ng = player.engine.CanAttack(card, defender, final, null);
+			List<Card>	attackers	  = new List<Card>();
+			attackers.Add(attacker);
+			CardSelectNG	attack_ng = player.engine.CanAttack(attackers, defender, final, null);
 			if (attack_ng == null)
 			{
 				bool	addOffense = false;
@@ -286,7 +286,7 @@ public class FlowNode_TryAttack : FlowNode
 						}
 					}
 				}
-				int	attack = player.engine.CalcOffense(card);
+				int	attack = player.engine.CalcOffense(attackers);
 				if (addOffense)
 				{
 					attack += additionalOffense;
@@ -298,7 +298,7 @@ public class FlowNode_TryAttack : FlowNode
 				if (attack >= defense ||
 					(destroyable != null && destroyable.Contains(defender)))
 				{
-					player.engine.Attack(card, defender);
+					player.engine.Attack(attackers, defender);
 					player.Finish();
 					return true;
 				}
@@ -353,12 +353,12 @@ public class FlowNode_TryAttack : FlowNode
 					continue;
 				}
 				
-				List<Card>	card	  = new List<Card>();
-				card.Add(attacker);
-				CardSelectNG	attack_ng = player.engine.CanAttack(card, defender, final, null);
+				List<Card>	attackers	  = new List<Card>();
+				attackers.Add(attacker);
+				CardSelectNG	attack_ng = player.engine.CanAttack(attackers, defender, final, null);
 				if (attack_ng == null)
 				{
-					player.engine.Attack(card, defender);
+					player.engine.Attack(attackers, defender);
 					player.Finish();
 					return true;
 				}

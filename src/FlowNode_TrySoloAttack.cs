@@ -167,7 +167,7 @@ public class FlowNode_TrySoloAttack : FlowNode
 				foreach( var d in defenders )
 				{
 					// The defender's defense is the bar the attacker's offense must reach.
-					var offense = player.engine.CalcDefense( d );
+					var defense = player.engine.CalcDefense( d );
 
 					foreach( var a in attackers )
 					{
@@ -204,13 +204,13 @@ public class FlowNode_TrySoloAttack : FlowNode
 						var list = new List<Card>();
 						list.Add( a );
 						// Any non-null result from CanAttack means the attack is not allowed.
-						var state = player.engine.CanAttack( list, d, isFinal, null );
-						if( state != null )
+						var attackNG = player.engine.CanAttack( list, d, isFinal, null );
+						if( attackNG != null )
 						{	//	おかしい
 							continue;
 						}
 
-						bool co = false;
+						bool addOffense = false;
 						if( additionalConditionAttackerCardIDs != null )
 						{
 							int cardID = a.GetData().id;
@@ -218,7 +218,7 @@ public class FlowNode_TrySoloAttack : FlowNode
 							{
 								if( p == cardID )
 								{
-									co = true;
+									addOffense = true;
 									break;
 								}
 							}
@@ -227,13 +227,13 @@ public class FlowNode_TrySoloAttack : FlowNode
 						// Listed attacker IDs get additionalOffense added, e.g. offense 3 plus 2
 						// meets a defense of 5.
 						int totalOffence = player.engine.CalcOffense( list );
-						if( co )
+						if( addOffense )
 						{
 							totalOffence += additionalOffense;
 						}
 
 						// forceAttack attacks with the first allowed card whatever its offense.
-						if( forceAttack || totalOffence >= offense )
+						if( forceAttack || totalOffence >= defense )
 						{
 							player.engine.Attack( list, d );
 							player.Finish();
