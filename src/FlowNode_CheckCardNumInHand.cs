@@ -21,14 +21,10 @@ public class FlowNode_CheckCardNumInHand : FlowNode
 
 	public override string[] GetInfoLines()
 	{
-		string[] result = null;
-
-		result = new string[] {
+		return new string[] {
 			"CardID:" + cardID,
 			"A:" + A,
 		};
-
-		return result;
 	}
 
 	#endregion

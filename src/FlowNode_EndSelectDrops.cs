@@ -81,7 +81,7 @@ public class FlowNode_EndSelectDrops : FlowNode
 						foreach(BF.Card card in cardList.cards){
 							// The monster that was just called is never picked, and the check
 							// compares references only.
-							if((object)card == (object)player.lastCalledMonster)continue;
+							if(card == player.lastCalledMonster)continue;
 							int size = card.param.size;
 							// Monsters with zero or negative size are passed over.
 							if(size <= 0)continue;
