@@ -437,7 +437,7 @@ public class AIManager : MonoBehaviour {
     /// Item or Flag. Outside battle, it is used for draw or charge effects, which depend on gauge
     /// and hand size.
     /// </summary>
-    private bool UseSomeEvokedSkill(BF.Log log, BF.Engine.PlayTiming.Type playTiming, BF.Fighter.EvokedSkill evokedSkill) {
+    private bool IsWorthUsing(BF.Log log, BF.Engine.PlayTiming.Type playTiming, BF.Fighter.EvokedSkill evokedSkill) {
         int boostOffense = 0;
         int boostDefense = 0;
         int boostStrike = 0;
@@ -526,7 +526,7 @@ public class AIManager : MonoBehaviour {
                 continue;
             }
 
-            if (!UseSomeEvokedSkill(log, playTiming, evokedSkill)) {
+            if (!IsWorthUsing(log, playTiming, evokedSkill)) {
                 continue;
             }
 

@@ -162,9 +162,9 @@ public class FlowNode_TryCall : FlowNode
 	bool CanOverwrite(FlowNodePlayer player, Card card, Card old)
 	{
 		int	size		 = player.engine.CalcMonsterSize(player.fighter, null, null, Stage.Position.Free);
-		int	monsterSize  = player.fighter.monsterSizeLimit;
+		int	sizeLimit  = player.fighter.monsterSizeLimit;
 		int next		 = size - old.param.size + card.param.size;
-		if (next > monsterSize)
+		if (next > sizeLimit)
 		{
 			return false;
 		}
@@ -217,8 +217,8 @@ public class FlowNode_TryCall : FlowNode
 			else
 			{
 				int	size  = player.engine.CalcMonsterSize(player.fighter, null, null, Stage.Position.Free);
-				int	monsterSize = player.fighter.monsterSizeLimit;
-				if (size + card.param.size > monsterSize)
+				int	sizeLimit = player.fighter.monsterSizeLimit;
+				if (size + card.param.size > sizeLimit)
 				{
 					return false;
 				}

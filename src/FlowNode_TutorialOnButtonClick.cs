@@ -155,9 +155,9 @@ public class FlowNode_TutorialOnButtonClick : FlowNode
 			}
 			else
 			{
-				foreach (Stage.Position item in this.attackers)
+				foreach (Stage.Position attacker in this.attackers)
 				{
-					if (!Stage.attackerPositions.Contains(item))
+					if (!Stage.attackerPositions.Contains(attacker))
 					{
 						Dbg.Error("FlowNode_TutorialOnButtonClick invalid attacker:" + base.gameObject.name);
 					}
