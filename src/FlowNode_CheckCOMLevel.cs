@@ -11,8 +11,6 @@ using BF;
 [FlowNode.NodeType("FightAI/Check/COMLevel", 0x7FE5)]
 public class FlowNode_CheckCOMLevel : FlowNode
 {
-	public FlowNode_CheckCOMLevel(){}
-
 	#region MonoBehaviour
 
 	public override void OnActivate(int pinID)

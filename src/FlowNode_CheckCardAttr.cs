@@ -13,8 +13,6 @@ public class FlowNode_CheckCardAttr : FlowNode
 	public string cardVariableName;
 	public int attrID = 0;
 
-	public FlowNode_CheckCardAttr(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

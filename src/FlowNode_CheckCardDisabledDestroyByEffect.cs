@@ -13,8 +13,6 @@ public class FlowNode_CheckCardDisabledDestroyByEffect : FlowNode
 {
 	public string cardVariableName;
 
-	public FlowNode_CheckCardDisabledDestroyByEffect(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

@@ -13,8 +13,6 @@ public class FlowNode_CheckCardID : FlowNode
 	public string cardVariableName;
 	public int id;
 
-	public FlowNode_CheckCardID(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

@@ -15,8 +15,6 @@ public class FlowNode_CheckCardNumInHand : FlowNode
 	public int cardID = 0;
 	public int A = 0;
 
-	public FlowNode_CheckCardNumInHand(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

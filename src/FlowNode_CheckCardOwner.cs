@@ -12,8 +12,6 @@ public class FlowNode_CheckCardOwner : FlowNode
 {
 	public string cardVariableName;
 
-	public FlowNode_CheckCardOwner(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

@@ -16,8 +16,6 @@ public class FlowNode_CheckCardType : FlowNode
 {
 	public string cardVariableName;
 
-	public FlowNode_CheckCardType(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

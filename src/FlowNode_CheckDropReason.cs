@@ -11,8 +11,6 @@ using BF;
 [FlowNode.NodeType("FightAI/Check/DropReason", 0x7FE5)]
 public class FlowNode_CheckDropReason : FlowNode
 {
-	public FlowNode_CheckDropReason(){}
-
 	#region MonoBehaviour
 
 	public override void OnActivate(int pinID)

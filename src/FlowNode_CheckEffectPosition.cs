@@ -13,8 +13,6 @@ public class FlowNode_CheckEffectPosition : FlowNode
 	[FlowNode.ShowInInfo]
 	public Stage.Position position = Stage.Position.Center;
 
-	public FlowNode_CheckEffectPosition(){}
-
 	#region MonoBehaviour
 
 	public override void OnActivate(int pinID)

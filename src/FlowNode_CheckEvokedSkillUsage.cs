@@ -15,8 +15,6 @@ public class FlowNode_CheckEvokedSkillUsage : FlowNode
 {
 	public string evokedSkillVariableName;
 
-	public FlowNode_CheckEvokedSkillUsage(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

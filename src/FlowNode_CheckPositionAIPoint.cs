@@ -16,8 +16,6 @@ public class FlowNode_CheckPositionAIPoint : FlowNode
 	public Stage.Position position = Stage.Position.Center;
 	public string getVariableName;
 
-	public FlowNode_CheckPositionAIPoint(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

@@ -14,8 +14,6 @@ public class FlowNode_CheckPositionCardID : FlowNode
 	public int cardID = 0;
 	public Stage.Position position = Stage.Position.Center;
 
-	public FlowNode_CheckPositionCardID(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

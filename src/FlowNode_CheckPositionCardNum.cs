@@ -17,8 +17,6 @@ public class FlowNode_CheckPositionCardNum : FlowNode
 	public Stage.Position position = Stage.Position.Center;
 	public int A = 0;
 
-	public FlowNode_CheckPositionCardNum(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

@@ -13,8 +13,6 @@ public class FlowNode_CheckSelectTargetActionNumType : FlowNode
 {
 	public string actionVariableName;
 
-	public FlowNode_CheckSelectTargetActionNumType(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

@@ -14,8 +14,6 @@ public class FlowNode_CheckSelectTargetActionType : FlowNode
 {
 	public string actionVariableName;
 
-	public FlowNode_CheckSelectTargetActionType(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

@@ -10,8 +10,6 @@ using BF;
 [FlowNode.NodeType("FightAI/Action/ConfirmEndAttack", 0xff0080)]
 public class FlowNode_ConfirmEndAttack : FlowNode
 {
-	public FlowNode_ConfirmEndAttack(){}
-
 	#region MonoBehaviour
 
 	public override void OnActivate(int pinID)

@@ -5,8 +5,6 @@ using BF;
 [FlowNode.NodeType("FightAI/Action/EndPlayTimingStep", 0xff0080)]
 public class FlowNode_EndPlayTimingStep : FlowNode
 {
-	public FlowNode_EndPlayTimingStep(){}
-
 	#region MonoBehaviour
 
 	public override void OnActivate(int pinID)

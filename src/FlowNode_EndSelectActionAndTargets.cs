@@ -20,8 +20,6 @@ public class FlowNode_EndSelectActionAndTargets : FlowNode
 	public Stage.Position callPosition = Stage.Position.Center;
 	public bool selectActionDo = true;
 
-	public FlowNode_EndSelectActionAndTargets(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

@@ -19,8 +19,6 @@ public class FlowNode_EndSelectDrops : FlowNode
 	public Type type = Type.Auto;
 	public string cardVariableName;
 
-	public FlowNode_EndSelectDrops(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()

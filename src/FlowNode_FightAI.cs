@@ -9,10 +9,6 @@ public class FlowNode_FightAI : FlowNode
     [FlowNode.ShowInInfo]
     public Type type;
 
-    public FlowNode_FightAI()
-    {
-    }
-
     public static int GetRestAttackCount(Card card)
     {
         // A standing card has one attack. Each valid MultiAttack skill adds its first int

@@ -10,10 +10,6 @@ public class FlowNode_FindBattleDefender : FlowNode
     public int A;
     public string getCardVariableName;
 
-    public FlowNode_FindBattleDefender()
-    {
-    }
-
     public override string[] GetInfoLines()
     {
         return new string[] { "A:" + this.A, "Dest:" + this.getCardVariableName };

@@ -6,10 +6,6 @@ public class FlowNode_ForEachCard : FlowNode
 {
     public string cardVariableName;
 
-    public FlowNode_ForEachCard()
-    {
-    }
-
     public override string[] GetInfoLines()
     {
         return new string[] { "LoopCard:@" + this.cardVariableName };

@@ -6,10 +6,6 @@ public class FlowNode_ForEachEvokedSkill : FlowNode
 {
     public string evokedSkillVariableName;
 
-    public FlowNode_ForEachEvokedSkill()
-    {
-    }
-
     public override string[] GetInfoLines()
     {
         return new string[] { "LoopEvokedSkill:@" + this.evokedSkillVariableName };

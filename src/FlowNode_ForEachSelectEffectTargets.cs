@@ -6,10 +6,6 @@ public class FlowNode_ForEachSelectEffectTargets : FlowNode
     public string selectTargetActionVariableName;
     public string selectTargetActionSelectNumVariableName;
 
-    public FlowNode_ForEachSelectEffectTargets()
-    {
-    }
-
     protected override void Awake()
     {
         base.Awake();

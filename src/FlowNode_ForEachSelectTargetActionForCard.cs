@@ -13,10 +13,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(999, "CanNotSelect", FlowNode.PinTypes.Output, 999)]
 public class FlowNode_ForEachSelectTargetActionForCard : FlowNode
 {
-	public FlowNode_ForEachSelectTargetActionForCard()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

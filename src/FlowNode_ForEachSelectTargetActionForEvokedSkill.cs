@@ -12,10 +12,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(999, "CanNotSelect", FlowNode.PinTypes.Output, 999)]
 public class FlowNode_ForEachSelectTargetActionForEvokedSkill : FlowNode
 {
-	public FlowNode_ForEachSelectTargetActionForEvokedSkill()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

@@ -6,10 +6,6 @@ public class FlowNode_ForEachSelectableCard : FlowNode
     public string selectTargetActionVariableName;
     public string cardVariableName;
 
-    public FlowNode_ForEachSelectableCard()
-    {
-    }
-
     public override string[] GetInfoLines()
     {
         return new string[] { "SelectTargetAction:@" + this.selectTargetActionVariableName, "LoopCard:@" + this.cardVariableName };

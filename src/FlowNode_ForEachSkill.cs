@@ -8,10 +8,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachSkill : FlowNode
 {
-	public FlowNode_ForEachSkill()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

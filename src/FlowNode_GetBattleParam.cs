@@ -10,10 +10,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(13, "GetAttackerNum", FlowNode.PinTypes.Input, 13)]
 public class FlowNode_GetBattleParam : FlowNode
 {
-	public FlowNode_GetBattleParam()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

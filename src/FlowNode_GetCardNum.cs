@@ -8,10 +8,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(10, "myFieldAttr", FlowNode.PinTypes.Input, 10)]
 public class FlowNode_GetCardNum : FlowNode
 {
-	public FlowNode_GetCardNum()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

@@ -18,10 +18,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(102, "CalcStrike", FlowNode.PinTypes.Input, 102)]
 public class FlowNode_GetCardParam : FlowNode
 {
-	public FlowNode_GetCardParam()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

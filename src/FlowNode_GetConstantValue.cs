@@ -9,10 +9,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(21, "GetPosition", FlowNode.PinTypes.Input, 21)]
 public class FlowNode_GetConstantValue : FlowNode
 {
-	public FlowNode_GetConstantValue()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

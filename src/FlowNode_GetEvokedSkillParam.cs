@@ -7,10 +7,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(20, "GetEvokedSkillID", FlowNode.PinTypes.Input, 20)]
 public class FlowNode_GetEvokedSkillParam : FlowNode
 {
-	public FlowNode_GetEvokedSkillParam()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

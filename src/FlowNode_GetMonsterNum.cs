@@ -8,10 +8,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(10, "mySizeUnder1", FlowNode.PinTypes.Input, 10)]
 public class FlowNode_GetMonsterNum : FlowNode
 {
-	public FlowNode_GetMonsterNum()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

@@ -12,10 +12,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(120, "enemyCard", FlowNode.PinTypes.Input, 120)]
 public class FlowNode_GetPositionParam : FlowNode
 {
-	public FlowNode_GetPositionParam()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

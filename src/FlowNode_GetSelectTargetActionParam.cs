@@ -7,10 +7,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(21, "GetSelectableNum", FlowNode.PinTypes.Input, 21)]
 public class FlowNode_GetSelectTargetActionParam : FlowNode
 {
-	public FlowNode_GetSelectTargetActionParam()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]

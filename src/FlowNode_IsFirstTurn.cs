@@ -7,10 +7,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(11, "No", FlowNode.PinTypes.Output, 11)]
 public class FlowNode_IsFirstTurn : FlowNode
 {
-	public FlowNode_IsFirstTurn()
-	{
-	}
-
 	public override void OnActivate(int pinID)
 	{
 		FlowNodePlayer player = base.GetPlayer();

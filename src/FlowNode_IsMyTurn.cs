@@ -7,10 +7,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(11, "No", FlowNode.PinTypes.Output, 11)]
 public class FlowNode_IsMyTurn : FlowNode
 {
-	public FlowNode_IsMyTurn()
-	{
-	}
-
 	public override void OnActivate(int pinID)
 	{
 		FlowNodePlayer player = base.GetPlayer();

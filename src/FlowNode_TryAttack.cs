@@ -25,10 +25,6 @@ public class FlowNode_TryAttack : FlowNode
 	/// </summary>
 	public int[]			additionalConditionAttackerCardIDs;
 	
-	public FlowNode_TryAttack()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		if (additionalConditionAttackerCardIDs == null)

@@ -11,10 +11,6 @@ using BF;
 [FlowNode.Pin(11, "NG", FlowNode.PinTypes.Output, 11)]
 public class FlowNode_TryAttackRush : FlowNode
 {
-	public FlowNode_TryAttackRush()
-	{
-	}
-
 	public override void OnActivate(int pinID)
 	{
 		FlowNodePlayer	player			 = GetPlayer();

@@ -36,10 +36,6 @@ public class FlowNode_TryCall : FlowNode
 	public Overwrite		overwrite	 = Overwrite.None;
 	public int[]			costCardIDs;
 	
-	public FlowNode_TryCall()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		string	type_str;

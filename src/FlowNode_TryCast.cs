@@ -28,10 +28,6 @@ public class FlowNode_TryCast : FlowNode
 	public int[]						targetCardIDs;
 	public Stage.Position				callPosition = Stage.Position.Center;
 	
-	public FlowNode_TryCast()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		string	type_str;
