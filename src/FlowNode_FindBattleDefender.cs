@@ -34,7 +34,6 @@ public class FlowNode_FindBattleDefender : FlowNode
         }
         else
         {
-            int defense;
             if (player.engine.attackState.defenders.Count <= 0)
             {
                 base.ActivateOutputLinks(2);
@@ -45,7 +44,7 @@ public class FlowNode_FindBattleDefender : FlowNode
                 int offense = player.engine.CalcOffense(player.engine.attackState.attackers);
                 foreach (Card card in player.engine.attackState.defenders)
                 {
-                    defense = player.engine.CalcDefense(card);
+                    int defense = player.engine.CalcDefense(card);
                     bool match = false;
                     switch (pinID)
                     {
