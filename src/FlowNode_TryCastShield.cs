@@ -300,10 +300,10 @@ public class FlowNode_TryCastShield : FlowNode
 			var damages = new List<int>();
 
 			//	相手側の非攻撃側カード
-			Fighter target = player.fighter.GetAnotherFighter();
+			Fighter enemy = player.fighter.GetAnotherFighter();
 			// Each enemy field card that still has attacks left is treated as a possible later
 			// attacker.
-			var cards = target.GetFieldCards();
+			var cards = enemy.GetFieldCards();
 
 			//	スルー攻撃で攻撃するカードを決める
 			Card slipthrough = null;
@@ -409,7 +409,7 @@ public class FlowNode_TryCastShield : FlowNode
 
 			//	ボーダーライン越え
 			if( strike > 0 && player.fighter.life > borderLife && player.fighter.life - strike <= borderLife &&
-				evokedSkills.Count >= damages.Count && target.gauge.Count >= borderEnemyGauge &&
+				evokedSkills.Count >= damages.Count && enemy.gauge.Count >= borderEnemyGauge &&
 				UnityEngine.Random.Range( 0, 100 ) <= borderRatio )
 			{
 				Dbg.Warning("cast shield for border");
