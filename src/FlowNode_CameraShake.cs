@@ -3,7 +3,7 @@ using BF;
 /// <summary>
 /// Flow node that shakes the camera, then passes flow on straight away.
 /// </summary>
-[FlowNode.NodeType("Camera/Shake", 0x7FE5)]
+[FlowNode.NodeType("Camera/Shake", 32741)]
 [FlowNode.Pin(FlowNode_CameraShake.PIN_INPUT, "Input", FlowNode.PinTypes.Input, 0)]
 [FlowNode.Pin(FlowNode_CameraShake.PIN_OUTPUT, "Output", FlowNode.PinTypes.Output, FlowNode_CameraShake.PIN_OUTPUT)]
 public class FlowNode_CameraShake : FlowNode

@@ -4,7 +4,7 @@ using UnityEngine;
 /// <summary>
 /// Flow node that fires an Animator trigger on the object stored in the player's "anim" variable.
 /// </summary>
-[FlowNode.NodeType("SetAnimTrigger", 0x7FE5)]
+[FlowNode.NodeType("SetAnimTrigger", 32741)]
 [FlowNode.Pin(FlowNode_ChangeAnimTrigger.PIN_INPUT, "Input", FlowNode.PinTypes.Input, FlowNode_ChangeAnimTrigger.PIN_INPUT)]
 [FlowNode.Pin(FlowNode_ChangeAnimTrigger.PIN_OUTPUT, "OnEnd", FlowNode.PinTypes.Output, FlowNode_ChangeAnimTrigger.PIN_OUTPUT)]
 public class FlowNode_ChangeAnimTrigger : FlowNode

@@ -5,7 +5,7 @@ using UnityEngine;
 /// Flow node that destroys the object in the named variable, or this node's own object when no name
 /// is given.
 /// </summary>
-[FlowNode.NodeType("GameObject/Destroy", 0x7FE5)]
+[FlowNode.NodeType("GameObject/Destroy", 32741)]
 [FlowNode.Pin(FlowNode_DestroyGameObject.PIN_INPUT, "Input", FlowNode.PinTypes.Input, 0)]
 [FlowNode.Pin(FlowNode_DestroyGameObject.PIN_OUTPUT, "Output", FlowNode.PinTypes.Output, FlowNode_DestroyGameObject.PIN_OUTPUT)]
 public class FlowNode_DestroyGameObject : FlowNode

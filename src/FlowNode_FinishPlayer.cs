@@ -3,7 +3,7 @@ using BF;
 /// <summary>
 /// Flow node that ends the current player step and has no output.
 /// </summary>
-[FlowNode.NodeType("FinishPlayer", 0x7FE5)]
+[FlowNode.NodeType("FinishPlayer", 32741)]
 [FlowNode.Pin(FlowNode_FinishPlayer.PIN_INPUT, "Finish", FlowNode.PinTypes.Input, FlowNode_FinishPlayer.PIN_INPUT)]
 public class FlowNode_FinishPlayer : FlowNode
 {

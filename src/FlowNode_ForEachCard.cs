@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using BF;
 
-[FlowNode.Pin(4, "attackers", FlowNode.PinTypes.Input, 4), FlowNode.Pin(40, "allCards", FlowNode.PinTypes.Input, 40), FlowNode.Pin(6, "soulGuardSouls", FlowNode.PinTypes.Input, 6), FlowNode.Pin(5, "movableMonsters", FlowNode.PinTypes.Input, 5), FlowNode.NodeType("FightAI/ForEach/Card", 0xFFFF), FlowNode.Pin(3, "enemyFieldMonsters", FlowNode.PinTypes.Input, 3), FlowNode.Pin(1, "myHands", FlowNode.PinTypes.Input, 1), FlowNode.Pin(2, "myFieldMonsters", FlowNode.PinTypes.Input, 2), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
+[FlowNode.Pin(4, "attackers", FlowNode.PinTypes.Input, 4), FlowNode.Pin(40, "allCards", FlowNode.PinTypes.Input, 40), FlowNode.Pin(6, "soulGuardSouls", FlowNode.PinTypes.Input, 6), FlowNode.Pin(5, "movableMonsters", FlowNode.PinTypes.Input, 5), FlowNode.NodeType("FightAI/ForEach/Card", 65535), FlowNode.Pin(3, "enemyFieldMonsters", FlowNode.PinTypes.Input, 3), FlowNode.Pin(1, "myHands", FlowNode.PinTypes.Input, 1), FlowNode.Pin(2, "myFieldMonsters", FlowNode.PinTypes.Input, 2), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachCard : FlowNode
 {
     public string cardVariableName;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using BF;
 
-[FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/EvokedSkill", 0xFFFF), FlowNode.Pin(1, "Start", FlowNode.PinTypes.Input, 1), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
+[FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/EvokedSkill", 65535), FlowNode.Pin(1, "Start", FlowNode.PinTypes.Input, 1), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachEvokedSkill : FlowNode
 {
     public string evokedSkillVariableName;

@@ -1,6 +1,6 @@
 using BF;
 
-[FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/SelectableCard", 0xFFFF), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
+[FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/SelectableCard", 65535), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachSelectableCard : FlowNode
 {
     public string selectTargetActionVariableName;

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[FlowNode.NodeType("GameObject/Load", 0x7FE5)]
+[FlowNode.NodeType("GameObject/Load", 32741)]
 [FlowNode.Pin(10, "BuiltIn", FlowNode.PinTypes.Input, 10)]
 [FlowNode.Pin(11, "AssetBundle", FlowNode.PinTypes.Input, 11)]
 [FlowNode.Pin(1, "Output", FlowNode.PinTypes.Output, 1)]

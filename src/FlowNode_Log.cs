@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[FlowNode.NodeType("Debug/Log", 0x7FE5)]
+[FlowNode.NodeType("Debug/Log", 32741)]
 [FlowNode.Pin(10, "Input", FlowNode.PinTypes.Input, 10)]
 [FlowNode.Pin(11, "DumpVaribales", FlowNode.PinTypes.Input, 11)]
 [FlowNode.Pin(1, "Output", FlowNode.PinTypes.Output, 1)]

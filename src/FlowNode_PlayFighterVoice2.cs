@@ -1,7 +1,7 @@
 using UnityEngine;
 using BF;
 
-[FlowNode.NodeType("Sound/PlayFighterVoice2", 0x7FE5)]
+[FlowNode.NodeType("Sound/PlayFighterVoice2", 32741)]
 [FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1)]
 [FlowNode.Pin(10, "Output", FlowNode.PinTypes.Output, 10)]
 public class FlowNode_PlayFighterVoice2 : FlowNode {

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[FlowNode.NodeType("Random", 0x7FE5)]
+[FlowNode.NodeType("Random", 32741)]
 [FlowNode.Pin(10, "Input", FlowNode.PinTypes.Input, 0)]
 [FlowNode.Pin(1, "OK", FlowNode.PinTypes.Output, 1)]
 [FlowNode.Pin(2, "NG", FlowNode.PinTypes.Output, 2)]

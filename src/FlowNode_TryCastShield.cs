@@ -10,7 +10,7 @@ using Skill = BF.Data.Skill;
 /// Flow node that decides whether the opponent raises a shield skill against the current attack; on
 /// any refusal or failure it fires NG, and on success it casts and finishes the player step.
 /// </summary>
-[FlowNode.NodeType("FightAI/Action/Try/CastShield", 0xFF4040)]
+[FlowNode.NodeType("FightAI/Action/Try/CastShield", 16728128)]
 [FlowNode.Pin(FlowNode_TryCastShield.PIN_INPUT, "Input", FlowNode.PinTypes.Input, FlowNode_TryCastShield.PIN_INPUT)]
 [FlowNode.Pin(FlowNode_TryCastShield.PIN_NG, "NG", FlowNode.PinTypes.Output, FlowNode_TryCastShield.PIN_NG)]
 public class FlowNode_TryCastShield : FlowNode

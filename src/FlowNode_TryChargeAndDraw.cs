@@ -4,7 +4,7 @@ using BF;
 /// Flow node that discards a hand card to draw, either a card with the given ID or the first card
 /// in hand.
 /// </summary>
-[FlowNode.NodeType("FightAI/Action/Try/ChargeAndDraw", 0xFF4040)]
+[FlowNode.NodeType("FightAI/Action/Try/ChargeAndDraw", 16728128)]
 [FlowNode.Pin(FlowNode_TryChargeAndDraw.PIN_INPUT, "Input", FlowNode.PinTypes.Input, FlowNode_TryChargeAndDraw.PIN_INPUT)]
 [FlowNode.Pin(FlowNode_TryChargeAndDraw.PIN_NG, "NG", FlowNode.PinTypes.Output, FlowNode_TryChargeAndDraw.PIN_NG)]
 public class FlowNode_TryChargeAndDraw : FlowNode

@@ -5,7 +5,7 @@ using CancelType = BF.Engine.CancelType;
 /// <summary>
 /// Flow node that equips a hand item, either by card ID or the first item that passes every check.
 /// </summary>
-[FlowNode.NodeType("FightAI/Action/Try/Equip", 0xFF4040)]
+[FlowNode.NodeType("FightAI/Action/Try/Equip", 16728128)]
 [FlowNode.Pin(FlowNode_TryEquip.PIN_INPUT, "Input", FlowNode.PinTypes.Input, FlowNode_TryEquip.PIN_INPUT)]
 [FlowNode.Pin(FlowNode_TryEquip.PIN_NG, "NG", FlowNode.PinTypes.Output, FlowNode_TryEquip.PIN_NG)]
 public class FlowNode_TryEquip : FlowNode

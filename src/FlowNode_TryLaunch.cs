@@ -9,7 +9,7 @@ using Skill = BF.Data.Skill;
 /// Flow node that launches a skill picked by ID, by an index held in a player variable, or the
 /// first one usable for the current AI type.
 /// </summary>
-[FlowNode.NodeType("FightAI/Action/Try/Launch", 0xFF4040)]
+[FlowNode.NodeType("FightAI/Action/Try/Launch", 16728128)]
 [FlowNode.Pin(FlowNode_TryLaunch.PIN_INPUT, "Input", FlowNode.PinTypes.Input, FlowNode_TryLaunch.PIN_INPUT)]
 [FlowNode.Pin(FlowNode_TryLaunch.PIN_NG, "NG", FlowNode.PinTypes.Output, FlowNode_TryLaunch.PIN_NG)]
 public class FlowNode_TryLaunch : FlowNode

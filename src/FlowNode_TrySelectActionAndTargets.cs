@@ -4,7 +4,7 @@ using BF;
 /// <summary>
 /// Flow node that answers a pending select-action-and-targets request when it belongs to skillID.
 /// </summary>
-[FlowNode.NodeType("FightAI/Action/Try/SelectActionAndTargets", 0xFF4040)]
+[FlowNode.NodeType("FightAI/Action/Try/SelectActionAndTargets", 16728128)]
 [FlowNode.Pin(FlowNode_TrySelectActionAndTargets.PIN_INPUT, "Input", FlowNode.PinTypes.Input, FlowNode_TrySelectActionAndTargets.PIN_INPUT)]
 [FlowNode.Pin(FlowNode_TrySelectActionAndTargets.PIN_NG, "NG", FlowNode.PinTypes.Output, FlowNode_TrySelectActionAndTargets.PIN_NG)]
 public class FlowNode_TrySelectActionAndTargets : FlowNode

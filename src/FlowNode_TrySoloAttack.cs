@@ -8,7 +8,7 @@ using Skill = BF.Data.Skill;
 /// Flow node that attacks with one card, trying defenders in list order and attackers in priority
 /// order, and takes the first pair that qualifies.
 /// </summary>
-[FlowNode.NodeType("FightAI/Action/Try/SoloAttack", 0xFF4040)]
+[FlowNode.NodeType("FightAI/Action/Try/SoloAttack", 16728128)]
 [FlowNode.Pin(FlowNode_TrySoloAttack.PIN_INPUT, "Input", FlowNode.PinTypes.Input, FlowNode_TrySoloAttack.PIN_INPUT)]
 [FlowNode.Pin(FlowNode_TrySoloAttack.PIN_NG, "NG", FlowNode.PinTypes.Output, FlowNode_TrySoloAttack.PIN_NG)]
 public class FlowNode_TrySoloAttack : FlowNode

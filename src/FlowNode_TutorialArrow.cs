@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[FlowNode.NodeType("Tutorial/Arrow", 0x7FE5)]
+[FlowNode.NodeType("Tutorial/Arrow", 32741)]
 [FlowNode.Pin(1, "Create", FlowNode.PinTypes.Input, 1)]
 [FlowNode.Pin(2, "Destroy", FlowNode.PinTypes.Input, 2)]
 [FlowNode.Pin(3, "DestroyAll", FlowNode.PinTypes.Input, 3)]

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[FlowNode.NodeType("Tutorial/DisableButton", 0xE57F)]
+[FlowNode.NodeType("Tutorial/DisableButton", 58751)]
 [FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1)]
 [FlowNode.Pin(10, "Output", FlowNode.PinTypes.Output, 10)]
 [FlowNode.Pin(11, "OnClicked", FlowNode.PinTypes.Output, 11)]

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-[FlowNode.NodeType("Tutorial/Emphasis", 0x7FE5)]
+[FlowNode.NodeType("Tutorial/Emphasis", 32741)]
 [FlowNode.Pin(1, "On", FlowNode.PinTypes.Input, 1)]
 [FlowNode.Pin(2, "Off", FlowNode.PinTypes.Input, 2)]
 [FlowNode.Pin(10, "TurnedOn", FlowNode.PinTypes.Output, 10)]

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[FlowNode.NodeType("Tutorial/Message", 0x7FE5)]
+[FlowNode.NodeType("Tutorial/Message", 32741)]
 [FlowNode.Pin(1, "Open/Set", FlowNode.PinTypes.Input, 1)]
 [FlowNode.Pin(2, "Close", FlowNode.PinTypes.Input, 2)]
 [FlowNode.Pin(10, "Output", FlowNode.PinTypes.Output, 10)]

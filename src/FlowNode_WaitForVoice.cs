@@ -1,6 +1,6 @@
 using UnityEngine;
 
-[FlowNode.NodeType("Sound/WaitForVoice", 0x7FE5)]
+[FlowNode.NodeType("Sound/WaitForVoice", 32741)]
 [FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1)]
 [FlowNode.Pin(10, "Output", FlowNode.PinTypes.Output, 10)]
 public class FlowNode_WaitForVoice : FlowNode {
