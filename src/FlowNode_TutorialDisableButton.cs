@@ -1,4 +1,4 @@
-using UnityEngine;
+        using UnityEngine;
 
 [FlowNode.NodeType("Tutorial/DisableButton", 58751)]
 [FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1)]

@@ -6,8 +6,8 @@ using UnityEngine;
 [FlowNode.Pin(10, "Output", FlowNode.PinTypes.Output, 10)]
 public class FlowNode_TutorialDisableShuffle : FlowNode
 {
-	public BF.Fighter.ID fighterID;
-
+		public BF.Fighter.ID fighterID;
+		
 	public override string[] GetInfoLines() {
 		string[] info;
 		info = new string[1];

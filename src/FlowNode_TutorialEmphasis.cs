@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using UnityEngine;
+        using UnityEngine;
 
 [FlowNode.NodeType("Tutorial/Emphasis", 32741)]
 [FlowNode.Pin(1, "On", FlowNode.PinTypes.Input, 1)]
@@ -62,7 +62,7 @@ public class FlowNode_TutorialEmphasis : FlowNode {
 	public override void OnActivate(int pinID)
 	{
 		FlowNodePlayer player = GetPlayer ();
-
+                        
 		GameObject uiRoot = UIRoot.Instance.GetLayerRoot(UIRoot.Layer.Normal);
 		GameObject naviRoot = UIRoot.Instance.GetLayerRoot(UIRoot.Layer.Navigation);
 		var stageRoot = GameObject.Find("StageRoot");
@@ -92,7 +92,7 @@ public class FlowNode_TutorialEmphasis : FlowNode {
 	/// </summary>
 	void LateUpdate(){	// apply while turned on
 		FlowNodePlayer player = GetPlayer ();
-
+                        
 		GameObject uiRoot = UIRoot.Instance.GetLayerRoot(UIRoot.Layer.Normal);
 		GameObject naviRoot = UIRoot.Instance.GetLayerRoot(UIRoot.Layer.Navigation);
 
