@@ -3,6 +3,348 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using BF;
 
+[FlowNode.NodeType("FightAI/Find/Battle/Defender", 0x7FE5)]
+[FlowNode.Pin(100, "LackOffense <= A", FlowNode.PinTypes.Input, 100)]
+[FlowNode.Pin(101, "LackDefense <= A", FlowNode.PinTypes.Input, 101)]
+[FlowNode.Pin(1, "Found", FlowNode.PinTypes.Output, 1)]
+[FlowNode.Pin(2, "NotFound", FlowNode.PinTypes.Output, 2)]
+public class FlowNode_FindBattleDefender : FlowNode
+{
+    public int A;
+    public string getCardVariableName;
+
+    public override string[] GetInfoLines()
+    {
+        return new string[] { "A:" + this.A, "Dest:" + this.getCardVariableName };
+    }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (string.IsNullOrEmpty(this.getCardVariableName))
+        {
+            Dbg.Error("FlowNode_FindBattleDefender no getCardVariableName:" + base.gameObject.name);
+        }
+    }
+
+    public override void OnActivate(int pinID)
+    {
+        FlowNodePlayer player = base.GetPlayer();
+        // Only an active battle with both attacker and defender lists can produce a match.
+        if ((player.engine.attackState == null) || ((player.engine.attackState.attackers == null) || (player.engine.attackState.defenders == null)))
+        {
+            base.ActivateOutputLinks(2);
+        }
+        else
+        {
+            if (player.engine.attackState.defenders.Count <= 0)
+            {
+                base.ActivateOutputLinks(2);
+            }
+            else
+            {
+                // The attackers' combined offense is compared against the defender's defense.
+                int offense = player.engine.CalcOffense(player.engine.attackState.attackers);
+                foreach (Card card in player.engine.attackState.defenders)
+                {
+                    int defense = player.engine.CalcDefense(card);
+                    bool match = false;
+                    switch (pinID)
+                    {
+                        case 100:
+                            // Pin 100 matches when the attack falls short by at most A. Example:
+                            // offense 5000, defense 6000, A 1000 is a match.
+                            match = (offense < defense) && ((offense + this.A) >= defense);
+                            break;
+
+                        case 101:
+                            // Pin 101 matches when the attack wins by less than A. Example:
+                            // offense 6000, defense 5500, A 1000 is a match.
+                            match = (offense >= defense) && (offense < (defense + this.A));
+                            break;
+
+                        default:
+                            break;
+                    }
+                    if (match)
+                    {
+                        // The unique ID of the card that matched is stored under the destination
+                        // name. The Found pin fires only once.
+                        player.Set(this.getCardVariableName, card.uniqueID);
+                        base.ActivateOutputLinks(1);
+                        return;
+                    }
+                }
+                base.ActivateOutputLinks(2);
+            }
+        }
+    }
+}
+
+[FlowNode.Pin(4, "attackers", FlowNode.PinTypes.Input, 4), FlowNode.Pin(40, "allCards", FlowNode.PinTypes.Input, 40), FlowNode.Pin(6, "soulGuardSouls", FlowNode.PinTypes.Input, 6), FlowNode.Pin(5, "movableMonsters", FlowNode.PinTypes.Input, 5), FlowNode.NodeType("FightAI/ForEach/Card", 65535), FlowNode.Pin(3, "enemyFieldMonsters", FlowNode.PinTypes.Input, 3), FlowNode.Pin(1, "myHands", FlowNode.PinTypes.Input, 1), FlowNode.Pin(2, "myFieldMonsters", FlowNode.PinTypes.Input, 2), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
+public class FlowNode_ForEachCard : FlowNode
+{
+    public string cardVariableName;
+
+    public override string[] GetInfoLines()
+    {
+        return new string[] { "LoopCard:@" + this.cardVariableName };
+    }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (string.IsNullOrEmpty(this.cardVariableName))
+        {
+            Dbg.Error("FlowNode_ForEachCard no card:" + base.gameObject.name);
+        }
+    }
+
+    /// <summary>
+    /// A null list goes straight to Completed. The loop stops quietly with no Completed if the
+    /// player finishes during an Each call.
+    /// </summary>
+    private void Loop(FlowNodePlayer player, List<Card> list)
+    {
+        if (list != null)
+        {
+            foreach (Card card in list)
+            {
+                player.Set(this.cardVariableName, card.uniqueID);
+                base.ActivateOutputLinks(100);
+                if (player.isFinish)
+                {
+                    return;
+                }
+            }
+        }
+        base.ActivateOutputLinks(101);
+    }
+
+    public override void OnActivate(int pinID)
+    {
+        switch (pinID)
+        {
+            case 1:
+            {
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.fighter.GetCardList(BF.Stage.Position.Hand).cards);
+                break;
+            }
+            case 2:
+            {
+                FlowNodePlayer player = base.GetPlayer();
+                // Field monsters are walked position by position in the order of the monster
+                // position list, not as one flat list.
+                foreach (BF.Stage.Position position in BF.Stage.monsterPositions)
+                {
+                    List<Card> cards = player.fighter.GetCardList(position).cards;
+                    foreach (Card card in cards)
+                    {
+                        player.Set(this.cardVariableName, card.uniqueID);
+                        base.ActivateOutputLinks(100);
+                        if (player.isFinish)
+                        {
+                            return;
+                        }
+                    }
+                }
+                base.ActivateOutputLinks(101);
+                break;
+            }
+            case 3:
+            {
+                FlowNodePlayer player = base.GetPlayer();
+                Fighter fighter = player.fighter.GetAnotherFighter();
+                foreach (BF.Stage.Position position in BF.Stage.monsterPositions)
+                {
+                    List<Card> cards = fighter.GetCardList(position).cards;
+                    foreach (Card card in cards)
+                    {
+                        player.Set(this.cardVariableName, card.uniqueID);
+                        base.ActivateOutputLinks(100);
+                        if (player.isFinish)
+                        {
+                            return;
+                        }
+                    }
+                }
+                base.ActivateOutputLinks(101);
+                break;
+            }
+            case 4:
+            {
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.attackers);
+                break;
+            }
+            case 5:
+            {
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.movableMonsters);
+                break;
+            }
+            case 6:
+            {
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.souls);
+                break;
+            }
+            case 40:
+            {
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.engine.GetAllCards());
+                break;
+            }
+        }
+    }
+}
+
+[FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/EvokedSkill", 65535), FlowNode.Pin(1, "Start", FlowNode.PinTypes.Input, 1), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
+public class FlowNode_ForEachEvokedSkill : FlowNode
+{
+    public string evokedSkillVariableName;
+
+    public override string[] GetInfoLines()
+    {
+        return new string[] { "LoopEvokedSkill:@" + this.evokedSkillVariableName };
+    }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (string.IsNullOrEmpty(this.evokedSkillVariableName))
+        {
+            Dbg.Error("FlowNode_ForEachEvokedSkill no evokedSkill:" + base.gameObject.name);
+        }
+    }
+
+    public override void OnActivate(int pinID)
+    {
+        if (pinID == 1)
+        {
+            FlowNodePlayer player = base.GetPlayer();
+            List<Fighter.EvokedSkill> evokedSkills = player.evokedSkills;
+            if (evokedSkills != null)
+            {
+                for (int i = 0; i < evokedSkills.Count; i++)
+                {
+                    // The loop variable holds the list index, not a skill, so later nodes must
+                    // look it up in the same list.
+                    player.Set(this.evokedSkillVariableName, i);
+                    base.ActivateOutputLinks(100);
+                    if (player.isFinish)
+                    {
+                        return;
+                    }
+                }
+            }
+            base.ActivateOutputLinks(101);
+        }
+    }
+}
+
+[FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/SelectableCard", 65535), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
+public class FlowNode_ForEachSelectableCard : FlowNode
+{
+    public string selectTargetActionVariableName;
+    public string cardVariableName;
+
+    public override string[] GetInfoLines()
+    {
+        return new string[] { "SelectTargetAction:@" + this.selectTargetActionVariableName, "LoopCard:@" + this.cardVariableName };
+    }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (string.IsNullOrEmpty(this.cardVariableName))
+        {
+            Dbg.Error("FlowNode_ForEachSelectableCard no card:" + base.gameObject.name);
+        }
+    }
+
+    public override void OnActivate(int pinID)
+    {
+        if (pinID == 1)
+        {
+            FlowNodePlayer player = base.GetPlayer();
+            int intValue = player.Get(this.selectTargetActionVariableName).intValue;
+            // The action variable is used as an index into the work's action list, so it has to
+            // hold a valid index when work is present.
+            Engine.SelectTargetAction action = ((player.work == null) || (player.work.selectTargetActions == null)) ? null : player.work.selectTargetActions[intValue];
+            if (action != null)
+            {
+                foreach (Card card in action.selectableCards)
+                {
+                    player.Set(this.cardVariableName, card.uniqueID);
+                    base.ActivateOutputLinks(100);
+                    if (player.isFinish)
+                    {
+                        return;
+                    }
+                }
+            }
+            base.ActivateOutputLinks(101);
+        }
+    }
+}
+
+[FlowNode.Pin(200, "Completed", FlowNode.PinTypes.Output, 200), FlowNode.Pin(100, "EachSelectTargetAction", FlowNode.PinTypes.Output, 100), FlowNode.Pin(999, "CanNotSelect", FlowNode.PinTypes.Output, 999), FlowNode.Pin(8, "SelectActionAndTargets", FlowNode.PinTypes.Input, 8), FlowNode.NodeType("FightAI/ForEach/SelectEffectTargets", 0xFFA0A0)]
+public class FlowNode_ForEachSelectEffectTargets : FlowNode
+{
+    public string selectTargetActionVariableName;
+    public string selectTargetActionSelectNumVariableName;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (string.IsNullOrEmpty(this.selectTargetActionVariableName))
+        {
+            Dbg.Error("FlowNode_ForEachSelectEffectTargets no action:" + base.gameObject.name);
+        }
+        if (string.IsNullOrEmpty(this.selectTargetActionSelectNumVariableName))
+        {
+            Dbg.Error("FlowNode_ForEachSelectEffectTargets no selectNum:" + base.gameObject.name);
+        }
+    }
+
+    private void CallEach(FlowNodePlayer player, Engine.EffectWork work)
+    {
+        if ((work != null) && (work.selectTargetActions != null))
+        {
+            for (int i = 0; i < work.selectTargetActions.Count; i++)
+            {
+                Engine.SelectTargetAction action = work.selectTargetActions[i];
+                // Each action's index and its required count are set before Each fires, so nodes
+                // downstream can read both.
+                player.Set(this.selectTargetActionVariableName, i);
+                player.Set(this.selectTargetActionSelectNumVariableName, action.num);
+                base.ActivateOutputLinks(100);
+                if (player.isFinish)
+                {
+                    return;
+                }
+            }
+        }
+        base.ActivateOutputLinks(200);
+    }
+
+    public override string[] GetInfoLines()
+    {
+        return new string[] { "LoopSelectTargetAction:@" + this.selectTargetActionVariableName, "LoopSelectTargetActionSelectNum:@" + this.selectTargetActionSelectNumVariableName };
+    }
+
+    public override void OnActivate(int pinID)
+    {
+        FlowNodePlayer player = base.GetPlayer();
+        if (pinID == 8)
+        {
+            this.CallEach(player, player.work);
+        }
+    }
+}
+
 [FlowNode.NodeType("FightAI/Start", 0xFF4040), FlowNode.Pin(1, "Start", FlowNode.PinTypes.Output, 1)]
 public class FlowNode_FightAI : FlowNode
 {
