@@ -15,20 +15,14 @@ public class FlowNode_CheckCardNumInHand : FlowNode
 	public int cardID = 0;
 	public int A = 0;
 
-	public FlowNode_CheckCardNumInHand(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()
 	{
-		string[] result = null;
-
-		result = new string[] {
+		return new string[] {
 			"CardID:" + cardID,
 			"A:" + A,
 		};
-
-		return result;
 	}
 
 	#endregion

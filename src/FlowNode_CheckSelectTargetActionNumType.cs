@@ -13,8 +13,6 @@ public class FlowNode_CheckSelectTargetActionNumType : FlowNode
 {
 	public string actionVariableName;
 
-	public FlowNode_CheckSelectTargetActionNumType(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()
@@ -44,8 +42,8 @@ public class FlowNode_CheckSelectTargetActionNumType : FlowNode
 		case 1:
 			{
 				// The variable holds an index into player.work.selectTargetActions.
-				int esID = player.Get(actionVariableName).intValue;
-				var action = player.work.selectTargetActions[esID];
+				int actionIndex = player.Get(actionVariableName).intValue;
+				var action = player.work.selectTargetActions[actionIndex];
 				switch(action.numType){
 				case Engine.SelectTargetAction.NumType.Equal:
 					ActivateOutputLinks(20);

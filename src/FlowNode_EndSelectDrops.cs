@@ -19,8 +19,6 @@ public class FlowNode_EndSelectDrops : FlowNode
 	public Type type = Type.Auto;
 	public string cardVariableName;
 
-	public FlowNode_EndSelectDrops(){}
-
 	#region Editor
 
 	public override string[] GetInfoLines()
@@ -81,7 +79,7 @@ public class FlowNode_EndSelectDrops : FlowNode
 						foreach(BF.Card card in cardList.cards){
 							// The monster that was just called is never picked, and the check
 							// compares references only.
-							if((object)card == (object)player.lastCalledMonster)continue;
+							if(card == player.lastCalledMonster)continue;
 							int size = card.param.size;
 							// Monsters with zero or negative size are passed over.
 							if(size <= 0)continue;

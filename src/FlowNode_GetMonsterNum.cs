@@ -8,10 +8,6 @@ using UnityEngine.Serialization;
 [FlowNode.Pin(10, "mySizeUnder1", FlowNode.PinTypes.Input, 10)]
 public class FlowNode_GetMonsterNum : FlowNode
 {
-	public FlowNode_GetMonsterNum()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		return new string[]
@@ -35,15 +31,15 @@ public class FlowNode_GetMonsterNum : FlowNode
 		if (pinID == 10)
 		{
 			BF.Fighter fighter = player.fighter;
-			int num = 0;
+			int count = 0;
 			foreach (BF.Card card in fighter.GetFieldCards())
 			{
 				if (BF.Stage.monsterPositions.Contains(card.state.position) && card.param.size <= 1)
 				{
-					num++;
+					count++;
 				}
 			}
-			player.Set(this.getVariableName, num);
+			player.Set(this.getVariableName, count);
 		}
 		base.ActivateOutputLinks(1);
 	}

@@ -25,10 +25,6 @@ public class FlowNode_TryAttack : FlowNode
 	/// </summary>
 	public int[]			additionalConditionAttackerCardIDs;
 	
-	public FlowNode_TryAttack()
-	{
-	}
-
 	public override string[] GetInfoLines()
 	{
 		if (additionalConditionAttackerCardIDs == null)
@@ -109,10 +105,10 @@ public class FlowNode_TryAttack : FlowNode
 							continue;
 						}
 						
-						CardSelectNG	ew_ = engine.CheckEffect(null, null, attacker.fighter, attacker, skill, skill.data.evokeEffects, BF.Data.Effect.Type.NOP, CardSelectNG.Type.Evoke, null);
+						CardSelectNG	evokeNG = engine.CheckEffect(null, null, attacker.fighter, attacker, skill, skill.data.evokeEffects, BF.Data.Effect.Type.NOP, CardSelectNG.Type.Evoke, null);
 						// A non-null result from CheckEffect means the evoke effect cannot apply
 						// now, so this tag is skipped.
-						if (ew_ != null)
+						if (evokeNG != null)
 						{
 							continue;
 						}
@@ -268,9 +264,9 @@ public class FlowNode_TryAttack : FlowNode
 					continue;
 				}
 			}
-			List<Card>	card	  = new List<Card>();
-			card.Add(attacker);
-			CardSelectNG	attack_ng = player.engine.CanAttack(card, defender, final, null);
+			List<Card>	attackers	  = new List<Card>();
+			attackers.Add(attacker);
+			CardSelectNG	attack_ng = player.engine.CanAttack(attackers, defender, final, null);
 			if (attack_ng == null)
 			{
 				bool	addOffense = false;
@@ -286,7 +282,7 @@ public class FlowNode_TryAttack : FlowNode
 						}
 					}
 				}
-				int	attack = player.engine.CalcOffense(card);
+				int	attack = player.engine.CalcOffense(attackers);
 				if (addOffense)
 				{
 					attack += additionalOffense;
@@ -298,7 +294,7 @@ public class FlowNode_TryAttack : FlowNode
 				if (attack >= defense ||
 					(destroyable != null && destroyable.Contains(defender)))
 				{
-					player.engine.Attack(card, defender);
+					player.engine.Attack(attackers, defender);
 					player.Finish();
 					return true;
 				}
@@ -353,12 +349,12 @@ public class FlowNode_TryAttack : FlowNode
 					continue;
 				}
 				
-				List<Card>	card	  = new List<Card>();
-				card.Add(attacker);
-				CardSelectNG	attack_ng = player.engine.CanAttack(card, defender, final, null);
+				List<Card>	attackers	  = new List<Card>();
+				attackers.Add(attacker);
+				CardSelectNG	attack_ng = player.engine.CanAttack(attackers, defender, final, null);
 				if (attack_ng == null)
 				{
-					player.engine.Attack(card, defender);
+					player.engine.Attack(attackers, defender);
 					player.Finish();
 					return true;
 				}

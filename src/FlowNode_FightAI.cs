@@ -13,14 +13,9 @@ public class FlowNode_FindBattleDefender : FlowNode
     public int A;
     public string getCardVariableName;
 
-    public FlowNode_FindBattleDefender()
-    {
-    }
-
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "A:" + this.A, "Dest:" + this.getCardVariableName };
-        return strArray;
+        return new string[] { "A:" + this.A, "Dest:" + this.getCardVariableName };
     }
 
     protected override void Awake()
@@ -42,7 +37,6 @@ public class FlowNode_FindBattleDefender : FlowNode
         }
         else
         {
-            int num;
             if (player.engine.attackState.defenders.Count <= 0)
             {
                 base.ActivateOutputLinks(2);
@@ -50,29 +44,29 @@ public class FlowNode_FindBattleDefender : FlowNode
             else
             {
                 // The attackers' combined offense is compared against the defender's defense.
-                int num2 = player.engine.CalcOffense(player.engine.attackState.attackers);
+                int offense = player.engine.CalcOffense(player.engine.attackState.attackers);
                 foreach (Card card in player.engine.attackState.defenders)
                 {
-                    num = player.engine.CalcDefense(card);
-                    bool flag = false;
+                    int defense = player.engine.CalcDefense(card);
+                    bool match = false;
                     switch (pinID)
                     {
                         case 100:
                             // Pin 100 matches when the attack falls short by at most A. Example:
                             // offense 5000, defense 6000, A 1000 is a match.
-                            flag = (num2 < num) && ((num2 + this.A) >= num);
+                            match = (offense < defense) && ((offense + this.A) >= defense);
                             break;
 
                         case 101:
                             // Pin 101 matches when the attack wins by less than A. Example:
                             // offense 6000, defense 5500, A 1000 is a match.
-                            flag = (num2 >= num) && (num2 < (num + this.A));
+                            match = (offense >= defense) && (offense < (defense + this.A));
                             break;
 
                         default:
                             break;
                     }
-                    if (flag)
+                    if (match)
                     {
                         // The unique ID of the card that matched is stored under the destination
                         // name. The Found pin fires only once.
@@ -87,19 +81,14 @@ public class FlowNode_FindBattleDefender : FlowNode
     }
 }
 
-[FlowNode.Pin(4, "attackers", FlowNode.PinTypes.Input, 4), FlowNode.Pin(40, "allCards", FlowNode.PinTypes.Input, 40), FlowNode.Pin(6, "soulGuardSouls", FlowNode.PinTypes.Input, 6), FlowNode.Pin(5, "movableMonsters", FlowNode.PinTypes.Input, 5), FlowNode.NodeType("FightAI/ForEach/Card", 65535), FlowNode.Pin(3, "enemyFieldMonsters", FlowNode.PinTypes.Input, 3), FlowNode.Pin(1, "myHands", FlowNode.PinTypes.Input, 1), FlowNode.Pin(2, "myFieldMonsters", FlowNode.PinTypes.Input, 2), FlowNode.Pin(0x64, "Each", FlowNode.PinTypes.Output, 0x64), FlowNode.Pin(0x65, "Completed", FlowNode.PinTypes.Output, 0x65)]
+[FlowNode.Pin(4, "attackers", FlowNode.PinTypes.Input, 4), FlowNode.Pin(40, "allCards", FlowNode.PinTypes.Input, 40), FlowNode.Pin(6, "soulGuardSouls", FlowNode.PinTypes.Input, 6), FlowNode.Pin(5, "movableMonsters", FlowNode.PinTypes.Input, 5), FlowNode.NodeType("FightAI/ForEach/Card", 65535), FlowNode.Pin(3, "enemyFieldMonsters", FlowNode.PinTypes.Input, 3), FlowNode.Pin(1, "myHands", FlowNode.PinTypes.Input, 1), FlowNode.Pin(2, "myFieldMonsters", FlowNode.PinTypes.Input, 2), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachCard : FlowNode
 {
     public string cardVariableName;
 
-    public FlowNode_ForEachCard()
-    {
-    }
-
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "LoopCard:@" + this.cardVariableName };
-        return strArray;
+        return new string[] { "LoopCard:@" + this.cardVariableName };
     }
 
     protected override void Awake()
@@ -129,7 +118,7 @@ public class FlowNode_ForEachCard : FlowNode
                 }
             }
         }
-        base.ActivateOutputLinks(0x65);
+        base.ActivateOutputLinks(101);
     }
 
     public override void OnActivate(int pinID)
@@ -144,86 +133,81 @@ public class FlowNode_ForEachCard : FlowNode
             }
             case 2:
             {
-                FlowNodePlayer player2 = base.GetPlayer();
+                FlowNodePlayer player = base.GetPlayer();
                 // Field monsters are walked position by position in the order of the monster
                 // position list, not as one flat list.
                 foreach (BF.Stage.Position position in BF.Stage.monsterPositions)
                 {
-                    List<Card> cards = player2.fighter.GetCardList(position).cards;
+                    List<Card> cards = player.fighter.GetCardList(position).cards;
                     foreach (Card card in cards)
                     {
-                        player2.Set(this.cardVariableName, card.uniqueID);
+                        player.Set(this.cardVariableName, card.uniqueID);
                         base.ActivateOutputLinks(100);
-                        if (player2.isFinish)
+                        if (player.isFinish)
                         {
                             return;
                         }
                     }
                 }
-                base.ActivateOutputLinks(0x65);
+                base.ActivateOutputLinks(101);
                 break;
             }
             case 3:
             {
-                FlowNodePlayer player3 = base.GetPlayer();
-                Fighter fighter = player3.fighter.GetAnotherFighter();
+                FlowNodePlayer player = base.GetPlayer();
+                Fighter fighter = player.fighter.GetAnotherFighter();
                 foreach (BF.Stage.Position position in BF.Stage.monsterPositions)
                 {
-                    List<Card> list2 = fighter.GetCardList(position).cards;
-                    foreach (Card card in list2)
+                    List<Card> cards = fighter.GetCardList(position).cards;
+                    foreach (Card card in cards)
                     {
-                        player3.Set(this.cardVariableName, card.uniqueID);
+                        player.Set(this.cardVariableName, card.uniqueID);
                         base.ActivateOutputLinks(100);
-                        if (player3.isFinish)
+                        if (player.isFinish)
                         {
                             return;
                         }
                     }
                 }
-                base.ActivateOutputLinks(0x65);
+                base.ActivateOutputLinks(101);
                 break;
             }
             case 4:
             {
-                FlowNodePlayer player4 = base.GetPlayer();
-                this.Loop(player4, player4.attackers);
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.attackers);
                 break;
             }
             case 5:
             {
-                FlowNodePlayer player5 = base.GetPlayer();
-                this.Loop(player5, player5.movableMonsters);
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.movableMonsters);
                 break;
             }
             case 6:
             {
-                FlowNodePlayer player6 = base.GetPlayer();
-                this.Loop(player6, player6.souls);
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.souls);
                 break;
             }
             case 40:
             {
-                FlowNodePlayer player7 = base.GetPlayer();
-                this.Loop(player7, player7.engine.GetAllCards());
+                FlowNodePlayer player = base.GetPlayer();
+                this.Loop(player, player.engine.GetAllCards());
                 break;
             }
         }
     }
 }
 
-[FlowNode.Pin(0x64, "Each", FlowNode.PinTypes.Output, 0x64), FlowNode.NodeType("FightAI/ForEach/EvokedSkill", 65535), FlowNode.Pin(1, "Start", FlowNode.PinTypes.Input, 1), FlowNode.Pin(0x65, "Completed", FlowNode.PinTypes.Output, 0x65)]
+[FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/EvokedSkill", 65535), FlowNode.Pin(1, "Start", FlowNode.PinTypes.Input, 1), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachEvokedSkill : FlowNode
 {
     public string evokedSkillVariableName;
 
-    public FlowNode_ForEachEvokedSkill()
-    {
-    }
-
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "LoopEvokedSkill:@" + this.evokedSkillVariableName };
-        return strArray;
+        return new string[] { "LoopEvokedSkill:@" + this.evokedSkillVariableName };
     }
 
     protected override void Awake()
@@ -255,25 +239,20 @@ public class FlowNode_ForEachEvokedSkill : FlowNode
                     }
                 }
             }
-            base.ActivateOutputLinks(0x65);
+            base.ActivateOutputLinks(101);
         }
     }
 }
 
-[FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1), FlowNode.Pin(0x64, "Each", FlowNode.PinTypes.Output, 0x64), FlowNode.NodeType("FightAI/ForEach/SelectableCard", 65535), FlowNode.Pin(0x65, "Completed", FlowNode.PinTypes.Output, 0x65)]
+[FlowNode.Pin(1, "Input", FlowNode.PinTypes.Input, 1), FlowNode.Pin(100, "Each", FlowNode.PinTypes.Output, 100), FlowNode.NodeType("FightAI/ForEach/SelectableCard", 65535), FlowNode.Pin(101, "Completed", FlowNode.PinTypes.Output, 101)]
 public class FlowNode_ForEachSelectableCard : FlowNode
 {
     public string selectTargetActionVariableName;
     public string cardVariableName;
 
-    public FlowNode_ForEachSelectableCard()
-    {
-    }
-
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "SelectTargetAction:@" + this.selectTargetActionVariableName, "LoopCard:@" + this.cardVariableName };
-        return strArray;
+        return new string[] { "SelectTargetAction:@" + this.selectTargetActionVariableName, "LoopCard:@" + this.cardVariableName };
     }
 
     protected override void Awake()
@@ -306,20 +285,16 @@ public class FlowNode_ForEachSelectableCard : FlowNode
                     }
                 }
             }
-            base.ActivateOutputLinks(0x65);
+            base.ActivateOutputLinks(101);
         }
     }
 }
 
-[FlowNode.Pin(200, "Completed", FlowNode.PinTypes.Output, 200), FlowNode.Pin(100, "EachSelectTargetAction", FlowNode.PinTypes.Output, 100), FlowNode.Pin(0x3E7, "CanNotSelect", FlowNode.PinTypes.Output, 0x3E7), FlowNode.Pin(8, "SelectActionAndTargets", FlowNode.PinTypes.Input, 8), FlowNode.NodeType("FightAI/ForEach/SelectEffectTargets", 0xFFA0A0)]
+[FlowNode.Pin(200, "Completed", FlowNode.PinTypes.Output, 200), FlowNode.Pin(100, "EachSelectTargetAction", FlowNode.PinTypes.Output, 100), FlowNode.Pin(999, "CanNotSelect", FlowNode.PinTypes.Output, 999), FlowNode.Pin(8, "SelectActionAndTargets", FlowNode.PinTypes.Input, 8), FlowNode.NodeType("FightAI/ForEach/SelectEffectTargets", 0xFFA0A0)]
 public class FlowNode_ForEachSelectEffectTargets : FlowNode
 {
     public string selectTargetActionVariableName;
     public string selectTargetActionSelectNumVariableName;
-
-    public FlowNode_ForEachSelectEffectTargets()
-    {
-    }
 
     protected override void Awake()
     {
@@ -357,8 +332,7 @@ public class FlowNode_ForEachSelectEffectTargets : FlowNode
 
     public override string[] GetInfoLines()
     {
-        var strArray = new string[] { "LoopSelectTargetAction:@" + this.selectTargetActionVariableName, "LoopSelectTargetActionSelectNum:@" + this.selectTargetActionSelectNumVariableName };
-        return strArray;
+        return new string[] { "LoopSelectTargetAction:@" + this.selectTargetActionVariableName, "LoopSelectTargetActionSelectNum:@" + this.selectTargetActionSelectNumVariableName };
     }
 
     public override void OnActivate(int pinID)
@@ -377,34 +351,30 @@ public class FlowNode_FightAI : FlowNode
     [FlowNode.ShowInInfo]
     public Type type;
 
-    public FlowNode_FightAI()
-    {
-    }
-
     public static int GetRestAttackCount(Card card)
     {
         // A standing card has one attack. Each valid MultiAttack skill adds its first int
         // parameter minus one, less any uses already recorded this turn. Example: stand,
         // MultiAttack 3, used once gives 1 + 2 - 1 = 2.
-        int num = card.state.isStand ? 0x1 : 0x0;
+        int count = card.state.isStand ? 1 : 0;
         foreach (Skill skill in card.skills)
         {
             // Skills with no data or no int parameters add nothing.
             if (skill.isValid && (((skill.data != null) && (skill.data.type == Data.Skill.Type.MultiAttack)) && ((skill.data.intParams != null) && (skill.data.intParams.Length > 0))))
             {
-                num += skill.data.intParams[0] - 1;
+                count += skill.data.intParams[0] - 1;
                 List<Fighter.TurnState.UsedSkill> usedSkills = card.fighter.turnState.usedSkills;
                 if (usedSkills != null)
                 {
-                    Fighter.TurnState.UsedSkill usedSkill = usedSkills.Find(new System.Predicate<Fighter.TurnState.UsedSkill>((u) => { return (u.skill == skill); }));
+                    Fighter.TurnState.UsedSkill usedSkill = usedSkills.Find(u => u.skill == skill);
                     if (usedSkill != null)
                     {
-                        num -= usedSkill.count;
+                        count -= usedSkill.count;
                     }
                 }
             }
         }
-        return num;
+        return count;
     }
 
     /// <summary>
@@ -417,15 +387,15 @@ public class FlowNode_FightAI : FlowNode
         {
             return 0;
         }
-        int num = 0;
-        foreach (Card card1 in card.fighter.soul.cards)
+        int count = 0;
+        foreach (Card soul in card.fighter.soul.cards)
         {
-            if (card1.state.soulMasterUniqueID == card.uniqueID)
+            if (soul.state.soulMasterUniqueID == card.uniqueID)
             {
-                num++;
+                count++;
             }
         }
-        return num;
+        return count;
     }
 
     /// <summary>
@@ -449,7 +419,7 @@ public class FlowNode_FightAI : FlowNode
         player.Set("playTiming", ((int) log.playTimingType));
         foreach (Fighter.ID tid in Fighter.IDs)
         {
-            string str;
+            string positionPrefix;
             Fighter fighter = player.fighter;
             string prefix = "my";
             if (tid != player.fighter.fighterID)
@@ -466,36 +436,36 @@ public class FlowNode_FightAI : FlowNode
             player.Set(prefix + "RightNum", fighter.right.Count);
             player.Set(prefix + "DeckNum", fighter.deck.Count);
             player.Set(prefix + "DropNum", fighter.drop.Count);
-            int val = 0;
+            int monsterNum = 0;
             int monsterSizeSum = 0;
             int monsterOffenseSum = 0;
             foreach (BF.Stage.Position position in BF.Stage.monsterPositions)
             {
                 CardList list = fighter.GetCardList(position);
-                val += list.Count;
+                monsterNum += list.Count;
                 int offenseMax = 0;
                 int defenseMax = 0;
                 int strikeMax = 0;
                 int sizeSum = 0;
-                foreach (Card card3 in list.cards)
+                foreach (Card monster in list.cards)
                 {
-                    offenseMax = Mathf.Max(offenseMax, card3.param.offense);
-                    defenseMax = Mathf.Max(defenseMax, card3.param.defense);
-                    strikeMax = Mathf.Max(strikeMax, card3.param.strike);
-                    sizeSum += card3.param.size;
-                    monsterSizeSum += card3.param.size;
-                    monsterOffenseSum += card3.param.offense;
+                    offenseMax = Mathf.Max(offenseMax, monster.param.offense);
+                    defenseMax = Mathf.Max(defenseMax, monster.param.defense);
+                    strikeMax = Mathf.Max(strikeMax, monster.param.strike);
+                    sizeSum += monster.param.size;
+                    monsterSizeSum += monster.param.size;
+                    monsterOffenseSum += monster.param.offense;
                 }
                 // Each monster position gets its own group of variables, named from the prefix and
                 // the position's name.
-                str = prefix + "Monster" + position;
-                player.Set(str + "OffenseMax", offenseMax);
-                player.Set(str + "DefenseMax", defenseMax);
-                player.Set(str + "StrikeMax", strikeMax);
-                player.Set(str + "SizeSum", sizeSum);
-                player.Set(str + "Num", list.Count);
+                positionPrefix = prefix + "Monster" + position;
+                player.Set(positionPrefix + "OffenseMax", offenseMax);
+                player.Set(positionPrefix + "DefenseMax", defenseMax);
+                player.Set(positionPrefix + "StrikeMax", strikeMax);
+                player.Set(positionPrefix + "SizeSum", sizeSum);
+                player.Set(positionPrefix + "Num", list.Count);
             }
-            player.Set(prefix + "MonsterNum", val);
+            player.Set(prefix + "MonsterNum", monsterNum);
             player.Set(prefix + "MonsterSizeSum", monsterSizeSum);
             // The margin is the size limit minus the total size on the field, and it goes negative
             // when over the limit.
@@ -520,20 +490,20 @@ public class FlowNode_FightAI : FlowNode
     /// </summary>
     public static bool SetupEffectWork(FlowNodePlayer player, Engine.EffectWork work, EffectTargetType targetType, BF.Stage.Position callPosition, List<int> targetCardIDs, List<int> targetUniqueIDs, int targetCardMinAIPoint, bool targetOnlyBattle, bool limitedIDs)
     {
-        bool flag = true;
+        bool success = true;
         if ((work == null) || (work.selectTargetActions == null))
         {
             return true;
         }
         foreach (Engine.SelectTargetAction action in work.selectTargetActions)
         {
-            bool flag2 = false;
+            bool cancel = false;
             switch (action.type)
             {
                 case Engine.SelectTargetAction.Type.PayGauges:
                     // Gauge payment looks at the player's own side, and it ignores the minimum AI
                     // point, the battle-only rule and the limited-IDs rule.
-                    action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, player.fighter, targetCardIDs, targetUniqueIDs, 0, false, false, out flag2);
+                    action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, player.fighter, targetCardIDs, targetUniqueIDs, 0, false, false, out cancel);
                     break;
 
                 case Engine.SelectTargetAction.Type.TargetCards:
@@ -541,7 +511,7 @@ public class FlowNode_FightAI : FlowNode
                 case Engine.SelectTargetAction.Type.CallCardsAndPositions:
                 {
                     Fighter fighter = null;
-                    bool flag3 = false;
+                    bool selectNone = false;
                     switch (targetType)
                     {
                         case EffectTargetType.Me:
@@ -561,7 +531,7 @@ public class FlowNode_FightAI : FlowNode
                             {
                                 break;
                             }
-                            List<TargetCard> list = new List<TargetCard>();
+                            List<TargetCard> targets = new List<TargetCard>();
                             foreach (Card card in action.selectableCards)
                             {
                                 if (card.fighter.fighterID != fighter.fighterID)
@@ -592,7 +562,7 @@ public class FlowNode_FightAI : FlowNode
                                 TargetCard item = new TargetCard {
                                     card = card
                                 };
-                                list.Add(item);
+                                targets.Add(item);
                                 item.point = positionAIPoint;
                                 // In our own battle timing, an enemy defender with no SoulGuard
                                 // souls behind it is ranked lowest.
@@ -606,40 +576,40 @@ public class FlowNode_FightAI : FlowNode
                             }
                             // Sorted by point, highest first. Subtracting the points stays in
                             // range only while they are small.
-                            list.Sort((a, b) => (b.point - a.point));
-                            targetUniqueIDs = new List<int>(list.Count);
-                            foreach (TargetCard card3 in list)
+                            targets.Sort((a, b) => (b.point - a.point));
+                            targetUniqueIDs = new List<int>(targets.Count);
+                            foreach (TargetCard target in targets)
                             {
-                                targetUniqueIDs.Add(card3.card.uniqueID);
+                                targetUniqueIDs.Add(target.card.uniqueID);
                             }
                             break;
                         }
                         // A None target type selects nothing and skips SelectCards, leaving the
                         // action with an empty selection instead of null.
                         case EffectTargetType.None:
-                            flag3 = true;
+                            selectNone = true;
                             action.selected = new List<Engine.SelectTargetAction.Selected>();
                             break;
 
                         default:
                             break;
                     }
-                    if (!flag3)
+                    if (!selectNone)
                     {
-                        action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, fighter, targetCardIDs, targetUniqueIDs, targetCardMinAIPoint, targetOnlyBattle, limitedIDs, out flag2);
+                        action.selected = SelectCards(player, action.selectableCards, action.numType, action.num, fighter, targetCardIDs, targetUniqueIDs, targetCardMinAIPoint, targetOnlyBattle, limitedIDs, out cancel);
                     }
                     if (action.selected != null)
                     {
-                        foreach (Engine.SelectTargetAction.Selected selected2 in action.selected)
+                        foreach (Engine.SelectTargetAction.Selected selected in action.selected)
                         {
                             // Every selection gets the calling position, including those for plain
                             // TargetCards actions.
-                            selected2.position = callPosition;
+                            selected.position = callPosition;
                         }
                     }
-                    if (flag2)
+                    if (cancel)
                     {
-                        flag = false;
+                        success = false;
                     }
                     break;
                 }
@@ -647,7 +617,7 @@ public class FlowNode_FightAI : FlowNode
                     break;
             }
         }
-        return flag;
+        return success;
     }
 
     /// <summary>
@@ -738,10 +708,10 @@ public class FlowNode_FightAI : FlowNode
                         continue;
                     }
                 }
-                Engine.SelectTargetAction.Selected item2 = new Engine.SelectTargetAction.Selected {
+                Engine.SelectTargetAction.Selected item = new Engine.SelectTargetAction.Selected {
                     card = card
                 };
-                list.Add(item2);
+                list.Add(item);
                 num--;
             }
         }
@@ -799,10 +769,10 @@ public class FlowNode_FightAI : FlowNode
                 }
                 if ((fighter == null) || (card.fighter.fighterID == fighter.fighterID))
                 {
-                    Engine.SelectTargetAction.Selected item3 = new Engine.SelectTargetAction.Selected {
+                    Engine.SelectTargetAction.Selected item = new Engine.SelectTargetAction.Selected {
                         card = card
                     };
-                    list.Add(item3);
+                    list.Add(item);
                     num--;
                 }
             }
@@ -814,10 +784,10 @@ public class FlowNode_FightAI : FlowNode
                 }
                 if ((fighter == null) || (card.fighter.fighterID != fighter.fighterID))
                 {
-                    Engine.SelectTargetAction.Selected item4 = new Engine.SelectTargetAction.Selected {
+                    Engine.SelectTargetAction.Selected item = new Engine.SelectTargetAction.Selected {
                         card = card
                     };
-                    list.Add(item4);
+                    list.Add(item);
                     num--;
                 }
             }
@@ -830,7 +800,7 @@ public class FlowNode_FightAI : FlowNode
         var context = new AttackRushContext {
             player = player
         };
-        FlowNode_FightAI.AttackRush rush2 = new FlowNode_FightAI.AttackRush {
+        FlowNode_FightAI.AttackRush rush = new FlowNode_FightAI.AttackRush {
             centerBreakers = new List<Card>(),
             strikers = new List<Card>()
         };
@@ -841,71 +811,71 @@ public class FlowNode_FightAI : FlowNode
         {
             // A card goes into the striker list once for each attack it has left, so a card able
             // to attack twice appears twice.
-            int num = GetRestAttackCount(fieldCard);
-            for (int i = 0; i < num; i++)
+            int restAttackCount = GetRestAttackCount(fieldCard);
+            for (int i = 0; i < restAttackCount; i++)
             {
-                rush2.strikers.Add(fieldCard);
+                rush.strikers.Add(fieldCard);
             }
         }
-        if (rush2.strikers.Count <= 0)
+        if (rush.strikers.Count <= 0)
         {
-            return rush2;
+            return rush;
         }
         foreach (Card centerCard in anotherFighter.center.cards)
         {
-            var context2 = new AttackRushContext2 {
-                ra = context,
+            var centerContext = new AttackRushCenterContext {
+                context = context,
                 center = centerCard
             };
             // Strikers that can attack this center come first. Among those that both out-hit and
             // out-defend it, Penetrate holders come first and then the weakest offense, so the
             // cheapest breakers are used up first.
-            rush2.strikers.Sort(new System.Comparison<Card>(context2.CompareStrikerForCenter));
+            rush.strikers.Sort(centerContext.CompareStrikerForCenter);
             // One hit breaks the center, and each soul held under a SoulGuard card costs one more
             // hit. Example: two souls means three strikers are needed.
-            int num2 = GetSoulGuardCount(context2.center) + 1;
-            List<Card> list = new List<Card>();
-            foreach (Card striker in rush2.strikers)
+            int hitsNeeded = GetSoulGuardCount(centerContext.center) + 1;
+            List<Card> breakers = new List<Card>();
+            foreach (Card striker in rush.strikers)
             {
-                if (num2 <= 0)
+                if (hitsNeeded <= 0)
                 {
                     break;
                 }
                 // The list is sorted so that usable strikers come first, so the first one that
                 // cannot attack, or is too weak, means no later striker can do better and the walk
                 // stops.
-                if (context.player.engine.CanAttack(striker, context2.center, context.final, (CardSelectNG)null) != null)
+                if (context.player.engine.CanAttack(striker, centerContext.center, context.final, null) != null)
                 {
                     break;
                 }
                 // A striker whose offense is below the center's defense does not count toward
                 // breaking it.
-                if (striker.param.offense < context2.center.param.defense)
+                if (striker.param.offense < centerContext.center.param.defense)
                 {
                     break;
                 }
-                list.Add(striker);
-                rush2.centerBreakers.Add(striker);
-                num2--;
+                breakers.Add(striker);
+                rush.centerBreakers.Add(striker);
+                hitsNeeded--;
                 // A Penetrate breaker still adds its strike to the total even though its attack is
                 // spent on the center.
                 if (striker.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null)
                 {
-                    rush2.strike += striker.param.strike;
+                    rush.strike += striker.param.strike;
                 }
             }
             // If the hits needed cannot all be supplied, the center survives and the result comes
             // back early with no flag damage beyond the penetration already added.
-            if (num2 > 0)
+            if (hitsNeeded > 0)
             {
-                rush2.centerAlive = true;
-                return rush2;
+                rush.centerAlive = true;
+                return rush;
             }
             // Breakers are taken out only after this center is confirmed broken, so a failed
             // attempt leaves the striker list whole for the caller to inspect.
-            foreach (Card breaker in list)
+            foreach (Card breaker in breakers)
             {
-                rush2.strikers.Remove(breaker);
+                rush.strikers.Remove(breaker);
             }
         }
         // The opponent's flag is taken as the first card of its flag list, so that list must hold
@@ -913,15 +883,15 @@ public class FlowNode_FightAI : FlowNode
         context.flag = anotherFighter.flag.cards[0];
         // Strikers that cannot attack at all are dropped, and those left are ordered so the ones
         // able to reach the flag come first, weakest strike first.
-        rush2.strikers.RemoveAll(new System.Predicate<Card>(context.CheckStrikerUnavailable));
-        rush2.strikers.Sort(new System.Comparison<Card>(context.CompareStrikerForFlag));
+        rush.strikers.RemoveAll(context.CheckStrikerUnavailable);
+        rush.strikers.Sort(context.CompareStrikerForFlag);
         // Every remaining striker's strike is summed, so one card with several attacks left counts
         // once per attack.
-        foreach (Card c in rush2.strikers)
+        foreach (Card c in rush.strikers)
         {
-            rush2.strike += c.param.strike;
+            rush.strike += c.param.strike;
         }
-        return rush2;
+        return rush;
     }
 
     public struct AttackRush
@@ -987,36 +957,36 @@ public class FlowNode_FightAI : FlowNode
 
         internal int CompareStrikerForFlag(Card a, Card b)
         {
-            bool flag = this.player.engine.CanAttack(a, this.flag, this.final, (CardSelectNG)null) == null;
-            bool flag2 = this.player.engine.CanAttack(b, this.flag, this.final, (CardSelectNG)null) == null;
+            bool aCanAttack = this.player.engine.CanAttack(a, this.flag, this.final, null) == null;
+            bool bCanAttack = this.player.engine.CanAttack(b, this.flag, this.final, null) == null;
             // Strikers able to attack the flag sort first, and among equals the lower strike comes
             // first.
-            return ((flag == flag2) ? (a.param.strike - b.param.strike) : (!flag ? 1 : -1));
+            return ((aCanAttack == bCanAttack) ? (a.param.strike - b.param.strike) : (!aCanAttack ? 1 : -1));
         }
     }
 
-    private sealed class AttackRushContext2
+    private sealed class AttackRushCenterContext
     {
-        internal FlowNode_FightAI.AttackRushContext ra;
+        internal FlowNode_FightAI.AttackRushContext context;
         internal Card center;
 
         internal int CompareStrikerForCenter(Card a, Card b)
         {
-            bool flag = this.ra.player.engine.CanAttack(a, this.center, this.ra.final, (CardSelectNG)null) == null;
-            bool flag2 = this.ra.player.engine.CanAttack(b, this.center, this.ra.final, (CardSelectNG)null) == null;
-            if (flag != flag2)
+            bool aCanAttack = this.context.player.engine.CanAttack(a, this.center, this.context.final, null) == null;
+            bool bCanAttack = this.context.player.engine.CanAttack(b, this.center, this.context.final, null) == null;
+            if (aCanAttack != bCanAttack)
             {
-                return (!flag ? 1 : -1);
+                return (!aCanAttack ? 1 : -1);
             }
-            bool flag3 = a.param.offense >= this.center.param.defense;
-            bool flag4 = a.param.defense >= this.center.param.offense;
-            if (!flag3 || !flag4)
+            bool aOutHits = a.param.offense >= this.center.param.defense;
+            bool aOutDefends = a.param.defense >= this.center.param.offense;
+            if (!aOutHits || !aOutDefends)
             {
                 return (b.param.offense - a.param.offense);
             }
-            bool flag5 = a.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null;
-            bool flag6 = b.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null;
-            return ((flag5 == flag6) ? (a.param.offense - b.param.offense) : (!flag5 ? 1 : -1));
+            bool aPenetrate = a.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null;
+            bool bPenetrate = b.FindSkillOfType(Data.Skill.Type.Penetrate, true) != null;
+            return ((aPenetrate == bPenetrate) ? (a.param.offense - b.param.offense) : (!aPenetrate ? 1 : -1));
         }
     }
 }
