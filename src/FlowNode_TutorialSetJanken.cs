@@ -14,7 +14,7 @@ public class FlowNode_TutorialSetJanken : FlowNode
 	public override void OnActivate(int pinID)
 	{
 		FlowNodePlayer player = this.GetPlayer();
-		player.engine.jankenWinnderIsAI = (pinID == 1);
+		player.engine.jankenWinnerIsAI = (pinID == 1);
 		base.ActivateOutputLinks(10);
 	}
 }

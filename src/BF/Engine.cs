@@ -127,7 +127,7 @@ namespace BF
 
         public bool startFromMainPhase { get; set; }    // じゃんけんで終了させメインフェイズから開始する
 
-        public bool jankenWinnderIsAI { get; set; }     // じゃんけん強制実行終了時のメインフェイズはAIから開始する
+        public bool jankenWinnerIsAI { get; set; }     // じゃんけん強制実行終了時のメインフェイズはAIから開始する
 
         public Engine.Phase phase { get; private set; }
 
@@ -446,7 +446,7 @@ namespace BF
                 }
                 // In this path the first player is forced instead of being decided by janken: F2
                 // when the AI is the winner, otherwise F1.
-                Fighter.ID nextFighterID = this.jankenWinnderIsAI ? Fighter.ID.F2 : Fighter.ID.F1;
+                Fighter.ID nextFighterID = this.jankenWinnerIsAI ? Fighter.ID.F2 : Fighter.ID.F1;
                 this.nextFighter = this.fighters[(int)nextFighterID];
                 // This repeats what StartPhase does (turn counter, turn fighter, turn reset)
                 // without its start-phase steps. The game begins directly in the main phase of
