@@ -18,12 +18,12 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 
 			if (self.navigation.GaugeAutoSelect)
 			{
-				int i = 0;
-				for (int num = selectables.Count - 1; num >= 0; num--)
+				int picked = 0;
+				for (int index = selectables.Count - 1; index >= 0; index--)
 				{
-					this.gauges.Add(selectables[num]);
+					this.gauges.Add(selectables[index]);
 
-					if (++i >= selectNum)
+					if (++picked >= selectNum)
 					{
 						break;
 					}
@@ -113,22 +113,22 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
                 }
             }
 
-            SelectMonsterMoveMessage c;
+            SelectMonsterMoveMessage received;
             try
             {
-                c = JsonUtility.FromJson<SelectMonsterMoveMessage>(message);
+                received = JsonUtility.FromJson<SelectMonsterMoveMessage>(message);
 
             } catch {
                 return;
             }
 
-            BF.Card card = self.engine.GetCard(c.uniqueID);
-            if (card != null && !IsMovable(card, c.position))
+            BF.Card card = self.engine.GetCard(received.uniqueID);
+            if (card != null && !IsMovable(card, received.position))
             {
                 return;
             }
 
-            self.engine.EndSelectMonsterMove(card, c.position);
+            self.engine.EndSelectMonsterMove(card, received.position);
             self.RequestState<StateWaitForLog>();
         }
 
@@ -140,9 +140,9 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
             }
 
             bool listed = false;
-            foreach (var card2 in self.currentLog.fighters[0].cards)
+            foreach (var logCard in self.currentLog.fighters[0].cards)
             {
-                if (card2.uniqueID == card.uniqueID)
+                if (logCard.uniqueID == card.uniqueID)
                 {
                     listed = true;
                     break;
@@ -418,18 +418,18 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
             }
 
             StageFighterField field = self.stage.GetFighterField(fighter.fighterID);
-            bool anySpelled = true;
+            bool allFilled = true;
             foreach (BF.Stage.Position pos in BF.Stage.monsterPositions)
             {
                 List<int> uniqueIDs = field.GetCards(pos);
                 if (uniqueIDs.Count <= 0)
                 {
-                    anySpelled = false;
+                    allFilled = false;
                     break;
                 }
             }
 
-            if (anySpelled)
+            if (allFilled)
             {
                 EnableClickBoard(false);
 
@@ -578,9 +578,9 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
             }
 
             var fighter = self.currentLog.fighters[0];
-            foreach (var card2 in fighter.cards)
+            foreach (var logCard in fighter.cards)
             {
-                if (card2.uniqueID == card.uniqueID)
+                if (logCard.uniqueID == card.uniqueID)
                 {
                     return true;
                 }
@@ -641,10 +641,10 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
                 }
             }
 
-            SelectTargetCardsMessage    c;
+            SelectTargetCardsMessage    received;
             try
             {
-                c = JsonUtility.FromJson<SelectTargetCardsMessage>(message);
+                received = JsonUtility.FromJson<SelectTargetCardsMessage>(message);
 
             } catch {
                 return;
@@ -653,7 +653,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
             BF.Fighter                  fighter = self.engine.GetFighter(self.myFighterID);
             fighter = self.engine.GetFighter(fighter.anotherFighterID);
 
-            BF.Card                     card = self.engine.GetCard(c.uniqueID);
+            BF.Card                     card = self.engine.GetCard(received.uniqueID);
             callback(card);
             self.RequestState<StateWaitForLog>();
         }

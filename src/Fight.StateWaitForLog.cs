@@ -586,19 +586,19 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 							var manager = stageField.GetStageCardManager(log.fighters[0].cards[0].card.state.position);
 							if (manager != null)
 							{
-								var uideList = new List<int>();
+								var hiddenIDs = new List<int>();
 								//	モンスターベースのみで対応
 								foreach (var card in manager.cards)
 								{
 									if (log.fighters[0].cards[0].uniqueID != card)
 									{
 										manager.SetMonsterVisible(false, card);
-										uideList.Add(card);
+										hiddenIDs.Add(card);
 									}
 								}
-								if (null != uideList && uideList.Count > 0)
+								if (null != hiddenIDs && hiddenIDs.Count > 0)
 								{
-									this.self.RequestState<Fight.StateWaitOneShotEffect>().Start(StageCard.OneshotEffect.Vanish, manager, uideList, (object obj_) => { return log.children[0]; });
+									this.self.RequestState<Fight.StateWaitOneShotEffect>().Start(StageCard.OneshotEffect.Vanish, manager, hiddenIDs, (object obj_) => { return log.children[0]; });
 									// This break leaves the switch. It skips the fallback
 									// RequestState below, so the vanish state owns the
 									// continuation.
@@ -1034,7 +1034,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					{
 						var fighterID = log.fighters[0].fighterID;
 						// IDを受け取って表記
-						bool flag = false;
+						bool isCounterCast = false;
 						// Any CounterCast skill on the cast cards switches the caption to the
 						// synchro-cast text. Skills with null data are ignored.
 						foreach (Log.CardLog card in log.fighters[0].cards)
@@ -1047,12 +1047,12 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 								}
 								if (skill.data.usage == BF.Data.Skill.Usage.CounterCast)
 								{
-									flag = true;
+									isCounterCast = true;
 									break;
 								}
 							}
 						}
-						DisplayAct.TextType textType = flag ? DisplayAct.TextType.SynchroCast : DisplayAct.TextType.OperationSkill;
+						DisplayAct.TextType textType = isCounterCast ? DisplayAct.TextType.SynchroCast : DisplayAct.TextType.OperationSkill;
 						this.self.PlayFighterVoice(fighterID, "Cast");
 						if (fighterID == this.self.myFighterID)
 						{
@@ -1076,8 +1076,8 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 
 
 					// IDを受け取って表記
-					Fighter.ID anotherFighterID = log.fighters[0].fighterID;
-					if (anotherFighterID == this.self.myFighterID)
+					Fighter.ID castFighterID = log.fighters[0].fighterID;
+					if (castFighterID == this.self.myFighterID)
 					{
 						this.self.RequestState<Fight.StateWaitForLog>();
 					}
@@ -1114,8 +1114,8 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 
 
 					// IDを受け取って表記
-					Fighter.ID anotherFighterIDOfEquip = log.fighters[0].fighterID;
-					if (anotherFighterIDOfEquip == this.self.myFighterID)
+					Fighter.ID equipFighterID = log.fighters[0].fighterID;
+					if (equipFighterID == this.self.myFighterID)
 					{
 						List<int> equipCardList = new List<int>();
 						equipCardList.Add(log.fighters[0].cards[0].uniqueID);
@@ -1152,10 +1152,10 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 
 
 					// IDを受け取って表記
-					Fighter.ID anotherFigherIDOfLaunch = log.fighters[0].fighterID;
+					Fighter.ID launchFighterID = log.fighters[0].fighterID;
 					// Both branches only continue to the next log. Launch shows its caption only
 					// for the opponent, because the local player already made the choice.
-					if (anotherFigherIDOfLaunch == this.self.myFighterID)
+					if (launchFighterID == this.self.myFighterID)
 					{
 						//	残り効果を待っても意味がないでしょう
 						this.self.RequestState<Fight.StateWaitForLog>();
@@ -1198,30 +1198,30 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 
 				case Log.Type.SelectMultiAttack:
 					this.self.CheckError();
-					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator count) =>
+					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						StatsSelectMultiAttack(log);
+						StartSelectMultiAttack(log);
 					});
 					break;
 				case Log.Type.SelectPenetrate:
 					this.self.CheckError();
-					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator count) =>
+					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						StatsSelectPenetrate(log);
+						StartSelectPenetrate(log);
 					});
 					break;
 				case Log.Type.SelectCounterAttack:
 					this.self.CheckError();
-					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator count) =>
+					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						StatsCounterAttack(log);
+						StartCounterAttack(log);
 					});
 					break;
 				case Log.Type.SelectMonsterMove:
 					this.self.CheckError();
 					this.self.RequestState<Fight.StateWaitForCameraMove>().Start(CameraAnimator.MoveType.Full, (CameraAnimator camera) =>
 					{
-						StatsSelectMonsterMove(log);
+						StartSelectMonsterMove(log);
 					});
 					break;
 					case Log.Type.DoMonsterMove:
@@ -1258,14 +1258,14 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					break;
 				case Log.Type.SelectSoulGuard:
 					this.self.CheckError();
-					Fighter.ID defensedFighterid = Fighter.ID.F1;
+					Fighter.ID defendingFighterID = Fighter.ID.F1;
 					Card destroyCard = null;
 					List<Card> defenseCards = null;
 					foreach (var fighterLog in log.fighters)
 					{
 						if (BF.Log.FighterLog.Type.Default == fighterLog.type)
 						{
-							defensedFighterid = fighterLog.fighterID;
+							defendingFighterID = fighterLog.fighterID;
 							destroyCard = fighterLog.cards[0].card;
 						}
 						else if (BF.Log.FighterLog.Type.Soul == fighterLog.type)
@@ -1278,7 +1278,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					bool requestSoulGuard = false;
 					// Only the defending player decides. A soul guard choice for the network
 					// opponent arrives through StateSelectTargetCardsNetwork.
-					if (defensedFighterid == this.self.myFighterID)
+					if (defendingFighterID == this.self.myFighterID)
 					{
 						requestSoulGuard = true;
 					}
@@ -1294,7 +1294,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					}
 					else
 					{
-						this.self.GetAI(defensedFighterid).SelectSoulGuard(log, destroyCard, defenseCards);
+						this.self.GetAI(defendingFighterID).SelectSoulGuard(log, destroyCard, defenseCards);
 						this.self.RequestState<Fight.StateWaitForAI<Fight.StateWaitForLog>>();
 					}
 
@@ -1353,7 +1353,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 							}
 						}
 
-						if (defensedFighterid == this.self.myFighterID)
+						if (defendingFighterID == this.self.myFighterID)
 						{
 							this.self.navigation.text.text = MessageManager.Instance.GetMessage("MSG3090");
 						}
@@ -1361,7 +1361,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						{
 							this.self.navigation.text.text = MessageManager.Instance.GetMessage("MSG9025");
 						}
-						this.self.RequestState<Fight.StateSelectTargetCards>().SetCards(this.self.engine.GetFighter(defensedFighterid), defenseCards, "ソウルガードをキャンセルしますか",
+						this.self.RequestState<Fight.StateSelectTargetCards>().SetCards(this.self.engine.GetFighter(defendingFighterID), defenseCards, "ソウルガードをキャンセルしますか",
 																						  this.self.SelectSoulGuard, SelectHandCards.ButtonType.DontSoulGuarde);
 					}
 					break;
@@ -1439,24 +1439,24 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					break;
 				case Log.Type.BackToHand:
 					{
-						bool me = false;
+						bool anotherReturned = false;
 						List<Card> cards = new List<Card>();
 						foreach (Log.FighterLog fighter in log.fighters)
 						{
 							StageFighterField field = this.self.stage.GetFighterField(fighter.fighterID);
 							field.StartBackToHandAnim(this.self.CreateUniqueIDs(fighter.cards));
-							// me means opponent cards went back to hand. Those cards are shown for
+							// anotherReturned means opponent cards went back to hand. Those cards are shown for
 							// confirmation, while a local return only waits for the animation.
 							if (fighter.fighterID != this.self.myFighterID)
 							{
 								foreach (Log.CardLog card in fighter.cards)
 								{
 									cards.Add(card.card);
-									me = true;
+									anotherReturned = true;
 								}
 							}
 						}
-						if (me)
+						if (anotherReturned)
 						{
 							this.self.RequestState<Fight.StateconfirmDropCard>().Start(cards);
 						}
@@ -1577,7 +1577,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						return;
 					}
 					Log.CardLog myFlag = null;
-					Log.CardLog buddy = null;
+					Log.CardLog myBuddy = null;
 					Log.CardLog anotherFlag = null;
 					Log.CardLog anotherBuddy = null;
 					// Only Flag and Buddy positions are collected for the reveal. Other cards in
@@ -1601,7 +1601,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 							{
 								if (this.self.myFighterID == fighter.fighterID)
 								{
-									buddy = card;
+									myBuddy = card;
 								}
 								else
 								{
@@ -1611,7 +1611,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 							//	他には手札のデッキありますが振らないので
 						}
 					}
-					OpenTheFlag openTheFlag = OpenTheFlag.Create(UIRoot.Layer.NavigationChild, this.self, myFlag, buddy, anotherFlag, anotherBuddy);
+					OpenTheFlag openTheFlag = OpenTheFlag.Create(UIRoot.Layer.NavigationChild, this.self, myFlag, myBuddy, anotherFlag, anotherBuddy);
 					foreach (Fighter.ID id in Fighter.IDs)
 					{
 						this.self.stage.GetFighterField(id).StartOpenTheFlagAnim();
@@ -1636,9 +1636,9 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 					break;
 				case Log.Type.NoEffectCards:
 				case Log.Type.ZeroCardSelected:
-					string zmsg = (log.type == Log.Type.NoEffectCards ? "MSG5062" : "MSG5063");
-					Telop telopZ = Telop.Open(UIRoot.Layer.Normal, MessageManager.Instance.GetMessage(zmsg));
-					self.RequestState<Fight.StateWaitForTelop<Fight.StateWaitForLog>>().SetTelop(telopZ);
+					string noCardsMessage = (log.type == Log.Type.NoEffectCards ? "MSG5062" : "MSG5063");
+					Telop noCardsTelop = Telop.Open(UIRoot.Layer.Normal, MessageManager.Instance.GetMessage(noCardsMessage));
+					self.RequestState<Fight.StateWaitForTelop<Fight.StateWaitForLog>>().SetTelop(noCardsTelop);
 					break;
 				case Log.Type.FirstTurnAttack:
 					if (false == this.self.navigation.SkipTelop)

@@ -49,12 +49,12 @@ public partial class Fight : StateMachineBehaviour<Fight>
 			fieldManager.GetStageCardManager(baseCard.state.position).ChangeRenderStatus(false);
 
 			// 見た目上のターゲットの描画を戻してバトル処理へ。
-			StageFighterField 	f3		=self.stage.GetFighterField(targets[0].fighter.fighterID);
+			StageFighterField 	targetField		=self.stage.GetFighterField(targets[0].fighter.fighterID);
 			// targets[0] decides which field is searched, so all counter targets must be on one
 			// fighter's field; a null manager is skipped.
 			foreach (BF.Card _target in targets)
 			{
-				StageCardManager	target		=f3.GetStageCardManager(_target.state.position);
+				StageCardManager	target		=targetField.GetStageCardManager(_target.state.position);
 				if (target!=null) target.ChangeRenderStatus(true);
 			}
 
@@ -184,17 +184,17 @@ public partial class Fight : StateMachineBehaviour<Fight>
 
 			// 向かってくるカード側のフィールドマネージャを取得し、
 			// 攻撃カードのレンダリングをオンにする。
-			StageFighterField	s2	=self.stage.GetFighterField(baseCard.fighter.fighterID);
-			StageCardManager	m2	=s2.GetStageCardManager(baseCard.state.position);
-			m2.ChangeRenderStatus(true);
+			StageFighterField	baseField	=self.stage.GetFighterField(baseCard.fighter.fighterID);
+			StageCardManager	baseManager	=baseField.GetStageCardManager(baseCard.state.position);
+			baseManager.ChangeRenderStatus(true);
 
 
 			// 次に受けるであろうカードをオフにする。
-			StageFighterField	s3	=self.stage.GetFighterField(targets[0].fighter.fighterID);
+			StageFighterField	targetField	=self.stage.GetFighterField(targets[0].fighter.fighterID);
 			foreach (BF.Card target in targets)
 			{
-				StageCardManager	m3	=s3.GetStageCardManager(target.state.position);
-				m3.ChangeRenderStatus(false);
+				StageCardManager	targetManager	=targetField.GetStageCardManager(target.state.position);
+				targetManager.ChangeRenderStatus(false);
 			}
 
 
@@ -287,8 +287,8 @@ public partial class Fight : StateMachineBehaviour<Fight>
 				// The comparison always shows the attacker's offense with its strike value and the
 				// defender's defense with -1; only the side each appears on depends on who owns
 				// the attacker.
-				bool isBaseCardIsMyCard = (baseCard.fighter.fighterID == self.myFighterID) ? true : false;
-				if(isBaseCardIsMyCard)
+				bool baseCardIsMine = (baseCard.fighter.fighterID == self.myFighterID) ? true : false;
+				if(baseCardIsMine)
 				{
 					BattleCompare.instance.SetNumF1(baseCard.param.offense , true , baseCard.param.strike);
 					BattleCompare.instance.SetNumF2(target.param.defense , false , -1);

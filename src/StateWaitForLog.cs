@@ -69,12 +69,12 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 			System.GC.Collect ();
 
 			{
-				int count = log.turnID;
-				self.navigation.SetLabel ("MSG3013", count.ToString ());
+				int turnID = log.turnID;
+				self.navigation.SetLabel ("MSG3013", turnID.ToString ());
 				if (self.tutorialPlayer != null) {
 					// The tutorial player receives the turn number so tutorial steps can key off
 					// it.
-					self.tutorialPlayer.Set ("turnID", count);
+					self.tutorialPlayer.Set ("turnID", turnID);
 				}
 			}
 			self.PlayFighterVoice (log.fighters[0].fighterID, "TurnStart");
@@ -84,8 +84,8 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 				{
 					// Only the fighter whose turn it is stays rendered; the other field is
 					// switched off.
-					bool flag = ((fighterID == self.engine.turnFighterID) ? true : false);
-					fighterField.ChangeRenderStatus (flag);
+					bool isTurnFighter = ((fighterID == self.engine.turnFighterID) ? true : false);
+					fighterField.ChangeRenderStatus (isTurnFighter);
 				}
 			}
 			// Status is checked in a second pass, after every field's render state is set, not
@@ -100,11 +100,11 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 				self.displayPhase = DisplayPhase.Create (UIRoot.Layer.Normal, DisplayPhase.Phase.StartPhase);
 			}
 			{
-				// flag is true for the opponent's turn and false for the local player's, the same
+				// isEnemy is true for the opponent's turn and false for the local player's, the same
 				// convention as the banners.
-				bool flag = ((log.fighters[0].fighterID == self.myFighterID) ? false : true);
+				bool isEnemy = ((log.fighters[0].fighterID == self.myFighterID) ? false : true);
 				self.displayPhase.ChangePhase (DisplayPhase.Phase.StartPhase, false);
-				self.displayPhase.SetTurn (log.turnID, flag);
+				self.displayPhase.SetTurn (log.turnID, isEnemy);
 			}
 			// When telops are skipped, the state goes straight back to reading the log, so the
 			// turn announcement is never shown.
@@ -123,8 +123,8 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 			System.GC.Collect ();
 
 			{
-				bool flag = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
-				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Start, flag);
+				bool isEnemy = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
+				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Start, isEnemy);
 				self.RequestState<StateWaitForPhaseTelop<StateWaitForLog>> ().SetTelop (telop);
 			}
 		}
@@ -141,8 +141,8 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 				} else {
 					self.displayPhase = DisplayPhase.Create (UIRoot.Layer.Normal, DisplayPhase.Phase.MainPhase);
 				}
-				bool flag = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
-				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Main, flag);
+				bool isEnemy = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
+				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Main, isEnemy);
 				self.RequestState<StateWaitForPhaseTelop<StateWaitForLog>> ().SetTelop (telop);
 			}
 		}
@@ -377,8 +377,8 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 
 			self.displayPhase.ChangePhase (DisplayPhase.Phase.AttackPhase);
 			{
-				bool flag = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
-				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Attack, flag);
+				bool isEnemy = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
+				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Attack, isEnemy);
 				self.RequestState<StateWaitForPhaseTelop<StateWaitForLog>> ().SetTelop (telop);
 			}
 		}
@@ -432,11 +432,11 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 						StageFighterField fieldDef = self.stage.GetFighterField (self.engine.anotherFighterID);
 						for (int i = 0 ; i < attackPositions.Count ; i ++) {
 							BF.Stage.Position p = attackPositions[i];
-							StageCardManager cmgAtt = fieldAttack.GetStageCardManager (p);
+							StageCardManager attackerManager = fieldAttack.GetStageCardManager (p);
 							bool reverse = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
 							// When more than one card attacks, the large effect is used.
 							bool large = ((attackCards.Count > 1) ? true : false);
-							cmgAtt.SelectAttackEffect (fieldAttack.GetStageCardManager (p).transform, fieldDef.GetStageCardManager (defencePosition).transform, large, reverse);
+							attackerManager.SelectAttackEffect (fieldAttack.GetStageCardManager (p).transform, fieldDef.GetStageCardManager (defencePosition).transform, large, reverse);
 						}
 					}
 					// バトル予想
@@ -472,8 +472,8 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 							}
 							// Tells the forecast whether the attacking side belongs to the local
 							// player, judged from the first attack card.
-							bool isAttackIsOrig = ((attackCards[0].fighter.fighterID == self.myFighterID) ? true : false);
-							BattleCompare.instance.SetData (uniqueIDAtt, uniqueIDDef, isAttackIsOrig);
+							bool attackerIsMe = ((attackCards[0].fighter.fighterID == self.myFighterID) ? true : false);
+							BattleCompare.instance.SetData (uniqueIDAtt, uniqueIDDef, attackerIsMe);
 						}
 					}
 					// テロップ
@@ -506,8 +506,8 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 				// The camera goes back to the full view before the final phase banner.
 				camAnim.Move (CameraAnimator.MoveType.Full, false);
 				self.displayPhase.ChangePhase (DisplayPhase.Phase.FinalPhase);
-				bool flag = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
-				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Finel, flag);
+				bool isEnemy = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
+				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Finel, isEnemy);
 				self.RequestState<StateWaitForPhaseTelop<StateWaitForLog>> ().SetTelop (telop);
 			}
 		}
@@ -551,7 +551,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 		/// The local, network and debug routes all pick the first skill offered; only the AI
 		/// chooses from the list.
 		/// </summary>
-		void StatsSelectMultiAttack (BF.Log log) {
+		void StartSelectMultiAttack (BF.Log log) {
 			BF.Fighter.ID fighterID = log.fighters[0].fighterID;
 			List<BF.Skill> skills = log.fighters[0].skills;
 			if (fighterID == self.myFighterID) {
@@ -579,7 +579,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 		/// <summary>
 		/// Same rule as multi-attack: skills[0] is taken unless the AI is choosing.
 		/// </summary>
-		void StatsSelectPenetrate (BF.Log log) {
+		void StartSelectPenetrate (BF.Log log) {
 			BF.Fighter.ID fighterID = log.fighters[0].fighterID;
 			List<BF.Skill> skills = log.fighters[0].skills;
 			if (fighterID == self.myFighterID) {
@@ -609,7 +609,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 		/// supplies the targets. If no None-typed fighter is in the log, skills stays null and
 		/// skills[0] throws.
 		/// </summary>
-		void StatsCounterAttack (BF.Log log) {
+		void StartCounterAttack (BF.Log log) {
 			BF.Fighter.ID fighterID = BF.Fighter.ID.F1;
 			List<BF.Skill> skills = null;
 			List<BF.Card> targets = null;
@@ -657,7 +657,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 		/// The local and AI routes show the move effect on each candidate card before the choice.
 		/// The debug route skips the effect, and the network route waits for the opponent.
 		/// </summary>
-		void StatsSelectMonsterMove (BF.Log log) {
+		void StartSelectMonsterMove (BF.Log log) {
 			BF.Fighter.ID fighterID = log.fighters[0].fighterID;
 			List<BF.Card> cards = self.CreateCards (log.fighters[0].cards);
 			if (fighterID == self.myFighterID) {
@@ -714,13 +714,13 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 		/// </summary>
 		void StateGameEnd (BF.Log log) {
 			self.NotifyMyDisconnectToAnother ();
-			bool sideNetMy = (log.fighters != null && log.fighters.Find (delegate(BF.Log.FighterLog f) {
+			bool iWon = (log.fighters != null && log.fighters.Find (delegate(BF.Log.FighterLog f) {
 				if (f.type == BF.Log.FighterLog.Type.Winner && f.fighterID == self.myFighterID) {
 					return true;
 				}
 				return false;
 			}) != null);
-			bool sideNetAnother = (log.fighters != null && log.fighters.Find (delegate(BF.Log.FighterLog f) {
+			bool anotherWon = (log.fighters != null && log.fighters.Find (delegate(BF.Log.FighterLog f) {
 				if (f.type == BF.Log.FighterLog.Type.Winner && !(f.fighterID == self.myFighterID)) {
 					return true;
 				}
@@ -728,10 +728,10 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 			}) != null);
 			// This starting value is always replaced by one of the branches below.
 			GameResultUI.Type type = GameResultUI.Type.Win;
-			if (sideNetMy && !sideNetAnother) {
+			if (iWon && !anotherWon) {
 				type = GameResultUI.Type.Win;
 				self.result = Fight.Result.Win;
-			} else if (!sideNetMy && sideNetAnother) {
+			} else if (!iWon && anotherWon) {
 				type = GameResultUI.Type.Lose;
 				self.result = Fight.Result.Lose;
 			} else {
@@ -739,9 +739,9 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 				self.result = Fight.Result.Draw;
 			}
 			BGMManager.Instance.FadeOut (0.5f);
-			// The sound and voice use only sideNetMy, so a draw plays the lose cues.
-			SEManager.Instance.Play (sideNetMy ? "win" : "lose");
-			self.PlayFighterVoice (self.myFighterID, sideNetMy ? "Win" : "Lose");
+			// The sound and voice use only iWon, so a draw plays the lose cues.
+			SEManager.Instance.Play (iWon ? "win" : "lose");
+			self.PlayFighterVoice (self.myFighterID, iWon ? "Win" : "Lose");
 			GameResultUI ui = GameResultUI.Open (UIRoot.Layer.NavigationChild, type);
 			self.RequestState<StateWaitForResult<StateExit>> ().SetResult (ui);
 			// The tutorial Win timing runs after the result state is requested; its return value
