@@ -673,7 +673,7 @@ public partial class Fight
 		{
 			if (fighterID != self.engine.anotherFighterID || !field.IsPositionSelectable(position))
 			{
-				return cards.Count > 0 ? false : true;
+				return cards.Count <= 0;
 			}
 			Card defender = Defender(position);
 			if (self.isNetworkVs)

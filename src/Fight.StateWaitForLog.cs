@@ -109,7 +109,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						}
 						else if (false == drawOne)
 						{
-							bool anotherSide = this.self.myFighterID == log.fighters[0].fighterID ? false : true;
+							bool anotherSide = this.self.myFighterID != log.fighters[0].fighterID;
 
 							// The draw voice is skipped inside charge-and-draw, because
 							// DoChargeAndDraw already played its own voice for that action.
@@ -135,7 +135,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						{
 							if (null == parent || parent.type != Log.Type.DoChargeAndDraw)
 							{
-								bool anotherSide = this.self.myFighterID == log.fighters[0].fighterID ? false : true;
+								bool anotherSide = this.self.myFighterID != log.fighters[0].fighterID;
 								if (anotherSide)
 								{
 									this.self.PlayFighterVoice(Fighter.GetAnotherFighterID(this.self.myFighterID), "Draw");
@@ -151,7 +151,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						{
 							// No cards were drawn. Only the caption is shown, and the turn
 							// player's side is used because log.fighters gives no card owner here.
-							bool anotherSide = this.self.myFighterID == this.self.engine.turnFighterID ? false : true;
+							bool anotherSide = this.self.myFighterID != this.self.engine.turnFighterID;
 							DisplayAct act = DisplayAct.Create(UIRoot.Layer.Normal, DisplayAct.TextType.Draw, anotherSide, 0.5f, false);
 							this.self.RequestState<Fight.StateWaitForDisplayAct<Fight.StateWaitForAnim<Fight.StateWaitForLog>>>().SetObject(act);
 						}
@@ -405,9 +405,8 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 							}
 						}
 						StageFighterField myField = this.self.stage.GetFighterField(this.self.myFighterID);
-						// This relies on fighter ID 0 being the local F1. Any other local ID maps
-						// the other field to F1.
-						StageFighterField anotherField = this.self.stage.GetFighterField((int)this.self.myFighterID == 0 ? Fighter.ID.F2 : Fighter.ID.F1);
+						// The other field is F2 when the local fighter is F1, and F1 otherwise.
+						StageFighterField anotherField = this.self.stage.GetFighterField(this.self.myFighterID == Fighter.ID.F1 ? Fighter.ID.F2 : Fighter.ID.F1);
 
 						// 各カードにエフェクトを出す
 						foreach (var item in boosts)
@@ -771,7 +770,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 								foreach (var card in fighter.cards)
 								{
 									offCardIDs.Add(card.uniqueID);
-									attackerIsMe = card.card.fighter.fighterID == this.self.myFighterID ? true : false;
+									attackerIsMe = card.card.fighter.fighterID == this.self.myFighterID;
 								}
 							}
 							if (fighter.type == BF.Log.FighterLog.Type.Defence)
@@ -1230,7 +1229,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						StageFighterField field = this.self.stage.GetFighterField(fighter.fighterID);
 						// anotherSide is true for the turn fighter's own cards. This flag is
 						// passed on as the animation's direction.
-						bool anotherSide = this.self.engine.turnFighterID == fighter.fighterID ? true : false;
+						bool anotherSide = this.self.engine.turnFighterID == fighter.fighterID;
 						field.StartMonsterMoveAnim(this.self.CreateUniqueIDs(fighter.cards), anotherSide);
 					}
 					this.self.RequestState<Fight.StateWaitForAnim<Fight.StateWaitForLog>>();

@@ -287,7 +287,7 @@ public partial class Fight : StateMachineBehaviour<Fight>
 				// The comparison always shows the attacker's offense with its strike value and the
 				// defender's defense with -1; only the side each appears on depends on who owns
 				// the attacker.
-				bool baseCardIsMine = (baseCard.fighter.fighterID == self.myFighterID) ? true : false;
+				bool baseCardIsMine = baseCard.fighter.fighterID == self.myFighterID;
 				if(baseCardIsMine)
 				{
 					BattleCompare.instance.SetNumF1(baseCard.param.offense , true , baseCard.param.strike);
@@ -677,7 +677,7 @@ public partial class Fight : StateMachineBehaviour<Fight>
 						// Buddy Call is offered only while no buddy call is among the current
 						// choices and the fighter has not yet used one, so at most one is picked
 						// per action.
-						if (action.selected.Find(s => { bool a = true; return (s.buddy==a); })==null)
+						if (action.selected.Find(s => s.buddy)==null)
 						{
 							buttonInfos.Add(
 								new ConfirmCardsButton.ButtonInfo(ConfirmCardsButton.ButtonInfo.Type.BuddyCall));
@@ -777,7 +777,7 @@ public partial class Fight : StateMachineBehaviour<Fight>
 					buttonInfos.Add(new ConfirmCardsButton.ButtonInfo(ConfirmCardsButton.ButtonInfo.Type.Call));
 					if (card.isBuddyMonster && !card.fighter.buddyCallDone)
 					{
-						if (action.selected.Find(s => { bool a = true; return (s.buddy==a); })==null)
+						if (action.selected.Find(s => s.buddy)==null)
 						{
 							buttonInfos.Add(
 								new ConfirmCardsButton.ButtonInfo(ConfirmCardsButton.ButtonInfo.Type.BuddyCall));

@@ -52,7 +52,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 			self.PlayFighterVoice (log.fighters[0].fighterID, "TurnEnd");
 			// reverse is true whenever the event's first fighter is not the local player, so the
 			// banner is shown from the opponent's side.
-			bool reverse = ((log.fighters[0].fighterID == self.myFighterID) ? false : true);
+			bool reverse = log.fighters[0].fighterID != self.myFighterID;
 			PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_End, reverse);
 			self.RequestState<StateWaitForPhaseTelop<StateWaitForLog>> ().SetTelop (telop);
 		}
@@ -84,7 +84,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 				{
 					// Only the fighter whose turn it is stays rendered; the other field is
 					// switched off.
-					bool isTurnFighter = ((fighterID == self.engine.turnFighterID) ? true : false);
+					bool isTurnFighter = fighterID == self.engine.turnFighterID;
 					fighterField.ChangeRenderStatus (isTurnFighter);
 				}
 			}
@@ -102,7 +102,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 			{
 				// isEnemy is true for the opponent's turn and false for the local player's, the same
 				// convention as the banners.
-				bool isEnemy = ((log.fighters[0].fighterID == self.myFighterID) ? false : true);
+				bool isEnemy = log.fighters[0].fighterID != self.myFighterID;
 				self.displayPhase.ChangePhase (DisplayPhase.Phase.StartPhase, false);
 				self.displayPhase.SetTurn (log.turnID, isEnemy);
 			}
@@ -123,7 +123,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 			System.GC.Collect ();
 
 			{
-				bool isEnemy = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
+				bool isEnemy = self.engine.turnFighterID != self.myFighterID;
 				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Start, isEnemy);
 				self.RequestState<StateWaitForPhaseTelop<StateWaitForLog>> ().SetTelop (telop);
 			}
@@ -141,7 +141,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 				} else {
 					self.displayPhase = DisplayPhase.Create (UIRoot.Layer.Normal, DisplayPhase.Phase.MainPhase);
 				}
-				bool isEnemy = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
+				bool isEnemy = self.engine.turnFighterID != self.myFighterID;
 				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Main, isEnemy);
 				self.RequestState<StateWaitForPhaseTelop<StateWaitForLog>> ().SetTelop (telop);
 			}
@@ -377,7 +377,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 
 			self.displayPhase.ChangePhase (DisplayPhase.Phase.AttackPhase);
 			{
-				bool isEnemy = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
+				bool isEnemy = self.engine.turnFighterID != self.myFighterID;
 				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Attack, isEnemy);
 				self.RequestState<StateWaitForPhaseTelop<StateWaitForLog>> ().SetTelop (telop);
 			}
@@ -433,9 +433,9 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 						for (int i = 0 ; i < attackPositions.Count ; i ++) {
 							BF.Stage.Position p = attackPositions[i];
 							StageCardManager attackerManager = fieldAttack.GetStageCardManager (p);
-							bool reverse = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
+							bool reverse = self.engine.turnFighterID != self.myFighterID;
 							// When more than one card attacks, the large effect is used.
-							bool large = ((attackCards.Count > 1) ? true : false);
+							bool large = attackCards.Count > 1;
 							attackerManager.SelectAttackEffect (fieldAttack.GetStageCardManager (p).transform, fieldDef.GetStageCardManager (defencePosition).transform, large, reverse);
 						}
 					}
@@ -472,7 +472,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 							}
 							// Tells the forecast whether the attacking side belongs to the local
 							// player, judged from the first attack card.
-							bool attackerIsMe = ((attackCards[0].fighter.fighterID == self.myFighterID) ? true : false);
+							bool attackerIsMe = attackCards[0].fighter.fighterID == self.myFighterID;
 							BattleCompare.instance.SetData (uniqueIDAtt, uniqueIDDef, attackerIsMe);
 						}
 					}
@@ -506,7 +506,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 				// The camera goes back to the full view before the final phase banner.
 				camAnim.Move (CameraAnimator.MoveType.Full, false);
 				self.displayPhase.ChangePhase (DisplayPhase.Phase.FinalPhase);
-				bool isEnemy = ((self.engine.turnFighterID == self.myFighterID) ? false : true);
+				bool isEnemy = self.engine.turnFighterID != self.myFighterID;
 				PhaseTelop telop = PhaseTelop.Open (UIRoot.Layer.Normal, PhaseTelop.PhaseType.Phase_Finel, isEnemy);
 				self.RequestState<StateWaitForPhaseTelop<StateWaitForLog>> ().SetTelop (telop);
 			}
