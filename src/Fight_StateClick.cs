@@ -272,16 +272,16 @@ public partial class Fight
 			// ends at once and Init returns before any UI is opened.
 			if (final && self.navigation.SkipAllCounter)
 			{
-				bool bFound = false;
+				bool anyCanAttack = false;
 				foreach (BF.Card card in self.engine.GetFighter(self.engine.turnFighterID).GetFieldCards())
 				{
 					BF.CardSelectNG ng = self.engine.CanAttacker(card, final);
 					if (ng != null && ng.IsFatal()) continue;
-					bFound = true;
+					anyCanAttack = true;
 					break;
 				}
 
-				if (!bFound)
+				if (!anyCanAttack)
 				{
 					EndAttack();
 					return;
@@ -656,14 +656,14 @@ public partial class Fight
 			if (pos == BF.Stage.Position.MagicStash)
 			{
 				// 神秘魔法陣
-				StageFighterField player = self.stage.GetFighterField(fighterID);
+				StageFighterField field = self.stage.GetFighterField(fighterID);
 				// An inactive magic stash slot consumes the click without opening anything.
-				if (!player.magicStash.IsActive) return true;
+				if (!field.magicStash.IsActive) return true;
 				
 				SEManager.Instance.Play("39_decide(S)", true);
-				List<BF.Card> c = new List<BF.Card>();
-				c.Add(self.engine.GetCard(player.magicStash.UniqueID));
-				self.OpenConfirmCards(c, false, false, BF.Fighter.ID.F1, false, true, ConfirmCardList.CloseButtonType.None);
+				List<BF.Card> stash = new List<BF.Card>();
+				stash.Add(self.engine.GetCard(field.magicStash.UniqueID));
+				self.OpenConfirmCards(stash, false, false, BF.Fighter.ID.F1, false, true, ConfirmCardList.CloseButtonType.None);
 				return false;
 			}
 
@@ -846,11 +846,11 @@ public partial class Fight
 			if (pos == BF.Stage.Position.MagicStash)
 			{
 				// 神秘魔法陣
-				StageFighterField player = self.stage.GetFighterField(fighterID);
+				StageFighterField field = self.stage.GetFighterField(fighterID);
 				SEManager.Instance.Play("39_decide(S)", true);
-				List<BF.Card> c = new List<BF.Card>();
-				c.Add(self.engine.GetCard(player.magicStash.UniqueID));
-				self.OpenConfirmCards(c, false, false, BF.Fighter.ID.F1, false, true, ConfirmCardList.CloseButtonType.None);
+				List<BF.Card> stash = new List<BF.Card>();
+				stash.Add(self.engine.GetCard(field.magicStash.UniqueID));
+				self.OpenConfirmCards(stash, false, false, BF.Fighter.ID.F1, false, true, ConfirmCardList.CloseButtonType.None);
 				return false;
 			}
 
