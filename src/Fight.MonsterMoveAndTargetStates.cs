@@ -650,9 +650,6 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
                 return;
             }
 
-            BF.Fighter                  fighter = self.engine.GetFighter(self.myFighterID);
-            fighter = self.engine.GetFighter(fighter.anotherFighterID);
-
             BF.Card                     card = self.engine.GetCard(received.uniqueID);
             callback(card);
             self.RequestState<StateWaitForLog>();
