@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler, IBeginDragHandler, IDragHandler, IEndDragHandler {
 	partial class StateWaitForLog : State {
 		/// <summary>
-		/// Groups cards under one skill; nothing in this file creates or reads it.
+		/// Cards that show one boost effect: those of one skill, or all raised or all lowered ones.
 		/// </summary>
 		class BoostList {
 			public BF.Skill skill = null;
