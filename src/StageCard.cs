@@ -185,17 +185,17 @@ public class StageCard : MonoBehaviour
 			}
 
 			// Ｄシェア表示.
-			bool dSahere = false;
+			bool dShare = false;
 			foreach (BF.Skill skill in card.skills)
 			{
 				if (BF.Data.Skill.Type.DShare == skill.data.type)
 				{
-					dSahere = true;
+					dShare = true;
 					break;
 				}
 			}
 
-			if (dSahere)
+			if (dShare)
 			{
 				statusInfo.SetDShareImage(true);
 			}

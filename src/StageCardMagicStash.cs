@@ -22,16 +22,16 @@ public class StageCardMagicStash : MonoBehaviour
 		Destroy(cardObject.GetComponent<StageCard>());
 		this.cardObject = cardObject;
 
-		GameObject obj = null;
+		GameObject face = null;
 		// The last child not named Back gets the texture.
-		foreach (Transform trans in cardObject.transform)
+		foreach (Transform child in cardObject.transform)
 		{
-			if (trans.name == "Back")
+			if (child.name == "Back")
 			{
-				trans.gameObject.SetActive(false);
+				child.gameObject.SetActive(false);
 				continue;
 			}
-			obj = trans.gameObject;
+			face = child.gameObject;
 		}
 
 		UniqueID = uniqueID;
@@ -41,8 +41,8 @@ public class StageCardMagicStash : MonoBehaviour
 		Texture tex = ResourceManager.Instance.LoadABAsset<Texture>(assetData.bundleName + "/card/" + assetData.assetName + ".png");
 		if (null != tex)
 		{
-			obj.GetComponent<Renderer>().material.mainTexture = tex;
-			obj.GetComponent<Renderer>().material.color = Color.white;
+			face.GetComponent<Renderer>().material.mainTexture = tex;
+			face.GetComponent<Renderer>().material.color = Color.white;
 		}
 
 		// effect is loaded in Start, so this must not run before Start.

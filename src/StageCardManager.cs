@@ -24,8 +24,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
     {
         get
         {
-            StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-            foreach (StageCard stageCard in componentsInChildren)
+            StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+            foreach (StageCard stageCard in stageCards)
             {
                 if (!stageCard.isAnimEnd)
                 {
@@ -59,8 +59,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void StartFrontAnim(bool flag)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             stageCard.SetFront(flag);
         }
@@ -68,8 +68,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void StartFrontAnim(bool flag, System.Collections.Generic.List < int > uniqueIDs)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (!uniqueIDs.Contains(stageCard.uniqueID))
             {
@@ -81,8 +81,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void PlayOneshotEffect(StageCard.OneshotEffect type, int uniqueID, OneshotPtcl.OnFinish callback = null)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueID != stageCard.uniqueID)
             {
@@ -122,14 +122,14 @@ public class StageCardManager : UnityEngine.MonoBehaviour
     /// </summary>
     public void PlayMoveEffect(System.Collections.Generic.List < int > uniqueIDs, OnCallback callback)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        bool flag = false;
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        bool found = false;
 
         StageCard target = null;
         foreach (int id in uniqueIDs)
         {
-            flag = false;
-            foreach (StageCard stageCard in componentsInChildren)
+            found = false;
+            foreach (StageCard stageCard in stageCards)
             {
                 if (id != stageCard.uniqueID)
                 {
@@ -139,13 +139,13 @@ public class StageCardManager : UnityEngine.MonoBehaviour
                 target = stageCard;
                 stageCard.SetMonsterVisible(false);
                 stageCard.PlayMoveEffect();
-                flag = true;
+                found = true;
 
                 break;
             }
 
             // Only an id found on this slot starts a wait.
-            if (componentsInChildren == null || componentsInChildren.Length <= 0 || !flag)
+            if (stageCards == null || stageCards.Length <= 0 || !found)
             {
                 continue;
             }
@@ -167,9 +167,9 @@ public class StageCardManager : UnityEngine.MonoBehaviour
         // The destination is read from the card's current state, so stage.cards must already hold
         // the new position when this runs.
         BF.Card card = stage.cards[uniqueID];
-        StageCardManager mng = field.GetStageCardManager(card.state.position);
+        StageCardManager destination = field.GetStageCardManager(card.state.position);
 
-        mng.PlayMoveIn(() =>
+        destination.PlayMoveIn(() =>
         {
             if (target != null)
             {
@@ -224,8 +224,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
     /// </summary>
     public UnityEngine.Transform GetMonsterTransform(int uniqueID)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueID != stageCard.uniqueID)
             {
@@ -238,8 +238,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public UnityEngine.Transform GetCardTransform(int uniqueID)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueID != stageCard.uniqueID)
             {
@@ -252,8 +252,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void CreateStayEffect(int uniqueID)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueID != stageCard.uniqueID)
             {
@@ -265,8 +265,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void CreateMonster(int uniqueID, bool is3D)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueID != stageCard.uniqueID)
             {
@@ -278,8 +278,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void StartSelectAnim(bool flag, int uniqueID)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueID != stageCard.uniqueID)
             {
@@ -291,8 +291,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void FinishSelectAnim()
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             stageCard.StartSelectEffect(false);
         }
@@ -303,8 +303,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
     /// </summary>
     public void SetPostEffect(bool flag, int uniqueID = -1)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueID != -1 && uniqueID != stageCard.uniqueID)
             {
@@ -316,8 +316,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void SetMonsterVisible(bool flag, int uniqueID = -1)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueID != -1 && uniqueID != stageCard.uniqueID)
             {
@@ -329,8 +329,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void StartStandAnim(bool flag, bool now)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             stageCard.SetStand(flag, now);
         }
@@ -338,8 +338,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void StartStandAnim(bool flag, System.Collections.Generic.List < int > uniqueIDs, bool now)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueIDs.FindIndex(u => u == stageCard.uniqueID) < 0)
             {
@@ -351,8 +351,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
 
     public void AttachStand(System.Collections.Generic.List < int > uniqueIDs)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             if (uniqueIDs.FindIndex(u => u == stageCard.uniqueID) < 0)
             {
@@ -368,8 +368,8 @@ public class StageCardManager : UnityEngine.MonoBehaviour
     /// <param name="isMyTurn">Is my turn.</param>
     public void ChangeRenderStatus(bool isMyTurn)
     {
-        StageCard[] componentsInChildren = gameObject.GetComponentsInChildren < StageCard > ();
-        foreach (StageCard stageCard in componentsInChildren)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        foreach (StageCard stageCard in stageCards)
         {
             stageCard.ChangeRenderStatus(isMyTurn);
         }
@@ -380,13 +380,13 @@ public class StageCardManager : UnityEngine.MonoBehaviour
     /// </summary>
     public void ChangeCardStatus(int uniqueID, BF.SBoostParam param, int soulNum, bool renderDshare)
     {
-        StageCard[] components = gameObject.GetComponentsInChildren < StageCard > ();
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
 
-        for (int i = 0; i < components.Length; i++)
+        for (int i = 0; i < stageCards.Length; i++)
         {
-            if (components[i].uniqueID == uniqueID)
+            if (stageCards[i].uniqueID == uniqueID)
             {
-                components[i].ChangeStatus(param, soulNum, renderDshare);
+                stageCards[i].ChangeStatus(param, soulNum, renderDshare);
             }
         }
     }
@@ -450,14 +450,14 @@ public class StageCardManager : UnityEngine.MonoBehaviour
             return false;
         }
         
-        StageCard[] components = gameObject.GetComponentsInChildren < StageCard > ();
-        for (int i = 0; i < components.Length; i++)
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
+        for (int i = 0; i < stageCards.Length; i++)
         {
-            if (components[i].uniqueID == uniqueID)
+            if (stageCards[i].uniqueID == uniqueID)
             {
                 // Destroy takes effect at frame end, so GetComponentsInChildren still returns
                 // these cards until then.
-                UnityEngine.GameObject.Destroy(components[i].gameObject);
+                UnityEngine.GameObject.Destroy(stageCards[i].gameObject);
             }
         }
         
@@ -485,27 +485,27 @@ public class StageCardManager : UnityEngine.MonoBehaviour
     /// </summary>
     void UpdatePosition()
     {
-        StageCard[] components = gameObject.GetComponentsInChildren < StageCard > ();
+        StageCard[] stageCards = gameObject.GetComponentsInChildren < StageCard > ();
 
         for (int i = 0; i < cards.Count; i++)
         {
-            StageCard component = null;
-            foreach (StageCard c in components)
+            StageCard stageCard = null;
+            foreach (StageCard c in stageCards)
             {
                 if (c.uniqueID == cards[i])
                 {
-                    component = c;
+                    stageCard = c;
                     break;
                 }
             }
 
             // Assumes every id in cards has a matching StageCard child; a missing one throws here.
-            UnityEngine.Vector3 pos = component.gameObject.transform.localPosition;
+            UnityEngine.Vector3 pos = stageCard.gameObject.transform.localPosition;
             pos.y = i * Stage.CardDepth;
 
-            component.gameObject.transform.localPosition = pos;
+            stageCard.gameObject.transform.localPosition = pos;
 
-            component.SetRenderIndex(i);
+            stageCard.SetRenderIndex(i);
         }
     }
 

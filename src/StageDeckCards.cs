@@ -17,7 +17,7 @@ public class StageDeckCards : UnityEngine.MonoBehaviour
 	private UnityEngine.GameObject dropCardObj;
 
 	private System.Collections.Generic.List < DeckCardObject > CardObjList;
-	private System.Collections.Generic.List < int > cash;
+	private System.Collections.Generic.List < int > drawQueue;
 
 	private bool isDrawAnim;
 	private UnityEngine.GameObject effect;
@@ -51,11 +51,11 @@ public class StageDeckCards : UnityEngine.MonoBehaviour
 		{
 			return null;
 		}
-		StageDeckCards sdc = prefab.GetComponent < StageDeckCards > ();
-		sdc.field = field;
-		sdc.isDropZone = isDropZone;
-		sdc.isEnemy = isEnemy;
-		return sdc;
+		StageDeckCards deckCards = prefab.GetComponent < StageDeckCards > ();
+		deckCards.field = field;
+		deckCards.isDropZone = isDropZone;
+		deckCards.isEnemy = isEnemy;
+		return deckCards;
 	}
 
 	/// <summary>
@@ -183,11 +183,11 @@ public class StageDeckCards : UnityEngine.MonoBehaviour
 
 		if (!isDropZone)
 		{
-			// Draws that arrive during an animation are queued in cash and played one at a time
+			// Draws that arrive during an animation are queued in drawQueue and played one at a time
 			// from Update.
 			if (isDrawAnim)
 			{
-				cash.Add(uniqueID);
+				drawQueue.Add(uniqueID);
 			}
 			else
 			{
@@ -271,13 +271,13 @@ public class StageDeckCards : UnityEngine.MonoBehaviour
 			cardModel.transform.localScale = new UnityEngine.Vector3(0.85f, 1f, 0.85f);
 			cardModel.SetActive(false);
 			cardModel.transform.Find("Back").gameObject.SetActive(false);
-			UnityEngine.Renderer r = cardModel.transform.Find("Front").GetComponent < UnityEngine.Renderer > ();
-			r.material.shader = UnityEngine.Shader.Find("Unlit/Texture");
+			UnityEngine.Renderer front = cardModel.transform.Find("Front").GetComponent < UnityEngine.Renderer > ();
+			front.material.shader = UnityEngine.Shader.Find("Unlit/Texture");
 		}
 
 		// デッキの中のカードモデル
 		CardObjList = new System.Collections.Generic.List < DeckCardObject > ();
-		cash = new System.Collections.Generic.List < int > ();
+		drawQueue = new System.Collections.Generic.List < int > ();
 		isDrawAnim = false;
 
 		if (effect == null)
@@ -305,9 +305,9 @@ public class StageDeckCards : UnityEngine.MonoBehaviour
 		}
 
 		// Starts the next queued draw only once the current one has ended, one per frame.
-		if (!isDropZone && !isDrawAnim && cash != null && cash.Count > 0)
+		if (!isDropZone && !isDrawAnim && drawQueue != null && drawQueue.Count > 0)
 		{
-			cash.RemoveAt(0);
+			drawQueue.RemoveAt(0);
 			StartCoroutine(DrawAnim());
 		}
 	}
