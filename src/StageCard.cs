@@ -152,7 +152,7 @@ public class StageCard : MonoBehaviour
 			statusInfo = CardStatusInfo.Create(UIRoot.Layer.Normal, card.state.position, field.IsEnemy);
 			// Attack is hidden for cards whose base data defense is zero, read from data rather
 			// than the live param.
-			bool atkVisible = (card.GetData().param.defense == 0)? false:true;
+			bool atkVisible = card.GetData().param.defense != 0;
 			statusInfo.Initialize(transform.position,
 								  card.param.size,
 								  card.param.strike,
@@ -204,7 +204,7 @@ public class StageCard : MonoBehaviour
 		if (card.state.position == BF.Stage.Position.Item)
 		{
 			statusInfo = CardStatusInfo.Create(UIRoot.Layer.Normal, card.state.position, field.IsEnemy);
-			bool atkVisible = (card.GetData().param.defense == 0)? false:true;
+			bool atkVisible = card.GetData().param.defense != 0;
 			statusInfo.Initialize(transform.position,
 								  card.param.size,
 								  card.param.strike,
@@ -303,7 +303,7 @@ public class StageCard : MonoBehaviour
 				{
 					break;
 				}
-				GameObject instance = Instantiate(prefab) as GameObject;
+				GameObject instance = Instantiate(prefab);
 				if (null == instance)
 				{
 					break;
@@ -392,7 +392,7 @@ public class StageCard : MonoBehaviour
 				return;
 			}
 			selectEffect = ResourceManager.Instance.LoadABAsset<GameObject>("Effect/Prefabs/Eff_card_glow_red.prefab");
-			selectEffect = Instantiate(selectEffect) as GameObject;
+			selectEffect = Instantiate(selectEffect);
 			selectEffect.transform.SetParent(gameObject.transform, false);
 		}
 		else if (null != selectEffect)
@@ -435,7 +435,7 @@ public class StageCard : MonoBehaviour
 			return;
 		}
 		stayEffect = ResourceManager.Instance.LoadABAsset<GameObject>("Effect/Prefabs/Eff_call_glow.prefab");
-		stayEffect = Instantiate(stayEffect) as GameObject;
+		stayEffect = Instantiate(stayEffect);
 		stayEffect.transform.SetParent(gameObject.transform, false);
 	}
 	

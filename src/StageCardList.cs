@@ -129,7 +129,7 @@ public class StageCardList : MonoBehaviour
 		}
 		if (!hide)
 		{
-			StageCard card = StageCard.Create(gameObject, stage, uniqueID);
+			StageCard.Create(gameObject, stage, uniqueID);
 		}
 	}
 
@@ -247,7 +247,7 @@ public class StageCardList : MonoBehaviour
 			// the busy flag.
 			for (int i = 0; i < uniqueIDs.Count; ++i)
 			{
-				bool isLast = ((uniqueIDs.Count - 1) == i) ? true : false;
+				bool isLast = (uniqueIDs.Count - 1) == i;
 
 				if (type == GaugeAnimCachData.Type.Add)
 				{

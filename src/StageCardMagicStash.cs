@@ -46,7 +46,7 @@ public class StageCardMagicStash : MonoBehaviour
 		}
 
 		// effect is loaded in Start, so this must not run before Start.
-		effectInstance = Instantiate(effect) as GameObject;
+		effectInstance = Instantiate(effect);
 		effectInstance.transform.SetParent(transform, false);
 	}
 
@@ -54,7 +54,7 @@ public class StageCardMagicStash : MonoBehaviour
 	{
 		get
 		{
-			return null == cardObject ? false : true;
+			return null != cardObject;
 		}
 	}
 

@@ -74,7 +74,7 @@ public class StageMonster : MonoBehaviour {
 		this.enableRenderer = flag;
 
 		// this.gameObjectのすべての子のRendererを有効化
-		Renderer[] renderers = this.GetComponentsInChildren<Renderer>() as Renderer[];
+		Renderer[] renderers = this.GetComponentsInChildren<Renderer>();
 		foreach (Renderer renderer in renderers) {
 			renderer.enabled = flag;
 		}

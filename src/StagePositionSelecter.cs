@@ -75,16 +75,16 @@ public class StagePositionSelecter : MonoBehaviour {
 	}
 
 	private void Start() {
-		this.glow_hex_yel = ResourceManager.Instance.LoadABAsset<GameObject>("Effect/Prefabs/Eff_glow_hex_yel.prefab") as GameObject;
+		this.glow_hex_yel = ResourceManager.Instance.LoadABAsset<GameObject>("Effect/Prefabs/Eff_glow_hex_yel.prefab");
 		if (this.glow_hex_yel != null) {
-			this.glow_hex_yel = GameObject.Instantiate(this.glow_hex_yel) as GameObject;
+			this.glow_hex_yel = GameObject.Instantiate(this.glow_hex_yel);
 			this.glow_hex_yel.transform.SetParent(this.transform, false);
 			this.glow_hex_yel.SetActive(false);
 		}
 
-		this.glow_hex_red = ResourceManager.Instance.LoadABAsset<GameObject>("Effect/Prefabs/Eff_glow_hex_red.prefab") as GameObject;
+		this.glow_hex_red = ResourceManager.Instance.LoadABAsset<GameObject>("Effect/Prefabs/Eff_glow_hex_red.prefab");
 		if (this.glow_hex_red != null) {
-			this.glow_hex_red = GameObject.Instantiate(this.glow_hex_red) as GameObject;
+			this.glow_hex_red = GameObject.Instantiate(this.glow_hex_red);
 			this.glow_hex_red.transform.SetParent(this.transform, false);
 			this.glow_hex_red.SetActive(false);
 		}

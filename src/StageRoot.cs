@@ -34,7 +34,7 @@ public class StageRoot : MonoBehaviour {
 			return null;
 		}
 
-		GameObject gameObject = GameObject.Instantiate(prefab) as GameObject;
+		GameObject gameObject = GameObject.Instantiate(prefab);
 		if (gameObject == null) {
 			Dbg.Error("can't instantiate prefab");
 			return null;
