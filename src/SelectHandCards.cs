@@ -111,12 +111,12 @@ public class SelectHandCards : MonoBehaviour {
 		if (go == null) {
 			return null;
 		}
-		var SelectHandCards = go.GetComponent<SelectHandCards>();
-		SelectHandCards.callback = callback;
-		SelectHandCards.cards = cards;
-		SelectHandCards.cancelText = cancelText;
-		SelectHandCards.cancelButtonType = cancelButtonType;
-		return SelectHandCards;
+		var hand = go.GetComponent<SelectHandCards>();
+		hand.callback = callback;
+		hand.cards = cards;
+		hand.cancelText = cancelText;
+		hand.cancelButtonType = cancelButtonType;
+		return hand;
 	}
 
 	private void Start() {
@@ -367,26 +367,26 @@ public class SelectHandCards : MonoBehaviour {
 	}
 
 	public void StartSelectEffect(BF.Card card) {
-		foreach (var obj in cardObjList) {
-			if(obj.GetCard().uniqueID == card.uniqueID) {
-				obj.StartEffect(false);
+		foreach (var item in cardObjList) {
+			if(item.GetCard().uniqueID == card.uniqueID) {
+				item.StartEffect(false);
 				break;
 			}
 		}
 	}
 
 	public void FinishSelectEffect(BF.Card card) {
-		foreach(var obj in cardObjList) {
-			if(obj.GetCard().uniqueID == card.uniqueID) {
-				obj.EndEffect();
+		foreach(var item in cardObjList) {
+			if(item.GetCard().uniqueID == card.uniqueID) {
+				item.EndEffect();
 				break;
 			}
 		}
 	}
 
 	void FinishAllSelectEffect() {
-		foreach(var obj in cardObjList) {
-			obj.EndEffect();
+		foreach(var item in cardObjList) {
+			item.EndEffect();
 		}
 	}
 
@@ -634,10 +634,10 @@ public class SelectHandCards : MonoBehaviour {
 			// Indexes run oldest-first over the tail, e.g. with 7 items and drawNum 3 the
 			// coroutines get 4, 5, 6; only the one for index 6 gets isLast and fires the callback.
 			var index = cardObjList.Count - (drawNum - i);
-			var check = drawNum - 1 == i ? true : false;
+			var isLast = drawNum - 1 == i ? true : false;
 			// All coroutines start in the same frame but run one at a time, because each waits on
 			// isAnimation before claiming it.
-			StartCoroutine(AddCardAnim(index, callback, check, isFirst, normalizeW, isFirstDraw));
+			StartCoroutine(AddCardAnim(index, callback, isLast, isFirst, normalizeW, isFirstDraw));
 			isFirst = false;
 		}
 
@@ -682,18 +682,18 @@ public class SelectHandCards : MonoBehaviour {
 
 		dummyObj.GetComponent<RectTransform>().sizeDelta = baseSize;
 		var cardsprite = card.transform.Find("Button").gameObject.GetComponent<Image>().sprite;
-		var i =card.transform.Find("Button").gameObject;
-		dummyObj.GetComponent<Image>().sprite = i.GetComponent<Image>().sprite;
+		var button =card.transform.Find("Button").gameObject;
+		dummyObj.GetComponent<Image>().sprite = button.GetComponent<Image>().sprite;
 		dummyObj.SetActive(true);
 
 //		//position確認用
 		var currentPos = card.transform.position;
 		
 		dummyObj.transform.position = currentPos;
-		var test =	dummyObj.transform.localPosition;
+		var dummyPos =	dummyObj.transform.localPosition;
 		// The copy starts 30% of a card height above the slot and falls into it while fading from
 		// 0.3 to full alpha.
-		dummyObj.transform.localPosition = new Vector3(test.x, test.y+ baseSize.y * 0.3f);
+		dummyObj.transform.localPosition = new Vector3(dummyPos.x, dummyPos.y+ baseSize.y * 0.3f);
 		{
 			OneshotPtcl.Create("Effect/Prefabs/Eff_card_blur.prefab", dummyObj);
 		}
@@ -762,8 +762,8 @@ public class SelectHandCards : MonoBehaviour {
 
 		dummyObj.GetComponent<RectTransform>().sizeDelta = baseSize;
 		var cardsprite = card.transform.Find("Button").gameObject.GetComponent<Image>().sprite;
-		var i =card.transform.Find("Button").gameObject;
-		dummyObj.GetComponent<Image>().sprite = i.GetComponent<Image>().sprite;
+		var button =card.transform.Find("Button").gameObject;
+		dummyObj.GetComponent<Image>().sprite = button.GetComponent<Image>().sprite;
 		dummyObj.SetActive(true);
 
 
@@ -771,9 +771,9 @@ public class SelectHandCards : MonoBehaviour {
 		var currentPos = card.transform.position;
 
 		dummyObj.transform.position = currentPos;
-		var test =	dummyObj.transform.localPosition;
+		var dummyPos =	dummyObj.transform.localPosition;
 		// The fade ends 30% of a card height above the slot, the reverse of the add animation.
-		dummyObj.transform.localPosition = new Vector3(test.x, test.y+ baseSize.y * 0.3f);
+		dummyObj.transform.localPosition = new Vector3(dummyPos.x, dummyPos.y+ baseSize.y * 0.3f);
 
 		var script = card.GetComponent<SelectHandCardsItem>();
 		// Hides the real item at once so only the fading copy is seen.
@@ -822,8 +822,8 @@ public class SelectHandCards : MonoBehaviour {
 	public void Invisible(bool active) {
 		content.gameObject.SetActive(active);
 		if (cardObjList != null && cardObjList.Count > 0) {
-			foreach (var i in cardObjList) {
-				i.InvisibleDummy(active);
+			foreach (var item in cardObjList) {
+				item.InvisibleDummy(active);
 			}
 		}
 	}

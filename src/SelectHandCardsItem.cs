@@ -147,8 +147,8 @@ public class SelectHandCardsItem : MonoBehaviour
 		// Without asset data the prefab's existing sprite is kept.
 		if (card.GetData().asset != null)
 		{
-			BF.Data.AssetData date = card.GetData().asset;
-			Sprite sprite = ResourceManager.Instance.LoadABAsset<Sprite>(date.bundleName + "/card/" + date.assetName + ".png");
+			BF.Data.AssetData assetData = card.GetData().asset;
+			Sprite sprite = ResourceManager.Instance.LoadABAsset<Sprite>(assetData.bundleName + "/card/" + assetData.assetName + ".png");
 			if (sprite != null)
 			{
 				Image image = button.GetComponent<Image>() ;
