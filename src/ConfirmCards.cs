@@ -71,15 +71,15 @@ public class ConfirmCards : MonoBehaviour
 			return null;
 		}
 
-		ConfirmCards cc = obj.GetComponent<ConfirmCards>();
+		ConfirmCards window = obj.GetComponent<ConfirmCards>();
 
-		cc.callback = callback;
-		cc.card = card;
+		window.callback = callback;
+		window.card = card;
 		// The array is copied, so later changes to the caller's array do not affect the buttons.
-		cc.buttonInfos = (buttons==null) ? null : new List<ConfirmCardsButton.ButtonInfo>(buttons);
-		cc.changeColorSkillIndex = changeColorSkillIndex;
+		window.buttonInfos = (buttons==null) ? null : new List<ConfirmCardsButton.ButtonInfo>(buttons);
+		window.changeColorSkillIndex = changeColorSkillIndex;
 
-		return cc;
+		return window;
 	}
 
 	/// <summary>
@@ -107,21 +107,21 @@ public class ConfirmCards : MonoBehaviour
 			parentUI.Invisible(false);
 		}
 
-		GameObject StageUI = cardListRes.transform.Find("ScrollRect").gameObject;
-		GameObject StageUIScrolContents = StageUI.transform.Find("ViewPort").gameObject;
-		StageUIScrolContents = StageUIScrolContents.transform.Find("Content").gameObject;
+		GameObject scrollView = cardListRes.transform.Find("ScrollRect").gameObject;
+		GameObject scrollContent = scrollView.transform.Find("ViewPort").gameObject;
+		scrollContent = scrollContent.transform.Find("Content").gameObject;
 
 		GameObject handCardItem = cardListRes.transform.Find("Item").gameObject;
-		GameObject handCardPrefab;
+		GameObject handCardObject;
 
 		// Each pass clones the template "Item", so no clone's state is carried into the next one.
 		foreach (Card card in cards)
 		{
-			handCardPrefab = Instantiate(handCardItem);
-			handCardPrefab.SetActive(true);
-			handCardPrefab.transform.SetParent(StageUIScrolContents.transform, false);
+			handCardObject = Instantiate(handCardItem);
+			handCardObject.SetActive(true);
+			handCardObject.transform.SetParent(scrollContent.transform, false);
 
-			ConfirmHandCardItem script = handCardPrefab.GetComponent<ConfirmHandCardItem>();
+			ConfirmHandCardItem script = handCardObject.GetComponent<ConfirmHandCardItem>();
 			script.Initialize(
 				card,
 				delegate () {
@@ -223,18 +223,18 @@ public class ConfirmCards : MonoBehaviour
 
 			if (card.GetData().asset != null)
 			{
-				Image image = handCardPrefab.GetComponentInChildren<Image>();
+				Image image = handCardObject.GetComponentInChildren<Image>();
 				Sprite sprite = ResourceManager.Instance.LoadABAsset<Sprite>(
 					string.Format("{0}/card/{1}.png", card.GetData().asset.bundleName, card.GetData().asset.assetName));
 				image.sprite = sprite;
 			}
 
 
-			handCards.Add(handCardPrefab);
+			handCards.Add(handCardObject);
 		}
 
 
-		myScrollRect = StageUI.GetComponent<ScrollRect>();
+		myScrollRect = scrollView.GetComponent<ScrollRect>();
 		if (parentUI != null)
 		{
 			// Copies the parent list's scroll position so the list appears unmoved while the
@@ -244,10 +244,10 @@ public class ConfirmCards : MonoBehaviour
 
 		// Highlights the hand entry matching the card this window opened with, matched by
 		// uniqueID.
-		foreach (GameObject card in handCards)
+		foreach (GameObject handCard in handCards)
 		{
 
-			ConfirmHandCardItem item = card.GetComponent<ConfirmHandCardItem>();
+			ConfirmHandCardItem item = handCard.GetComponent<ConfirmHandCardItem>();
 			if (this.card.uniqueID == item.ID)
 			{
 				item.StartEffect();
@@ -270,9 +270,9 @@ public class ConfirmCards : MonoBehaviour
 
 		if (handCards != null && handCards.Count > 0)
 		{
-			foreach (GameObject card in handCards)
+			foreach (GameObject handCard in handCards)
 			{
-				ConfirmHandCardItem item = card.GetComponent<ConfirmHandCardItem>();
+				ConfirmHandCardItem item = handCard.GetComponent<ConfirmHandCardItem>();
 				if (item.IsSelect == true)
 				{
 					item.EndEffect();
@@ -314,9 +314,9 @@ public class ConfirmCards : MonoBehaviour
 	{
 		if (handCards != null)
 		{
-			foreach (GameObject card in handCards)
+			foreach (GameObject handCard in handCards)
 			{
-				ConfirmHandCardItem item = card.GetComponent<ConfirmHandCardItem>();
+				ConfirmHandCardItem item = handCard.GetComponent<ConfirmHandCardItem>();
 				if (item.IsSelect == true)
 				{
 					item.EndEffect();

@@ -38,11 +38,11 @@ public class ConfirmHandCardItem : MonoBehaviour
 			// Placed three levels up, outside the scroll content, so the masking and layout there
 			// do not clip or move it.
 			dummyCard.transform.SetParent(this.transform.parent.parent.parent, false);
-			RectTransform ractTran = this.GetComponent<RectTransform>();
-			RectTransform dummyRactTran = dummyCard.GetComponent<RectTransform>();
-			dummyRactTran.sizeDelta = ractTran.sizeDelta; 
+			RectTransform originalRect = this.GetComponent<RectTransform>();
+			RectTransform dummyRect = dummyCard.GetComponent<RectTransform>();
+			dummyRect.sizeDelta = originalRect.sizeDelta; 
 			//effectを使うとサイズが変わってくるので、少し小さくすることで回避。
-			dummyRactTran.transform.localScale = new Vector3(0.8f, 0.8f, 1);
+			dummyRect.transform.localScale = new Vector3(0.8f, 0.8f, 1);
 			dummyCard.transform.position = this.transform.position;
 
 			Vector3 pos = dummyCard.transform.localPosition;
