@@ -11,7 +11,7 @@ public class BattleCompare : MonoBehaviour
 
 	public static bool IsInstance
 	{
-		get { return (instance != null) ? true : false; }
+		get { return instance != null; }
 	}
 
 	private const string attackerFileName = "status_num_atk";	// 攻撃側

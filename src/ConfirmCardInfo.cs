@@ -56,7 +56,7 @@ public class ConfirmCardInfo : MonoBehaviour {
 		if(instance == null) {
 			return null;
 		}
-		instance = GameObject.Instantiate(instance) as GameObject;
+		instance = GameObject.Instantiate(instance);
 		instance.transform.SetParent(parent, false);
 
 		// インスタンス化されたゲームオブジェクトに紐付いているスクリプトを取得

@@ -78,7 +78,7 @@ public class ConfirmCardListItem : MonoBehaviour {
 			return;
 		}
 		effect = ResourceManager.Instance.LoadABAsset<GameObject>("Effect/Prefabs/ui_gauge_select.prefab");
-		effect = GameObject.Instantiate(effect) as GameObject;
+		effect = GameObject.Instantiate(effect);
 		effect.transform.SetParent(transform, false);
 		effect.transform.localEulerAngles = new Vector3 (0, 0, 90);
 		effect.transform.localScale = new Vector3 (0.8f, 0.8f, 1);

@@ -118,22 +118,22 @@ public class ConfirmHandCardItem : MonoBehaviour
 			if (card.state.position == BF.Stage.Position.Right)
 			{
 				Sprite sprite = ResourceManager.Instance.Load<Sprite>("UI/Textures/cardhand_icon/icon_area_right");
-				posImage.sprite = (Sprite)sprite;
+				posImage.sprite = sprite;
 			}
 			else if (card.state.position == BF.Stage.Position.Left)
 			{
 				Sprite sprite = ResourceManager.Instance.Load<Sprite>("UI/Textures/cardhand_icon/icon_area_left");
-				posImage.sprite = (Sprite)sprite;
+				posImage.sprite = sprite;
 			}
 			else if (card.state.position == BF.Stage.Position.Center)
 			{
 				Sprite sprite = ResourceManager.Instance.Load<Sprite>("UI/Textures/cardhand_icon/icon_area_center");
-				posImage.sprite = (Sprite)sprite;
+				posImage.sprite = sprite;
 			}
 			else if (card.state.position == BF.Stage.Position.Drop)
 			{
 				Sprite sprite = ResourceManager.Instance.Load<Sprite>("UI/Textures/cardhand_icon/icon_drop");
-				posImage.sprite = (Sprite)sprite;
+				posImage.sprite = sprite;
 			}
 			else
 			{

@@ -104,7 +104,7 @@ public class RenderImageNum : MonoBehaviour
     private void Rendering(string text)
     {
         // テキストの長さのテキストの長さが偶数か奇数かのフラグ
-        var isEven = (text.Length % 2 == 0) ? true : false;
+        var isEven = text.Length % 2 == 0;
 
         // 画像の描画開始位置
         Vector3 start;
@@ -121,7 +121,7 @@ public class RenderImageNum : MonoBehaviour
             }
             else
             {
-                int half = (int)System.Math.Floor((double)(text.Length / 2));
+                int half = text.Length / 2;
                 start = new Vector3(data.size.x * half * -1 + adjust, 0f, 0f);
             }
         }

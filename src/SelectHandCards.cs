@@ -566,7 +566,7 @@ public class SelectHandCards : MonoBehaviour {
 			return;
 		}
 		for(var i = 0; i < indexList.Count; i++) {
-			var isLast = i == indexList.Count - 1 ? true : false;
+			var isLast = i == indexList.Count - 1;
 			var index = indexList[i];
 			// Every coroutine gets the same cleanup closure, but only the one with isLast calls
 			// it, so items are destroyed once, after the last fade.
@@ -634,7 +634,7 @@ public class SelectHandCards : MonoBehaviour {
 			// Indexes run oldest-first over the tail, e.g. with 7 items and drawNum 3 the
 			// coroutines get 4, 5, 6; only the one for index 6 gets isLast and fires the callback.
 			var index = cardObjList.Count - (drawNum - i);
-			var isLast = drawNum - 1 == i ? true : false;
+			var isLast = drawNum - 1 == i;
 			// All coroutines start in the same frame but run one at a time, because each waits on
 			// isAnimation before claiming it.
 			StartCoroutine(AddCardAnim(index, callback, isLast, isFirst, normalizeW, isFirstDraw));

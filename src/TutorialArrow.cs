@@ -82,7 +82,7 @@ public class TutorialArrow : MonoBehaviour {
 			UICanvasScaler scaler = gameObject.GetComponentInParent<UICanvasScaler>();
 			// Offset is in reference-resolution units; it is converted to screen pixels by the
 			// width ratio, since the scaler matches width.
-			position += offset * (float)Screen.width / scaler.referenceResolution.x;
+			position += offset * Screen.width / scaler.referenceResolution.x;
 		}
 
 		Vector2 localPosition;

@@ -15,12 +15,12 @@ public class UIParticle : MonoBehaviour {
 		if (touchEffect == null || !Input.GetMouseButtonDown(0)) {
 			return;
 		}
-		GameObject o = UnityEngine.Object.Instantiate(touchEffect) as GameObject;
-		if (o == null) {
+		GameObject effect = UnityEngine.Object.Instantiate(touchEffect);
+		if (effect == null) {
 			Dbg.Error("can't instantiate prefab");
 			return;
 		}
-		o.transform.SetParent(transform, false);
+		effect.transform.SetParent(transform, false);
 
 		Vector3 mousePos = Input.mousePosition;
 		// Depth from the camera at which the screen point becomes a world position.
@@ -28,6 +28,6 @@ public class UIParticle : MonoBehaviour {
 		mousePos = UICamera.Instance.target.ScreenToWorldPoint(mousePos);
 		// Assigned as local position, so this relies on the parent's transform matching world
 		// space.
-		o.transform.localPosition = mousePos;
+		effect.transform.localPosition = mousePos;
 	}
 }
