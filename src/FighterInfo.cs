@@ -77,7 +77,7 @@ public class FighterInfo : MonoBehaviour {
 	/// True once every queued life step has finished, not while one is running; InGameUI waits on
 	/// this to fire its callback.
 	/// </summary>
-	public bool IsAnimation {
+	public bool IsAnimationEnd {
 		get {
 			return this.finishAllAnim;
 		}
@@ -337,7 +337,7 @@ public class FighterInfo : MonoBehaviour {
 	private void UpdateLifeBar(int diff, bool isIncrease) {
 		if (isIncrease == true) {
 			for (int i = 0; i < diff; i++) {
-				var d = new cacheData();
+				var step = new cacheData();
 				int life = this.renderLife + (i + 1);
 				int colorIdx = Mathf.FloorToInt(life / 10f);
 				int lifeBarIdx = life % 10;
@@ -345,35 +345,35 @@ public class FighterInfo : MonoBehaviour {
 				if (startIndex < 0) {
 					startIndex = 9;
 				}
-				d.index = startIndex;
-				d.isIncrease = true;
+				step.index = startIndex;
+				step.isIncrease = true;
 
 				if (colorIdx >= 0 && colorIdx < this.barColorList.Count) {
 					// When the new life is an exact multiple of ten, the tenth bar of the lower
 					// tier is the one filled.
 					int idx = lifeBarIdx == 0 ? colorIdx - 1 : colorIdx;
-					d.endColor = this.barColorList[idx];
+					step.endColor = this.barColorList[idx];
 				}
-				this.cache.Add(d);
+				this.cache.Add(step);
 			}
 		} else {
 			for (int i = 0; i < diff; i++) {
-				var d = new cacheData();
+				var step = new cacheData();
 				int life = this.renderLife - (i+ 1);
 				int colorIdx = Mathf.FloorToInt(life / 10f);
 				int lifeBarIdx = life % 10;
-				d.index = lifeBarIdx;
-				d.isIncrease = false;
+				step.index = lifeBarIdx;
+				step.isIncrease = false;
 
 				if (colorIdx >= 0 && colorIdx < this.barColorList.Count) {
 					if (colorIdx > 0) {
-						d.endColor = this.barColorList[colorIdx - 1];
+						step.endColor = this.barColorList[colorIdx - 1];
 					} else {
-						d.isDelete = true;
-						d.endColor = this.barColorList[colorIdx];
+						step.isDelete = true;
+						step.endColor = this.barColorList[colorIdx];
 					}
 				}
-				this.cache.Add(d);
+				this.cache.Add(step);
 			}
 		}
 	}

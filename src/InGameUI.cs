@@ -110,7 +110,7 @@ public class InGameUI : MonoBehaviour {
 		}
 
 		if (this.isUpdateLife == true) {
-			if (this.myInfo.IsAnimation == true && this.enemyInfo.IsAnimation == true) {
+			if (this.myInfo.IsAnimationEnd == true && this.enemyInfo.IsAnimationEnd == true) {
 				if (this.callback != null) {
 					this.callback();
 				}

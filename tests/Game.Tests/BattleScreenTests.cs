@@ -42,9 +42,9 @@ namespace Game.Tests
 			FrameLoop.RunFrames(5);
 			info.ChangeLife(8);
 			FrameLoop.RunFrames(5);
-			Assert.False(info.IsAnimation);
+			Assert.False(info.IsAnimationEnd);
 			FrameLoop.RunFrames(100);
-			Assert.True(info.IsAnimation);
+			Assert.True(info.IsAnimationEnd);
 			Assert.Equal(8, Enumerable.Range(0, 10).Count(i => info.transform.Find("barList" + i).gameObject.activeSelf));
 		}
 
