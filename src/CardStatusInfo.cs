@@ -94,47 +94,47 @@ public class CardStatusInfo : MonoBehaviour {
 		}
 		BG.SetActive(true);
 
-		float posX = 0;
+		float offsetY = 0;
 		if (isEnemy == false)
 		{
 			if (pos == BF.Stage.Position.Left)
 			{
-				posX = myOffsetLeft;	
+				offsetY = myOffsetLeft;	
 			}
 			else if (pos == BF.Stage.Position.Center)
 			{
-				posX = myOffsetCenter;	
+				offsetY = myOffsetCenter;	
 			}
 			else if (pos == BF.Stage.Position.Right)
 			{
-				posX = myOffsetRight;	
+				offsetY = myOffsetRight;	
 			}
 			else if (pos == BF.Stage.Position.Item)
 			{
-				posX = myOffsetItem;	
+				offsetY = myOffsetItem;	
 			}
 		}
 		else
 		{
 			if (pos == BF.Stage.Position.Left)
 			{
-				posX = enemyOffsetLeft;	
+				offsetY = enemyOffsetLeft;	
 			}
 			else if (pos == BF.Stage.Position.Center)
 			{
-				posX = enemyOffsetCenter;
+				offsetY = enemyOffsetCenter;
 			}
 			else if (pos == BF.Stage.Position.Right)
 			{
-				posX = enemyOffsetRight;	
+				offsetY = enemyOffsetRight;	
 			}
 			else if (pos == BF.Stage.Position.Item)
 			{
-				posX = enemyOffsetItem;	
+				offsetY = enemyOffsetItem;	
 			}
 		}
 		// The per-slot offset moves the panel down; a position not listed gets no offset.
-		screenPos.y -= posX;
+		screenPos.y -= offsetY;
 
 		BG.transform.localPosition = screenPos;
 	}

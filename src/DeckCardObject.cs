@@ -28,10 +28,10 @@ public class DeckCardObject : UnityEngine.MonoBehaviour
 		prefab = UnityEngine.GameObject.Instantiate(prefab);
 		prefab.transform.SetParent(parent, false);
 
-		DeckCardObject loc_dco = prefab.AddComponent < DeckCardObject > ();
-		loc_dco.type = type;
+		DeckCardObject deckCard = prefab.AddComponent < DeckCardObject > ();
+		deckCard.type = type;
 
-		return loc_dco;
+		return deckCard;
 	}
 
 	public void Initialize(bool active)

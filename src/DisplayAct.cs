@@ -43,21 +43,21 @@ public class DisplayAct : MonoBehaviour
             return null;
         }
 
-        DisplayAct obj = parent.GetComponent<DisplayAct>();
-        if (obj == null)
+        DisplayAct act = parent.GetComponent<DisplayAct>();
+        if (act == null)
         {
             Destroy(parent);
             return null;
         }
 
-        obj.isEnemy = isEnemy;
-        obj.waitSec = waitSec;
-        obj.type = type;
+        act.isEnemy = isEnemy;
+        act.waitSec = waitSec;
+        act.type = type;
         // An endless banner stays after its Create clip and closes only through FinishRequest or
         // ForceDelete.
-        obj.endless = endless;
+        act.endless = endless;
 
-        return obj;
+        return act;
     }
 
     public void SetCallback(OnCallback callback)

@@ -151,12 +151,12 @@ public class DisplayPhase : MonoBehaviour
 	public void SetVisible(bool flag)
 	{
 		// GetChild(0) throws if there is no child, so the null check does not catch that case.
-		var obj = this.gameObject.transform.GetChild(0);
-		if (obj == null)
+		var panel = this.gameObject.transform.GetChild(0);
+		if (panel == null)
 		{
 			return;
 		}
-		obj.gameObject.SetActive(flag);
+		panel.gameObject.SetActive(flag);
 	}
 
 	public void SetClose(bool close)

@@ -19,9 +19,9 @@ public class Indicator : MonoBehaviour
     {
         // Real time keeps the dots moving while timeScale is zero; for example 7.4 seconds gives 7
         // % 3 = 1 dot.
-        int n = (int)(Time.realtimeSinceStartup) % 3;
+        int dots = (int)(Time.realtimeSinceStartup) % 3;
         string addMessage = string.Empty;
-        for (int i = 0; i < n; i++)
+        for (int i = 0; i < dots; i++)
         {
             addMessage += ".";
         }

@@ -36,18 +36,18 @@ public class PhaseTelop : MonoBehaviour
             return null;
         }
 
-        PhaseTelop obj = parent.GetComponent<PhaseTelop>();
-        if (obj == null)
+        PhaseTelop telop = parent.GetComponent<PhaseTelop>();
+        if (telop == null)
         {
             Destroy(parent);
             return null;
         }
 
-        obj.isEnemy = isEnemy;
-        obj.type = type;
-        obj.callback = finishCallback;
+        telop.isEnemy = isEnemy;
+        telop.type = type;
+        telop.callback = finishCallback;
 
-        return obj;
+        return telop;
     }
 
     public void SetCallback(FinishCallbackFunc callback)

@@ -65,26 +65,26 @@ public class RenderImageNum : MonoBehaviour
 
     private CreateData Create(Sprite sprite)
     {
-        var obj = new GameObject();
-        obj.name = path + data.filename + "_" + sprite.name;
-        obj.transform.SetParent(data.parent);
-        var r = obj.AddComponent<RectTransform>();
+        var imageObject = new GameObject();
+        imageObject.name = path + data.filename + "_" + sprite.name;
+        imageObject.transform.SetParent(data.parent);
+        var rect = imageObject.AddComponent<RectTransform>();
 
-        obj.transform.localPosition = Vector3.one;
-        r.sizeDelta = new Vector2(data.size.x, data.size.y);
-        r.localScale = new Vector3(1f, 1f, 1f);
-        r.localRotation = Quaternion.identity;
+        imageObject.transform.localPosition = Vector3.one;
+        rect.sizeDelta = new Vector2(data.size.x, data.size.y);
+        rect.localScale = new Vector3(1f, 1f, 1f);
+        rect.localRotation = Quaternion.identity;
 
-        var image = obj.AddComponent<Image>();
+        var image = imageObject.AddComponent<Image>();
         image.sprite = sprite;
 
         image.raycastTarget = false;
 
         var createdData = new CreateData()
         {
-            rect = r,
+            rect = rect,
             image = image,
-            imageObject = obj
+            imageObject = imageObject
         };
 
         return createdData;

@@ -205,11 +205,11 @@ public class TelopAnimation : MonoBehaviour
         {
             return;
         }
-        TelopAnimation t = go.GetComponent<TelopAnimation>();
-        if (t == null)
+        TelopAnimation telop = go.GetComponent<TelopAnimation>();
+        if (telop == null)
         {
             return;
         }
-        t.Close();
+        telop.Close();
     }
 }
