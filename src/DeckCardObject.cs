@@ -37,7 +37,7 @@ public class DeckCardObject : UnityEngine.MonoBehaviour
 	public void Initialize(bool active)
 	{
 		this.isUse = active;
-		this.mesh = base.gameObject.gameObject.GetComponentInChildren < UnityEngine.MeshRenderer > ();
+		this.mesh = base.gameObject.GetComponentInChildren < UnityEngine.MeshRenderer > ();
 		if (this.mesh != null)
 		{
 			// A fixed render queue keeps all deck models drawn in the same order.
