@@ -453,14 +453,14 @@ public partial class Fight : StateMachineBehaviour<Fight>
 			// the whole message instead of applying part of it.
 			BF.Fighter.ID fid = BF.Fighter.GetAnotherFighterID(self.myFighterID);
 			var drops = new List<BF.Card>(m.drops.Length);
-			foreach (var i in m.drops)
+			foreach (var id in m.drops)
 			{
-				var c = self.engine.GetCard(i);
-				if (c == null || c.fighter == null || c.fighter.fighterID != fid) return;
-				if (!BF.Stage.monsterPositions.Contains(c.state.position)) return;
+				var card = self.engine.GetCard(id);
+				if (card == null || card.fighter == null || card.fighter.fighterID != fid) return;
+				if (!BF.Stage.monsterPositions.Contains(card.state.position)) return;
 				// A repeated card ID would otherwise drop the same monster twice in the engine.
-				if (drops.Contains(c)) return;
-				drops.Add(c);
+				if (drops.Contains(card)) return;
+				drops.Add(card);
 			}
 			// The engine is given the same list and the same two calls as the local OnSelect,
 			// which keeps both clients' engines in step.
