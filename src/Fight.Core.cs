@@ -440,7 +440,7 @@ public partial class Fight : StateMachineBehaviour<Fight>, IPointerClickHandler,
 		{
 			cards.Add(card.card);
 		}
-		RequestState<StateconfirmDropCard>().Start(cards);
+		RequestState<StateConfirmDropCard>().Start(cards);
 	}
 
 	/// <summary>

@@ -1457,7 +1457,7 @@ public partial class Fight : StateMachineBehaviour<Fight>,
 						}
 						if (anotherReturned)
 						{
-							this.self.RequestState<Fight.StateconfirmDropCard>().Start(cards);
+							this.self.RequestState<Fight.StateConfirmDropCard>().Start(cards);
 						}
 						else
 						{

@@ -562,7 +562,7 @@ public partial class Fight
 	/// <summary>
 	/// The other side's cards that went back to the hand or were cast are shown until closed.
 	/// </summary>
-	class StateconfirmDropCard : State
+	class StateConfirmDropCard : State
 	{
 		bool done;
 

@@ -72,7 +72,7 @@ namespace Game.Tests
 					case "StateJankenSelectHand": Find<JankenSelectHand>()?.OnClickButton(frame % 3); break;
 					case "StateYesNoDialog": Find<YesNoDialog>()?.OnClick(true); break;
 					case "StateWaitForResult`1": used.Add(Find<GameResultUI>().type.ToString()); Find<GameResultUI>().OnClickClose(); break;
-					case "StateconfirmDropCard": Find<ConfirmCardList>().ForceClose(); break;
+					case "StateConfirmDropCard": Find<ConfirmCardList>().ForceClose(); break;
 					case "StateSelectCounter": Press(ConfirmCardsButton.ButtonInfo.Type.Next); break;
 					case "StateSelectMonsterMoveCard": Find<SelectFieldPosition>().OnClickEnd(); break;
 					case "StateSelectTargetCards": handUI.OnClickCancel(); break;
