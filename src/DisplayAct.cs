@@ -37,16 +37,16 @@ public class DisplayAct : MonoBehaviour
     /// </summary>
     public static DisplayAct Create(UIRoot.Layer layer, TextType type, bool isEnemy, float waitSec = 0.0f, bool endless = false)
     {
-        GameObject parent = UIRoot.Instance.Load(layer, "Common/DisplayAct");
-        if (parent == null)
+        GameObject actObject = UIRoot.Instance.Load(layer, "Common/DisplayAct");
+        if (actObject == null)
         {
             return null;
         }
 
-        DisplayAct act = parent.GetComponent<DisplayAct>();
+        DisplayAct act = actObject.GetComponent<DisplayAct>();
         if (act == null)
         {
-            Destroy(parent);
+            Destroy(actObject);
             return null;
         }
 

@@ -874,8 +874,8 @@ public partial class Fight
 
 		void Decide(JankenHand other)
 		{
-			bool f1 = self.myFighterID == Fighter.ID.F1;
-			self.engine.Janken(f1 ? mine.Value : other, f1 ? other : mine.Value);
+			bool iAmF1 = self.myFighterID == Fighter.ID.F1;
+			self.engine.Janken(iAmF1 ? mine.Value : other, iAmF1 ? other : mine.Value);
 			self.RequestState<StateWaitForLog>();
 		}
 

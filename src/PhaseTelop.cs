@@ -30,16 +30,16 @@ public class PhaseTelop : MonoBehaviour
     /// </summary>
     public static PhaseTelop Open(UIRoot.Layer layer, PhaseType type, bool isEnemy, FinishCallbackFunc finishCallback = null)
     {
-        GameObject parent = UIRoot.Instance.Load(layer, "Common/PhaseTelop");
-        if (parent == null)
+        GameObject telopObject = UIRoot.Instance.Load(layer, "Common/PhaseTelop");
+        if (telopObject == null)
         {
             return null;
         }
 
-        PhaseTelop telop = parent.GetComponent<PhaseTelop>();
+        PhaseTelop telop = telopObject.GetComponent<PhaseTelop>();
         if (telop == null)
         {
-            Destroy(parent);
+            Destroy(telopObject);
             return null;
         }
 

@@ -11,23 +11,23 @@ public class Telop : MonoBehaviour
 
     public static Telop Open(UIRoot.Layer layer, string message, TelopAnimation.FinishCallbackFunc finishCallback = null)
     {
-        GameObject parent = UIRoot.Instance.Load(layer, "Common/Telop");
-        if (parent == null)
+        GameObject telopObject = UIRoot.Instance.Load(layer, "Common/Telop");
+        if (telopObject == null)
         {
             return (null);
         }
 
-        Telop script = parent.GetComponent<Telop>();
+        Telop script = telopObject.GetComponent<Telop>();
         if (script == null)
         {
-            Destroy(parent);
+            Destroy(telopObject);
             return (null);
         }
         script.messageText.text = message;
 
         // Assumes the prefab also has a TelopAnimation; if it is missing this line throws after
         // the text is set.
-        TelopAnimation telopAnimation = parent.GetComponent<TelopAnimation>();
+        TelopAnimation telopAnimation = telopObject.GetComponent<TelopAnimation>();
         telopAnimation.callback = finishCallback;
         return (script);
     }
