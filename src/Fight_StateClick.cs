@@ -349,11 +349,11 @@ public partial class Fight
 			// its canvas stack; the check is skipped while the Important layer holds input.
 			if (Tutorial.Instance != null && ui != null && UICanvasGroupStack.GetCurrentInteractiveLayer() != UIRoot.Layer.Important)
 			{
-				UICanvasGroupStack canvasstack = ui.GetComponent<UICanvasGroupStack>();
-				bool iscurrentstack = canvasstack.isEnabled;
-				if (iscurrentstack != isSelectable)
+				UICanvasGroupStack canvasStack = ui.GetComponent<UICanvasGroupStack>();
+				bool isEnabled = canvasStack.isEnabled;
+				if (isEnabled != isSelectable)
 				{
-					if (iscurrentstack)
+					if (isEnabled)
 					{
 						Tutorial.Button b = new Tutorial.Button();
 						b.type = Tutorial.Button.Type.StartSelectAttacker;
@@ -368,7 +368,7 @@ public partial class Fight
 				}
 				// isSelectable remembers the last state seen, so each notice fires only on a
 				// change; Exit uses it to send the closing notice.
-				isSelectable = iscurrentstack;
+				isSelectable = isEnabled;
 			}
 
 			// The hand canvas is re-enabled every frame unless a confirm window is open.

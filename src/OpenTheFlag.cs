@@ -88,12 +88,12 @@ public class OpenTheFlag : MonoBehaviour {
 				  this.myCard.card.GetData().asset.assetName));
 		this.myFlag.sprite = sprite;
 
-		Sprite bsprite = ResourceManager.Instance.LoadABAsset<Sprite>(string.Format("{0}/card/{1}.png",
+		Sprite buddySprite = ResourceManager.Instance.LoadABAsset<Sprite>(string.Format("{0}/card/{1}.png",
 	  this.myBuddyCard.card.GetData().asset.bundleName,
 	  this.myBuddyCard.card.GetData().asset.assetName));
 
 
-		this.myBuddy.sprite = bsprite;
+		this.myBuddy.sprite = buddySprite;
 
 		if (this.myCard.card.GetData().asset.assetName != this.enemyCard.card.GetData().asset.assetName) {
 			var eSprite = ResourceManager.Instance.LoadABAsset<Sprite>(string.Format("{0}/card/{1}.png",
@@ -111,7 +111,7 @@ public class OpenTheFlag : MonoBehaviour {
 			this.enemyBuddy.sprite = eSprite;
 
 		} else {
-			this.enemyBuddy.sprite = bsprite;
+			this.enemyBuddy.sprite = buddySprite;
 		}
 
 	}

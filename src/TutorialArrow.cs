@@ -55,10 +55,10 @@ public class TutorialArrow : MonoBehaviour {
 		else {
 			root = GameObject.Find("StageRoot");
 		}
-		GameObject navigation = Tutorial.Instance.FindTutorialGameObject(root, target);
+		GameObject targetObject = Tutorial.Instance.FindTutorialGameObject(root, target);
 		// Targets can appear later, so the arrow is hidden rather than destroyed while the target
 		// is missing.
-		if (navigation == null) {
+		if (targetObject == null) {
 			if (arrowGO.activeSelf) {
 				arrowGO.SetActive(false);
 			}
@@ -72,11 +72,11 @@ public class TutorialArrow : MonoBehaviour {
 
 		Vector3 position = Vector3.zero;
 		if (!isUI) {
-			position = RectTransformUtility.WorldToScreenPoint(Camera.main, navigation.transform.position);
+			position = RectTransformUtility.WorldToScreenPoint(Camera.main, targetObject.transform.position);
 			position += offset;
 		}
 		else {
-			RectTransform rectTransform = navigation.GetComponent<RectTransform>();
+			RectTransform rectTransform = targetObject.GetComponent<RectTransform>();
 			position = RectTransformUtility.WorldToScreenPoint(UICamera.Instance.target, rectTransform.position);
 
 			UICanvasScaler scaler = gameObject.GetComponentInParent<UICanvasScaler>();
