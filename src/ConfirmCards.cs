@@ -197,12 +197,12 @@ public class ConfirmCards : MonoBehaviour
 							{
 								for (int i = 0; i < 2; ++i)
 								{
-									ConfirmCardsButton buttonObj = ConfirmCardsButton.Create(buttonsContent, card, info, false, null);
-									spacers.Add(buttonObj.gameObject);
-									Destroy(buttonObj.GetComponent<ConfirmCardsButton>());
-									foreach(Transform trans in buttonObj.transform)
+									ConfirmCardsButton spacer = ConfirmCardsButton.Create(buttonsContent, card, info, false, null);
+									spacers.Add(spacer.gameObject);
+									Destroy(spacer.GetComponent<ConfirmCardsButton>());
+									foreach(Transform child in spacer.transform)
 									{
-										trans.gameObject.SetActive(false);
+										child.gameObject.SetActive(false);
 									}
 									if (count == 1)
 									{
@@ -388,12 +388,12 @@ public class ConfirmCards : MonoBehaviour
 				{
 					for (int i = 0; i < 2; ++i)
 					{
-						ConfirmCardsButton buttonObj = ConfirmCardsButton.Create(buttonsContent, card, info, false, null);
-						spacers.Add(buttonObj.gameObject);
-						Destroy(buttonObj.GetComponent<ConfirmCardsButton>());
-						foreach (Transform trans in buttonObj.transform)
+						ConfirmCardsButton spacer = ConfirmCardsButton.Create(buttonsContent, card, info, false, null);
+						spacers.Add(spacer.gameObject);
+						Destroy(spacer.GetComponent<ConfirmCardsButton>());
+						foreach (Transform child in spacer.transform)
 						{
-							trans.gameObject.SetActive(false);
+							child.gameObject.SetActive(false);
 						}
 						if (count == 1)
 						{
