@@ -38,11 +38,11 @@ public class ConfirmHandCardItem : MonoBehaviour
 			// Placed three levels up, outside the scroll content, so the masking and layout there
 			// do not clip or move it.
 			dummyCard.transform.SetParent(this.transform.parent.parent.parent, false);
-			RectTransform ractTran = this.GetComponent<RectTransform>();
-			RectTransform dummyRactTran = dummyCard.GetComponent<RectTransform>();
-			dummyRactTran.sizeDelta = ractTran.sizeDelta; 
+			RectTransform originalRect = this.GetComponent<RectTransform>();
+			RectTransform dummyRect = dummyCard.GetComponent<RectTransform>();
+			dummyRect.sizeDelta = originalRect.sizeDelta; 
 			//effectを使うとサイズが変わってくるので、少し小さくすることで回避。
-			dummyRactTran.transform.localScale = new Vector3(0.8f, 0.8f, 1);
+			dummyRect.transform.localScale = new Vector3(0.8f, 0.8f, 1);
 			dummyCard.transform.position = this.transform.position;
 
 			Vector3 pos = dummyCard.transform.localPosition;
@@ -118,22 +118,22 @@ public class ConfirmHandCardItem : MonoBehaviour
 			if (card.state.position == BF.Stage.Position.Right)
 			{
 				Sprite sprite = ResourceManager.Instance.Load<Sprite>("UI/Textures/cardhand_icon/icon_area_right");
-				posImage.sprite = (Sprite)sprite;
+				posImage.sprite = sprite;
 			}
 			else if (card.state.position == BF.Stage.Position.Left)
 			{
 				Sprite sprite = ResourceManager.Instance.Load<Sprite>("UI/Textures/cardhand_icon/icon_area_left");
-				posImage.sprite = (Sprite)sprite;
+				posImage.sprite = sprite;
 			}
 			else if (card.state.position == BF.Stage.Position.Center)
 			{
 				Sprite sprite = ResourceManager.Instance.Load<Sprite>("UI/Textures/cardhand_icon/icon_area_center");
-				posImage.sprite = (Sprite)sprite;
+				posImage.sprite = sprite;
 			}
 			else if (card.state.position == BF.Stage.Position.Drop)
 			{
 				Sprite sprite = ResourceManager.Instance.Load<Sprite>("UI/Textures/cardhand_icon/icon_drop");
-				posImage.sprite = (Sprite)sprite;
+				posImage.sprite = sprite;
 			}
 			else
 			{

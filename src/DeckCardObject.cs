@@ -28,16 +28,16 @@ public class DeckCardObject : UnityEngine.MonoBehaviour
 		prefab = UnityEngine.GameObject.Instantiate(prefab);
 		prefab.transform.SetParent(parent, false);
 
-		DeckCardObject loc_dco = prefab.AddComponent < DeckCardObject > ();
-		loc_dco.type = type;
+		DeckCardObject deckCard = prefab.AddComponent < DeckCardObject > ();
+		deckCard.type = type;
 
-		return loc_dco;
+		return deckCard;
 	}
 
 	public void Initialize(bool active)
 	{
 		this.isUse = active;
-		this.mesh = base.gameObject.gameObject.GetComponentInChildren < UnityEngine.MeshRenderer > ();
+		this.mesh = base.gameObject.GetComponentInChildren < UnityEngine.MeshRenderer > ();
 		if (this.mesh != null)
 		{
 			// A fixed render queue keeps all deck models drawn in the same order.

@@ -37,27 +37,27 @@ public class DisplayAct : MonoBehaviour
     /// </summary>
     public static DisplayAct Create(UIRoot.Layer layer, TextType type, bool isEnemy, float waitSec = 0.0f, bool endless = false)
     {
-        GameObject parent = UIRoot.Instance.Load(layer, "Common/DisplayAct");
-        if (parent == null)
+        GameObject actObject = UIRoot.Instance.Load(layer, "Common/DisplayAct");
+        if (actObject == null)
         {
             return null;
         }
 
-        DisplayAct obj = parent.GetComponent<DisplayAct>();
-        if (obj == null)
+        DisplayAct act = actObject.GetComponent<DisplayAct>();
+        if (act == null)
         {
-            Destroy(parent);
+            Destroy(actObject);
             return null;
         }
 
-        obj.isEnemy = isEnemy;
-        obj.waitSec = waitSec;
-        obj.type = type;
+        act.isEnemy = isEnemy;
+        act.waitSec = waitSec;
+        act.type = type;
         // An endless banner stays after its Create clip and closes only through FinishRequest or
         // ForceDelete.
-        obj.endless = endless;
+        act.endless = endless;
 
-        return obj;
+        return act;
     }
 
     public void SetCallback(OnCallback callback)

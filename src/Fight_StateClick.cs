@@ -272,16 +272,16 @@ public partial class Fight
 			// ends at once and Init returns before any UI is opened.
 			if (final && self.navigation.SkipAllCounter)
 			{
-				bool bFound = false;
+				bool anyCanAttack = false;
 				foreach (BF.Card card in self.engine.GetFighter(self.engine.turnFighterID).GetFieldCards())
 				{
 					BF.CardSelectNG ng = self.engine.CanAttacker(card, final);
 					if (ng != null && ng.IsFatal()) continue;
-					bFound = true;
+					anyCanAttack = true;
 					break;
 				}
 
-				if (!bFound)
+				if (!anyCanAttack)
 				{
 					EndAttack();
 					return;
@@ -349,11 +349,11 @@ public partial class Fight
 			// its canvas stack; the check is skipped while the Important layer holds input.
 			if (Tutorial.Instance != null && ui != null && UICanvasGroupStack.GetCurrentInteractiveLayer() != UIRoot.Layer.Important)
 			{
-				UICanvasGroupStack canvasstack = ui.GetComponent<UICanvasGroupStack>();
-				bool iscurrentstack = canvasstack.isEnabled;
-				if (iscurrentstack != isSelectable)
+				UICanvasGroupStack canvasStack = ui.GetComponent<UICanvasGroupStack>();
+				bool isEnabled = canvasStack.isEnabled;
+				if (isEnabled != isSelectable)
 				{
-					if (iscurrentstack)
+					if (isEnabled)
 					{
 						Tutorial.Button b = new Tutorial.Button();
 						b.type = Tutorial.Button.Type.StartSelectAttacker;
@@ -368,7 +368,7 @@ public partial class Fight
 				}
 				// isSelectable remembers the last state seen, so each notice fires only on a
 				// change; Exit uses it to send the closing notice.
-				isSelectable = iscurrentstack;
+				isSelectable = isEnabled;
 			}
 
 			// The hand canvas is re-enabled every frame unless a confirm window is open.
@@ -656,14 +656,14 @@ public partial class Fight
 			if (pos == BF.Stage.Position.MagicStash)
 			{
 				// 神秘魔法陣
-				StageFighterField player = self.stage.GetFighterField(fighterID);
+				StageFighterField field = self.stage.GetFighterField(fighterID);
 				// An inactive magic stash slot consumes the click without opening anything.
-				if (!player.magicStash.IsActive) return true;
+				if (!field.magicStash.IsActive) return true;
 				
 				SEManager.Instance.Play("39_decide(S)", true);
-				List<BF.Card> c = new List<BF.Card>();
-				c.Add(self.engine.GetCard(player.magicStash.UniqueID));
-				self.OpenConfirmCards(c, false, false, BF.Fighter.ID.F1, false, true, ConfirmCardList.CloseButtonType.None);
+				List<BF.Card> stash = new List<BF.Card>();
+				stash.Add(self.engine.GetCard(field.magicStash.UniqueID));
+				self.OpenConfirmCards(stash, false, false, BF.Fighter.ID.F1, false, true, ConfirmCardList.CloseButtonType.None);
 				return false;
 			}
 
@@ -846,11 +846,11 @@ public partial class Fight
 			if (pos == BF.Stage.Position.MagicStash)
 			{
 				// 神秘魔法陣
-				StageFighterField player = self.stage.GetFighterField(fighterID);
+				StageFighterField field = self.stage.GetFighterField(fighterID);
 				SEManager.Instance.Play("39_decide(S)", true);
-				List<BF.Card> c = new List<BF.Card>();
-				c.Add(self.engine.GetCard(player.magicStash.UniqueID));
-				self.OpenConfirmCards(c, false, false, BF.Fighter.ID.F1, false, true, ConfirmCardList.CloseButtonType.None);
+				List<BF.Card> stash = new List<BF.Card>();
+				stash.Add(self.engine.GetCard(field.magicStash.UniqueID));
+				self.OpenConfirmCards(stash, false, false, BF.Fighter.ID.F1, false, true, ConfirmCardList.CloseButtonType.None);
 				return false;
 			}
 

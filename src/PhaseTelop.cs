@@ -30,24 +30,24 @@ public class PhaseTelop : MonoBehaviour
     /// </summary>
     public static PhaseTelop Open(UIRoot.Layer layer, PhaseType type, bool isEnemy, FinishCallbackFunc finishCallback = null)
     {
-        GameObject parent = UIRoot.Instance.Load(layer, "Common/PhaseTelop");
-        if (parent == null)
+        GameObject telopObject = UIRoot.Instance.Load(layer, "Common/PhaseTelop");
+        if (telopObject == null)
         {
             return null;
         }
 
-        PhaseTelop obj = parent.GetComponent<PhaseTelop>();
-        if (obj == null)
+        PhaseTelop telop = telopObject.GetComponent<PhaseTelop>();
+        if (telop == null)
         {
-            Destroy(parent);
+            Destroy(telopObject);
             return null;
         }
 
-        obj.isEnemy = isEnemy;
-        obj.type = type;
-        obj.callback = finishCallback;
+        telop.isEnemy = isEnemy;
+        telop.type = type;
+        telop.callback = finishCallback;
 
-        return obj;
+        return telop;
     }
 
     public void SetCallback(FinishCallbackFunc callback)

@@ -65,26 +65,26 @@ public class RenderImageNum : MonoBehaviour
 
     private CreateData Create(Sprite sprite)
     {
-        var obj = new GameObject();
-        obj.name = path + data.filename + "_" + sprite.name;
-        obj.transform.SetParent(data.parent);
-        var r = obj.AddComponent<RectTransform>();
+        var imageObject = new GameObject();
+        imageObject.name = path + data.filename + "_" + sprite.name;
+        imageObject.transform.SetParent(data.parent);
+        var rect = imageObject.AddComponent<RectTransform>();
 
-        obj.transform.localPosition = Vector3.one;
-        r.sizeDelta = new Vector2(data.size.x, data.size.y);
-        r.localScale = new Vector3(1f, 1f, 1f);
-        r.localRotation = Quaternion.identity;
+        imageObject.transform.localPosition = Vector3.one;
+        rect.sizeDelta = new Vector2(data.size.x, data.size.y);
+        rect.localScale = new Vector3(1f, 1f, 1f);
+        rect.localRotation = Quaternion.identity;
 
-        var image = obj.AddComponent<Image>();
+        var image = imageObject.AddComponent<Image>();
         image.sprite = sprite;
 
         image.raycastTarget = false;
 
         var createdData = new CreateData()
         {
-            rect = r,
+            rect = rect,
             image = image,
-            imageObject = obj
+            imageObject = imageObject
         };
 
         return createdData;
@@ -104,7 +104,7 @@ public class RenderImageNum : MonoBehaviour
     private void Rendering(string text)
     {
         // テキストの長さのテキストの長さが偶数か奇数かのフラグ
-        var isEven = (text.Length % 2 == 0) ? true : false;
+        var isEven = text.Length % 2 == 0;
 
         // 画像の描画開始位置
         Vector3 start;
@@ -121,7 +121,7 @@ public class RenderImageNum : MonoBehaviour
             }
             else
             {
-                int half = (int)System.Math.Floor((double)(text.Length / 2));
+                int half = text.Length / 2;
                 start = new Vector3(data.size.x * half * -1 + adjust, 0f, 0f);
             }
         }
